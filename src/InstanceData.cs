@@ -1,0 +1,33 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+// Singleton pattern class to provide access to instance data, such as achievement progress, in an efficient manner.
+public class InstanceData : MonoBehaviour {
+	private static InstanceData _instance;
+
+	private static void EnsureInstance() {
+		if (_instance == null) {
+			// Created on first use; every type instance lives on this object.
+			_instance = new GameObject("_InstanceData").AddComponent<InstanceData>();
+		}
+	}
+
+	// Each T is only instanced once
+	private Dictionary<Type, object> _instancesByType = new Dictionary<Type, object>();
+	private T GetInternal<T>() where T : class {
+		object val;
+		if (!_instancesByType.TryGetValue(typeof(T), out val)) {
+			// T needs a public parameterless constructor. One shared instance is made per type and
+			// kept for the object's lifetime.
+			val = Activator.CreateInstance<T>();
+			_instancesByType[typeof(T)] = val;
+		}
+		return (T)val;
+	}
+
+	public static T Get<T>() where T : class {
+		EnsureInstance();
+		return _instance.GetInternal<T>();
+	}
+}

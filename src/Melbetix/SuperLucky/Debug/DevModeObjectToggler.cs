@@ -1,0 +1,14 @@
+using Melbetix.SuperLucky.Config;
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Debug
+{
+    public class DevModeObjectToggler : MonoBehaviour
+    {
+        private void Awake()
+        {
+            // Removes only this component; the GameObject stays.
+            Destroy(this);
+        }
+    }
+}

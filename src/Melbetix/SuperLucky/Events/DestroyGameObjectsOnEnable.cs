@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Events
+{
+    /// <summary>
+    /// Despite the name, this runs once in Start rather than on every enable.
+    /// </summary>
+    public class DestroyGameObjectsOnEnable : MonoBehaviour
+    {
+        public GameObject[] DestroyTheseObjects;
+        public string DestroyEffect;
+        public float Delay = 4;
+        public bool ScaleOut = true;
+
+        private void Start()
+        {
+            foreach (GameObject t_obj in DestroyTheseObjects)
+            {
+                SelfDestruct desTemp = t_obj.AddComponent<SelfDestruct>();
+                desTemp.Delay = Delay;
+                desTemp.ScaleOut = ScaleOut;
+                desTemp.SelfDestructEffect = DestroyEffect;
+            }
+        }
+    }
+}

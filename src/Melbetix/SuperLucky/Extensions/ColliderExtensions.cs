@@ -1,0 +1,18 @@
+using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Extensions
+{
+    public static class ColliderExtensions
+    {
+        /// <summary>
+        /// Counts as the player either a CharacterController tagged Player or any collider on an
+        /// object with a MarbleController.
+        /// </summary>
+        public static bool IsPlayerCollider(this Collider collider)
+        {
+            return collider != null &&
+                (collider is CharacterController && collider.gameObject.CompareTag("Player") || collider.gameObject.GetComponent<MarbleController>() != null);
+        }
+    }
+}

@@ -1,0 +1,704 @@
+using System;
+using System.Collections.Generic;
+using Melbetix.SuperLucky.Gameplay.Motors.Player;
+using Melbetix.SuperLucky.Gameplay.Player;
+using Melbetix.SuperLucky.Global;
+using Melbetix.SuperLucky.Input;
+using Melbetix.SuperLucky.Utilities;
+using Melbetix.Unity.Debug;
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Gameplay.Burrow
+{
+	public class BurrowEffects : MonoBehaviour
+	{
+		public Melbetix.SuperLucky.Config.LevelSettings.LevelFXType RequiredLevelFX
+		{
+			get
+			{
+				return this._requiredLevelFx;
+			}
+		}
+
+		private void Start()
+		{
+			this._playerVisualController = base.GetComponent<PlayerVisualController>();
+		}
+
+		private void OnDisable()
+		{
+			// Every overlay still held is undone and its materials are released. This stops
+			// characters from keeping the mud keyword or holding instanced materials after this
+			// component is disabled.
+			for (int i = this._npcMudOverlayList.Count - 1; i >= 0; i--)
+			{
+				SkinnedMeshRenderer npcRenderer = this._npcMudOverlayList[i].NPCRenderer;
+				if (!(npcRenderer == null))
+				{
+					foreach (Material material in this._npcMudOverlayList[i].InstancedMaterials)
+					{
+						if (material.shader.name.Contains("Melbetix/Character"))
+						{
+							material.DisableKeyword("USE_TILED_OVERLAY");
+						}
+					}
+					MaterialInstanceController.ReleaseInstancedMaterials(this, npcRenderer);
+				}
+			}
+			this._npcMudOverlayList.Clear();
+		}
+
+		private void PlayDefaultBurrowRumbleLoop()
+		{
+			if (this._loopBurrowRumble != null)
+			{
+				this._loopBurrowRumble.TryPlay(false);
+			}
+		}
+
+		public void OnBurrowBegin(bool IsPlayerDiving = false, SurfaceModifier surfaceMod = null)
+		{
+			this._burrowing = true;
+			if (!string.IsNullOrEmpty(this._loopBurrowFx))
+			{
+				// The dirt, rock and spray children are looked up by name under the looping
+				// effect. Any child that is missing is skipped, and its particle settings are
+				// never updated.
+				this._loopingFx = Effect.Play(this._loopBurrowFx, base.transform, base.transform.position, false, false, false);
+			}
+			if (!string.IsNullOrEmpty(this._beginBurrowFx))
+			{
+				Effect.Play(this._beginBurrowFx, base.transform, (!IsPlayerDiving) ? base.transform.position : (base.transform.position + base.transform.forward * 1f), false, false, false);
+			}
+			if (!string.IsNullOrEmpty(this._loopBurrowSfx))
+			{
+				this._loopSound = LoopingEffect.Play(this._loopBurrowSfx, base.transform);
+			}
+			if (this._loopingFx != null)
+			{
+				this._dirtChild = this._loopingFx.transform.Find("Burrow_Dirt");
+				if (this._dirtChild != null)
+				{
+					this._dirtMain = this._dirtChild.GetComponent<ParticleSystem>().main;
+					this._dirtEmit = this._dirtChild.GetComponent<ParticleSystem>().emission;
+					this._dirtMainSpeedMax = BurrowEffects._dirtMainSpeedMaxInit;
+				}
+				this._rockChild = this._loopingFx.transform.Find("Burrow_Rocks");
+				if (this._rockChild != null)
+				{
+					this._rockMain = this._rockChild.GetComponent<ParticleSystem>().main;
+					this._rockMainSpeedMax = BurrowEffects._rockMainSpeedMaxInit;
+				}
+				this._mudSprayChildLeft = this._loopingFx.transform.Find("MudSprayArcTurningLeft");
+				if (this._mudSprayChildLeft != null)
+				{
+					this._mudSprayEmitLeft = this._mudSprayChildLeft.GetComponent<ParticleSystem>().emission;
+					this._mudSprayMainLeft = this._mudSprayChildLeft.GetComponent<ParticleSystem>().main;
+					// _mudSprayMainSpeedMax is set only when the left spray exists, but
+					// UpdateMudSprayParticleModules uses the same value for both sides.
+					this._mudSprayMainSpeedMax = BurrowEffects._mudMainSpeedMaxInit;
+					this._mudSprayMainLeft.startSpeedMultiplier = BurrowEffects._mudMainSpeedMaxInit;
+					this._mudSprayEmitLeft.rateOverTimeMultiplier = BurrowEffects._mudEmitRateMaxInit;
+				}
+				this._mudSprayChildRight = this._loopingFx.transform.Find("MudSprayArcTurningRight");
+				if (this._mudSprayChildRight != null)
+				{
+					this._mudSprayEmitRight = this._mudSprayChildRight.GetComponent<ParticleSystem>().emission;
+					this._mudSprayMainRight = this._mudSprayChildRight.GetComponent<ParticleSystem>().main;
+					this._mudSprayMainRight.startSpeedMultiplier = BurrowEffects._mudMainSpeedMaxInit;
+					this._mudSprayEmitRight.rateOverTimeMultiplier = BurrowEffects._mudEmitRateMaxInit;
+				}
+				this.PlayDefaultBurrowRumbleLoop();
+			}
+			this.CreateMudDecalSplash();
+			this._mudSprayEnabled = true;
+			if (surfaceMod != null)
+			{
+				this._mudSprayEnabled = (surfaceMod.MudSprayModifier == SurfaceModifier.MudSpraySettings.NormalSpray);
+			}
+		}
+
+		private void Update()
+		{
+			if (this._burrowing)
+			{
+				Vector3 velocity = PlayerController.Instance.Velocity;
+				velocity.y = 0f;
+				// Horizontal speed mapped so MinBurrowSpeed gives 0 and MaxBurrowSpeed gives 1.
+				// The cap is 1.25 rather than 1, so speeds above the normal maximum still push the
+				// effects up to 25% further. Anything below the minimum clamps to 0.
+				this._normalizedBurrowSpeed = Mathf.Clamp((velocity.magnitude - PlayerBurrowMotor.MinBurrowSpeed) / (PlayerBurrowMotor.MaxBurrowSpeed - PlayerBurrowMotor.MinBurrowSpeed), 0f, 1.25f);
+				this.UpdateDirtAndRocks();
+			}
+			this.HandleMudDecalRequests();
+			for (int i = this._npcMudOverlayList.Count - 1; i >= 0; i--)
+			{
+				SkinnedMeshRenderer npcRenderer = this._npcMudOverlayList[i].NPCRenderer;
+				Material[] instancedMaterials = this._npcMudOverlayList[i].InstancedMaterials;
+				float num = this._npcMudOverlayList[i].StartTime + 3f;
+				// The entry is dropped once its fade is finished or its renderer or materials are
+				// gone. The shader keyword is switched off and the instanced materials are handed
+				// back before removal. The list is walked backwards so RemoveAt does not skip the
+				// next entry.
+				if (instancedMaterials == null || npcRenderer == null || Time.time > num + BurrowEffects._mudOverlayFadeLength)
+				{
+					if (instancedMaterials != null)
+					{
+						for (int j = 0; j < instancedMaterials.Length; j++)
+						{
+							Material material = instancedMaterials[j];
+							if (!(material == null) && !(material.shader == null))
+							{
+								if (material.shader.name.Contains("Melbetix/Character"))
+								{
+									material.DisableKeyword("USE_TILED_OVERLAY");
+								}
+							}
+						}
+					}
+					if (npcRenderer != null)
+					{
+						MaterialInstanceController.ReleaseInstancedMaterials(this, npcRenderer);
+					}
+					this._npcMudOverlayList.RemoveAt(i);
+				}
+				else
+				{
+					for (int k = 0; k < instancedMaterials.Length; k++)
+					{
+						Material material2 = instancedMaterials[k];
+						if (!(material2 == null))
+						{
+							// The overlay stays at full strength for 3 s after the splash. Its
+							// strength (the y component) then falls linearly to 0 over
+							// _mudOverlayFadeLength. For example, 3.375 s after the splash it is 1
+							// - 0.375/0.75 = 0.5. At 3.75 s the entry is removed by the branch
+							// above.
+							float num2 = 1f - (Time.time - num) / BurrowEffects._mudOverlayFadeLength;
+							Vector4 vector = material2.GetVector(this._hashTiledOverlayParams);
+							vector.y = num2;
+							material2.SetVector(this._hashTiledOverlayParams, vector);
+						}
+					}
+				}
+			}
+		}
+
+		private void UpdateDirtAndRocks()
+		{
+			// Scaling by normalized speed s: emission multiplier runs from 0.65 at s=0 to 2.65 at
+			// s=1. Speed multiplier runs from 0.65 to 1.25 over the same range. Lifetime
+			// multiplier is 1-s with a floor of 0.2. For example, at s=1 dirt emits 3*2.65 = 7.95,
+			// and both dirt and rocks live 0.7*0.2 = 0.14.
+			float num = 0.65f + 2f * this._normalizedBurrowSpeed;
+			float num2 = 0.65f + 0.6f * this._normalizedBurrowSpeed;
+			float num3 = Mathf.Max(1f - this._normalizedBurrowSpeed, 0.2f);
+			if (this._dirtChild != null)
+			{
+				this._dirtMain.startSpeedMultiplier = this._dirtMainSpeedMax * num2;
+				this._dirtMain.startLifetimeMultiplier = 0.7f * num3;
+				this._dirtEmit.rateOverTimeMultiplier = 3f * num;
+			}
+			if (this._rockChild != null)
+			{
+				this._rockMain.startSpeedMultiplier = this._rockMainSpeedMax * num2;
+				this._rockMain.startLifetimeMultiplier = 0.7f * num3;
+			}
+		}
+
+		public void UpdateTurnMudSpray(bool isWideTurning)
+		{
+			if (this._mudSprayChildLeft != null)
+			{
+				// The sign of the cross product's y tells which way the input turns away from the
+				// current horizontal velocity. The sign alone picks which of the two spray arcs
+				// plays.
+				float y = Vector3.Cross(PlayerController.Instance.GetXZVelocity().normalized, PlayerController.Instance.Input.WorldSpaceInput.normalized).y;
+				bool flag = y > 0f;
+				bool active = isWideTurning && flag;
+				bool active2 = isWideTurning && !flag;
+				this.UpdateMudSprayParticleModules(this._mudSprayMainLeft, this._mudSprayEmitLeft, active || PlayerBurrowMotor.HasSpeedOverride);
+				this.UpdateMudSprayParticleModules(this._mudSprayMainRight, this._mudSprayEmitRight, active2 || PlayerBurrowMotor.HasSpeedOverride);
+				if (!string.IsNullOrEmpty(this._mudDecalEffectName) && this._mudSprayEnabled)
+				{
+					// A new turn splash is queued only when the queue is empty, the turn is sharp
+					// enough, and at least 0.016 s has passed since the last request finished.
+					// This keeps turning from flooding the queue.
+					if (this._mudDecalRequests.Count == 0)
+					{
+						if (Mathf.Abs(y) >= 0.1f)
+						{
+							if (Time.time >= this._lastMudDecalTime + 0.016f)
+							{
+								float d = 0.2f;
+								Vector3 forward = base.transform.forward;
+								// The three rays aim to one side of the player: angled back,
+								// angled forward, and angled up by 0.2. The origin sits 1 to 1.5
+								// units above the player, with the extra height random.
+								Vector3 vector = (!flag) ? base.transform.right : (-base.transform.right);
+								Vector3 normalized = (vector - forward * d).normalized;
+								Vector3 normalized2 = (vector + forward * d).normalized;
+								Vector3 normalized3 = (vector + Vector3.up * d).normalized;
+								Vector3 a = new Vector3(0f, 1f + UnityEngine.Random.value * 0.5f, 0f);
+								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + a, 5f, normalized, normalized2, normalized3);
+								this._mudDecalRequests.Enqueue(item);
+							}
+						}
+					}
+				}
+			}
+		}
+
+		private void HandleMudDecalRequests()
+		{
+			if (string.IsNullOrEmpty(this._mudDecalEffectName))
+			{
+				return;
+			}
+			if (!this._mudSprayEnabled)
+			{
+				return;
+			}
+			if (this._curMudDecalRequest.NumTracesLeft == 0)
+			{
+				if (this._mudDecalRequests.Count == 0)
+				{
+					return;
+				}
+				this._curMudDecalRequest = this._mudDecalRequests.Dequeue();
+			}
+			if (this._curMudDecalRequest.NumTracesLeft == 0)
+			{
+				return;
+			}
+			// This check runs only before the first ray of a request. If the burrow exit is
+			// blocked by a wobbling tile, the whole request is skipped and the next one, or an
+			// empty one, takes its place.
+			if (this._curMudDecalRequest.NumTracesLeft == 3)
+			{
+				PlayerBurrowMotor componentInChildren = PlayerController.Instance.GetComponentInChildren<PlayerBurrowMotor>();
+				if (componentInChildren != null)
+				{
+					Component burrowExitBlocker = componentInChildren.GetBurrowExitBlocker();
+					if (burrowExitBlocker != null)
+					{
+						if (HelperFunctions.FindComponent<BurrowTileWobble>(burrowExitBlocker.gameObject))
+						{
+							if (this._mudDecalRequests.Count > 0)
+							{
+								this._curMudDecalRequest = this._mudDecalRequests.Dequeue();
+							}
+							else
+							{
+								this._curMudDecalRequest = default(BurrowEffects.MudDecalRequest);
+							}
+							return;
+						}
+					}
+				}
+			}
+			Vector3 nextTrace = this._curMudDecalRequest.GetNextTrace();
+			Ray ray = new Ray(this._curMudDecalRequest.TraceOrigin, nextTrace);
+			RaycastHit raycastHit = new RaycastHit();
+			// Trigger colliders are included, so characters caught by the rays can be splashed as
+			// well as walls.
+			if (Physics.Raycast(ray, out raycastHit, this._curMudDecalRequest.TraceDist, GameConfiguration.LayerMaskForDefaultSurfaces, QueryTriggerInteraction.Collide))
+			{
+				this._curMudDecalRequest.NumSuccessfulTraces++;
+				Transform transform = raycastHit.transform;
+				SkinnedMeshRenderer componentInChildren = transform.GetComponentInChildren<SkinnedMeshRenderer>();
+				if (componentInChildren != null)
+				{
+					bool flag = false;
+					for (int i = 0; i < this._npcMudOverlayList.Count; i++)
+					{
+						if (this._npcMudOverlayList[i].NPCRenderer == componentInChildren)
+						{
+							// A renderer splashed less than 0.5 s ago is ignored. An older entry
+							// is taken out of the list so a new overlay, with its fade timer
+							// restarted, is added below.
+							if (Time.time > this._npcMudOverlayList[i].StartTime + 0.5f)
+							{
+								this._npcMudOverlayList.RemoveAt(i);
+								break;
+							}
+							flag = true;
+							break;
+						}
+					}
+					if (!flag)
+					{
+						Material[] array = MaterialInstanceController.RequestInstancedMaterials(this, componentInChildren);
+						if (array != null)
+						{
+							for (int j = 0; j < array.Length; j++)
+							{
+								Material material = array[j];
+								if (!(material == null))
+								{
+									if (material.shader.name.Contains("Melbetix/Character"))
+									{
+										material.EnableKeyword("USE_TILED_OVERLAY");
+										material.SetTexture(this._hashTiledOverlayTex, this._mudOverlayTexture);
+										material.SetVector(this._hashTiledOverlayColor, Melbetix.SuperLucky.PostProcess.GlobalFogControl.Instance.CharacterMudColor);
+									}
+								}
+							}
+							BurrowEffects.NPCMudOverlay item = new BurrowEffects.NPCMudOverlay
+							{
+								StartTime = Time.time,
+								NPCRenderer = componentInChildren,
+								InstancedMaterials = array
+							};
+							this._npcMudOverlayList.Add(item);
+						}
+						if (!string.IsNullOrEmpty(this._npcMudSplashAnimTrigger))
+						{
+							Animator componentInChildren2 = transform.GetComponentInChildren<Animator>();
+							if (componentInChildren2 != null)
+							{
+								componentInChildren2.SetTrigger(this._npcMudSplashAnimTrigger);
+							}
+						}
+						// A hit on a character applies the overlay and the animation trigger
+						// instead of a decal, and returns before the completion check below.
+						return;
+					}
+				}
+			}
+			if (this._curMudDecalRequest.NumTracesLeft == 0)
+			{
+				if (this._mudDecalRequests.Count > 0)
+				{
+					this._mudDecalRequests.Dequeue();
+				}
+				// The decal goes at the hit point of the last ray, _trace1, and only when all
+				// three rays hit.
+				if (this._curMudDecalRequest.NumSuccessfulTraces == 3)
+				{
+					GameObject gameObject = EffectUtil.PlayEffectAt(this, this._mudDecalEffectName, raycastHit.point, false, false);
+					if (gameObject != null)
+					{
+						// The decal's up axis points into the surface. It gets a random spin about
+						// the surface normal and a uniform scale between the two serialized
+						// limits.
+						Vector3 vector = -raycastHit.normal;
+						Vector3 a = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), vector) * Vector3.Cross(vector, Vector3.up).normalized;
+						gameObject.transform.rotation = Quaternion.LookRotation(a, vector);
+						float num = UnityEngine.Random.Range(this._minDecalScaleVariation, this._maxDecalScaleVariation);
+						gameObject.transform.localScale = new Vector3(num, num, num);
+					}
+				}
+				this._lastMudDecalTime = Time.time;
+			}
+		}
+
+		private void UpdateMudSprayParticleModules(ParticleSystem.MainModule main, ParticleSystem.EmissionModule emit, bool isActive)
+		{
+			float num = this._normalizedBurrowSpeed * this._mudSprayMainSpeedMax;
+			float num2 = this._normalizedBurrowSpeed * 33f;
+			float num3 = this._mudSprayMainSpeedMax;
+			float num4 = 33f;
+			if (isActive)
+			{
+				num3 *= 10f;
+				num4 *= 10f;
+			}
+			else
+			{
+				num = 0f;
+				num2 = 0f;
+			}
+			// Unity particle modules are handles, so writing through these by-value copies still
+			// changes the particle system. While active, the spray ramps toward its speed-scaled
+			// target ten times faster than its maximum per second. While inactive it falls toward
+			// 0 at the base rate, taking about 1 s to drop from full to nothing.
+			main.startSpeedMultiplier = Mathf.MoveTowards(main.startSpeed.constantMax, num, Time.deltaTime * num3);
+			emit.rateOverTimeMultiplier = Mathf.MoveTowards(emit.rateOverTimeMultiplier, num2, Time.deltaTime * num4);
+		}
+
+		public void OnBurrowEnd()
+		{
+			this._burrowing = false;
+			this._dirtChild = null;
+			if (this._loopingFx != null)
+			{
+				// The looping effect is detached before SelfDestruct is enabled, so it stays in
+				// place and outlives the player.
+				this._loopingFx.transform.parent = null;
+				SelfDestruct selfDestruct = HelperFunctions.EnsureComponent<SelfDestruct>(this._loopingFx);
+				selfDestruct.enabled = true;
+			}
+			if (!string.IsNullOrEmpty(this._endBurrowFx))
+			{
+				Effect.Play(this._endBurrowFx, base.transform, base.transform.position + base.transform.forward * 0.25f, false, false, false);
+			}
+			if (this._loopSound != null)
+			{
+				this._loopSound.Stop(0f);
+				UnityEngine.Object.Destroy(this._loopSound.gameObject);
+			}
+			if (this._loopBurrowRumble != null)
+			{
+				this._loopBurrowRumble.Stop();
+			}
+			if (this._loopBurrowBoostRumble != null)
+			{
+				this._loopBurrowBoostRumble.Stop();
+			}
+			// The exit splash runs only while _mudSprayEnabled still holds the value chosen in
+			// OnBurrowBegin.
+			this.CreateMudDecalSplash();
+		}
+
+		public void OnBoostBegin()
+		{
+			if (this._loopBurrowBoostRumble != null)
+			{
+				this._loopBurrowBoostRumble.TryPlay(false);
+			}
+		}
+
+		private void CreateMudDecalSplash()
+		{
+			if (string.IsNullOrEmpty(this._mudDecalEffectName))
+			{
+				return;
+			}
+			if (!this._mudSprayEnabled)
+			{
+				return;
+			}
+			Vector3 a = new Vector3(0f, 1f, 0f);
+			Vector3 vector = base.transform.position + a;
+			Vector3 vector2 = new Vector3(-0.707f, 0f, 0.707f);
+			Vector3 vector3 = new Vector3(0f, 0f, 1f);
+			Quaternion rotation = Quaternion.AngleAxis(45f, Vector3.up);
+			// Queues 8 requests spaced 45 degrees apart around the world up axis. Each request
+			// uses the previous, current and next direction, so neighbouring requests share rays.
+			// At one ray per frame, a full ring takes up to 24 frames.
+			for (int i = 0; i < 8; i++)
+			{
+				Vector3 trace = rotation * vector3;
+				BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(vector, 5f, vector2, trace, vector3);
+				this._mudDecalRequests.Enqueue(item);
+				vector2 = vector3;
+				vector3 = trace;
+			}
+		}
+
+		[SerializeField]
+		private Melbetix.SuperLucky.Config.LevelSettings.LevelFXType _requiredLevelFx;
+
+		[SerializeField]
+		private string _beginBurrowFx;
+
+		[SerializeField]
+		private string _endBurrowFx;
+
+		[SerializeField]
+		private string _loopBurrowFx;
+
+		[SerializeField]
+		private string _boostBeginFx = "Burrow_Pickup";
+
+		[SerializeField]
+		private string _loopBurrowSfx;
+
+		[SerializeField]
+		private RumbleProfile _loopBurrowRumble;
+
+		[SerializeField]
+		private RumbleProfile _loopBurrowBoostRumble;
+
+		[SerializeField]
+		private Texture _mudOverlayTexture;
+
+		[SerializeField]
+		private string _npcMudSplashAnimTrigger;
+
+		[SerializeField]
+		private string _mudDecalEffectName;
+
+		private GameObject _loopingFx;
+
+		private LoopingEffect _loopSound;
+
+		private bool _burrowing;
+
+		private bool _mudSprayEnabled;
+
+		private Transform _dirtChild;
+
+		private Transform _rockChild;
+
+		private Transform _mudSprayChildLeft;
+
+		private Transform _mudSprayChildRight;
+
+		private const string _mudSprayParticleRight = "MudSprayArcTurningRight";
+
+		private const string _mudSprayParticleLeft = "MudSprayArcTurningLeft";
+
+		private const string _dirtChunkParticle = "Burrow_Dirt";
+
+		private const string _rockChunkParticle = "Burrow_Rocks";
+
+		private ParticleSystem.EmissionModule _dirtEmit;
+
+		private ParticleSystem.EmissionModule _mudSprayEmitLeft;
+
+		private ParticleSystem.MainModule _mudSprayMainLeft;
+
+		private ParticleSystem.EmissionModule _mudSprayEmitRight;
+
+		private ParticleSystem.MainModule _mudSprayMainRight;
+
+		private ParticleSystem.MainModule _dirtMain;
+
+		private ParticleSystem.MainModule _rockMain;
+
+		private float _dirtMainSpeedMax;
+
+		private float _rockMainSpeedMax;
+
+		private float _mudSprayMainSpeedMax;
+
+		private const float _maxMudSprayEmitRate = 33f;
+
+		private float _normalizedBurrowSpeed;
+
+		private const float _scaledBurrowSpeedMax = 1.25f;
+
+		private const float _minimumDirtMultiplier = 0.65f;
+
+		private const float _dirtRockEmitRateRange = 2f;
+
+		private const float _dirtRockSpeedRange = 0.6f;
+
+		private const float _minimumLifetimeMultiplier = 0.2f;
+
+		private const float _baseDirtEmitRateOverTime = 3f;
+
+		private const float _baseDirtRockLifetime = 0.7f;
+
+		private const float _mudSprayRampUpRate = 10f;
+
+		private Queue<BurrowEffects.MudDecalRequest> _mudDecalRequests = new Queue<BurrowEffects.MudDecalRequest>(30);
+
+		private BurrowEffects.MudDecalRequest _curMudDecalRequest = default(BurrowEffects.MudDecalRequest);
+
+		private const float _burrowExitFxOffset = 0.25f;
+
+		private PlayerVisualController _playerVisualController;
+
+		private const float _minMillisecondsBetweenMudDecals = 0.016f;
+
+		private const float _turnThresholdToSpawnMudDecal = 0.1f;
+
+		private const float _mudDecalTraceDist = 5f;
+
+		private const float _mudDecalUpOffset = 1f;
+
+		private const float _mudDecalMaxUpwardJitter = 0.5f;
+
+		private float _lastMudDecalTime;
+
+		[SerializeField]
+		private float _minDecalScaleVariation = 0.75f;
+
+		[SerializeField]
+		private float _maxDecalScaleVariation = 1.25f;
+
+		private List<BurrowEffects.NPCMudOverlay> _npcMudOverlayList = new List<BurrowEffects.NPCMudOverlay>(32);
+
+		private const float _mudOverlayFadeStartTime = 3f;
+
+		private const float _mudOverlayFadeLength = 0.75f;
+
+		private int _hashTiledOverlayParams = Shader.PropertyToID("_TiledOverlayParams2");
+
+		private int _hashTiledOverlayTex = Shader.PropertyToID("_TiledOverlayTex");
+
+		private int _hashTiledOverlayColor = Shader.PropertyToID("_TiledOverlayMultiplier");
+
+		private static readonly Color _defaultCharacterMudColor = new Color(0.1999f, 0.0976f, 0.0507f, 1f);
+
+		private const float _dirtMainSpeedMaxInit = 12f;
+
+		private const float _rockMainSpeedMaxInit = 8.5f;
+
+		private const float _mudMainSpeedMaxInit = 12f;
+
+		private const float _mudEmitRateMaxInit = 15f;
+
+		private static string _characterShaderName = "Melbetix/Character";
+
+		/// <summary>
+		/// A splash is built from three rays fired from one origin over three frames, one ray per
+		/// HandleMudDecalRequests call. A decal is placed only when all three hit, which keeps
+		/// decals off edges and open gaps. This is a mutable struct, so it must be advanced through
+		/// the _curMudDecalRequest field; working on a copy would never use up its traces.
+		/// </summary>
+		private struct MudDecalRequest
+		{
+			public MudDecalRequest(Vector3 traceOrigin, float traceDist, Vector3 trace1, Vector3 trace2, Vector3 trace3)
+			{
+				this = default(BurrowEffects.MudDecalRequest);
+				this.TraceOrigin = traceOrigin;
+				this.TraceDist = traceDist;
+				this.NumTracesLeft = 3;
+				this._trace1 = trace1;
+				this._trace2 = trace2;
+				this._trace3 = trace3;
+				this.NumSuccessfulTraces = 0;
+			}
+
+			/// <summary>
+			/// Traces are handed out in the order _trace3, _trace2, _trace1. After the third call
+			/// NumTracesLeft is 0, and that marks the request as finished.
+			/// </summary>
+			public Vector3 GetNextTrace()
+			{
+				if (this.NumTracesLeft == 0)
+				{
+					DebugMelbetix.LogError("MudDecalRequest.GetNextTrace() called with 0 traces left");
+					return Vector3.zero;
+				}
+				this.NumTracesLeft--;
+				if (this.NumTracesLeft == 0)
+				{
+					return this._trace1;
+				}
+				if (this.NumTracesLeft == 1)
+				{
+					return this._trace2;
+				}
+				return this._trace3;
+			}
+
+			public Vector3 TraceOrigin { get; private set; }
+
+			public int NumTracesLeft { get; private set; }
+
+			public float TraceDist { get; private set; }
+
+			public int NumSuccessfulTraces { get; set; }
+
+			private Vector3 _trace1;
+
+			private Vector3 _trace2;
+
+			private Vector3 _trace3;
+		}
+
+		public struct NPCMudOverlay
+		{
+			public SkinnedMeshRenderer NPCRenderer;
+
+			public float StartTime;
+
+			public Material[] InstancedMaterials;
+		}
+	}
+}

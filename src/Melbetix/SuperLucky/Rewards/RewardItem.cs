@@ -1,0 +1,31 @@
+using Melbetix.SuperLucky.Gsfu;
+using Melbetix.Unity.Debug;
+using UnityEngine;
+
+namespace Melbetix.SuperLucky.Rewards
+{
+    /// <summary>
+    /// Collect is called on PresentRewardController, which RequireComponent keeps present on the
+    /// same object.
+    /// </summary>
+    [RequireComponent(typeof(PresentRewardController))]
+    public class RewardItem : MonoBehaviour
+    {
+        public GsfuDataSerializer.RewardItemInfo Info;
+
+
+        public void DispenseReward(int numToDispense)
+        {
+            throw new System.NotImplementedException("This class is no longer used. If needed, re-implement with the new system.");
+        }
+
+        private void Unlock()
+        {
+            PresentRewardController presentRewardController = GetComponent<PresentRewardController>();
+            if (presentRewardController != null)
+            {
+                presentRewardController.Collect();
+            }
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using LT;
+using UnityEngine;
+
+public class NPCFleeingController : NPCControllerElement
+{
+    public float SafeClosingDistance = 1f;
+
+    private bool _hasFled;
+
+    private Vector3 _initialPosition;
+
+    private void Start()
+    {
+        _initialPosition = base.transform.position;
+    }
+
+    public override void DoUpdate(float deltaTime)
+    {
+        if ((bool)NPC.Target || _hasFled)
+        {
+            Vector3 vector;
+            if ((bool)NPC.Target)
+            {
+                _hasFled = true;
+                vector = base.transform.position - NPC.Target.transform.position;
+            }
+            else
+            {
+                vector = _initialPosition - base.transform.position;
+            }
+            vector.y = 0f;
+            // The flee ends when back within SafeClosingDistance of the start on the horizontal
+            // plane.
+            if (!NPC.Target && vector.sqrMagnitude < SafeClosingDistance * SafeClosingDistance)
+            {
+                _hasFled = false;
+            }
+            vector.Normalize();
+            // The waypoint stays 2 units ahead each frame, so the motor keeps moving.
+            vector *= 2f;
+            NPC.Waypoint = base.transform.position + vector;
+            NPC.ApplyMotor(deltaTime);
+        }
+        else
+        {
+            UpdatePassive(deltaTime);
+        }
+    }
+}

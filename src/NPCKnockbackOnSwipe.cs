@@ -1,0 +1,38 @@
+using Playful.SuperLucky.Gameplay.Player;
+using UnityEngine;
+
+[AddComponentMenu("")]
+[System.Obsolete("Use NpcKnockbackResponse instead")]
+public class NPCKnockbackOnSwipe : NPCModifier
+{
+	public float StunDuration = 2f;
+
+	public float KnockbackDistance = 4f;
+
+	public float MinimumKnockbackSpeed = 16f;
+
+	private void OnTailSwipe(Playful.SuperLucky.Gameplay.Player.PlayerCollisionEvent e)
+	{
+		// Handlers stay registered while disabled, so this check is what stops the knockback.
+		if (base.enabled)
+		{
+			if (e.CollisionType != Playful.SuperLucky.Gameplay.Player.PlayerCollisionType.TailSwipe)
+			{
+				return;
+			}
+			NPC.StunFor(StunDuration, allowAnalysis: false);
+			Vector3 vector = base.transform.position - e.Controller.transform.position;
+			vector.y = 0f;
+			// If the NPC and player share a horizontal position, this normalizes to zero and the
+			// launch stays in place.
+			vector.Normalize();
+			vector *= KnockbackDistance;
+			HelperFunctions.LaunchAt(NPC, base.transform.position + vector, useGravity: true, MinimumKnockbackSpeed);
+		}
+	}
+
+	private void Start()
+	{
+		base.Events.RegisterEventHandler<Playful.SuperLucky.Gameplay.Player.PlayerCollisionEvent>(OnTailSwipe);
+	}
+}

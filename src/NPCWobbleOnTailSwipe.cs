@@ -1,0 +1,24 @@
+using Melbetix.SuperLucky.Gameplay;
+using Melbetix.SuperLucky.Gameplay.Player;
+using Melbetix.SuperLucky.Interactions;
+using Melbetix.SuperLucky.NPCs.Interactions;
+using UnityEngine;
+using static Melbetix.SuperLucky.Interactions.SwipeInteractionEvent;
+
+/// <summary>
+/// Causes the NPC to wobble when the player tail swipes it
+/// </summary>
+public class NPCWobbleOnTailSwipe : NPCModifier
+{
+    void OnTailSwipe(SwipeInteractionEvent e)
+    {
+        // Accepts every swipe and has no cooldown, so each swipe retriggers the wobble.
+        e.Accept();
+        NPC.Visual.TriggerWobble();
+    }
+
+    void Start()
+    {
+        Events.RegisterEventHandler<SwipeInteractionEvent>(OnTailSwipe);
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Playful.SuperLucky.EditorHelpers
+{
+    public class ReadOnlyAttribute : PropertyAttribute{ }
+}

@@ -1,0 +1,69 @@
+using System.Collections;
+using UnityEngine;
+
+namespace Playful.SuperLucky.Gameplay
+{
+    /// <summary>
+    /// Moves an object to another layer for Duration seconds, then restores the layer and removes
+    /// itself.
+    /// </summary>
+    public class TemporaryLayerToggle : MonoBehaviour
+    {
+        public float Duration { get; set; }
+        public int ReturnLayer { get; set; }
+
+        
+        private void Setup(int newLayer, float duration)
+        {
+            // The current layer is saved before changing it. A second toggle added while one is
+            // running saves the temporary layer and may restore to it.
+            ReturnLayer = gameObject.layer;
+            gameObject.layer = newLayer;
+            
+            Duration = duration;
+        }
+
+        /// <summary>
+        /// Start runs after Setup has been called from ApplyToSingleObject, so Duration is already
+        /// set.
+        /// </summary>
+        private IEnumerator Start()
+        {
+            yield return new WaitForSeconds(Duration);
+
+            gameObject.layer = ReturnLayer;
+            
+            Destroy(this);
+        }
+
+        private static void ApplyToSingleObject(GameObject obj, int newLayer, float duration)
+        {
+            TemporaryLayerToggle toggle = obj.AddComponent<TemporaryLayerToggle>();
+            toggle.Setup(newLayer, duration);
+        }
+        
+        /// <summary>
+        /// A requiredMask of 0 means every object in the hierarchy is changed. Otherwise only
+        /// objects whose layer bit is in the mask are changed. The root object is included.
+        /// </summary>
+        public static void ApplyToObject(GameObject obj, int newLayer, float duration, int requiredMask = 0)
+        {
+            Transform[] childTransforms = obj.GetComponentsInChildren<Transform>();
+            for (int i = 0; i < childTransforms.Length; i++)
+            {
+                Transform childTransform = childTransforms[i];
+                
+                if (requiredMask != 0)
+                {
+                    int layerMask = 1 << childTransform.gameObject.layer;
+                    if ((layerMask & requiredMask) == 0)
+                    {
+                        continue;
+                    }
+                }
+                
+                ApplyToSingleObject(childTransform.gameObject, newLayer, duration);
+            }
+        }
+    }
+}

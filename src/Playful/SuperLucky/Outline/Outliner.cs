@@ -1,0 +1,55 @@
+using UnityEngine;
+using Playful.SuperLucky.Gameplay.Player;
+
+namespace Playful.SuperLucky.Outline
+{
+    /// <summary>
+    /// Registers this renderer with OutlineRenderer each frame, using an opaque outline material.
+    /// </summary>
+    [RequireComponent(typeof(Renderer))]
+    public class Outliner : MonoBehaviour
+    {
+        public Color _color;
+
+        private Material _mat;
+        private Renderer _renderer;
+
+        private OutlineRenderer ORI;
+        private OutlineRenderer.OutlineObject _outlineObject;
+
+        // Use this for initialization
+        void Start()
+        {
+            FindInstance();
+
+            // The material is hidden and not saved with the scene, and it is never destroyed here.
+            _mat = new Material(Shader.Find("Hidden/Outline/Opaque"));
+            _mat.hideFlags = HideFlags.HideAndDontSave;
+
+            _outlineObject = new OutlineRenderer.OutlineObject();
+            _outlineObject._Renderer = gameObject.GetComponent<Renderer>();
+            _outlineObject._Material = _mat;
+        }
+
+        private void FindInstance()
+        {
+            ORI = OutlineRenderer.Instance;
+        }
+
+        // Update is called once per frame
+        void Update()
+        {
+            _mat.SetColor("_Color", _color);
+
+            if (ORI == null)
+            {
+                FindInstance();
+            }
+
+            // Skips the frame until an OutlineRenderer exists.
+            if (ORI == null) { return; }
+
+            ORI.DrawOutline(_outlineObject);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+namespace Playful.SuperLucky.Startup
+{
+    using System.Collections.Generic;
+    using UnityEngine;
+
+    /// <summary>
+    /// Turns on one random entry of the list, never the same one twice until ResetObjects puts used
+    /// ones back.
+    /// </summary>
+    public class EnableRandomGameObject : MonoBehaviour
+    {
+        [SerializeField]
+        public bool EnableOnStart = true;
+
+        [SerializeField]
+        private List<GameObject> _enableChoices = new List<GameObject>();
+
+        private List<GameObject> _usedObjects = new List<GameObject>();
+
+        private void Start()
+        {
+            if (this.EnableOnStart)
+            {
+                this.EnableRandomObject();
+            }
+        }
+
+        public void EnableRandomObject()
+        {
+            // A null pick is left in the list and nothing is enabled for that call.
+            if (_enableChoices.Count > 0)
+            {
+                int index = Random.Range(0, _enableChoices.Count);
+                var obj = _enableChoices[index];
+                if (obj != null)
+                {
+                    obj.SetActive(true);
+                    _enableChoices.Remove(obj);
+                    _usedObjects.Add(obj);
+                }
+            }
+
+            // With EnableOnStart the component removes itself after its first pick, so later calls
+            // on it are not possible.
+            if (this.EnableOnStart)
+            {
+                Destroy(this);
+            }
+        }
+
+        public void ResetObjects()
+        {
+            // Walks backwards because entries are removed while looping.
+            for (int i = _usedObjects.Count - 1; i >= 0; i--)
+            {
+                var obj = _usedObjects[i];
+                _usedObjects.Remove(obj);
+                _enableChoices.Add(obj);
+            }
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Playful.SuperLucky.WorldMap;
+using Playful.Unity.Config;
+using UnityEngine;
+
+namespace Playful.SuperLucky.StatTracking
+{
+    public class ScoreStatEvent : BaseGameStat
+    {
+        public float Score { get; private set; }
+
+        public override string RootStatKey
+        {
+            get
+            {
+                return "Score";
+            }
+        }
+
+        public ScoreStatEvent(float score, string levelId, string regionId) : base(levelId, regionId)
+        {
+            this.Score = score;
+        }
+
+        /// <summary>
+        /// Merged score events add together.
+        /// </summary>
+        public override void MergeWith(IStatEvent statEventToMergeWith)
+        {
+            var asScoreStat = statEventToMergeWith as ScoreStatEvent;
+            if (asScoreStat == null)
+                return;
+            asScoreStat.Score += this.Score;
+        }
+
+        public override void DebugLog()
+        {
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Playful.SuperLucky.Global;
+using System.Collections;
+using UnityEngine;
+
+namespace Playful.SuperLucky.Ui
+{
+    /// <summary>
+    /// Removes this element from its parent UIList unless the game runs as a demo.
+    /// </summary>
+    public class UIRemoveFromListNotInDemo : MonoBehaviour
+    {
+        private IEnumerator Start()
+        {
+            // Waits because GameConfiguration may not exist yet when this Start runs.
+            yield return new WaitUntil(() => GameConfiguration.Instance != null);
+
+            if (!GameConfiguration.Instance.IsDemo)
+            {
+                var uiList = HelperFunctions.FindComponentUpwards<UIList>(gameObject);
+                if (uiList == null)
+                {
+                    Playful.Unity.Debug.DebugPlayful.LogErrorFormat("Could not find UIList component in parent of \"{0}\"", gameObject.name);
+                    yield break;
+                }
+                uiList.DestroyListElementAndLayout(gameObject);
+            }
+        }
+    }
+}
