@@ -1,4 +1,4 @@
-using Melbetix.SuperLucky.NPCs;
+using Playful.SuperLucky.NPCs;
 using UnityEngine;
 
 public class AirWaypointMotor : NPCWaypointMotor

@@ -3,20 +3,20 @@ using System.IO;
 using System;
 using UnityEngine;
 
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.WorldMap;
-using Melbetix.SuperLucky.QuestSystem;
-using Melbetix.SuperLucky._Old.Checkpoint;
-using Melbetix.Unity;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Events;
-using Melbetix.Unity.Config;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.WorldMap;
+using Playful.SuperLucky.QuestSystem;
+using Playful.SuperLucky._Old.Checkpoint;
+using Playful.Unity;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
+using Playful.Unity.Events;
+using Playful.Unity.Config;
 
 /// <summary>
 /// Persistent singleton that keeps checkpoint position, health, resettable object states and level
@@ -509,7 +509,7 @@ public class CheckpointManager : MonoBehaviour
             ResettableInfo info = GetResetInfo(resettable.ID);
             if (info == null)
             {
-                DebugMelbetix.LogError("No resettable info for " + resettable.ID);
+                DebugPlayful.LogError("No resettable info for " + resettable.ID);
                 continue;
             }
 

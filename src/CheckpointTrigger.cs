@@ -1,18 +1,18 @@
 using System;
 using UnityEngine;
 
-using Melbetix.SuperLucky;
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Scaling;
-using Melbetix.SuperLucky.Gameplay.Spawners;
-using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Records.ObjectTable;
-using Melbetix.SuperLucky.Global;
-using Melbetix.Unity;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Scaling;
+using Playful.SuperLucky.Gameplay.Spawners;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Records.ObjectTable;
+using Playful.SuperLucky.Global;
+using Playful.Unity;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
+using Playful.Unity.Events;
 
 /// <summary>
 /// Checkpoint flag that fires once, either when the player touches it or when a ball hits it. Its
@@ -76,7 +76,7 @@ public class CheckpointTrigger : TriggerOnPlayerTrigger, ISerializeToObjectTable
             _triggered = true;
 
             // Sound
-            MelbetixAudio.PostEvent("Checkpoint", null);
+            PlayfulAudio.PostEvent("Checkpoint", null);
 
             // Score pop-up
             Score.Grant(1000, PlayerController.Instance.transform.position);

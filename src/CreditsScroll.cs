@@ -1,6 +1,6 @@
-using Melbetix.SuperLucky.Input;
-using Melbetix.Unity.Debug;
-using Melbetix.SuperLucky.UI;
+using Playful.SuperLucky.Input;
+using Playful.Unity.Debug;
+using Playful.SuperLucky.UI;
 using UnityEngine;
 using InControl;
 
@@ -106,7 +106,7 @@ public class CreditsScroll : MonoBehaviour
 
         if (_actions.Continue.WasPressed && !_loadingNextLevel)
         {
-            DebugMelbetix.LogError("Progress Pressed");
+            DebugPlayful.LogError("Progress Pressed");
             // The first press only shows the action bar; the second and later ones start loading,
             // and the loading flag blocks any further presses.
             if (_timesPressed >= 1)
@@ -117,7 +117,7 @@ public class CreditsScroll : MonoBehaviour
                 // flag stays set and further presses are still ignored.
                 if (!string.IsNullOrEmpty(_sceneToLoadOnExit))
                 {
-                    DebugMelbetix.LogError("Loading: " + _sceneToLoadOnExit);
+                    DebugPlayful.LogError("Loading: " + _sceneToLoadOnExit);
                     if (GameHook.Instance != null)
                     {
                         GameHook.Instance.LoadScene(_sceneToLoadOnExit, GameHook.LoadType.Start);

@@ -118,7 +118,7 @@ public class GenericTween : MonoBehaviour {
                     instance.OnComplete();
                 }
             } catch (Exception e) {
-                Melbetix.Unity.Debug.DebugMelbetix.LogException(e);
+                Playful.Unity.Debug.DebugPlayful.LogException(e);
             }
         }
     }

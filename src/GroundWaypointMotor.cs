@@ -1,5 +1,5 @@
-using Melbetix.SuperLucky.NPCs.Animation;
-using Melbetix.SuperLucky.NPCs;
+using Playful.SuperLucky.NPCs.Animation;
+using Playful.SuperLucky.NPCs;
 using UnityEngine;
 
 public class GroundWaypointMotor : NPCWaypointMotor

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.NPCs.Animation;
-using Melbetix.SuperLucky.NPCs;
-using Melbetix.Unity.Physics;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.NPCs.Animation;
+using Playful.SuperLucky.NPCs;
+using Playful.Unity.Physics;
 using UnityEngine;
 
 

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.NPCs.Interactions;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.NPCs.Interactions;
 using UnityEngine;
 
 /// <summary>

@@ -1,10 +1,10 @@
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Scene;
-using Melbetix.SuperLucky.Sequences;
-using Melbetix.SuperLucky.Util;
-using Melbetix.Unity;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Scene;
+using Playful.SuperLucky.Sequences;
+using Playful.SuperLucky.Util;
+using Playful.Unity;
 using UnityEngine;
 
 /// <summary>
@@ -250,7 +250,7 @@ public class NPCTargetPlayerElement : NPCModifier
     {
 		if(NPC == null)
 		{
-			Melbetix.Unity.Debug.DebugMelbetix.LogError("NPCTargetPlayerElement:  Missing NPCElement on " + gameObject.name);
+			Playful.Unity.Debug.DebugPlayful.LogError("NPCTargetPlayerElement:  Missing NPCElement on " + gameObject.name);
 			Destroy(this);
 			return;
 		}

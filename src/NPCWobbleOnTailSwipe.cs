@@ -1,9 +1,9 @@
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.NPCs.Interactions;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.NPCs.Interactions;
 using UnityEngine;
-using static Melbetix.SuperLucky.Interactions.SwipeInteractionEvent;
+using static Playful.SuperLucky.Interactions.SwipeInteractionEvent;
 
 /// <summary>
 /// Causes the NPC to wobble when the player tail swipes it

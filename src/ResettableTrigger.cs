@@ -1,9 +1,9 @@
 using UnityEngine;
 
-using Melbetix.SuperLucky;
-using Melbetix.SuperLucky._Old.Checkpoint;
-using Melbetix.Unity;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky;
+using Playful.SuperLucky._Old.Checkpoint;
+using Playful.Unity;
+using Playful.Unity.Events;
 
 /// <summary>
 /// Replays a one-shot shared trigger after a checkpoint restart, using the bool stored against its
@@ -12,10 +12,10 @@ using Melbetix.Unity.Events;
 [RequireComponent(typeof(Resettable))]
 public class ResettableTrigger : Element
 {
-    [Melbetix.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, false)]
+    [Playful.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, false)]
     public string TriggerName;
 
-    [Melbetix.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, true)]
+    [Playful.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, true)]
     public string TriggerToSend;
     
     private bool _triggered;

@@ -1,25 +1,25 @@
 using UnityEngine;
 
-using Melbetix.SuperLucky;
-using Melbetix.SuperLucky._Old.Checkpoint;
-using Melbetix.Unity;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky;
+using Playful.SuperLucky._Old.Checkpoint;
+using Playful.Unity;
+using Playful.Unity.Events;
 
 // Counterpart to ResettableTrigger.cs -- handles more complex switch events that need to be reset.
 
 [RequireComponent(typeof(Resettable))]
 public class ResettableTriggerSwitch : Element
 {
-    [Melbetix.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, false)]
+    [Playful.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, false)]
     public string TriggerNameSwitchOn;
 
-    [Melbetix.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, false)]
+    [Playful.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, false)]
     public string TriggerNameSwitchOff;
 
-    [Melbetix.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, true)]
+    [Playful.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, true)]
     public string TriggerToSendSwitchOn;
 
-    [Melbetix.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, true)]
+    [Playful.SuperLucky.EditorHelpers.SharedTrigger(VisualLinkType.Trigger, true)]
     public string TriggerToSendSwitchOff;
 
     private class SwitchInfo

@@ -1,6 +1,6 @@
-using Melbetix.SuperLucky.Config;
-using Melbetix.SuperLucky.Debug;
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Debug;
+using Playful.SuperLucky.Global;
 using UnityEngine;
 using UnityEngine.XR;
 

@@ -1,8 +1,8 @@
-using Melbetix.Unity.Config;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.WorldMap;
-using Melbetix.Unity.Audio;
+using Playful.Unity.Config;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.WorldMap;
+using Playful.Unity.Audio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using TMPro;
@@ -14,7 +14,7 @@ public class UILoadMetamapOnClick : UIButton {
         // Clicks during a teleport are refused with a sound and do not set the one-shot flag, so a
         // later click still works.
         if (Game.Teleporting) {
-            MelbetixAudio.PostEvent("UI_MODE_BUTTON_NOPE");
+            PlayfulAudio.PostEvent("UI_MODE_BUTTON_NOPE");
             return;
         }
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 
 
-namespace Melbetix.SuperLucky
+namespace Playful.SuperLucky
 {
 public class GroundOnStart : MonoBehaviour
 {

@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Global;
 using System.Collections;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Camera
+namespace Playful.SuperLucky.Camera
 {
     public class MoveMainCameraToMe : MonoBehaviour
     {

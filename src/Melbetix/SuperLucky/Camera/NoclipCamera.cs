@@ -1,7 +1,7 @@
-using Melbetix.Unity.Utility;
+using Playful.Unity.Utility;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Camera
+namespace Playful.SuperLucky.Camera
 {
     /// <summary>
     /// The serialized fields keep their inspector data, but both static entry points have empty

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Global;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Camera
+namespace Playful.SuperLucky.Camera
 {
     [ExecuteInEditMode]
     public class RectTransformResizer : MonoBehaviour

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Camera
+namespace Playful.SuperLucky.Camera
 {
     /// <summary>
     /// Pairs a clipping collider with a validity flag; every new instance starts out valid.

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Camera
+namespace Playful.SuperLucky.Camera
 {
     public class UICamera : MonoBehaviour
     {

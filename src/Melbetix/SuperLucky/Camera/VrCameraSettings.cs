@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Camera
+namespace Playful.SuperLucky.Camera
 {
     [CreateAssetMenu]
     public class VrCameraSettings : ScriptableObject

@@ -1,8 +1,8 @@
 using System;
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Global;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Config
+namespace Playful.SuperLucky.Config
 {
     /// <summary>
     /// In each list only one object is switched on: the first entry with a non-null object whose

@@ -1,24 +1,24 @@
 using System;
 using System.Collections;
 using Cinemachine;
-using Melbetix.Unity.Audio;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Sprint;
-using Melbetix.SuperLucky.Gameplay.StageSystem.Ponk;
-using Melbetix.SuperLucky.Gameplay.Trinkets;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.StatTracking;
-using Melbetix.SuperLucky.Utilities;
-using Melbetix.Unity.Config;
-using Melbetix.Unity.Utility;
+using Playful.Unity.Audio;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Sprint;
+using Playful.SuperLucky.Gameplay.StageSystem.Ponk;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Input;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.StatTracking;
+using Playful.SuperLucky.Utilities;
+using Playful.Unity.Config;
+using Playful.Unity.Utility;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-namespace Melbetix.SuperLucky.Config
+namespace Playful.SuperLucky.Config
 {
     /// <summary>
     /// Attach this component to the scene to dictate the level's settings.

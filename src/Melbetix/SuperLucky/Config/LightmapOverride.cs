@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Config
+namespace Playful.SuperLucky.Config
 {
     /// <summary>
     /// Runs in the editor as well, so overrides are visible without entering play mode.

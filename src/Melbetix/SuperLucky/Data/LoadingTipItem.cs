@@ -1,6 +1,6 @@
 using System;
 
-namespace Melbetix.SuperLucky.Data
+namespace Playful.SuperLucky.Data
 {
     [Serializable]
     public class LoadingTipItem

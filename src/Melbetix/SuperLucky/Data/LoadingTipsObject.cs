@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Melbetix.Unity.Debug;
+using Playful.Unity.Debug;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Data
+namespace Playful.SuperLucky.Data
 {
     public class TipInfo
     {
@@ -78,7 +78,7 @@ namespace Melbetix.SuperLucky.Data
             // the sequence.
             if ((int) item.ImageId < 0 || ((int) item.ImageId) >= _tipImages.Count)
             {
-                DebugMelbetix.LogErrorFormat("Loading tip - Invalid image index at index: {0}",_nextIndex);
+                DebugPlayful.LogErrorFormat("Loading tip - Invalid image index at index: {0}",_nextIndex);
                 return null;
             }
 
@@ -92,7 +92,7 @@ namespace Melbetix.SuperLucky.Data
             // the text is empty.
             if (string.IsNullOrEmpty(item.LocIDText))
             {
-                DebugMelbetix.LogErrorFormat("Loading tip - Invalid data at index: {0}",_nextIndex);
+                DebugPlayful.LogErrorFormat("Loading tip - Invalid data at index: {0}",_nextIndex);
                 return null;
             }
 

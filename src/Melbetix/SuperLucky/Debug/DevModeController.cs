@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Debug
+namespace Playful.SuperLucky.Debug
 {
     public class DevModeController : MonoBehaviour
     {

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Config;
+using Playful.SuperLucky.Config;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Debug
+namespace Playful.SuperLucky.Debug
 {
     public class DevModeObjectToggler : MonoBehaviour
     {

@@ -1,15 +1,15 @@
 using Cinemachine;
-using Melbetix.Unity.Audio;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Gameplay.AmbientLife;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Sequences;
+using Playful.Unity.Audio;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Gameplay.AmbientLife;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Input;
+using Playful.SuperLucky.Sequences;
 using System.Collections;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.DemoSpecial
+namespace Playful.SuperLucky.DemoSpecial
 {
     public class DemoIntro : MonoBehaviour
     {
@@ -55,7 +55,7 @@ namespace Melbetix.SuperLucky.DemoSpecial
 
         private IEnumerator SetupTitle()
         {
-            MelbetixAudio.PostEventAttached(_logoAudioEvent, transform, out _);
+            PlayfulAudio.PostEventAttached(_logoAudioEvent, transform, out _);
 
             // wait for player
             yield return new WaitUntil(() => { return PlayerController.Instance != null; });

@@ -1,26 +1,26 @@
 using System;
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Context;
-using Melbetix.SuperLucky.Gameplay.Npc;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.Sequences;
-using Melbetix.SuperLucky.Tutorial;
-using Melbetix.SuperLucky.DialoguePortraitV2;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Context;
+using Playful.SuperLucky.Gameplay.Npc;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Sequences;
+using Playful.SuperLucky.Tutorial;
+using Playful.SuperLucky.DialoguePortraitV2;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
+using Playful.Unity.Events;
 using TMPro;
 using UnityEngine;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Input;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Input;
 using Tutorial;
-using Melbetix.SuperLucky.DialogueSystem;
+using Playful.SuperLucky.DialogueSystem;
 using UnityEngine.Serialization;
 
-namespace Melbetix.SuperLucky.DialogueSystemV2
+namespace Playful.SuperLucky.DialogueSystemV2
 {
 	[HelpURL("https://docs.example/wiki/dialogue-system")]
 	public class NpcSpeaker : MonoBehaviour
@@ -201,7 +201,7 @@ namespace Melbetix.SuperLucky.DialogueSystemV2
 		private float _autoShowSqrDistance;
 		private bool _isInRange;
 
-		private MelbetixAudioObject _lineAudioObject;
+		private PlayfulAudioObject _lineAudioObject;
 
 		[Tooltip("How far from the calculated center bounds of the mesh renderers and attachments. Represented by Cyan sphere gizmo")]
 		public float InteractDistance = 5;
@@ -252,13 +252,13 @@ namespace Melbetix.SuperLucky.DialogueSystemV2
 			// DoDialogueStack will try again.
 			if (DialogueManager.Instance == null)
 			{
-				DebugMelbetix.LogError("Dialogue manager not initialized");
+				DebugPlayful.LogError("Dialogue manager not initialized");
 				return;
 			}
 
 			if (NpcSpeakerRegistry.Instance == null)
 			{
-				DebugMelbetix.LogError("Could not find npc speaker registry");
+				DebugPlayful.LogError("Could not find npc speaker registry");
 				return;
 			}
 
@@ -525,7 +525,7 @@ namespace Melbetix.SuperLucky.DialogueSystemV2
 
 				if (!string.IsNullOrEmpty(lineVoiceoverEventName))
 				{
-					MelbetixAudio.PostEventAttached(lineVoiceoverEventName, transform, out _lineAudioObject);
+					PlayfulAudio.PostEventAttached(lineVoiceoverEventName, transform, out _lineAudioObject);
 				}
 			}
 
@@ -640,7 +640,7 @@ namespace Melbetix.SuperLucky.DialogueSystemV2
                 }
                 else
                 {
-                    DebugMelbetix.LogError("No talking triggers exist in Animator", _animator.gameObject);
+                    DebugPlayful.LogError("No talking triggers exist in Animator", _animator.gameObject);
                 }
             }
             else if (_voiceProfile != null && _lineAudioObject == null)
@@ -648,7 +648,7 @@ namespace Melbetix.SuperLucky.DialogueSystemV2
                 string eventName = _voiceProfile.GetEventNameForEmotion(_currentEmotion);
                 if (!String.IsNullOrEmpty(eventName))
                 {
-                    MelbetixAudio.PostEventAttached(eventName, transform, out _lineAudioObject);
+                    PlayfulAudio.PostEventAttached(eventName, transform, out _lineAudioObject);
                 }
             }
         }
@@ -758,7 +758,7 @@ namespace Melbetix.SuperLucky.DialogueSystemV2
 
                 if (Type != DialogueType.Popup)
                 {
-                    MelbetixAudio.PostEventAt(_sfxInteractAdvance, transform.position);
+                    PlayfulAudio.PostEventAt(_sfxInteractAdvance, transform.position);
                 }
             }
         }

@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Global;
 using UnityEngine;
 
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Pushes one set of wave settings to the ocean material and every splash material, so splashes

@@ -1,11 +1,11 @@
 using System;
 
-using Melbetix.Unity.Utility;
+using Playful.Unity.Utility;
 
 using UnityEngine;
 using UnityEngine.Rendering;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Draws the object's mesh a second time with an outline shader whose color and thickness pulse

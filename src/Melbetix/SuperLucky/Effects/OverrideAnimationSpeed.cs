@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Eases the animator speed to a target over the smooth time instead of snapping to it.

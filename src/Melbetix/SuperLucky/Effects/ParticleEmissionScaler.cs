@@ -1,11 +1,11 @@
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Utilities;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Utility;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Utilities;
+using Playful.Unity.Debug;
+using Playful.Unity.Utility;
 
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Scales particle emission by the graphics settings and registers each system with the game
@@ -83,7 +83,7 @@ namespace Melbetix.SuperLucky.Effects
                     }
                     else
                     {
-                        DebugMelbetix.LogError("Failed to set soft particle override on " + particleSys);
+                        DebugPlayful.LogError("Failed to set soft particle override on " + particleSys);
                     }
                 }
 

@@ -1,9 +1,9 @@
-using Melbetix.SuperLucky.Global;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Utility;
+using Playful.SuperLucky.Global;
+using Playful.Unity.Debug;
+using Playful.Unity.Utility;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
    /// <summary>
    /// Adds Perlin noise to the velocity of every live particle each frame, also in the editor.

@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Emits single particles at points spaced evenly around a ring, in a shuffled order that

@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
    /// <summary>
    /// Each frame turns live particles around an axis and pulls them toward a center, also in the

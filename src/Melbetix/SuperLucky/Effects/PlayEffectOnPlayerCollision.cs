@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Plays an effect when the player hits the collider, unless the player touched it within the

@@ -1,13 +1,13 @@
 using System;
 
-using Melbetix.SuperLucky.Global;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Utility;
+using Playful.SuperLucky.Global;
+using Playful.Unity.Debug;
+using Playful.Unity.Utility;
 
 using UnityEngine;
 using UnityEngine.Rendering;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Places a flag rope between two marker objects in the editor and works out sway positions

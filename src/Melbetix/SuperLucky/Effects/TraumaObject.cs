@@ -1,12 +1,12 @@
 using Cinemachine;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Input;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Input;
 using System.Collections;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
 /// <summary>
 /// Tracks one shake-and-rumble effect for its duration and turns it on or off as the player crosses

@@ -1,12 +1,12 @@
 using AK.Wwise;
 using Cinemachine;
-using Melbetix.SuperLucky.Input;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Input;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
 using System;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
 /// <summary>
 /// Trauma profiles are used to create camera shake and rumble effects when they are applied.
@@ -46,7 +46,7 @@ public static class TraumaUtility
     {
         if (trauma == null)
         {
-            DebugMelbetix.LogError("No trauma profile set");
+            DebugPlayful.LogError("No trauma profile set");
             return;
         }
 
@@ -81,7 +81,7 @@ public static class TraumaUtility
     {
         if (trauma == null)
         {
-            DebugMelbetix.LogError("No trauma profile set");
+            DebugPlayful.LogError("No trauma profile set");
             return;
         }
 
@@ -90,9 +90,9 @@ public static class TraumaUtility
         parent.transform.position = position;
         ApplyTraumaNoSound(trauma, duration, parent.transform, attenuationRange);
 
-        MelbetixAudioObject audioObject;
+        PlayfulAudioObject audioObject;
         // The sound is stopped after the given duration so it does not outlast the shake.
-        MelbetixAudio.PostEventAt(trauma.SoundEventName, position, out audioObject);
+        PlayfulAudio.PostEventAt(trauma.SoundEventName, position, out audioObject);
         StaticCoroutine.Do(() =>
         {
             if (audioObject != null)
@@ -108,14 +108,14 @@ public static class TraumaUtility
     {
         if (trauma == null)
         {
-            DebugMelbetix.LogError("No trauma profile set");
+            DebugPlayful.LogError("No trauma profile set");
             return;
         }
 
         ApplyTraumaNoSound(trauma, duration, parent, attenuationRange);
 
-        MelbetixAudioObject audioObject;
-        MelbetixAudio.PostEventAttached(trauma.SoundEventName, parent, out audioObject);
+        PlayfulAudioObject audioObject;
+        PlayfulAudio.PostEventAttached(trauma.SoundEventName, parent, out audioObject);
         StaticCoroutine.Do(() =>
         {
             if (audioObject != null)

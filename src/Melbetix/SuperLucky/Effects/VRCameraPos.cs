@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Global;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Sets the global camera position parameter in shaders following the

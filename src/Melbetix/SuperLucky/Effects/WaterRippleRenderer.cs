@@ -1,9 +1,9 @@
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Gameplay.Player;
 using System.Collections;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Effects
+namespace Playful.SuperLucky.Effects
 {
     /// <summary>
     /// Renders the ripple layers from above with an orthographic camera into a texture that water

@@ -1,10 +1,10 @@
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Camera.Cinemachine;
-using Melbetix.SuperLucky.Interactions;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Camera.Cinemachine;
+using Playful.SuperLucky.Interactions;
 using System;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     // A listener should use the CameraHint data inside along with 
     // the CinemachineFreeLookCameraModifier to apply the correct pitch

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     /// <summary>
     /// This script takes in an array of gameobjects and destroys them after a certain time during a particular animation

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     /// <summary>
     /// Despite the name, this runs once in Start rather than on every enable.

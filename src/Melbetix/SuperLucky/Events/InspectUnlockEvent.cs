@@ -1,4 +1,4 @@
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     /// <summary>
     /// Carries only whether an inspect should happen when something unlocks.

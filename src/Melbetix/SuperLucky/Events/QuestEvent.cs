@@ -1,6 +1,6 @@
-using Melbetix.SuperLucky.QuestSystem;
+using Playful.SuperLucky.QuestSystem;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     public class QuestEvent
     {

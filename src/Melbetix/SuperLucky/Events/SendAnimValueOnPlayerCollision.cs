@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Events;
+using Playful.SuperLucky.Events;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     /// <summary>
     /// This class will SetTrigger on the animator string specified when the player collides with the object.  The script should

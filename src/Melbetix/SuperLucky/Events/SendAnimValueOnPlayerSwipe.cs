@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.Events;
-using Melbetix.SuperLucky.Interactions;
+using Playful.SuperLucky.Events;
+using Playful.SuperLucky.Interactions;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     /// <summary>
     /// This class will SetTrigger on the animator string specified when the player swipes on the object.  The script should

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Interactions;
+using Playful.SuperLucky.Interactions;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     public class TextBubbleEvent : InteractionEvent
     {

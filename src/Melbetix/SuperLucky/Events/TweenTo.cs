@@ -1,9 +1,9 @@
-using Melbetix.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Player;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Events
+namespace Playful.SuperLucky.Events
 {
     public class TweenTo : MonoBehaviour
     {

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Gameplay.Minigames.Marble;
+using Playful.SuperLucky.Gameplay.Minigames.Marble;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Extensions
+namespace Playful.SuperLucky.Extensions
 {
     public static class ColliderExtensions
     {

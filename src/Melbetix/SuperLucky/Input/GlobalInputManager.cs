@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using InControl;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Records;
-using Melbetix.SuperLucky.UserManagement;
-using Melbetix.SuperLucky.Utilities;
-using Melbetix.Unity.Config;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.UserManagement;
+using Playful.SuperLucky.Utilities;
+using Playful.Unity.Config;
+using Playful.Unity.Debug;
+using Playful.Unity.Events;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Input
+namespace Playful.SuperLucky.Input
 {
 	public class GlobalInputManager : MonoBehaviour
 	{
@@ -291,7 +291,7 @@ namespace Melbetix.SuperLucky.Input
 		{
 		    if (rumbleProfile == null)
 		    {
-                DebugMelbetix.LogErrorFormat("StartRumbleActiveDevice() called with null rumbleProfile");
+                DebugPlayful.LogErrorFormat("StartRumbleActiveDevice() called with null rumbleProfile");
 		        return;
 		    }
 
@@ -300,7 +300,7 @@ namespace Melbetix.SuperLucky.Input
 		    {
 		        if (playState.IsPlaying)
 		        {
-                    DebugMelbetix.LogErrorFormat("Attempted to play rumbleProfile {0} but it is already playing", rumbleProfile.name);
+                    DebugPlayful.LogErrorFormat("Attempted to play rumbleProfile {0} but it is already playing", rumbleProfile.name);
                     return;
 		        }
 		    }
@@ -320,7 +320,7 @@ namespace Melbetix.SuperLucky.Input
         {
             if (rumbleProfile == null)
             {
-                DebugMelbetix.LogErrorFormat("StopRumbleActiveDevice() called with null rumbleProfile");
+                DebugPlayful.LogErrorFormat("StopRumbleActiveDevice() called with null rumbleProfile");
                 return;
             }
 
@@ -659,7 +659,7 @@ namespace Melbetix.SuperLucky.Input
             {
                 if (rumbleProfile == null)
                 {
-                    DebugMelbetix.LogError("Found null rumble profiles");
+                    DebugPlayful.LogError("Found null rumble profiles");
                     continue;
                 }
 

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using InControl;
 using I2.Loc;
-using Melbetix.SuperLucky.Utilities;
+using Playful.SuperLucky.Utilities;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Input
+namespace Playful.SuperLucky.Input
 {
 	public static class InControlExtensions
 	{
@@ -102,7 +102,7 @@ namespace Melbetix.SuperLucky.Input
             // An empty result is logged but still returned, so callers must handle an empty list.
             if (result.Count == 0)
             {
-                Melbetix.Unity.Debug.DebugMelbetix.LogError("Failed to match binding meta data for " + instance + " and gamePad is " + gamePad);
+                Playful.Unity.Debug.DebugPlayful.LogError("Failed to match binding meta data for " + instance + " and gamePad is " + gamePad);
             }
 
             return result;

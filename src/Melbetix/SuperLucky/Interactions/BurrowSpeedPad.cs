@@ -1,4 +1,4 @@
-namespace Melbetix.SuperLucky.Interactions {
+namespace Playful.SuperLucky.Interactions {
 	using Gameplay.Player;
 	using UnityEngine;
 	using Events;

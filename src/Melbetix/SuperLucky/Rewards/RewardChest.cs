@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Gsfu;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Gsfu;
+using Playful.Unity.Debug;
 using TMPro;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Rewards
+namespace Playful.SuperLucky.Rewards
 {
     /// <summary>
     /// Holds one reward or chest name and resolves it through GsfuDataSerializer when prepared;
@@ -142,7 +142,7 @@ namespace Melbetix.SuperLucky.Rewards
                 }
             }
 
-            DebugMelbetix.LogError("Reward undecided, lottery failed");
+            DebugPlayful.LogError("Reward undecided, lottery failed");
             return default(GsfuDataSerializer.PerChestItemInfo);
         }
 

@@ -1,12 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Records;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Rewards
+namespace Playful.SuperLucky.Rewards
 {
     /// <summary>
     /// Fires a limited number of reward bursts, and the remaining count is saved through the record
@@ -78,7 +78,7 @@ namespace Melbetix.SuperLucky.Rewards
 
                             if (shouldPlayRewardAudio)
                             {
-                                MelbetixAudio.PostEventAt(RewardSpawnSound, rewardTransform.position);
+                                PlayfulAudio.PostEventAt(RewardSpawnSound, rewardTransform.position);
                             }
 
                             if (shouldLaunchRewards)

@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.Gsfu;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Gsfu;
+using Playful.Unity.Debug;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Rewards
+namespace Playful.SuperLucky.Rewards
 {
     /// <summary>
     /// Collect is called on PresentRewardController, which RequireComponent keeps present on the

@@ -1,14 +1,14 @@
 using I2.Loc;
-using Melbetix.SuperLucky.DialogueSystemV2;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Ui.Text;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky.DialogueSystemV2;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Ui.Text;
+using Playful.Unity.Events;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// Shows timed subtitle entries after the shared trigger fires; the entries are expected in
@@ -67,7 +67,7 @@ namespace Melbetix.SuperLucky.Sequences
             // enabled.
             _subtitleScreenCanvas.enabled = false;
             ClearSubtitle();
-            Melbetix.Unity.Events.SharedTrigger.Listen(this, BeginSubtitles, _beginSubtitlesOnTrigger);
+            Playful.Unity.Events.SharedTrigger.Listen(this, BeginSubtitles, _beginSubtitlesOnTrigger);
         }
 
         private void BeginSubtitles()

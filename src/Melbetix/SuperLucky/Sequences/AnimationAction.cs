@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// A named action: one activation trigger, plus response triggers that fire only while this

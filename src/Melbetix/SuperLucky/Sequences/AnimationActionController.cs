@@ -1,10 +1,10 @@
-using Melbetix.SuperLucky.Sequences;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky.Sequences;
+using Playful.Unity.Events;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// Holds animation actions by ID and reacts to shared clockwork triggers, both from its own

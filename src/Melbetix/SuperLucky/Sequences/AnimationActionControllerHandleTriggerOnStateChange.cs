@@ -1,7 +1,7 @@
-using Melbetix.Unity.Debug;
+using Playful.Unity.Debug;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// Sends named triggers to the AnimationActionControllerProxy on the animator's object when an
@@ -28,7 +28,7 @@ namespace Melbetix.SuperLucky.Sequences
             }
             else
             {
-                DebugMelbetix.LogErrorFormat("Unable to handle action trigger {0} on animator {1}: No AnimationActionControllerProxy!", trigger, animator.name);
+                DebugPlayful.LogErrorFormat("Unable to handle action trigger {0} on animator {1}: No AnimationActionControllerProxy!", trigger, animator.name);
             }
         }
 

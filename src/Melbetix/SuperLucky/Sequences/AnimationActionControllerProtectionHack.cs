@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.Unity.Events;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// Watches _toMonitor and sends _triggerToFix once if that object stops being active while it
@@ -45,8 +45,8 @@ namespace Melbetix.SuperLucky.Sequences
 
         private void Start()
         {
-            Melbetix.Unity.Events.SharedTrigger.Listen(this, BeginMonitor, _beginMonitorTrigger);
-            Melbetix.Unity.Events.SharedTrigger.Listen(this, EndMonitor, _endMonitorTrigger);
+            Playful.Unity.Events.SharedTrigger.Listen(this, BeginMonitor, _beginMonitorTrigger);
+            Playful.Unity.Events.SharedTrigger.Listen(this, EndMonitor, _endMonitorTrigger);
         }
 
         private void Update()
@@ -58,7 +58,7 @@ namespace Melbetix.SuperLucky.Sequences
                 if (_toMonitor == null || !_toMonitor.activeInHierarchy)
                 {
                     _isMonitoring = false;
-                    Melbetix.Unity.Events.SharedTrigger.Send(this, _triggerToFix, this.gameObject, ClockworkTriggerType.Manual);
+                    Playful.Unity.Events.SharedTrigger.Send(this, _triggerToFix, this.gameObject, ClockworkTriggerType.Manual);
                 }
             }
             else if(_autoBeginMonitorIfToMonitorIsActive)

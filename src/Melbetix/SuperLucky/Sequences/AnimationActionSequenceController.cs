@@ -1,10 +1,10 @@
 using UnityEngine;
 using System.Collections;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.Unity.Events;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.Unity.Events;
+using Playful.Unity.Debug;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// Steps through sequences of actions on the AnimationActionController, paced by seconds or by
@@ -119,8 +119,8 @@ namespace Melbetix.SuperLucky.Sequences
                 }
                 catch (System.Exception e)
                 {
-                    DebugMelbetix.LogError("Caught exception in DoAction on AnimationActionSequenceController!");
-                    DebugMelbetix.LogException(e);
+                    DebugPlayful.LogError("Caught exception in DoAction on AnimationActionSequenceController!");
+                    DebugPlayful.LogException(e);
                 }
 
                 if (action.ActivationAction.WaitAfter > 0)

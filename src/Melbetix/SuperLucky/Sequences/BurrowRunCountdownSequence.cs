@@ -1,9 +1,9 @@
 using System.Collections;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Global;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Sequences
+namespace Playful.SuperLucky.Sequences
 {
     /// <summary>
     /// Locks player input until the countdown animation reaches the point where the ready part

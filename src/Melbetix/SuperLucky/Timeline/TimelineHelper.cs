@@ -2,25 +2,25 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Melbetix.Events;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Camera.Cinemachine;
-using Melbetix.SuperLucky.Camera.Modifiers;
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Events;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Trinkets;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Sequences;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Events;
-using Melbetix.Unity.Utility;
+using Playful.Events;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Camera.Cinemachine;
+using Playful.SuperLucky.Camera.Modifiers;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Events;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Sequences;
+using Playful.Unity.Debug;
+using Playful.Unity.Events;
+using Playful.Unity.Utility;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Serialization;
 
-namespace Melbetix.SuperLucky.Timeline
+namespace Playful.SuperLucky.Timeline
 {
     public class TimelineHelper : PlayerControlOverride
     {
@@ -250,7 +250,7 @@ namespace Melbetix.SuperLucky.Timeline
 
             _playableDirector = FindPlayableDirector();
             if (_playableDirector == null) {
-                DebugMelbetix.LogErrorFormat("Can't play {0} because we don't have a playable director in our children!", name);
+                DebugPlayful.LogErrorFormat("Can't play {0} because we don't have a playable director in our children!", name);
                 return;
             }
 

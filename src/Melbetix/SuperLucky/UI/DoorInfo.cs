@@ -1,28 +1,28 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.Core;
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Gameplay;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Trinkets;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Records;
-using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.Sequences;
-using Melbetix.SuperLucky.Timeline;
-using Melbetix.SuperLucky.Trophies;
-using Melbetix.SuperLucky.WorldMap;
-using Melbetix.SuperLucky.Gameplay.GameProgress;
-using Melbetix.Unity.Debug;
+using Playful.Core;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.Unity.Events;
+using Playful.SuperLucky.Sequences;
+using Playful.SuperLucky.Timeline;
+using Playful.SuperLucky.Trophies;
+using Playful.SuperLucky.WorldMap;
+using Playful.SuperLucky.Gameplay.GameProgress;
+using Playful.Unity.Debug;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Serialization;
-using Melbetix.Unity.Config;
+using Playful.Unity.Config;
 
-namespace Melbetix.SuperLucky.Ui
+namespace Playful.SuperLucky.Ui
 {
     public class DoorInfo : MonoBehaviour
     {
@@ -351,7 +351,7 @@ namespace Melbetix.SuperLucky.Ui
             {
                 // Without a swoosh prefab the coins are granted at once and the pending count is
                 // cleared, so they are not lost.
-                DebugMelbetix.LogError($"Door {name} does not have its coin swoosh hooked up! Going ahead and granting coins.");
+                DebugPlayful.LogError($"Door {name} does not have its coin swoosh hooked up! Going ahead and granting coins.");
                 
                 TrinketRewardManager.CollectPendingCoins(coins, false);
                 SuperLuckyRecordManager.Instance.ProfileStats.PendingCoins.SetValue(0);                
@@ -626,7 +626,7 @@ namespace Melbetix.SuperLucky.Ui
                 var regionManager = TypeRegistry.Resolve<IWorldMapManager>();
                 if (regionManager == null)
                 {
-                    DebugMelbetix.LogError("DoorInfo:UpdateUnlockState - TypeRegistry couldn't Resolve IWorldMapManager");
+                    DebugPlayful.LogError("DoorInfo:UpdateUnlockState - TypeRegistry couldn't Resolve IWorldMapManager");
                     return;
                 }
                 _collectedRegionShamrocks = regionManager.GetRegionCollectedShamrockCount(regionInfo.Region);

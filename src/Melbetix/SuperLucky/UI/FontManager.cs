@@ -1,9 +1,9 @@
-using Melbetix.Unity.Storage;
+using Playful.Unity.Storage;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.UI {
+namespace Playful.SuperLucky.UI {
     /// <summary>
     /// A class that stores fonts; semi-managed via initialize/get calls.
     /// </summary>

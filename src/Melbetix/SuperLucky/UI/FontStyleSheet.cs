@@ -1,10 +1,10 @@
-using Melbetix.Unity.Debug;
+using Playful.Unity.Debug;
 using TMPro;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.UI
+namespace Playful.SuperLucky.UI
 {
-    [CreateAssetMenu(menuName = "Melbetix/FontStyleSheet")]
+    [CreateAssetMenu(menuName = "Playful/FontStyleSheet")]
     public class FontStyleSheet : ScriptableObject
     {
 
@@ -41,7 +41,7 @@ namespace Melbetix.SuperLucky.UI
             StyleVariant variant = GetVariant(label.font);
             if (variant == null)
             {
-                DebugMelbetix.LogErrorFormat("Failed to find style variant for style<{0}> and font<{1}>", name, label.font.name);
+                DebugPlayful.LogErrorFormat("Failed to find style variant for style<{0}> and font<{1}>", name, label.font.name);
                 return;
             }
 

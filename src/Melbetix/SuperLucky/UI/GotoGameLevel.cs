@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Ui
+namespace Playful.SuperLucky.Ui
 {
     public class GotoGameLevel : MonoBehaviour
     {

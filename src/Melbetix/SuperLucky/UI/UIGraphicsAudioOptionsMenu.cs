@@ -1,8 +1,8 @@
-using Melbetix.Unity.Utility;
-using Melbetix.SuperLucky.Camera;
+using Playful.Unity.Utility;
+using Playful.SuperLucky.Camera;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Ui
+namespace Playful.SuperLucky.Ui
 {
     public class UIGraphicsAudioOptionsMenu : MonoBehaviour
     {

@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 
-namespace Melbetix.SuperLucky.Utilities {
+namespace Playful.SuperLucky.Utilities {
 
 /// <summary>
 /// Freezes chosen axes of a Rigidbody at Start, then unfreezes after TimeToLock seconds.

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 
-namespace Melbetix.SuperLucky.Utilities {
+namespace Playful.SuperLucky.Utilities {
 
 	
 /// <summary>

@@ -1,11 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.Unity.Debug;
+using Playful.Unity.Debug;
 using UnityEngine;
 
 
 
-namespace Melbetix.SuperLucky.Utilities {
+namespace Playful.SuperLucky.Utilities {
 
 /// <summary>
 /// Static helpers that apply fade requests to many renderers, creating a MaterialInstanceController

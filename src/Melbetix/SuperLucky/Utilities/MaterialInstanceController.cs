@@ -1,9 +1,9 @@
 using System.Collections;
-using Melbetix.Unity.Utility;
+using Playful.Unity.Utility;
 using UnityEngine;
 
 
-namespace Melbetix.SuperLucky.Utilities {
+namespace Playful.SuperLucky.Utilities {
 
 
 /// <summary>
@@ -359,7 +359,7 @@ public class MaterialInstanceController : MonoBehaviour
 
 		if ( !_initialized )
 		{
-			Melbetix.Unity.Debug.DebugMelbetix.LogErrorFormat( "MateriaInstanceController::ReplaceOriginalMaterial: Can't replace with {0} on {1} because we're not initialized!", sharedMaterial.name, name );
+			Playful.Unity.Debug.DebugPlayful.LogErrorFormat( "MateriaInstanceController::ReplaceOriginalMaterial: Can't replace with {0} on {1} because we're not initialized!", sharedMaterial.name, name );
 			return;
 		}
 

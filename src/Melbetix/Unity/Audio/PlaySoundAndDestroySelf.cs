@@ -1,4 +1,4 @@
-namespace Melbetix.Unity.Audio
+namespace Playful.Unity.Audio
 { 
 	public class PlaySoundAndDestroySelf : UnityEngine.MonoBehaviour
 	{
@@ -9,7 +9,7 @@ namespace Melbetix.Unity.Audio
 			// Posted at the current position before the object is destroyed, so the sound plays
 			// without it; an empty name only destroys.
 			if (!string.IsNullOrEmpty(Sound))
-				MelbetixAudio.PostEventAt(Sound, transform.position);
+				PlayfulAudio.PostEventAt(Sound, transform.position);
 
 			UnityEngine.Object.Destroy (gameObject);
 		}

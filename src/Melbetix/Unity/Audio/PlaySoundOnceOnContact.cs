@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.Unity.Audio
+namespace Playful.Unity.Audio
 {
 	public class PlaySoundOnceOnContact : MonoBehaviour
 	{
@@ -11,7 +11,7 @@ namespace Melbetix.Unity.Audio
 			if (GetComponent<Rigidbody>() != null && !GetComponent<Rigidbody>().isKinematic)
 			if (!string.IsNullOrEmpty(SFX))
 			{
-				MelbetixAudio.PostEventAt(SFX, transform.position);
+				PlayfulAudio.PostEventAt(SFX, transform.position);
 				// Clearing the name makes later contacts skip playback, giving one sound per
 				// component.
 				SFX = null;

@@ -1,9 +1,9 @@
-using Melbetix.Unity.ModSupport;
+using Playful.Unity.ModSupport;
 using UnityEngine;
-using Melbetix;
-using Melbetix.Unity.Debug;
+using Playful;
+using Playful.Unity.Debug;
 
-namespace Melbetix.Unity.Utility {
+namespace Playful.Unity.Utility {
     public static class AnimationUtility {
         private static bool moveBones = true;
 
@@ -13,11 +13,11 @@ namespace Melbetix.Unity.Utility {
             Transform newTransform = updatedSkin.transform.parent.Find("BoneRoot");
 
             if(oldTransform == null) {
-                DebugMelbetix.LogError("Can't find player's boneroot. Not a child of " + HelperFunctions.TopLevelParent(brokenSkin.transform).name);
+                DebugPlayful.LogError("Can't find player's boneroot. Not a child of " + HelperFunctions.TopLevelParent(brokenSkin.transform).name);
                 return;
             }
             if (newTransform == null) {
-                DebugMelbetix.LogError("Can't find new mesh's boneroot. Not a child of " + HelperFunctions.TopLevelParent(updatedSkin.transform).name);
+                DebugPlayful.LogError("Can't find new mesh's boneroot. Not a child of " + HelperFunctions.TopLevelParent(updatedSkin.transform).name);
                 return;
             }
 

@@ -1,20 +1,20 @@
 using System;
 using Cinemachine;
-using Melbetix;
-using Melbetix.Events;
-using Melbetix.Patterns;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Core.Persistence;
-using Melbetix.SuperLucky.Events;
-using Melbetix.SuperLucky.Gameplay.Player;
+using Playful;
+using Playful.Events;
+using Playful.Patterns;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Core.Persistence;
+using Playful.SuperLucky.Events;
+using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.Unity.Extensions;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Interactions;
+using Playful.Unity.Extensions;
 using UnityEngine.Assertions;
 using Cinemachine.Utility;
 
-namespace Melbetix.SuperLucky.Camera.Cinemachine
+namespace Playful.SuperLucky.Camera.Cinemachine
 {
     [RequireComponent(typeof(CinemachineCollider))]
     public class DefaultFreeLookCameraModifier : Element

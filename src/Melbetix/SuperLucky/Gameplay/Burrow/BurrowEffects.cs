@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Gameplay.Motors.Player;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Input;
-using Melbetix.SuperLucky.Utilities;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Input;
+using Playful.SuperLucky.Utilities;
+using Playful.Unity.Debug;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Burrow
+namespace Playful.SuperLucky.Gameplay.Burrow
 {
 	public class BurrowEffects : MonoBehaviour
 	{
-		public Melbetix.SuperLucky.Config.LevelSettings.LevelFXType RequiredLevelFX
+		public Playful.SuperLucky.Config.LevelSettings.LevelFXType RequiredLevelFX
 		{
 			get
 			{
@@ -37,7 +37,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
 				{
 					foreach (Material material in this._npcMudOverlayList[i].InstancedMaterials)
 					{
-						if (material.shader.name.Contains("Melbetix/Character"))
+						if (material.shader.name.Contains("Playful/Character"))
 						{
 							material.DisableKeyword("USE_TILED_OVERLAY");
 						}
@@ -149,7 +149,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
 							Material material = instancedMaterials[j];
 							if (!(material == null) && !(material.shader == null))
 							{
-								if (material.shader.name.Contains("Melbetix/Character"))
+								if (material.shader.name.Contains("Playful/Character"))
 								{
 									material.DisableKeyword("USE_TILED_OVERLAY");
 								}
@@ -336,11 +336,11 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
 								Material material = array[j];
 								if (!(material == null))
 								{
-									if (material.shader.name.Contains("Melbetix/Character"))
+									if (material.shader.name.Contains("Playful/Character"))
 									{
 										material.EnableKeyword("USE_TILED_OVERLAY");
 										material.SetTexture(this._hashTiledOverlayTex, this._mudOverlayTexture);
-										material.SetVector(this._hashTiledOverlayColor, Melbetix.SuperLucky.PostProcess.GlobalFogControl.Instance.CharacterMudColor);
+										material.SetVector(this._hashTiledOverlayColor, Playful.SuperLucky.PostProcess.GlobalFogControl.Instance.CharacterMudColor);
 									}
 								}
 							}
@@ -488,7 +488,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
 		}
 
 		[SerializeField]
-		private Melbetix.SuperLucky.Config.LevelSettings.LevelFXType _requiredLevelFx;
+		private Playful.SuperLucky.Config.LevelSettings.LevelFXType _requiredLevelFx;
 
 		[SerializeField]
 		private string _beginBurrowFx;
@@ -632,7 +632,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
 
 		private const float _mudEmitRateMaxInit = 15f;
 
-		private static string _characterShaderName = "Melbetix/Character";
+		private static string _characterShaderName = "Playful/Character";
 
 		/// <summary>
 		/// A splash is built from three rays fired from one origin over three frames, one ray per
@@ -662,7 +662,7 @@ namespace Melbetix.SuperLucky.Gameplay.Burrow
 			{
 				if (this.NumTracesLeft == 0)
 				{
-					DebugMelbetix.LogError("MudDecalRequest.GetNextTrace() called with 0 traces left");
+					DebugPlayful.LogError("MudDecalRequest.GetNextTrace() called with 0 traces left");
 					return Vector3.zero;
 				}
 				this.NumTracesLeft--;

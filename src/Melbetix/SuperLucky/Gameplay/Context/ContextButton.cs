@@ -1,8 +1,8 @@
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.Events;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.Events;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Context
+namespace Playful.SuperLucky.Gameplay.Context
 {
     /// <summary>
     /// World-space prompt that sits at its parent's position plus an offset and scales in or out on

@@ -1,8 +1,8 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Input;
+using Playful.SuperLucky.Input;
 using Steamworks;
 
-namespace Melbetix.SuperLucky.Gameplay.Context
+namespace Playful.SuperLucky.Gameplay.Context
 {
     /// <summary>
     /// Picks which prompt object is visible from the last input device, interactability and

@@ -1,9 +1,9 @@
-using Melbetix.SuperLucky.Input;
+using Playful.SuperLucky.Input;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Melbetix.SuperLucky.Gameplay.Context
+namespace Playful.SuperLucky.Gameplay.Context
 {
     /// <summary>
     /// Image counterpart of ContextButtonSwitcher, swapping the texture shown by the sibling Image.

@@ -1,21 +1,21 @@
 using System.Collections.Generic;
-using Melbetix.Events;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.DialogueSystemV2;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Events;
-using Melbetix.SuperLucky.Gameplay.Burrow;
-using Melbetix.SuperLucky.Gameplay.Interactables;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Player;
-using Melbetix.SuperLucky.Telemetry;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Events;
+using Playful.Events;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.DialogueSystemV2;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Events;
+using Playful.SuperLucky.Gameplay.Burrow;
+using Playful.SuperLucky.Gameplay.Interactables;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Player;
+using Playful.SuperLucky.Telemetry;
+using Playful.Unity.Audio;
+using Playful.Unity.Events;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Context
+namespace Playful.SuperLucky.Gameplay.Context
 {
     /// <summary>
     /// Shows a prompt when the player is within InteractionDistance of the interaction object and
@@ -499,7 +499,7 @@ namespace Melbetix.SuperLucky.Gameplay.Context
 
             if (sendButtonEvent)
             {
-                MelbetixAudio.PostEventAt(_sfxUp, transform.position);
+                PlayfulAudio.PostEventAt(_sfxUp, transform.position);
                 _contextButton.SendEvent(new ContextButtonEvent(this, true, false));
             }
             _buttonShowing = true;
@@ -522,7 +522,7 @@ namespace Melbetix.SuperLucky.Gameplay.Context
             _lastTimeHidden = Time.time;
             if (sendButtonEvent)
             {
-                MelbetixAudio.PostEventAt(_sfxDown, transform.position);
+                PlayfulAudio.PostEventAt(_sfxDown, transform.position);
                 if (_contextButton != null)
                 {
                     _contextButton.SendEvent(new ContextButtonEvent(this, false, immediate));

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Context
+namespace Playful.SuperLucky.Gameplay.Context
 {
     /// <summary>
     /// Copies the player's position every frame while a player exists; rotation is left unchanged.

@@ -1,7 +1,7 @@
-using Melbetix.SuperLucky.Camera;
+using Playful.SuperLucky.Camera;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Context
+namespace Playful.SuperLucky.Gameplay.Context
 {
     /// <summary>
     /// Follows the camera manager's object, finding it lazily because CameraManager may not exist

@@ -1,4 +1,4 @@
-namespace Melbetix.SuperLucky.Gameplay.GameProgress {
+namespace Playful.SuperLucky.Gameplay.GameProgress {
 	using EditorHelpers;
 	using Global;
 	using QuestSystem;

@@ -1,4 +1,4 @@
-namespace Melbetix.SuperLucky.Gameplay.Interactables {
+namespace Playful.SuperLucky.Gameplay.Interactables {
 
 	using Player;
 	using UnityEngine;

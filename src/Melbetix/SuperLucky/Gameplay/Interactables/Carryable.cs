@@ -1,6 +1,6 @@
-namespace Melbetix.SuperLucky.Gameplay.Interactables {
+namespace Playful.SuperLucky.Gameplay.Interactables {
 	using System.Collections.Generic;
-	using Melbetix.SuperLucky.Camera;
+	using Playful.SuperLucky.Camera;
 	using Player;
 	using Pickups;
 	using UnityEngine;

@@ -1,13 +1,13 @@
-using Melbetix.SuperLucky.Interactions;
+using Playful.SuperLucky.Interactions;
 using System.Collections.Generic;
 using UnityEngine;
-using Melbetix.SuperLucky;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.Unity.ProjectileSystem;
-using Melbetix.SuperLucky.Utilities;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.Unity.ProjectileSystem;
+using Playful.SuperLucky.Utilities;
+using Playful.Unity.Events;
 
-namespace Melbetix.SuperLucky.Gameplay.Interactables
+namespace Playful.SuperLucky.Gameplay.Interactables
 {
 	[RequireComponent(typeof(SelfDestruct))]
 	[RequireComponent(typeof(Animator))]

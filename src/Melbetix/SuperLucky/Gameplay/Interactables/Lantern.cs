@@ -1,18 +1,18 @@
 using System.Collections.Generic;
-using Melbetix.Events;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Interactions;
+using Playful.Events;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Interactions;
 using Reptile;
 using UnityEngine.Events;
-using Melbetix.Unity.Events;
-using Melbetix.SuperLucky.Gameplay.Context;
-using Melbetix.Unity.Debug;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Utilities;
+using Playful.Unity.Events;
+using Playful.SuperLucky.Gameplay.Context;
+using Playful.Unity.Debug;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Utilities;
 using UnityEngine;
-using Event = Melbetix.Events.Event;
+using Event = Playful.Events.Event;
 
-namespace Melbetix.SuperLucky.Gameplay.Interactables
+namespace Playful.SuperLucky.Gameplay.Interactables
 {
 	public class Lantern : MonoBehaviour
 	{

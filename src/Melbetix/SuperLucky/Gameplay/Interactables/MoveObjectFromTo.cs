@@ -1,13 +1,13 @@
 using Cinemachine;
 using DG.Tweening;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Records.Helpers;
-using Melbetix.Unity.Events;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Records.Helpers;
+using Playful.Unity.Events;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Interactables
+namespace Playful.SuperLucky.Gameplay.Interactables
 {
 	public class MoveObjectFromTo : MonoBehaviour
 	{

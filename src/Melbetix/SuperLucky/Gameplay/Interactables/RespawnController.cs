@@ -1,17 +1,17 @@
 using System.Collections.Generic;
-using Melbetix.SuperLucky.EditorHelpers;
-using Melbetix.SuperLucky.Records.Helpers;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.Unity.Debug;
-using Melbetix.Unity.Events;
-using Melbetix.Unity.Storage;
+using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Records.Helpers;
+using Playful.SuperLucky.Interactions;
+using Playful.Unity.Debug;
+using Playful.Unity.Events;
+using Playful.Unity.Storage;
 using UnityEngine;
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Gameplay.Context;
-using Melbetix.SuperLucky.Utilities;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Context;
+using Playful.SuperLucky.Utilities;
 
-namespace Melbetix.SuperLucky.Gameplay.Interactables
+namespace Playful.SuperLucky.Gameplay.Interactables
 {
 	public class RespawnController : MonoBehaviour
 	{
@@ -371,7 +371,7 @@ namespace Melbetix.SuperLucky.Gameplay.Interactables
 			{
 				if (_spawnedInactiveObject == null)
 				{
-					DebugMelbetix.LogError("Resapwn controller failed to locate a valid prefab or object reference but has respawn interval defined");
+					DebugPlayful.LogError("Resapwn controller failed to locate a valid prefab or object reference but has respawn interval defined");
 					
 					// Stop this from running
 					Destroy(this);

@@ -1,13 +1,13 @@
 using System.Collections;
-using Melbetix.Events;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Gameplay.Motors.Player;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.Unity.Audio;
+using Playful.Events;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Interactions;
+using Playful.Unity.Audio;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Player
+namespace Playful.SuperLucky.Gameplay.Player
 {
 	/// <summary>
 	/// Ball mode: swaps the capsule for a sphere and drives the controller with its own momentum,
@@ -262,7 +262,7 @@ namespace Melbetix.SuperLucky.Gameplay.Player
 				// _dead stops all further motor updates so the reload and death sound fire once.
 				_dead = true;
 				GameHook.Instance.LoadScene(GameScenesInterface.PersistentLevelName, GameHook.LoadType.Reload);
-				MelbetixAudio.PostEvent("Lucky_Death");
+				PlayfulAudio.PostEvent("Lucky_Death");
 			}
 			// Circumference of the ball; each unit travelled turns it by 360 divided by this,
 			// about 57 degrees per unit for radius 1.

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 
-namespace Melbetix.SuperLucky.Ui.Costume
+namespace Playful.SuperLucky.Ui.Costume
 {
     /// <summary>
     /// Gallery cell that drives two animators: one scrubbed by scroll position, one switched by

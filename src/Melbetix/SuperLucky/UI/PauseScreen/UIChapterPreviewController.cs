@@ -1,8 +1,8 @@
-using Melbetix.Unity.Config;
-using Melbetix.SuperLucky.WorldMap;
+using Playful.Unity.Config;
+using Playful.SuperLucky.WorldMap;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.UI.PauseScreen
+namespace Playful.SuperLucky.UI.PauseScreen
 {
     public class UIChapterPreviewController : MonoBehaviour
     {
@@ -58,7 +58,7 @@ namespace Melbetix.SuperLucky.UI.PauseScreen
 
                 if (levelInfo == null)
                 {
-                    Melbetix.Unity.Debug.DebugMelbetix.LogError("UIShamrockCounter - Level Info is NULL for: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene());
+                    Playful.Unity.Debug.DebugPlayful.LogError("UIShamrockCounter - Level Info is NULL for: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene());
                 }
                 
                 // The collectables panel is shown only outside hubs and only for levels with more

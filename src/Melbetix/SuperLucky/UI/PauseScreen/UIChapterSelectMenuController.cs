@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.UI.PauseScreen
+namespace Playful.SuperLucky.UI.PauseScreen
 {
     public class UIChapterSelectMenuController : MonoBehaviour
     {

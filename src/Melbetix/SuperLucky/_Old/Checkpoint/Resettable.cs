@@ -1,11 +1,11 @@
 using System;
 using UnityEngine;
-using Melbetix.SuperLucky.Gameplay.Trinkets;
-using Melbetix.SuperLucky.Global;
-using Melbetix.Unity;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
+using Playful.Unity;
+using Playful.Unity.Debug;
 
-namespace Melbetix.SuperLucky._Old.Checkpoint {
+namespace Playful.SuperLucky._Old.Checkpoint {
 
     /// <summary>
     /// Object whose existence survives checkpoint restarts. It registers with CheckpointManager on

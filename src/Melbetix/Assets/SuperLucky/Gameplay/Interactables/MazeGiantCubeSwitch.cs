@@ -1,8 +1,8 @@
 using UnityEngine;
-using Melbetix.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay;
 using Reptile;
 
-namespace Melbetix.Assets.SuperLucky.Gameplay.Interactables
+namespace Playful.Assets.SuperLucky.Gameplay.Interactables
 {
 	public class MazeGiantCubeSwitch : MonoBehaviour
 	{

@@ -1,10 +1,10 @@
-using Melbetix.SuperLucky.Gameplay.Interactables;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.Unity.Physics;
+using Playful.SuperLucky.Gameplay.Interactables;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using Playful.Unity.Physics;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Motors.Player
+namespace Playful.SuperLucky.Gameplay.Motors.Player
 {
     /// <summary>
     /// Glide mode: once airborne and falling, vertical speed eases toward a slow target while XZ

@@ -1,21 +1,21 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.Events;
-using Melbetix.Events.Attributes;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.Gameplay.MineCartSystem;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Global;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.SuperLucky.Localization;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
+using Playful.Events;
+using Playful.Events.Attributes;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.Gameplay.MineCartSystem;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Localization;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Melbetix.SuperLucky.Gameplay.Motors.Player
+namespace Playful.SuperLucky.Gameplay.Motors.Player
 {
     /// <summary>
     /// Rides a cart along a Spline, using normalized progress from 0 to 1; off the track it falls
@@ -66,7 +66,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors.Player
             
             var obj = EffectUtil.PlayEffectAt(gameObject.transform, "Player/DamageTaken",
                 transform.position + new Vector3(0, 1, 0), true);
-            MelbetixAudio.PostEventAt("Vox_Hurt", transform.position);
+            PlayfulAudio.PostEventAt("Vox_Hurt", transform.position);
             obj.AddComponent<UnscaledTimeParticleSystem>();
             // Remembered for one second so bouncing off the same object does not launch the cart
             // right after it hurt the player.
@@ -120,7 +120,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors.Player
             _offTracks = true;
             _offTrackVelocity = Physics.gravity;
             AttachPlayer(Controller);
-            MelbetixAudio.PostEventAttached(ActivateSound, transform);
+            PlayfulAudio.PostEventAttached(ActivateSound, transform);
             Cart.SetAnimSpeed(1);
             ObjectShake.DoShake(1);
             _destroying = false;
@@ -311,7 +311,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors.Player
                 if (track_completed && _track.GetComponent<MineCartTrack>().ExitCartWhenTrackEnds)
                 {
                     _destroying = true;
-                    MelbetixAudio.PostEventAt(DeactivateSound, transform.position);
+                    PlayfulAudio.PostEventAt(DeactivateSound, transform.position);
                     DetachPlayer();
                     Cart.transform.parent = null;
                     _track = null;

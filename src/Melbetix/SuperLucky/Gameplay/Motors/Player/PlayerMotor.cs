@@ -1,16 +1,16 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Melbetix.SuperLucky.Audio;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Effects;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.SuperLucky.Interactions;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
+using Playful.SuperLucky.Audio;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Effects;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Motors.Player
+namespace Playful.SuperLucky.Gameplay.Motors.Player
 {
     /// <summary>
     /// Base for player movement modes: registers with the controller for the listed states and
@@ -52,7 +52,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors.Player
             Controller = gameObject.GetComponentInChildren<PlayerController>();
             if (Controller == null)
             {
-                DebugMelbetix.LogError($"{GetType()} attached to Entity {transform.name} does not have a PlayerController!");
+                DebugPlayful.LogError($"{GetType()} attached to Entity {transform.name} does not have a PlayerController!");
             }
             else
             {
@@ -97,7 +97,7 @@ namespace Melbetix.SuperLucky.Gameplay.Motors.Player
             var obj = EffectUtil.PlayEffectAt(gameObject.transform, "Player/DamageTaken",
                 transform.position + new Vector3(0, 1, 0), true);
             
-            MelbetixAudio.PostEventAt("Vox_Hurt", transform.position);
+            PlayfulAudio.PostEventAt("Vox_Hurt", transform.position);
             if (obj != null) obj.AddComponent<UnscaledTimeParticleSystem>();
             // Falling into a bottomless pit does not freeze the player; a null damage event still
             // freezes.

@@ -1,10 +1,10 @@
 using Cinemachine;
-using Melbetix.SuperLucky.Camera;
-using Melbetix.SuperLucky.Gameplay.Player;
-using Melbetix.Unity.Utility;
+using Playful.SuperLucky.Camera;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.Unity.Utility;
 using UnityEngine;
 
-namespace Melbetix.SuperLucky.Gameplay.Motors.Player
+namespace Playful.SuperLucky.Gameplay.Motors.Player
 {
 	/// <summary>
 	/// Climbing motor: holds the hero on the active pole, moves along it from raw input, hands over

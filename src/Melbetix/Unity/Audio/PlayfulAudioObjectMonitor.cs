@@ -1,14 +1,14 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Melbetix.Unity.Audio;
-using Melbetix.Unity.Debug;
+using Playful.Unity.Audio;
+using Playful.Unity.Debug;
 
-namespace Melbetix.Unity.Audio
+namespace Playful.Unity.Audio
 {
 	// This class is intended as a way to strictly limit the amount of dynamic audio objects representing the same sound active on any given GameObject at any giving time;
 	// Note that this is specifically targeting a particular features, and could be overwritten by the game engine team if our approach is negatively impacting something
-	public class MelbetixAudioObjectMonitor : MonoBehaviour
+	public class PlayfulAudioObjectMonitor : MonoBehaviour
 	{
 		/// <summary>
 		/// Per monitored object, a fourth concurrent instance of the same event is refused.
@@ -40,7 +40,7 @@ namespace Melbetix.Unity.Audio
 			return true;
 		}
 
-		public void TrackMelbetixAudioObject(string eventName, MelbetixAudioObject audioObj)
+		public void TrackPlayfulAudioObject(string eventName, PlayfulAudioObject audioObj)
 		{
 			List<int> audioInstanceIDs = null;
 			if(!_currentlyPlaying.TryGetValue(eventName, out audioInstanceIDs))
@@ -60,7 +60,7 @@ namespace Melbetix.Unity.Audio
 			}
 		}
 
-		public void UntrackMelbetixAudioObject(string eventName, MelbetixAudioObject audioObj)
+		public void UntrackPlayfulAudioObject(string eventName, PlayfulAudioObject audioObj)
 		{
 			List<int> audioInstanceIDs = null;
 			if(!_currentlyPlaying.TryGetValue(eventName, out audioInstanceIDs))

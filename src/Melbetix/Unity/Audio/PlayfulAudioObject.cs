@@ -1,9 +1,9 @@
 using UnityEngine;
 using System;
 
-namespace Melbetix.Unity.Audio
+namespace Playful.Unity.Audio
 {
-	public class MelbetixAudioObject : MonoBehaviour
+	public class PlayfulAudioObject : MonoBehaviour
 	{
 		uint _playID;
 		string _eventName;
@@ -54,14 +54,14 @@ namespace Melbetix.Unity.Audio
 		public void Stop (float fadeDuration)
 		{
 			if (_playID != 0) {
-				MelbetixAudio.Stop (_playID, fadeDuration);
+				PlayfulAudio.Stop (_playID, fadeDuration);
 				_playID = 0;
 			}
 		}
 		public void StopAll ()
 		{
 			if (_playID != 0) {
-				MelbetixAudio.StopAll (gameObject);
+				PlayfulAudio.StopAll (gameObject);
 				_playID = 0;
 			}
 		}
@@ -74,7 +74,7 @@ namespace Melbetix.Unity.Audio
 
 		uint PostEventOn (string eventName)
 		{
-			_playID = MelbetixAudio.MelbetixAudioObjectCall (eventName, transform, OnFinish);
+			_playID = PlayfulAudio.PlayfulAudioObjectCall (eventName, transform, OnFinish);
 			return _playID;
 		}
 
@@ -87,12 +87,12 @@ namespace Melbetix.Unity.Audio
 			// The monitor is looked up on the parent, so untracking must happen before
 			// ReturnToPool reparents the object to the engine.
 			if (transform.parent != null) {
-				MelbetixAudioObjectMonitor monitor = transform.parent.GetComponent<MelbetixAudioObjectMonitor>();
+				PlayfulAudioObjectMonitor monitor = transform.parent.GetComponent<PlayfulAudioObjectMonitor>();
 				if (monitor != null)
-					monitor.UntrackMelbetixAudioObject(_eventName, this);
+					monitor.UntrackPlayfulAudioObject(_eventName, this);
 			}
-			if (MelbetixAudioEngine.Instance != null) {
-				MelbetixAudioEngine.Instance.ReturnToPool (this);
+			if (PlayfulAudioEngine.Instance != null) {
+				PlayfulAudioEngine.Instance.ReturnToPool (this);
 			}
 		}
 
@@ -105,8 +105,8 @@ namespace Melbetix.Unity.Audio
 
 		public void Initialize ()
 		{
-			if (MelbetixAudioEngine.Instance != null) {
-				MelbetixAudioEngine.Instance.Initialize (this);
+			if (PlayfulAudioEngine.Instance != null) {
+				PlayfulAudioEngine.Instance.Initialize (this);
 			}
 		}
 	}

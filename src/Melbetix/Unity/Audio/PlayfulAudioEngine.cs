@@ -2,33 +2,33 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Melbetix.SuperLucky.Global;
+using Playful.SuperLucky.Global;
 using UnityEngine;
-using Melbetix.Core.Pool;
-using Melbetix.Unity.Debug;
+using Playful.Core.Pool;
+using Playful.Unity.Debug;
 
-namespace Melbetix.Unity.Audio
+namespace Playful.Unity.Audio
 {
 	/// <summary>
 	/// Abstract base for the audio layer; every method here is a no-op or returns false/0 until a
 	/// subclass overrides it.
 	/// </summary>
-	public abstract class MelbetixAudioEngine : MonoBehaviour
+	public abstract class PlayfulAudioEngine : MonoBehaviour
 	{
 		/// <summary>
 		/// Only written through the protected Instance setter and cleared in OnDestroy, so callers
 		/// must handle null.
 		/// </summary>
-		private static MelbetixAudioEngine _instance;
+		private static PlayfulAudioEngine _instance;
 
-		public static MelbetixAudioEngine Instance {
+		public static PlayfulAudioEngine Instance {
 			get { return _instance; }
 			protected set { _instance = value; }
 		}
 
 		protected bool _useAudioObjectPool = true;
-		protected ObjectPool<MelbetixAudioObject> _pooledObjects;
-		protected ObjectPool<MelbetixAudioObject> _pooledObjectsEnvironmentAware;
+		protected ObjectPool<PlayfulAudioObject> _pooledObjects;
+		protected ObjectPool<PlayfulAudioObject> _pooledObjectsEnvironmentAware;
 
 		public bool IsSuspended { get; protected set; }
 
@@ -127,14 +127,14 @@ namespace Melbetix.Unity.Audio
 			if (_useAudioObjectPool) {
 				// Two separate pools exist so an object from one is never handed out as the other
 				// kind; ReturnToPool routes back by EnvironmentAware.
-				_pooledObjects = new ObjectPool<MelbetixAudioObject> (CreateAudioObject, ResetAudioObjectInternal, 100, 5);
-				_pooledObjectsEnvironmentAware = new ObjectPool<MelbetixAudioObject> (CreateAudioObjectEnvironmentAware, ResetAudioObjectInternal, 100, 5);
+				_pooledObjects = new ObjectPool<PlayfulAudioObject> (CreateAudioObject, ResetAudioObjectInternal, 100, 5);
+				_pooledObjectsEnvironmentAware = new ObjectPool<PlayfulAudioObject> (CreateAudioObjectEnvironmentAware, ResetAudioObjectInternal, 100, 5);
 			}
 		}
 
-		private MelbetixAudioObject CreateAudioObject ()
+		private PlayfulAudioObject CreateAudioObject ()
 		{
-			MelbetixAudioObject audioObject = CreateAudioObjectInternal ("pooled", true);
+			PlayfulAudioObject audioObject = CreateAudioObjectInternal ("pooled", true);
 
 			if (audioObject == null)
 				return null;
@@ -147,9 +147,9 @@ namespace Melbetix.Unity.Audio
 			return audioObject;
 		}
 
-		private MelbetixAudioObject CreateAudioObjectEnvironmentAware ()
+		private PlayfulAudioObject CreateAudioObjectEnvironmentAware ()
 		{
-			MelbetixAudioObject audioObject = CreateAudioObjectInternal ("pooled", true, true);
+			PlayfulAudioObject audioObject = CreateAudioObjectInternal ("pooled", true, true);
 			if (audioObject == null)
 				return null;
 
@@ -159,7 +159,7 @@ namespace Melbetix.Unity.Audio
 
 			return audioObject;
 		}
-		protected virtual MelbetixAudioObject CreateAudioObjectInternal (string soundName = "", bool pooled = true, bool envAware = false)
+		protected virtual PlayfulAudioObject CreateAudioObjectInternal (string soundName = "", bool pooled = true, bool envAware = false)
 		{
 			return null;
 		}
@@ -168,7 +168,7 @@ namespace Melbetix.Unity.Audio
 		/// Returns an object to a neutral state: inactive, reparented to the engine, unit scale and
 		/// cleared callback.
 		/// </summary>
-		protected virtual void ResetAudioObjectInternal (MelbetixAudioObject pao)
+		protected virtual void ResetAudioObjectInternal (PlayfulAudioObject pao)
 		{
 			if (pao == null)
 				return;
@@ -180,18 +180,18 @@ namespace Melbetix.Unity.Audio
 
 		}
 
-		public virtual void Initialize (MelbetixAudioObject pao)
+		public virtual void Initialize (PlayfulAudioObject pao)
 		{
 		}
 
-		protected MelbetixAudioObject GetObject (string soundName = "generic")
+		protected PlayfulAudioObject GetObject (string soundName = "generic")
 		{
 			// With no game configuration or no active level settings, audio defaults to
 			// environment aware.
 			bool isEnvironmentAware = (GameConfiguration.Instance == null || GameConfiguration.Instance.ActiveLevelSettings == null) 
 										|| GameConfiguration.Instance.ActiveLevelSettings.UseEnvironmentAwareAudio;
 			string name = String.Format ("WWise Event (env aware {1}) '{0}'", soundName, isEnvironmentAware);
-			MelbetixAudioObject melbetixAudioObject = null;
+			PlayfulAudioObject melbetixAudioObject = null;
 			if (!isEnvironmentAware && _pooledObjects != null) {
 				// Assumes the pool returns an object; a null result from CreateAudioObjectInternal
 				// would throw when the name is set.
@@ -209,7 +209,7 @@ namespace Melbetix.Unity.Audio
 			return melbetixAudioObject;
 		}
 
-		public void ReturnToPool (MelbetixAudioObject pao)
+		public void ReturnToPool (PlayfulAudioObject pao)
 		{
 			// Routing depends on EnvironmentAware, so that flag must match the pool the object
 			// came from.
@@ -222,12 +222,12 @@ namespace Melbetix.Unity.Audio
 			}
 		}
 			
-		public virtual uint MelbetixAudioObjectCall (string eventName, Transform parent, Action onFinish)
+		public virtual uint PlayfulAudioObjectCall (string eventName, Transform parent, Action onFinish)
 		{
 			return 0;
 		}
 
-		public virtual uint PlayEventOn(string eventName, Transform parent, out MelbetixAudioObject audioObject, Action onFinish)
+		public virtual uint PlayEventOn(string eventName, Transform parent, out PlayfulAudioObject audioObject, Action onFinish)
 		{
 			audioObject = null;
 			return 0;
@@ -238,7 +238,7 @@ namespace Melbetix.Unity.Audio
 			return 0;
 		}
 
-		public virtual uint PlayEventAt (string eventName, Vector3 worldPos, out MelbetixAudioObject audioObject, Action onFinish = null)
+		public virtual uint PlayEventAt (string eventName, Vector3 worldPos, out PlayfulAudioObject audioObject, Action onFinish = null)
 		{
 			audioObject = null;
 			return 0;
@@ -345,7 +345,7 @@ namespace Melbetix.Unity.Audio
 
 			if (_managedAsyncBanks == null)
 			{
-				DebugMelbetix.LogError("MelbetixAudioEngine:LoadAllManagedAsyncBanks - ManagedAsyncBanks is null");
+				DebugPlayful.LogError("PlayfulAudioEngine:LoadAllManagedAsyncBanks - ManagedAsyncBanks is null");
 				return;
 			}
 
@@ -397,7 +397,7 @@ namespace Melbetix.Unity.Audio
 			int index = _outstandingManagedAsyncBankLoadingIDs.FindIndex(x => x == in_bankID);
 			if (index < 0)
 			{
-				DebugMelbetix.LogErrorFormat("MelbetixAudioEngine:ManagedAsyncBankCallback - BankID '{0}' not found in list of outstanding loading IDs", in_bankID);
+				DebugPlayful.LogErrorFormat("PlayfulAudioEngine:ManagedAsyncBankCallback - BankID '{0}' not found in list of outstanding loading IDs", in_bankID);
 				// Every exit must release the mutex or later callbacks block forever.
 				_managedAsyncBankLoadingMutex.ReleaseMutex();
 				return;
@@ -407,7 +407,7 @@ namespace Melbetix.Unity.Audio
 			// that every bank succeeded.
 			if (in_eLoadResult != AKRESULT.AK_Success)
 			{
-				DebugMelbetix.LogErrorFormat("MelbetixAudioEngine:ManagedAsyncBankCallback - BankID '{0}' failed to load", in_bankID);
+				DebugPlayful.LogErrorFormat("PlayfulAudioEngine:ManagedAsyncBankCallback - BankID '{0}' failed to load", in_bankID);
 			}
 
 			_outstandingManagedAsyncBankLoadingIDs.RemoveAt(index);

@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine.Debug: the log, written to the console.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static bool isDebugBuild { get { return true; } }
+
+        static void Write(string level, object message, Object context)
+        {
+            string text = message == null ? "Null" : message.ToString();
+            Console.WriteLine(level.Length == 0 ? text : level + ": " + text);
+            Application.RaiseLog(text, level);
+        }
+
+        public static void Log(object message) { Write("", message, null); }
+        public static void Log(object message, Object context) { Write("", message, context); }
+        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args), null); }
+        public static void LogWarning(object message) { Write("Warning", message, null); }
+        public static void LogWarning(object message, Object context) { Write("Warning", message, context); }
+        public static void LogWarningFormat(string format, params object[] args) { Write("Warning", string.Format(format, args), null); }
+        public static void LogError(object message) { Write("Error", message, null); }
+        public static void LogError(object message, Object context) { Write("Error", message, context); }
+        public static void LogErrorFormat(string format, params object[] args) { Write("Error", string.Format(format, args), null); }
+        public static void LogException(Exception exception) { Write("Exception", exception, null); }
+        public static void LogException(Exception exception, Object context) { Write("Exception", exception, context); }
+
+        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
+
+        // Lines are drawn in the editor only.
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+    }
+}
