@@ -1,6 +1,5 @@
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
-using Playful.SuperLucky.Scenes;
 using UnityEngine;
 
 /// <summary>

@@ -3,11 +3,11 @@ using UnityEngine;
 
 using Playful.SuperLucky;
 using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Physics;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.SuperLucky.Gameplay.Scaling;
 using Playful.SuperLucky.Gameplay.Spawners;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Records.ObjectTable;
+using static Playful.SuperLucky.Records.ObjectTable;
 using Playful.SuperLucky.Global;
 using Playful.Unity;
 using Playful.Unity.Audio;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Playful;
 using Playful.Events;
-using Playful.Utility;
 using Playful.SuperLucky.Gameplay.Player;
 
 public class DisableGravityWhileColliding : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.Utility;
 public class DisableOnStart : MonoBehaviour
 {
     [SerializeField]

@@ -1,6 +1,4 @@
 using Playful.SuperLucky.Global;
-using Playful.SuperLucky.Platforming;
-using Playful.SuperLucky.Special;
 using UnityEngine;
 
 /// <summary>

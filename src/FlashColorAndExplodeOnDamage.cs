@@ -1,4 +1,5 @@
 using Playful.Events;
+using Playful.SuperLucky.Gameplay.Physics;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.Unity.Events;
 using UnityEngine;

@@ -8,32 +8,20 @@ using Playful.SuperLucky.Debug;
 using Playful.Unity.Audio;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;
-using Playful.Unity.Input;
 using Playful.Unity.Storage;
-using Playful.Unity.Util;
-using Playful.Unity.VR;
-using Playful.SuperLucky.Analytics;
 using Playful.SuperLucky.Camera;
-using Playful.SuperLucky.ConsoleCommands;
 using Playful.SuperLucky.Gameplay;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Input;
-using Playful.SuperLucky.Profiles;
-using Playful.SuperLucky.Save.Queries;
-using Playful.SuperLucky.Save.Serialization.Save;
-using Playful.SuperLucky.Shooter.RhythmBeat.Effects;
 using Playful.SuperLucky.UserManagement;
 using Playful.SuperLucky.WorldMap;
-using Playful.SuperLucky.WorldMap.Legacy;
 using Cinemachine;
 using UnityEngine;
-using Playful.SuperLucky.Gameplay.ObjectsAndSystems;
 using UnityEngine.SceneManagement;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Utilities;
 using Playful.Unity.Utility;
-using Screen = Playful.SuperLucky.Shooter.Code.Screen;
 
 
 public class Game

@@ -1,10 +1,7 @@
-using Playful.Unity.Event;
 using Playful.Unity.Debug;
 using Playful.Unity.Config;
 using Playful.Unity.Audio;
-using Playful.Unity.FileSystem;
 using Playful.Unity.Bink;
-using Playful.Unity.Analytics;
 using UnityEngine;
 using System.Collections;
 using System;
@@ -17,18 +14,13 @@ using Playful.SuperLucky.Input;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Camera;
 using UnityEngine.SceneManagement;
-using Playful.SuperLucky.Parkour.Collectibles.Wedgies;
 using Playful.SuperLucky.QuestSystem;
-using Playful.SuperLucky.LightDirectionZones;
 using Playful.SuperLucky.WorldMap;
 using Playful.SuperLucky.Achievements;
-using Playful.SuperLucky.Screenshot;
 using Playful.SuperLucky.UserManagement;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Sequences;
-using Playful.Unity.Utility.Vr.Cinemachine;
 using Playful.SuperLucky.Utilities;
-using Playful.Unity.Bink.TimeController;
 using Rewired;
 using Rewired.Utils;
 
@@ -299,7 +291,7 @@ public partial class GameHook : MonoBehaviour {
 		}
 
 		if (ConfigUtility.IsBoolSet("perfLogger")) {
-			PerfLogger p = HelperFunctions.EnsureComponent<PerfLogger>(gameObject);
+			mPerfLogger = HelperFunctions.EnsureComponent<PerfLogger>(gameObject);
 		}
 
         if (!GraphicsSettings.ValidateCurrentMachineMeetsMinSpec())

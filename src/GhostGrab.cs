@@ -82,7 +82,7 @@ public class GhostGrab : Element
 
             if (!string.IsNullOrEmpty(_triggerToSendOnGrab))
             {
-                SharedTrigger.Send(this, _triggerToSendOnGrab);
+                SharedTrigger.Send(this, _triggerToSendOnGrab, gameObject);
             }
         }
     }

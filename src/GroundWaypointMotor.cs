@@ -1,4 +1,3 @@
-using Playful.SuperLucky.NPCs.Animation;
 using Playful.SuperLucky.NPCs;
 using UnityEngine;
 

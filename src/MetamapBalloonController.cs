@@ -1,6 +1,5 @@
 using UnityEngine;
 using Playful.SuperLucky.Input;
-using Playful.SuperLucky.GameState;
 using Playful.SuperLucky.Gameplay.Player;
 
 public class MetamapBalloonController : MonoBehaviour {

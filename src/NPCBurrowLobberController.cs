@@ -181,7 +181,7 @@ public class NPCBurrowLobberController : NPCControllerElement
             ProjectileLaunchAnchor = base.transform;
         }
         GameObject gameObject = Object.Instantiate(Projectile, ProjectileLaunchAnchor.position, ProjectileLaunchAnchor.rotation);
-        HelperFunctions.LaunchAt(gameObject.transform, NPC.Target.transform.position, lerp: true, MinimumLaunchSpeed);
+        HelperFunctions.LaunchAt(gameObject.transform, NPC.Target.transform.position, true, MinimumLaunchSpeed);
     }
 
     private void OnAttack()

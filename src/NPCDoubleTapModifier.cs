@@ -45,7 +45,7 @@ public class NPCDoubleTapModifier : NPCModifier
 		{
 			return false;
 		}
-		EffectUtil.PlayEffect(Helmet.transform, HelmetBreakEffect, destroy: false);
+		EffectUtil.PlayEffect(Helmet.transform, HelmetBreakEffect);
 		NPCElement component = Helmet.GetComponent<NPCElement>();
 		if (component != null)
 		{
@@ -119,7 +119,7 @@ public class NPCDoubleTapModifier : NPCModifier
 		if (Helmet != null && BreakDefense())
 		{
 			flag = true;
-			NPC.StunFor(StunDuration, allowAnalysis: false);
+			NPC.StunFor(StunDuration);
 		}
 		// A zero break time means the helmet never broke, so the window does not apply.
 		if (_helmetBreakTime > 0f && Time.time < _helmetBreakTime + _squishInvulnerableTime)
@@ -138,7 +138,7 @@ public class NPCDoubleTapModifier : NPCModifier
 				Vector3 position = PlayerController.Instance.transform.position;
 				// The offset is in the NPC's local space. Gravity is passed as a positive
 				// magnitude.
-				Vector3 value = Ballistics.CalculateLaunchVelocity(position, position + base.transform.rotation * PlayerKnockbackOffset, 0f - Physics.gravity.y);
+				Vector3 value = Ballistics.CalculateLaunchVelocity(position, position + base.transform.rotation * PlayerKnockbackOffset, 0f - Physics.gravity.y, 1f);
 				e.OverrideJumpVelocity(value);
 			}
 			if (NPC.Visual != null)

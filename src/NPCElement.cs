@@ -2,30 +2,18 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using com.player.tracking;
 using Cinemachine;
 using Playful.Events;
-using Playful.SuperLucky.Directing;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Gameplay;
-using Playful.SuperLucky.Gameplay.Anap;
-using Playful.SuperLucky.Gameplay.Boss.Bomb;
 using Playful.SuperLucky.Gameplay.Burrow;
 using Playful.SuperLucky.Gameplay.Character;
-using Playful.SuperLucky.Gameplay.Computer;
-using Playful.SuperLucky.Gameplay.Condition;
-using Playful.SuperLucky.Gameplay.Gimmicks.PropDirectedMovement;
-using Playful.SuperLucky.Gameplay.Level;
 using Playful.SuperLucky.Gameplay.Npc;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Physics;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.SuperLucky.Gameplay.Props;
-using Playful.SuperLucky.Gameplay.Ready;
-using Playful.SuperLucky.Gameplay.Trigger;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Interactions;
-using Playful.SuperLucky.Level;
 using Playful.SuperLucky.Telemetry;
 using Playful.SuperLucky.Triggerable;
 using Playful.Unity;
@@ -857,7 +845,7 @@ public class NPCElement : Element, ITargetable, IGrantShimmers
 
                 if (ballPhysics)
                 {
-                    ballPhysics.ActivateBounceTracking();
+                    ballPhysics.ActivateBounceTracking(0);
 
                     if (!string.IsNullOrEmpty(BallProjectileSpawnEffect))
                     {
@@ -991,7 +979,7 @@ public class NPCElement : Element, ITargetable, IGrantShimmers
                     dir.y = 0f;
 
                     swipeEvent = new SwipeInteractionEvent(PlayerController.Instance, spawnedRb.GetComponent<Collider>(), 0, 1, dir,
-                        PlayerController.Instance.AttackController.TailSwipeSmashSpeed, PlayerController.Instance.AttackController.TailSwipeNoTargetSpeed, null);
+                        PlayerController.Instance.AttackController.TailSwipeSmashSpeed, PlayerController.Instance.AttackController.TailSwipeNoTargetSpeed, null, null, false);
                 }
 
                 if (spawnedObj == null)

@@ -1,5 +1,4 @@
 using Playful.SuperLucky.Gameplay;
-using Playful.SuperLucky.NPCs.Animation;
 using Playful.SuperLucky.NPCs;
 using Playful.Unity.Physics;
 using UnityEngine;

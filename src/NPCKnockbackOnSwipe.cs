@@ -20,7 +20,7 @@ public class NPCKnockbackOnSwipe : NPCModifier
 			{
 				return;
 			}
-			NPC.StunFor(StunDuration, allowAnalysis: false);
+			NPC.StunFor(StunDuration);
 			Vector3 vector = base.transform.position - e.Controller.transform.position;
 			vector.y = 0f;
 			// If the NPC and player share a horizontal position, this normalizes to zero and the

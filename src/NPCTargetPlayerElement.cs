@@ -1,9 +1,7 @@
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
-using Playful.SuperLucky.Scene;
 using Playful.SuperLucky.Sequences;
-using Playful.SuperLucky.Util;
 using Playful.Unity;
 using UnityEngine;
 

@@ -1,10 +1,8 @@
 using System;
 using ArabicSupport;
-using Playful.SuperLucky.Character;
 using Playful.SuperLucky.Gameplay;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
-using Playful.Audio;
 using UnityEngine;
 
 /// <summary>

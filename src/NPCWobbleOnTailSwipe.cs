@@ -1,7 +1,6 @@
 using Playful.SuperLucky.Gameplay;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
-using Playful.SuperLucky.NPCs.Interactions;
 using UnityEngine;
 using static Playful.SuperLucky.Interactions.SwipeInteractionEvent;
 

@@ -101,7 +101,7 @@ public class NpcChaseAndFlopController : NPCChasingController
 
             if (PlayerController.Instance.MoveState != PlayerMoveState.Grounded)
             {
-                PlayerController.Instance.Events.SendEvent(new DamageInteractionEvent(this, DamageType.Detonation, 1, DeathType.Default));
+                PlayerController.Instance.Events.SendEvent(new DamageInteractionEvent(this, DamageType.Detonation, 1, DeathType.Damage));
                 // The small teleport moves the player clear of the body before the ballistic
                 // launch starts.
                 PlayerController.Instance.MovePosition(PlayerController.Instance.transform.position + _knockbackDirection * _playerKnockbackTeleportDistance);

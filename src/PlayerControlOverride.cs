@@ -3,8 +3,6 @@ using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Input;
-using Playful.SuperLucky.Math;
-using Playful.SuperLucky.CharacterColor;
 
 /// <summary>
 /// Base for scripts that take over the player's controls or freeze the player, always acting

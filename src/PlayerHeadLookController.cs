@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Input;
-using Playful.SuperLucky.Math;
 using Playful.SuperLucky.Utilities;
 
 /// <summary>

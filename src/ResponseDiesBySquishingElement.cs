@@ -3,7 +3,6 @@ using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
-using Playful.SuperLucky.Math;
 using Playful.SuperLucky.Utilities;
 
 /// <summary>

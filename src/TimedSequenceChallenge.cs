@@ -6,7 +6,7 @@ using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Records.ObjectTable;
+using static Playful.SuperLucky.Records.ObjectTable;
 using Playful.SuperLucky.Utilities;
 using Playful.Unity.Audio;
 using Playful.Unity.Events;

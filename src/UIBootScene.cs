@@ -3,7 +3,6 @@ using Playful.SuperLucky.Effects;
 using UnityEngine;
 using Playful.SuperLucky.Input;
 using Playful.SuperLucky.Localization;
-using Playful.SuperLucky.Configuration;
 using Playful.Unity.Debug;
 using Playful.Unity.Storage;
 

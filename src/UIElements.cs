@@ -15,8 +15,6 @@ using Playful.Unity;
 using Playful.Unity.Debug;
 using Playful.Unity.Extensions;
 
-using Playful.SuperLucky.Main;
-using Playful.SuperLucky.MetaMap;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Logic;
 using Playful.Unity.Audio;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.Platform.Storage.Local;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.WorldMap;
 using Playful.Unity.Config;

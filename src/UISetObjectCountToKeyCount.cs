@@ -105,6 +105,15 @@ public partial class UISetObjectCountToKeyCount : MonoBehaviour
     }
 
     /// <summary>
+    /// Refreshes from the level being played and its record.
+    /// </summary>
+    public void Refresh()
+    {
+        SuperLuckyLevelStats stats = SuperLuckyRecordManager.Instance != null ? SuperLuckyRecordManager.Instance.LevelStats : null;
+        Refresh(CheckpointManager.ActiveLevelName, stats != null ? new LevelProgressionRecord(stats) : null);
+    }
+
+    /// <summary>
     /// The main event. Given a record and level, attempts to update our count object accordingly. Fails silently if
     /// there is no count object assigned.
     /// </summary>

@@ -55,6 +55,9 @@ namespace UnityEngine
             Encapsulate(bounds.max);
         }
 
+        // The point clamped into the box: the point itself when inside.
+        public Vector3 ClosestPoint(Vector3 point) { return Vector3.Min(Vector3.Max(point, min), max); }
+
         // Points on the faces are inside.
         public bool Contains(Vector3 point)
         {

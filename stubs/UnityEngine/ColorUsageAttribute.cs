@@ -12,5 +12,7 @@ namespace UnityEngine
         public ColorUsageAttribute(bool showAlpha) { this.showAlpha = showAlpha; }
 
         public ColorUsageAttribute(bool showAlpha, bool hdr) { this.showAlpha = showAlpha; this.hdr = hdr; }
+
+        public ColorUsageAttribute(bool showAlpha, bool hdr, float minBrightness, float maxBrightness, float minExposureValue, float maxExposureValue) : this(showAlpha, hdr) { }
     }
 }

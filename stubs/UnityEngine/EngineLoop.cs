@@ -49,6 +49,7 @@ namespace UnityEngine
             _frameActions.Clear();
             QuitRequested = false;
             Time.ResetClock();
+            Input.ResetDevices();
             SceneManager.ResetScenes();
         }
 

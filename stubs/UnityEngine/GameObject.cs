@@ -117,7 +117,15 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            if (componentType == typeof(Transform)) return transform;
+            if (componentType.IsInstanceOfType(transform)) return transform;
+            if (typeof(Transform).IsAssignableFrom(componentType))
+            {
+                var replacement = (Transform)Activator.CreateInstance(componentType, true);
+                replacement._gameObject = this;
+                transform.HandPlaceTo(replacement);
+                _components[0] = replacement;
+                return replacement;
+            }
             var component = (Component)Activator.CreateInstance(componentType, true);
             AttachComponent(component);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))

@@ -30,6 +30,14 @@ namespace UnityEngine
             set { _width = value.x; _height = value.y; }
         }
 
+        public Vector2 position { get => new Vector2(_x, _y); set { _x = value.x; _y = value.y; } }
+        public float xMin => _x;
+        public float yMin => _y;
+        public float xMax => _x + _width;
+        public float yMax => _y + _height;
+
+        public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
+
         public Vector2 center
         {
             get => new Vector2(_x + _width / 2f, _y + _height / 2f);

@@ -109,6 +109,15 @@ namespace UnityEngine
             _parent = null;
         }
 
+        // A RectTransform added to the object takes this transform's place in the hierarchy.
+        internal void HandPlaceTo(Transform t)
+        {
+            t._localPosition = _localPosition; t._localRotation = _localRotation; t._localScale = _localScale;
+            t._parent = _parent;
+            if (_parent != null) _parent._children[_parent._children.IndexOf(this)] = t;
+            foreach (var child in _children) { child._parent = t; t._children.Add(child); }
+        }
+
         public void DetachChildren()
         {
             foreach (var child in _children.ToArray()) child.SetParent(null, true);

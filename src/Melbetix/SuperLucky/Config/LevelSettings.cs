@@ -5,8 +5,6 @@ using Playful.Unity.Audio;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.SuperLucky.Gameplay.Sprint;
-using Playful.SuperLucky.Gameplay.StageSystem.Ponk;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Input;

@@ -6,8 +6,6 @@ using Playful.SuperLucky.Gameplay.Npc;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Sequences;
-using Playful.SuperLucky.Tutorial;
-using Playful.SuperLucky.DialoguePortraitV2;
 using Playful.Unity.Audio;
 using Playful.Unity.Debug;
 using Playful.Unity.Events;
@@ -16,7 +14,6 @@ using UnityEngine;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Input;
-using Tutorial;
 using Playful.SuperLucky.DialogueSystem;
 using UnityEngine.Serialization;
 

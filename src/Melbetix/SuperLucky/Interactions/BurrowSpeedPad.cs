@@ -3,7 +3,6 @@ namespace Playful.SuperLucky.Interactions {
 	using UnityEngine;
 	using Events;
 	using Camera;
-	using Movie;
 	using Unity.Events;
 
 

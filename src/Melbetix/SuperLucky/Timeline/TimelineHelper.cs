@@ -5,7 +5,6 @@ using System.Linq;
 using Playful.Events;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Camera.Cinemachine;
-using Playful.SuperLucky.Camera.Modifiers;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Events;

@@ -12,7 +12,6 @@ using Playful.SuperLucky.Records;
 using Playful.Unity.Events;
 using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.Timeline;
-using Playful.SuperLucky.Trophies;
 using Playful.SuperLucky.WorldMap;
 using Playful.SuperLucky.Gameplay.GameProgress;
 using Playful.Unity.Debug;

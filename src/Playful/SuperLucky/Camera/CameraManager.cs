@@ -1,11 +1,8 @@
 namespace Playful.SuperLucky.Camera
 {
     using global::Cinemachine;
-    using global::Cinemachine.Utility;
     using Gameplay.Player;
     using Playful.Events;
-    using Playful.Interaction;
-    using Playful.Unity.Attributes;
     using Playful.Unity.Audio;
     using Playful.Unity.Debug;
     using Playful.Unity.Utility;

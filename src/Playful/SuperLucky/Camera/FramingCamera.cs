@@ -16,7 +16,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Debug = Playful.Unity.Debug.DebugPlayful;
-using EventTimer = Playful.Unity.Utility.EventTimer;
 
 namespace Playful.SuperLucky.Camera
 {

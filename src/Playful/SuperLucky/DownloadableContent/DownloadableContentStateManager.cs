@@ -1,6 +1,5 @@
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.UserManagement;
-using Playful.Unity.Application;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;
 using UnityEngine;

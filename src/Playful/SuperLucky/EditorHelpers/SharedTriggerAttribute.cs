@@ -9,11 +9,13 @@ namespace Playful.SuperLucky.EditorHelpers
 	    /// </summary>
 	    public VisualLinkType LinkType;
 	    public bool IsOutput;
+	    public bool AllowMultipleInstances;
 
-	    public SharedTriggerAttribute(VisualLinkType linkType, bool isOutput)
+	    public SharedTriggerAttribute(VisualLinkType type = VisualLinkType.Trigger, bool isOutput = false, bool allowMultipleInstances = true)
 	    {
-	        LinkType = linkType;
+	        LinkType = type;
 	        IsOutput = isOutput;
+	        AllowMultipleInstances = allowMultipleInstances;
 	    }
 	}
 }

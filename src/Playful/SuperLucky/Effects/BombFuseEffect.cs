@@ -1,5 +1,5 @@
 using UnityEngine;
-using Playful.Unity.ProjectileSystem.Projectile;
+using static Playful.Unity.ProjectileSystem.Projectile;
 using Playful.SuperLucky.Utilities;
 using Playful.Events;
 

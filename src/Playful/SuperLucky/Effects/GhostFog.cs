@@ -30,7 +30,7 @@ namespace Playful.SuperLucky.Effects
 
         Renderer _renderer;
         MaterialPropertyBlock _mpb;
-        Camera _camera;
+        UnityEngine.Camera _camera;
 
         Shader _replacementShader;
         RenderBuffer[] _mrt;
@@ -53,7 +53,7 @@ namespace Playful.SuperLucky.Effects
             cameraTransform.localPosition = Vector3.zero;
             cameraTransform.localRotation = Quaternion.identity;
 
-            _camera = cameraHolder.AddComponent<Camera>();
+            _camera = cameraHolder.AddComponent<UnityEngine.Camera>();
             _camera.renderingPath = RenderingPath.Forward;
 
             _camera.clearFlags = CameraClearFlags.SolidColor;

@@ -4,7 +4,6 @@ using System.Linq;
 using Playful.Unity.Debug;
 using Playful.SuperLucky.Utilities;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Playful.Unity;
 

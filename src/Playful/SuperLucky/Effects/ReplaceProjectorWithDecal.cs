@@ -35,7 +35,7 @@ namespace Playful.SuperLucky.Effects
 
         private static GameObject _shadowParent;
 
-        private static Camera _mainCamera;
+        private static UnityEngine.Camera _mainCamera;
 
         private float _maxDistance = 4.0f;
 
@@ -81,11 +81,11 @@ namespace Playful.SuperLucky.Effects
             return _shadowParent;
         }
 
-        private static Camera GetMainCamera()
+        private static UnityEngine.Camera GetMainCamera()
         {
             if (_mainCamera == null)
             {
-                _mainCamera = Camera.main;
+                _mainCamera = UnityEngine.Camera.main;
             }
 
             return _mainCamera;

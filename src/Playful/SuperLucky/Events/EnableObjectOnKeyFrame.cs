@@ -1,4 +1,3 @@
-using Playful.Unity.Utilities;
 using System;
 using UnityEngine;
 

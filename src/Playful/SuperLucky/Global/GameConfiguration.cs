@@ -1893,12 +1893,12 @@ namespace Playful.SuperLucky.Global
             }
 
 
-            statTracker.RegisterImmediateProcessor(new CollectiblePickedUpGameStatEventProcessor(statTracker));
-            statTracker.RegisterImmediateProcessor(new LevelCompleteGameStatEventProcessor(statTracker));
-            statTracker.RegisterImmediateProcessor(new EnemyDefeatedGameStatEventProcessor(statTracker));
-            statTracker.RegisterImmediateProcessor(new ScoreGameStatEventProcessor(statTracker));
-            statTracker.RegisterImmediateProcessor(new SequencedCollectibleGameStatEventProcessor(statTracker));
-            statTracker.RegisterImmediateProcessor(new DistanceBurrowedGameStatEventProcessor(statTracker));
+            statTracker.RegisterImmediateProcessor<CollectiblePickedUpStatEvent>(new CollectiblePickedUpGameStatEventProcessor(statTracker));
+            statTracker.RegisterImmediateProcessor<LevelCompleteStatEvent>(new LevelCompleteGameStatEventProcessor(statTracker));
+            statTracker.RegisterImmediateProcessor<EnemyDefeatedStatEvent>(new EnemyDefeatedGameStatEventProcessor(statTracker));
+            statTracker.RegisterImmediateProcessor<ScoreStatEvent>(new ScoreGameStatEventProcessor(statTracker));
+            statTracker.RegisterImmediateProcessor<SequencedCollectibleStatEvent>(new SequencedCollectibleGameStatEventProcessor(statTracker));
+            statTracker.RegisterImmediateProcessor<DistanceBurrowedStatEvent>(new DistanceBurrowedGameStatEventProcessor(statTracker));
 
             string path = CalculateStandaloneBaseFilePath();
             if (!Directory.Exists(path))
@@ -1913,7 +1913,7 @@ namespace Playful.SuperLucky.Global
             TypeRegistry.Register<IUserManager>(new Playful.SuperLucky.UserManagement.Steam.SteamUserManager());
             TypeRegistry.Register<IAchievementHandler>(new SteamAchievementService());
             TypeRegistry.Register<ILifecycleManager>(new StandaloneLifecycleManager());
-            TypeRegistry.Register<IDownloadableContentManager>(new Playful.SuperLucky.DownloadableContent.Editor.SimulatedDownloadableContentManager());
+            TypeRegistry.Register<IDownloadableContentManager>(new Playful.SuperLucky.DownloadableContent.Steam.SteamDownloadableContentManager());
             
         }
 

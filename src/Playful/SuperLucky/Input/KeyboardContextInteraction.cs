@@ -1,8 +1,6 @@
 using I2.Loc;
 using Playful.SuperLucky.UI;
 using InControl;
-using Playful.Unity.Events.Gameplay;
-using Playful.Unity.Utility.Extensions;
 using TMPro;
 using UnityEngine;
 

@@ -22,6 +22,11 @@ namespace Playful.SuperLucky.Interactions
 		/// Normally when bumping into a burrow location, the interactable itself will handle the burrow attempt - for physical objects it will bump forward, and for boss
 		/// objects it will usually surface like a normal burrow spot. The "Dive" type will simply allow the burrow interaction to break.
 		/// </summary>
-		Dive
+		Dive,
+
+		/// <summary>
+		/// A burrowing player passes through the location and carries on.
+		/// </summary>
+		Continue
 	}
 }

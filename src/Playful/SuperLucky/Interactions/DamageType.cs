@@ -22,5 +22,9 @@ namespace Playful.SuperLucky.Interactions
 		BurrowedJump = 1 << 11,
 		Kicked = 1 << 12,
 		Projectile = 1 << 13,
+		Stomped = 1 << 14,
+		DiveIntoEnemy = 1 << 15,
+		Detonation = 1 << 16,
+		Burrow = 1 << 17,
 	}
 }

@@ -1,6 +1,5 @@
 using Playful.Events;
 using Playful.Unity.Events;
-using Playful.SuperLucky.Tools;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Interactions

@@ -1,7 +1,6 @@
 namespace Playful.SuperLucky.Interactions
 {
     using Playful.Unity.Events;
-    using Playful.SuperLucky.Tools;
     using Playful.SuperLucky.EditorHelpers;
     using UnityEngine;
 

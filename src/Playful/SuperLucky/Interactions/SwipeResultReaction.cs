@@ -11,6 +11,8 @@ namespace Playful.SuperLucky.Interactions
 		None,
 		PushBackLight,
 		PushBackNormal,
-		ReverseVelocity
+		ReverseVelocity,
+		Bonk,
+		Chain
 	}
 }

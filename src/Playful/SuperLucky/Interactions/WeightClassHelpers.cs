@@ -1,4 +1,3 @@
-using Playful.Unity.Core;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Interactions

@@ -13,7 +13,7 @@ namespace Playful.SuperLucky.LevelGeneration
         {
             public bool SeedWasSelected;
             public int Seed;
-            public List<string> SocketFilterList;
+            public List<string> SocketFilterList = new List<string>();
         }
 
         public class SetInfo

@@ -10,13 +10,13 @@ namespace Playful.SuperLucky.Outline
     /// Camera component that draws the registered outline renderers into an offscreen buffer and
     /// blends that buffer over the image with _Opacity.
     /// </summary>
-    [RequireComponent(typeof(Camera))]
+    [RequireComponent(typeof(UnityEngine.Camera))]
     public class LuckyOutlineRenderer : MonoBehaviour
     {
         public static LuckyOutlineRenderer Instance;
 
         private CommandBuffer _renderBuffer;
-        private Camera _cam;
+        private UnityEngine.Camera _cam;
         private RenderTexture _outlineBuffer = null;
         private RenderTargetIdentifier _outlineBufferRTI;
         private int _outlineBufferID;
@@ -55,7 +55,7 @@ namespace Playful.SuperLucky.Outline
             _renderBuffer = new CommandBuffer();
             _renderBuffer.name = "OutlineRenderer" ;
 
-            _cam = GetComponent<Camera>();
+            _cam = GetComponent<UnityEngine.Camera>();
             // Saves the camera's depth mode so that OnDisable can restore it.
             _dtMode = _cam.depthTextureMode;
             _cam.depthTextureMode = Playful.Unity.Utility.GraphicsSettings.GetDepthTextureMode();

@@ -9,13 +9,13 @@ namespace Playful.SuperLucky.Outline
     /// Camera component that draws registered renderers into a buffer, blurs it in two passes, and
     /// combines it with the image.
     /// </summary>
-    [RequireComponent(typeof(Camera))]
+    [RequireComponent(typeof(UnityEngine.Camera))]
     public class OutlineRenderer : MonoBehaviour
     {
         public static OutlineRenderer Instance;
 
         private CommandBuffer _renderBuffer;
-        private Camera _cam;
+        private UnityEngine.Camera _cam;
         private RenderTexture _outlineBuffer = null;
         private RenderTargetIdentifier _outlineBufferRTI;
         private int _outlineBufferID;
@@ -55,7 +55,7 @@ namespace Playful.SuperLucky.Outline
             _renderBuffer = new CommandBuffer();
             _renderBuffer.name = _renderBufferName;
 
-            _cam = GetComponent<Camera>();
+            _cam = GetComponent<UnityEngine.Camera>();
             _cam.AddCommandBuffer(_queue, _renderBuffer);
 
             CreateBuffer(_cam.pixelWidth, _cam.pixelHeight);

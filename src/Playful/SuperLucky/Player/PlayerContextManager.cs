@@ -3,7 +3,6 @@ namespace Playful.SuperLucky.Player
     using System;
     using System.Collections.Generic;
     using Gameplay.Context;
-    using DelayedWork = Unity.DelayedWork;
     using UnityEngine;
 
     public class PlayerContextManager : MonoBehaviour

@@ -12,7 +12,7 @@ namespace Playful.SuperLucky.PostProcess
     /// marble levels the blur is forced to zero, which leaves a single blur pass.
     /// </summary>
     [ExecuteInEditMode]
-    [RequireComponent (typeof (Camera))]
+    [RequireComponent (typeof (UnityEngine.Camera))]
     public class PostProcessDOF : MonoBehaviour
     {
         public Shader DOFShader;
@@ -41,7 +41,7 @@ namespace Playful.SuperLucky.PostProcess
         private RenderTexture screenDOFTextureAlt;
 
         private Material DOFMaterial;
-        private Camera thisCamera;
+        private UnityEngine.Camera thisCamera;
 
         private bool _use2DCamera;
 
@@ -63,7 +63,7 @@ namespace Playful.SuperLucky.PostProcess
 
         void OnEnable()
         {
-            thisCamera = GetComponent<Camera> ();
+            thisCamera = GetComponent<UnityEngine.Camera> ();
             thisCamera.depthTextureMode = GraphicsSettings.GetDepthTextureMode();
 
             // Outside play mode the effect always counts as a 2D camera, so it can be previewed in

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayfulSystems.TransitionVisuals;
 using Playful.SuperLucky;
 using System;
 using Playful.Unity.Audio;

@@ -35,7 +35,7 @@ namespace Playful.SuperLucky.QuestSystem {
 			var recordRoot = this.GetComponentInParent<RecordRootComponent>();
 			_element = recordRoot.RegisterElement(
 				this,
-				OnlyRememberAtCheckpoint ? RecordPermanence.ScriptRestore : RecordPermanence.JustWorld,
+				OnlyRememberAtCheckpoint ? RecordPermanence.Checkpoint : RecordPermanence.Level,
 				RecordPermanence.Level
 			);
 		}

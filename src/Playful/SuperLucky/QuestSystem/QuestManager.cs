@@ -1,13 +1,9 @@
 using System.Collections.Generic;
-using Playful.Config;
 using Playful.Events;
-using Playful.Events.Saved;
 using Playful.SuperLucky.Achievements;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gameplay.GameProgress;
-using Playful.SuperLucky.Declarations.QuestSystem;
-using Playful.SuperLucky.Cinematic;
 using Playful.SuperLucky._Old.Checkpoint;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;
@@ -233,7 +229,7 @@ namespace Playful.SuperLucky.QuestSystem
                 // updates.
                 if (e.QuestProgress == QuestInfo.QuestProgressInfo.Satisfied &&
                     _achievementHandler != null &&
-                    questInfo.Quest.AchievementToUnlock != AchievementTable.AchievementIds.None)
+                    questInfo.Quest.AchievementToUnlock != AchievementTable.Achievements.Invalid)
                 {
                     var achievementId = AchievementTable.AchievementIdToString(questInfo.Quest.AchievementToUnlock);
                     _achievementHandler.UnlockAchievement(achievementId);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Playful.Events;
-using Playful.Events.Saved;
 using Playful.Unity.Events;
 using Playful.Unity.Extensions;
 using Playful.SuperLucky.Events;

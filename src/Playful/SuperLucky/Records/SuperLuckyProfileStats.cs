@@ -1,6 +1,5 @@
 using UnityEngine;
 using Playful.Unity.Config;
-using Playful.Unity.SaveData;
 using Playful.SuperLucky.StatTracking;
 
 namespace Playful.SuperLucky.Records

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Playful.Records;
-using Playful.SuperLucky.Environment.Volumes;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.QuestSystem;
@@ -15,7 +13,6 @@ using Playful.SuperLucky.Player;
 using Playful.Unity.Config;
 using DebugPlayful = Playful.Unity.Debug.DebugPlayful;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 using PlatformLifecycleManager = Playful.PlatformLifecycle.ILifecycleManager;
 

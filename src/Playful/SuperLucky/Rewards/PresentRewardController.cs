@@ -1,4 +1,3 @@
-using PersistenceHelpers;
 using Playful.SuperLucky.Audio;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;

@@ -47,7 +47,7 @@ namespace Playful.SuperLucky.Sequences {
             CutsceneSequence.RemoveActiveCutscene(gameObject);
         }
 
-        void StartSequence() {
+        public void StartSequence() {
             // Coroutines cannot start on an inactive object, so a disabled sequence ignores the
             // trigger.
             if (isActiveAndEnabled) {

@@ -1,11 +1,8 @@
 using System;
 using UnityEngine;
 
-using Playful.Unity.Store;
-using Playful.Unity.UI;
 using Playful.SuperLucky.Records;
 using Playful.Unity.Config;
-using Playful.SuperLucky.Sound;
 using Playful.SuperLucky.Telemetry;
 
 using Playful.SuperLucky.WorldMap;

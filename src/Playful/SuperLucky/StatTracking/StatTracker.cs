@@ -4,13 +4,9 @@ using Newtonsoft.Json;
 using Playful.Unity;
 using Playful.Unity.Debug;
 using Playful.Unity.Events;
-using Playful.Unity.Input;
-using Playful.Unity.Infrastructure;
 using Playful.Unity.Utility;
-using Playful.Unity.Attribute;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.States.EventProcessors;
-using Playful.SuperLucky.Gameplay.GameProgress.GameProgressRequirement;
+using static Playful.SuperLucky.Gameplay.GameProgress.GameProgressRequirement;
 
 namespace Playful.SuperLucky.StatTracking {
   /// <summary>

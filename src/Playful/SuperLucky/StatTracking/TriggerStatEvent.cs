@@ -1,15 +1,10 @@
 using UnityEngine;
 using Playful.Unity.Events;
 using Playful.Unity.Config;
-using Playful.Unity.Infrastructure;
-using Playful.Unity.Events.AreaTransition;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Gameplay.Pickups.FairyCollectable;
+using static Playful.SuperLucky.Gameplay.Pickups.FairyCollectable;
 using Playful.SuperLucky.EditorHelpers;
-using PlayfulSystems.ProceduralLevel;
-using Playful.Unity.Attribute;
-using Playful.Unity.Services;
 namespace Playful.SuperLucky.StatTracking {
   /// <summary>
   /// Posts a copy of the configured stat event when its chosen trigger fires, so each post is a

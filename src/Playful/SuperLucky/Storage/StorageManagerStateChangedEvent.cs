@@ -1,4 +1,3 @@
-using Playful.Unity.Infrastructure;
 
 namespace Playful.SuperLucky.Storage {
   /// <summary>

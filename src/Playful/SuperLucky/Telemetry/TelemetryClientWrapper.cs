@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
-using NullSave.TDTools;
 using Playful.SuperLucky.Camera;
-using Playful.SuperLucky.DynamicDifficulty;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Global;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Playables;
 using Playful.SuperLucky.Effects;
-using Playful.SuperLucky.Animation;
 
 namespace Playful.SuperLucky.Timeline
 {

@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
 using Playful.SuperLucky.Effects;
-using Playful.SuperLucky.Animation;
 
 namespace Playful.SuperLucky.Timeline
 {

@@ -7,7 +7,7 @@ namespace Playful.SuperLucky.Triggerable
     public class ReceiveTriggerSendTrigger : MonoBehaviour
     {
         [Tooltip("If any of these triggers is received, the outgoing trigger will be sent")]
-        [SerializeField, SharedTrigger(VisualLinkType.Trigger)]
+        [SerializeField, SharedTrigger(VisualLinkType.Trigger, false)]
         string[] _receiveTriggers;
 
         [Tooltip("Trigger sent when trigger is received.")]

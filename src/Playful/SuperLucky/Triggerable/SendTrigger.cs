@@ -1,4 +1,3 @@
-using Playful.SuperLucky.Cameras;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.Unity.Events;
 using UnityEngine;

@@ -4,7 +4,7 @@ using System.Linq;
 using Playful.SuperLucky.Gameplay.GameProgress;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Records.ObjectTable;
+using static Playful.SuperLucky.Records.ObjectTable;
 using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.WorldMap;
 using Playful.Unity.Debug;

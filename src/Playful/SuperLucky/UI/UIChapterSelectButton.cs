@@ -1,7 +1,5 @@
 using System;
-using Playful.Configuration;
 using Playful.Events;
-using Playful.SuperLucky.Configuration;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Input;
 using Playful.SuperLucky.Ui;
@@ -10,8 +8,6 @@ using Playful.Unity.Config;
 using Playful.Unity.Debug;
 using Playful.Unity.Storage;
 using UnityEngine;
-using Playful.SuperLucky.LevelSelect;
-using Playful.SuperLucky.Music;
 using Playful.SuperLucky.UnlockTracking;
 using Playful.SuperLucky.Gameplay.GameProgress;
 using UnityEngine.SceneManagement;

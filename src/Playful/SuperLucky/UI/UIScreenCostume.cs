@@ -1,7 +1,6 @@
 using Cinemachine;
 using I2.Loc;
 using InControl;
-using Playful.Messaging;
 using Playful.SuperLucky.Achievements;
 using Playful.SuperLucky.Audio;
 using Playful.SuperLucky.Camera;

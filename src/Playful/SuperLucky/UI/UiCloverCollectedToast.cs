@@ -1,7 +1,6 @@
 using I2.Loc;
 using Playful.Unity.Debug;
 using Playful.Unity.Events;
-using Playful.SuperLucky.Billing;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using System.Collections;

@@ -38,7 +38,7 @@ namespace Playful.SuperLucky.Ui {
         Canvas _dialogueCanvas;
 
         [SerializeField]
-        Camera _dialogueCamera;
+        UnityEngine.Camera _dialogueCamera;
         /// <summary>
         /// Static, so both dialogues share the base position and the override.
         /// </summary>

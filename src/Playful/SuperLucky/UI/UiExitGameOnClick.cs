@@ -1,7 +1,6 @@
 using Playful.SuperLucky.Global;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Playful.SuperLucky.Billing;
 
 namespace Playful.SuperLucky.Ui {
     public class UiExitGameOnClick : UIButton {

@@ -4,7 +4,6 @@ using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Sequences;
 using System.Collections;
 using UnityEngine;
-using Playful.SuperLucky.Billing;
 
 namespace Playful.SuperLucky.Ui {
     /// <summary>

@@ -11,7 +11,6 @@ using Playful.SuperLucky.Ui.MapScreen;
 using Playful.Unity.Debug;
 using Playful.SuperLucky;
 using Playful.SuperLucky.Global;
-using Playful.SuperLucky.Global.Spiel;
 using Playful.SuperLucky.Utility;
 using Playful.SuperLucky.Input;
 using Playful.SuperLucky.UI;

@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Playful.Ui;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.DialogueSystemV2;
 using Playful.SuperLucky.Records;
@@ -21,12 +20,10 @@ using UnityEngine.UI;
 using TMPro;
 using I2.Loc;
 using Playful.Unity.Debug;
-using Playful.Unity.Input;
 using Playful.Unity.Storage;
 using Playful.Unity.Audio;
 using UnityEngine.SceneManagement;
 using Playful.SuperLucky.Effects;
-using Playful.SuperLucky.Level;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 

@@ -10,7 +10,6 @@ using Playful.SuperLucky.Camera;
 using Playful.Unity.Debug;
 using Playful.Unity.Config;
 using Playful.SuperLucky.WorldMap;
-using SuperLuckyLocalization;
 
 namespace Playful.SuperLucky.Ui
 {

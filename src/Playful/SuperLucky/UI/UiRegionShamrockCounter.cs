@@ -1,4 +1,3 @@
-using Playful.SuperLucky.RegionSelect;
 using Playful.SuperLucky.StatTracking;
 using Playful.SuperLucky.WorldMap;
 using Playful.Unity.Config;

@@ -1,11 +1,9 @@
 using Playful.SuperLucky.Gameplay.GameProgress;
-using Playful.SuperLucky.Gameplay.GameProgress.GameProgressRequirement;
+using static Playful.SuperLucky.Gameplay.GameProgress.GameProgressRequirement;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.Unity.Debugging;
 using System.Collections.Generic;
 using UnityEngine;
-using Playful.StateMachines;
 using Playful.Unity.Events;
 using Playful.Unity.Storage;
 using Playful.SuperLucky.Data;

@@ -1,8 +1,6 @@
-using Playful.SuperLucky.CinematicDirecting;
 using Playful.SuperLucky.DownloadableContent;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Records;
-using Playful.Unity.CinematicDirecting;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;
 using Playful.Unity.Events;
@@ -13,7 +11,6 @@ using Playful.SuperLucky.WorldMap;
 using Playful.SuperLucky.Gameplay.GameProgress;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Player;
-using Playful.SuperLucky.Foliage;
 
 namespace Playful.SuperLucky.UnlockTracking
 {

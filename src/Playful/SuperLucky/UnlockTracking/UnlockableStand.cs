@@ -6,7 +6,6 @@ using Playful.Unity.Config;
 using Playful.Unity;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.EditorHelpers;
-using Playful.SuperLucky.Data.Costumes;
 using Playful.SuperLucky.Data;
 using Playful.Unity.Storage;
 using Playful.SuperLucky.Records;

@@ -1,21 +1,16 @@
-using Playful.InputDevices;
 using System.Collections;
 using System.Collections.Generic;
-using Playful.Platform;
-using Playful.SuperLucky.Controls;
 using Playful.SuperLucky.DownloadableContent;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Ui;
 using Playful.Unity;
 using Playful.Unity.Config;
-using Playful.Unity.Debugging;
 using Playful.Unity.Events;
 using Playful.Unity.Storage;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
-using UnityStandardAssets.ImageEffects;
 
 namespace Playful.SuperLucky.UserManagement
 {

@@ -13,7 +13,7 @@ namespace Playful.SuperLucky.Utilities
 		float _initialIntensity;
 		DelayedWorkAction _delayedWork;
 
-		Camera _camera;
+		UnityEngine.Camera _camera;
 		Transform _transform;
 
 		[SerializeField]
@@ -85,7 +85,7 @@ namespace Playful.SuperLucky.Utilities
 				
 			// The main camera is cached on enable; if none exists then, the light stays off until
 			// the next enable.
-			_camera = Camera.main;
+			_camera = UnityEngine.Camera.main;
 			_transform = transform;
 		}
 

@@ -8,7 +8,6 @@ using Playful.Unity.Debug;
 using BinkPluginBinding = BinkPlugin.Bink;
 using DebugPlayful = Playful.Unity.Debug.DebugPlayful;
 
-using Playful.SuperLucky.Configuration;
 using Playful.SuperLucky.Global;
 
 namespace Playful.Unity.Bink

@@ -283,7 +283,7 @@ namespace Playful.Unity.Bink
 			float vVupperLeft = _destinationUpperLeft.y;
 			float uVlowerRight = _destinationLowerRight.x;
 			float vVlowerRight = _destinationLowerRight.y;
-			Vector2 viewportSize = BinkUnity.viewport_size;
+			Vector2 viewportSize = BinkUnity.get_viewport_size();
 
 			if(drawStyle == DrawStyles.OverlayFillScreenWithAspectRatio)
 			{

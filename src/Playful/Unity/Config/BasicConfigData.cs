@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Playful.Config;
 using SimpleJSON;
 
 namespace Playful.Unity.Config

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Playful.Config;
 using Playful.Unity.Debug;
 using SimpleJSON;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Playful.SuperLucky.Audio;
 using Playful.SuperLucky.Camera;
-using Playful.SuperLucky.Interactive;
 using Playful.SuperLucky.Triggerable;
 using Playful.Unity.Audio;
 using System;

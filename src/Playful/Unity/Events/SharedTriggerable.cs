@@ -5,6 +5,7 @@ using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Records;
 using UnityEngine;
 using Playful.Unity.Audio;
+using EditorHelpers = Playful.SuperLucky.EditorHelpers;
 using System.Linq;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Extensions;

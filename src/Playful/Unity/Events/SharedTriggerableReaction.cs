@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Playful.Core.Extensions;
 using Playful.Events;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Effects;

@@ -1,12 +1,9 @@
 using UnityEngine;
-using Playful.Unity.Cameras;
 using Playful.Unity.Entities;
 using Playful.SuperLucky.Interactions;
 using System;
 using Playful.SuperLucky.Global;
-using Playful.Common;
 using Playful.SuperLucky.Debug;
-using Playful.Unity.Rendering.Shaders;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;
 using Playful.Unity.Effects;

@@ -7,7 +7,6 @@ namespace Playful.Unity.ProjectileSystem
 	using Playful.SuperLucky.Global;
 	using UnityEngine.Serialization;
 	using Playful.Unity.Utility;
-	using Playful.Unity.Animation;
 	using System.Linq;
 	using Playful.Unity.Events;
 	using Playful.Unity.Debug;

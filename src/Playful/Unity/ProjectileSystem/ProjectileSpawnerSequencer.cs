@@ -64,7 +64,7 @@ namespace Playful.Unity.ProjectileSystem
 
         [SerializeField, Tooltip("If true, the shot index will reinitialize on enable allowing the sequence to start from the beginning.")]
         private bool _reinitializeOnEnable = false;
-        [SerializeField, SharedTrigger(Playful.Unity.Events.VisualLinkType.Trigger, true), Tooltip("The sharedTrigger string to be sent")]
+        [SerializeField, SharedTrigger(VisualLinkType.Trigger, true), Tooltip("The sharedTrigger string to be sent")]
         private string _triggerToSendOnSequenceComplete;
 
         public float TriggerRadius = 40f;

@@ -181,7 +181,7 @@ namespace Playful.Unity.Storage
             int n = -1;
             foreach (var jsonTagNode in dataTagArray)
             {
-                var jsonReleaseData = jsonTagNode.Value.AsObject;
+                var jsonReleaseData = jsonTagNode.AsObject;
                 var releaseData = new ReleaseTagData();
 
                 n++;

@@ -3,7 +3,7 @@ using Playful.Events.LocalEvents;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Records.ObjectTable;
+using static Playful.SuperLucky.Records.ObjectTable;
 using UnityEngine;
 using Playful.Unity.Debug;
 using Playful.SuperLucky.Utils.Utility.SaveData;

@@ -1,13 +1,10 @@
-using BansheeGz.BGSpline.Components;
-using BansheeGz.BGSpline.Curve;
 using Playful;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Interactions;
 using UnityEngine;
-using BansheeGz.BGSpline;
-using Playful.SuperLucky.Records.ObjectTable;
+using static Playful.SuperLucky.Records.ObjectTable;
 
 namespace SuperLucky.Gameplay.Pickups
 {

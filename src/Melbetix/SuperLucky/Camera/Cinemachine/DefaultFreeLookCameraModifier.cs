@@ -2,17 +2,13 @@ using System;
 using Cinemachine;
 using Playful;
 using Playful.Events;
-using Playful.Patterns;
 using Playful.SuperLucky.Camera;
-using Playful.SuperLucky.Core.Persistence;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Interactions;
 using Playful.Unity.Extensions;
-using UnityEngine.Assertions;
-using Cinemachine.Utility;
 
 namespace Playful.SuperLucky.Camera.Cinemachine
 {

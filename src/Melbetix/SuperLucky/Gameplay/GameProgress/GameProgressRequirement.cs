@@ -3,17 +3,14 @@ namespace Playful.SuperLucky.Gameplay.GameProgress {
 	using Global;
 	using QuestSystem;
 	using Records;
-	using Stats;
 	using StatTracking;
 	using System;
 	using System.Collections.Generic;
 	using Trinkets;
-	using UI.Levels;
 	using Unity;
-	using Unity.Collections;
 	using Unity.Config;
 	using Unity.Events;
-	using Unity.Events.SharedTriggerable;
+	using static Unity.Events.SharedTriggerable;
 	using UnityEngine;
 	using WorldMap;
 	using Debug = UnityEngine.Debug;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Playful.Events;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Interactions;
-using Reptile;
 using UnityEngine.Events;
 using Playful.Unity.Events;
 using Playful.SuperLucky.Gameplay.Context;
@@ -10,7 +9,6 @@ using Playful.Unity.Debug;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Utilities;
 using UnityEngine;
-using Event = Playful.Events.Event;
 
 namespace Playful.SuperLucky.Gameplay.Interactables
 {

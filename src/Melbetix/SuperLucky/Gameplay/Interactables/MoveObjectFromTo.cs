@@ -1,5 +1,3 @@
-using Cinemachine;
-using DG.Tweening;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Interactions;

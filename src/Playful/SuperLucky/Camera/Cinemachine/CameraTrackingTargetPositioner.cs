@@ -1,6 +1,5 @@
 using Cinemachine;
 using Playful.Events;
-using Playful.Extensions;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
@@ -12,7 +11,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Playful.SuperLucky.Timeline;
-using Playful.Utilities;
 
 namespace Playful.SuperLucky.Camera.Cinemachine
 {

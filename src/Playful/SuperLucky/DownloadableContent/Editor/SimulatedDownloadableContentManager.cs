@@ -16,8 +16,8 @@ namespace Playful.SuperLucky.DownloadableContent.Editor
 		/// </summary>
 		public static Dictionary<DownloadableContentStateManager.DlcPackageId, bool> DlcStatuses = new Dictionary<DownloadableContentStateManager.DlcPackageId, bool>
 		{
-			{ DownloadableContentStateManager.DlcPackageId.Dlc1, true },
-			{ DownloadableContentStateManager.DlcPackageId.Dlc2, true },
+			{ DownloadableContentStateManager.DlcPackageId.Dlc1, false },
+			{ DownloadableContentStateManager.DlcPackageId.Dlc2, false },
 			{ DownloadableContentStateManager.DlcPackageId.SwitchPreorder, false },
 		};
 

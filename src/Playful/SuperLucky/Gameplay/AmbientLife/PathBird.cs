@@ -37,7 +37,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
     public float SwipeKnockbackDistance = 3f;
     public float SwipeKnockbackHeight = 2f;
     public float SwipeRandomRotationSpeed = 360f;
-    private static Camera _mainCamera;
+    private static UnityEngine.Camera _mainCamera;
     [SerializeField]
     [Tooltip("Makes tweens not happen, replaces with a transform set.  Used for demo to make owl not fly to the logo at startup")]
     private bool _isIntroBird;
@@ -213,7 +213,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
     private void Start()
     {
       if ((Object) PathBird._mainCamera == (Object) null)
-        PathBird._mainCamera = Camera.main;
+        PathBird._mainCamera = UnityEngine.Camera.main;
       this._body = this.GetComponent<Rigidbody>();
       this._perchPositions = new List<BirdPerchPosition>();
       Vector3 position = this.transform.position;

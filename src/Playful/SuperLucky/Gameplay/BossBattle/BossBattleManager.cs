@@ -182,7 +182,7 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
                 }
             }
 
-            return true;
+            return false;
         }
     }
 

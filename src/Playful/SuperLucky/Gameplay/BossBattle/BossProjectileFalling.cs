@@ -534,7 +534,7 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
             if (_shouldWarn && !_swiped)
             {
                 RaycastHit hit;
-                if (Physics.Raycast(transform.position, Vector3.down, out hit, 100.0f, _traceLayer, QueryTriggerInteraction.Ignore))
+                if (UnityEngine.Physics.Raycast(transform.position, Vector3.down, out hit, 100.0f, _traceLayer, QueryTriggerInteraction.Ignore))
                 {
                     _warningIndicator.SetActive(true);
                     _warningIndicator.transform.position = hit.point;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Interactions;
 using Playful.Unity.Events;
 using UnityEngine;
 

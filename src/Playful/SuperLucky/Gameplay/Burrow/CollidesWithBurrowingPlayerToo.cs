@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.Signal;
 using UnityEngine.Events;
 using Playful.Unity.Debug;
 using Playful.SuperLucky.Interactions;

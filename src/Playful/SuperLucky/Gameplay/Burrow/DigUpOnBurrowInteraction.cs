@@ -1,5 +1,4 @@
 using System.Collections;
-using Playful.SuperLucky.FX;
 using Playful.SuperLucky.Interactions;
 using UnityEngine;
 namespace Playful.SuperLucky.Gameplay.Burrow

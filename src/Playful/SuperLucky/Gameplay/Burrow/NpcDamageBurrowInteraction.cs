@@ -1,4 +1,3 @@
-using Playful.Signal;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;

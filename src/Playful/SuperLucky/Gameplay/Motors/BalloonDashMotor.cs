@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Playful.Core.UnityHandlers;
 using Playful.SuperLucky.Gameplay.Minigames.BalloonDash;
 using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;

@@ -135,7 +135,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
 
         private void OnPlayerCollision(PlayerCollisionEvent e)
         {
-            if (e.CollisionType != PlayerCollisionType.Capsule || NPC.IsStunned)
+            if (e.CollisionType != PlayerCollisionType.Physics || NPC.IsStunned)
             {
                 return;
             }
@@ -467,7 +467,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
             var interactionEvent = new BurrowInteractionEvent(this, BurrowInteractionType.Bump);
             var toggled = new List<GameObject>();
             // A GameObject with several colliders gets the bump event once.
-            foreach (var collider in Physics.OverlapSphere(transform.position, _burrowBashRadius))
+            foreach (var collider in UnityEngine.Physics.OverlapSphere(transform.position, _burrowBashRadius))
             {
                 if (toggled.Contains(collider.gameObject))
                 {

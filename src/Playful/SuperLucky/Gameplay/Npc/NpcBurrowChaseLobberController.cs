@@ -2,7 +2,6 @@ using Playful.SuperLucky.Gameplay.Npc.Behaviors;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Gameplay.ProjectileSystem;
 using UnityEngine;
-using Playful.SuperLucky.Gameplay.Fx;
 
 using Playful.Unity.Debug;
 using Playful.SuperLucky.Gameplay.Player;

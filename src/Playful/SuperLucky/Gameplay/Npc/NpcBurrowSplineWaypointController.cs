@@ -1,8 +1,6 @@
 using Playful.SuperLucky.Gameplay.Npc;
-using Playful.SuperLucky.Gameplay.Npc.Spline;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
-using PowerCollections;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Npc

@@ -1,6 +1,5 @@
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.SuperLucky.Helpers;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Npc
@@ -123,7 +122,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
             var distance = direction.magnitude;
             RaycastHit hit;
             // Only the first non-trigger hit counts; any non-player blocker hides the target.
-            if (Physics.Raycast(end, direction, out hit, distance, -1, QueryTriggerInteraction.Ignore))
+            if (UnityEngine.Physics.Raycast(end, direction, out hit, distance, -1, QueryTriggerInteraction.Ignore))
             {
                 if (!hit.transform.CompareTag("Player"))
                 {

@@ -563,7 +563,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
             
             NPC.CooldownPlayerInteraction();
 
-            if (PlayerController.Instance.MoveState != PlayerMoveState.None)
+            if (PlayerController.Instance.MoveState != PlayerMoveState.Locked)
             {
                 PlayerController.Instance.MovePosition(PlayerController.Instance.transform.position + transform.forward * _playerKnockbackDistance, true);
             }

@@ -1,5 +1,4 @@
 using Playful.SuperLucky.Camera;
-using Playful.SuperLucky.FX;
 using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.Unity.ProjectileSystem;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.SuperLucky.Gameplay.Dialogue;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.DialogueSystemV2;

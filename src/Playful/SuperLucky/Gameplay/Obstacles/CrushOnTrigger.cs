@@ -1,6 +1,5 @@
 namespace Playful.SuperLucky.Gameplay.Obstacles
 {
-using Playful.FirstPerson;
 using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 using Playful.SuperLucky.Interactions;

@@ -5,7 +5,6 @@ using Cinemachine;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Obstacles;
 using UnityEngine;
-using UnityEngine.Animations;
 using Playful.SuperLucky.Interactions;
 using Playful.Events;
 

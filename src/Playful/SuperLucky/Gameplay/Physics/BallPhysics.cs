@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Playful.Core.Pooling.UnityImplementation;
-using Playful.Core.Tweens;
 using Playful.Events;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.EditorHelpers;

@@ -1,4 +1,3 @@
-using Playful.SuperLucky.Gameplay.Dash;
 using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 

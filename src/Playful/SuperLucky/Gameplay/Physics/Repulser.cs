@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Playful.SuperLucky.Gameplay.FFOpponent;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Physics

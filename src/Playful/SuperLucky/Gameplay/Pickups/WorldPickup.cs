@@ -10,7 +10,7 @@ using Playful.SuperLucky.Gameplay.Npc.Companion;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Records.ObjectTable;
+using static Playful.SuperLucky.Records.ObjectTable;
 using Playful.SuperLucky.Statistics;
 using Playful.SuperLucky.Statistics.Definitions;
 using Playful.SuperLucky.SuperLuckyTutorial;

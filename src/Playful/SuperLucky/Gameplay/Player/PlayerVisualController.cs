@@ -1,8 +1,3 @@
-using Playful.Config;
-using Playful.Effects;
-using Playful.Interactions;
-using Playful.Outline;
-using Playful.Sequences;
 using Playful.SuperLucky;
 using Playful.SuperLucky.Config;
 using Playful.SuperLucky.Effects;
@@ -13,7 +8,6 @@ using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Outline;
 using Playful.SuperLucky.Player;
 using Playful.SuperLucky.Sequences;
-using Playful.SuperLucky.Sequences.Actions;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Utilities;
 using Playful.Unity;

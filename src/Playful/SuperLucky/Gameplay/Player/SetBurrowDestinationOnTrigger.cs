@@ -1,6 +1,5 @@
 using UnityEngine;
 using Playful;
-using Playful.Signal;
 using UnityEngine.Events;
 using Playful.Unity.Debug;
 using Playful.SuperLucky.Gameplay.Motors.Player;

@@ -54,14 +54,14 @@ namespace Playful.SuperLucky.Gameplay.ProjectileSystem
             }
             if (_range > 0)
             {
-                Collider[] cols = Physics.OverlapSphere(transform.position, _range, _hitLayerMask);
+                Collider[] cols = UnityEngine.Physics.OverlapSphere(transform.position, _range, _hitLayerMask);
                 foreach (Collider col in cols)
                 {
                     // Triggers and this object's own collider are skipped; every other hit
                     // collider takes damage, once per collider.
                     if (col != null && !col.isTrigger && this.gameObject != col.gameObject)
                     {
-                        Unity.Entities.IEntityManager entityManager = Config.TypeRegistry.Resolve<Unity.Entities.IEntityManager>();
+                        Unity.Entities.IEntityManager entityManager = Unity.Config.TypeRegistry.Resolve<Unity.Entities.IEntityManager>();
                         // The damage direction points from the victim toward the blast centre.
                         entityManager.TryDealDamage(this, col.gameObject, _damageAmount, _damageEffect, col.transform.position, (transform.position - col.transform.position).normalized, DamageType.Default);
                     }

@@ -16,7 +16,7 @@ namespace Playful.SuperLucky.Gameplay.Spawners
         private void Start()
         {
             // Only looks down as far as _maxDistance, so ground lower than that counts as a miss.
-            if (Physics.Raycast(transform.position, Vector3.down, out RaycastHit hit, _maxDistance))
+            if (UnityEngine.Physics.Raycast(transform.position, Vector3.down, out RaycastHit hit, _maxDistance))
             {
                 // A hit on an object in this object's own layer is treated as a failed placement,
                 // for example landing on another spawned copy.

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Gameplay.Physics;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
 using UnityEngine;

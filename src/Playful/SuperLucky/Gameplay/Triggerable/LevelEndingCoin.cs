@@ -1,12 +1,9 @@
-using Playful.Unity.UI;
 using Playful.Unity.Audio;
 using Playful.Unity.Utility;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gsfu;
-using Playful.SuperLucky.Gui;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Ui;
-using Playful.SuperLucky.Gui.UI;
 using Playful.Events;
 using System.Collections.Generic;
 using Playful.SuperLucky.Player;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Playful.Unity.Config;
-using Playful.Unity.Settings;
 using Playful.Unity.Audio;
 using Playful.Unity.Debug;
 
-using Playful.SuperLucky.AudioManagement;
 using Playful.SuperLucky.Gameplay.Player;
 
 namespace Playful.SuperLucky.Gameplay.Triggerable

@@ -42,7 +42,7 @@ namespace Playful.SuperLucky.Records.Helpers
             var record = RecordRootComponent.CalculateComponentPath(this);
             // Outside the hub the state survives at least the level on disk and, unless
             // checkpoint-only, the level without disk; in the hub both go to disk.
-            var disklessPermanence = _onlyRememberOnCheckpoint ? RecordPermanence.None : RecordPermanence.Level;
+            var disklessPermanence = _onlyRememberOnCheckpoint ? RecordPermanence.Checkpoint : RecordPermanence.Level;
             var diskPermanence = RecordPermanence.Level;
 
             if (GameConfiguration.IsInHub)

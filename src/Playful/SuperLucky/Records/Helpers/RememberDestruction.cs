@@ -1,4 +1,4 @@
-using Playful.SuperLucky.Gameplay.Interactables.RespawnController;
+using static Playful.SuperLucky.Gameplay.Interactables.RespawnController;
 using Playful.SuperLucky.Global;
 using UnityEngine;
 
@@ -61,7 +61,7 @@ namespace Playful.SuperLucky.Records.Helpers
 
             // Hub objects persist to disk; elsewhere checkpoint-only objects are forgotten without
             // a disk save.
-            var disklessPermanence = _onlyRememberAtCheckpoint ? RecordPermanence.None : RecordPermanence.Level;
+            var disklessPermanence = _onlyRememberAtCheckpoint ? RecordPermanence.Checkpoint : RecordPermanence.Level;
             var diskPermanence = RecordPermanence.Level;
 
             if (GameConfiguration.IsInHub)

@@ -1,5 +1,5 @@
 using System.Collections;
-using Playful.SuperLucky.Gameplay.Interactables.RespawnController;
+using static Playful.SuperLucky.Gameplay.Interactables.RespawnController;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Records.Helpers

@@ -1,6 +1,5 @@
 using System;
 using Playful.Unity.Debug;
-using Playful.Unity.Infrastructure;
 using System.IO;
 
 namespace Playful.SuperLucky.Storage.Simulated {

@@ -4,7 +4,6 @@ using System.Threading;
 using Steamworks;
 using Playful.Unity.Debug;
 using Playful.Unity.Config;
-using Playful.Unity.Infrastructure;
 using Playful.Unity.Utility;
 
 namespace Playful.SuperLucky.Storage.Steam {

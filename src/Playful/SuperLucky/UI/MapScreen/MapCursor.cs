@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Playful.Unity.Animation;
 using Playful.SuperLucky.Records;
 using Playful.Unity.Debug;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Playful.Unity.Debug;
 using Playful.SuperLucky.Audio;
 using Playful.SuperLucky.Gameplay.GameProgress;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Services.Blackboard;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;

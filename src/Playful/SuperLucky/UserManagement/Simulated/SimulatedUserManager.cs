@@ -1,6 +1,5 @@
 using InControl;
 using Playful.SuperLucky.Global;
-using Playful.SuperLucky.Controls;
 using UnityEngine;
 
 namespace Playful.SuperLucky.UserManagement.Simulated

@@ -1,5 +1,4 @@
 using InControl;
-using Playful.SuperLucky.Controls;
 using Playful.SuperLucky.Global;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-using AssetSystem.Serialization;
 using Playful;
-using Playful.Core.Common;
 using Playful.Unity.Audio;
 using Playful.Unity.Bink;
 using Playful.Unity.Debug;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Playful.SuperLucky.Gameplay;
-using Reptile;
 
 namespace Playful.Assets.SuperLucky.Gameplay.Interactables
 {

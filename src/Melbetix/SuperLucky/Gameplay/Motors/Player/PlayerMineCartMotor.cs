@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Playful.Events;
-using Playful.Events.Attributes;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Gameplay.MineCartSystem;

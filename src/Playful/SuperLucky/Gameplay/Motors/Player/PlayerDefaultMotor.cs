@@ -1,14 +1,9 @@
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Global;
-using Playful.SuperLucky.Gameplay.Global.GameState;
 using Playful.SuperLucky.Gameplay.Interactables;
 using Playful.Unity.Debug;
-using Playful.Unity.Timing;
 using Playful.SuperLucky.Utility;
-using Playful.DesignTime;
-using Playful.SuperLucky.Gameplay.Effects.Shaders;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.SuperLucky.Gameplay.Trackers;
 using Playful.SuperLucky.Input;
 using Playful.Events;
 using Playful.SuperLucky.Interactions;

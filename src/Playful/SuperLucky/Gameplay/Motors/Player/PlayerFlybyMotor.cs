@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.SuperLucky.Game;
 using Playful.SuperLucky.Input;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;

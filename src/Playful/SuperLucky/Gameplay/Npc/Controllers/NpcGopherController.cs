@@ -1,9 +1,7 @@
 namespace Playful.SuperLucky.Gameplay.Npc.Controllers {
     using UnityEngine;
-    using Playful.Core.Time;
     using Playful.Unity.Debug;
     using Playful.Unity.Physics;
-    using Playful.Unity.Routines;
     using Playful.Unity.Events;
     using Playful.Unity.Extensions;
     using Playful.SuperLucky.Gameplay.Player;

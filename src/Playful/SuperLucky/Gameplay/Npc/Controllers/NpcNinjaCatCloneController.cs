@@ -3,8 +3,6 @@ using Playful.SuperLucky.Gameplay.Character;
 using UnityEngine;
 using System;
 using Playful.SuperLucky.Gameplay.Npc;
-using Playful.SuperLucky.Gameplay.Core;
-using Playful.SuperLucky.Core.UI;
 using Playful.Events;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Gameplay.Player;

@@ -157,7 +157,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
 		    private void OnBurrowInteraction(BurrowInteractionEvent e)
 		    {
                 // Stuns after unburrowing, so the NPC surfaces helpless.
-                if (e.Type == BurrowInteractionEvent.InteractionType.Burrow && NPC.IsBurrowing)
+                if (e.Type == BurrowInteractionType.Continue && NPC.IsBurrowing)
                 {
                     Unburrow();
                     NPC.StunFor(_burrowedStunDuration, false);

@@ -78,7 +78,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
                 }
                 
                 // Layer mask -1 means every layer; trigger colliders are ignored.
-                var nearbyColliders = Physics.OverlapSphereNonAlloc(transform.position, _damageRadius, _nearbyColliders, -1, QueryTriggerInteraction.Ignore);
+                var nearbyColliders = UnityEngine.Physics.OverlapSphereNonAlloc(transform.position, _damageRadius, _nearbyColliders, -1, QueryTriggerInteraction.Ignore);
                 for (var i = 0; i < nearbyColliders; ++i)
                 {
                     TryHurt(_nearbyColliders[i]);

@@ -73,12 +73,12 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
                         {
                             // Assumes a PlayerController instance exists; the piece must never
                             // collide with either player collider.
-                            Physics.IgnoreCollision(npcPartCollider, PlayerController.Instance.Collider);
-                            Physics.IgnoreCollision(npcPartCollider, PlayerController.Instance.BodyCollider);
+                            UnityEngine.Physics.IgnoreCollision(npcPartCollider, PlayerController.Instance.Collider);
+                            UnityEngine.Physics.IgnoreCollision(npcPartCollider, PlayerController.Instance.BodyCollider);
                         }
                         if (collider != null)
                         {
-                            Physics.IgnoreCollision(npcPartCollider, collider);
+                            UnityEngine.Physics.IgnoreCollision(npcPartCollider, collider);
                         }
                     }
 

@@ -82,7 +82,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
             }
         }
 
-        private void OnSwipeInteraction(Interactions.SwipeInteractionEvent e)
+        private void OnSwipeInteraction(SuperLucky.Interactions.SwipeInteractionEvent e)
         {
             if (_flashType == FlashType.OnWhileKnockedBackFromSwipe)
             {
@@ -109,7 +109,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
             _colorController.SetValues(0.0f);
         }
 
-        private void OnDamageInteraction(Interactions.DamageInteractionEvent e)
+        private void OnDamageInteraction(SuperLucky.Interactions.DamageInteractionEvent e)
         {
             // Runs for every damage event whatever _flashType is set to.
             Flash();
@@ -137,8 +137,8 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
         private void Start()
         {
             Events.RegisterEventHandler<NPCStateChangedEvent>(OnStateChanged);
-            Events.RegisterEventHandler<Interactions.SwipeInteractionEvent>(OnSwipeInteraction);
-            Events.RegisterEventHandler<Interactions.DamageInteractionEvent>(OnDamageInteraction);
+            Events.RegisterEventHandler<SuperLucky.Interactions.SwipeInteractionEvent>(OnSwipeInteraction);
+            Events.RegisterEventHandler<SuperLucky.Interactions.DamageInteractionEvent>(OnDamageInteraction);
 
             // The shared trigger is only listened to in this mode and when a name is set.
             if (_flashType == FlashType.OnSharedTrigger)

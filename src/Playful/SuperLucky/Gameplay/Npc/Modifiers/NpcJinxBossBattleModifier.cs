@@ -32,7 +32,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
 
         private void Start()
         {
-            Events.RegisterEventHandler<Interactions.HealthStateChangeEvent>(OnHealthStateChange);
+            Events.RegisterEventHandler<SuperLucky.Interactions.HealthStateChangeEvent>(OnHealthStateChange);
 
             // Faces the player horizontally at spawn; this needs a PlayerController instance.
             Vector3 vToPlayer = PlayerController.Instance.transform.position - transform.position;
@@ -40,7 +40,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
             transform.forward = vToPlayer.normalized;
         }
 
-        private void OnHealthStateChange(Interactions.HealthStateChangeEvent e)
+        private void OnHealthStateChange(SuperLucky.Interactions.HealthStateChangeEvent e)
         {
             // Only accepted damage to a living NPC starts an attack, and the clone takes priority
             // over the blast ring.

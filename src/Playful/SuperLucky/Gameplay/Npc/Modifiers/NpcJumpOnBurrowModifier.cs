@@ -16,7 +16,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
         private void OnBurrowInteraction(BurrowInteractionEvent e)
         {
             // Only a burrow dive makes the NPC jump; other burrow interactions are ignored.
-            if (e.Type == BurrowInteractionEvent.BurrowInteractionType.BurrowDive)
+            if (e.Type == BurrowInteractionType.Dive)
             {
                 NPC.Jump(_jumpHeight);
             }

@@ -150,7 +150,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers {
 
 				// Kinematic bodies ignore velocity, so the launch is skipped for them.
 				if (rb != null && !rb.isKinematic) {
-					rb.velocity += Vector3.up * Ballistics.CalculateVerticalSpeed(_launchHeight, -Physics.gravity.y);
+					rb.velocity += Vector3.up * Ballistics.CalculateVerticalSpeed(_launchHeight, -UnityEngine.Physics.gravity.y);
 				}
 			}
 

@@ -289,14 +289,14 @@ namespace Playful.SuperLucky.Gameplay.Obstacles.Lasers
         /// </summary>
         private bool DoRaycast(Vector3 start, Vector3 end, out RaycastHit hit)
         {
-            int layerMask = _useLayerMask ? _layerMask.value : Physics.AllLayers;
-            return Physics.Raycast(start, end - start, out hit, (end - start).magnitude, layerMask, QueryTriggerInteraction.Ignore);
+            int layerMask = _useLayerMask ? _layerMask.value : UnityEngine.Physics.AllLayers;
+            return UnityEngine.Physics.Raycast(start, end - start, out hit, (end - start).magnitude, layerMask, QueryTriggerInteraction.Ignore);
         }
 
         private int DoRaycastAll(Vector3 start, Vector3 end, RaycastHit[] hits)
         {
-            int layerMask = _useLayerMask ? _layerMask.value : Physics.AllLayers;
-            int hitCount = Physics.RaycastNonAlloc(start, end - start, hits, (end - start).magnitude, layerMask, QueryTriggerInteraction.Ignore);
+            int layerMask = _useLayerMask ? _layerMask.value : UnityEngine.Physics.AllLayers;
+            int hitCount = UnityEngine.Physics.RaycastNonAlloc(start, end - start, hits, (end - start).magnitude, layerMask, QueryTriggerInteraction.Ignore);
             return hitCount;
         }
 

@@ -2,7 +2,6 @@ using System.IO;
 using Playful.Unity.Debug;
 using Playful.SuperLucky.Storage;
 using UnityEngine;
-using Playful.Unity.SaveData;
 using System;
 
 namespace Playful.SuperLucky.Records.Serialization.Binary

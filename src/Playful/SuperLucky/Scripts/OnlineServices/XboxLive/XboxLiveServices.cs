@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.SuperLucky.State;
 using Playful.Unity.Debug;
 
 namespace Playful.SuperLucky.Scripts.OnlineServices.XboxLive

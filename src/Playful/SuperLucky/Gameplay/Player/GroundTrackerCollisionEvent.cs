@@ -1,0 +1,6 @@
+namespace Playful.SuperLucky.Gameplay.Player
+{
+	public class GroundTrackerCollisionEvent
+	{
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+
+/// <summary>
+/// How a surface treats a character standing on it. Each SurfaceType has shared defaults
+/// (SurfaceModifier.GetSurfaceSettings); a SurfaceModifier combines them with its own.
+/// </summary>
+[Serializable]
+public class SurfaceSettings
+{
+	/// <summary>
+	/// One bit per SurfaceType (1 &lt;&lt; type).
+	/// </summary>
+	[Flags]
+	public enum SurfaceMask
+	{
+		None = 0,
+		BurrowableSurface = 1 << SurfaceType.Muddy,
+		AutoburrowSurface = 1 << SurfaceType.Autoburrow
+	}
+
+	public SurfaceType Type;
+	public SurfaceMask Mask;
+	public bool AllowSlide = true;
+	public bool IsWalkingWall;
+	public bool DoesTransmitVelocity;
+	public bool IsDamaging;
+	public float JumpMultiplier = 1f;
+
+	public SurfaceSettings Clone()
+	{
+		return (SurfaceSettings)MemberwiseClone();
+	}
+}

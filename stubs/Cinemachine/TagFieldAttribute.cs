@@ -1,0 +1,7 @@
+// Stand-in for Cinemachine.TagFieldAttribute: shows a string field as a tag picker in the inspector.
+using UnityEngine;
+
+namespace Cinemachine
+{
+    public sealed class TagFieldAttribute : PropertyAttribute { }
+}

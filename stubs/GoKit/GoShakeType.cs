@@ -1,0 +1,6 @@
+// Stand-in for GoKit's GoShakeType: what a shake tween moves.
+public enum GoShakeType
+{
+    Position,
+    Scale
+}

@@ -1,0 +1,42 @@
+// Stand-in for InControl.InputControlType: the controls of a game pad.
+namespace InControl
+{
+    public enum InputControlType
+    {
+        None,
+        LeftStickUp,
+        LeftStickDown,
+        LeftStickLeft,
+        LeftStickRight,
+        LeftStickButton,
+        RightStickUp,
+        RightStickDown,
+        RightStickLeft,
+        RightStickRight,
+        RightStickButton,
+        DPadUp,
+        DPadDown,
+        DPadLeft,
+        DPadRight,
+        LeftTrigger,
+        RightTrigger,
+        LeftBumper,
+        RightBumper,
+        Action1,
+        Action2,
+        Action3,
+        Action4,
+        Back,
+        Start,
+        Select,
+        System,
+        Options,
+        Pause,
+        Menu,
+        Share,
+        Home,
+        View,
+        Plus,
+        Minus
+    }
+}

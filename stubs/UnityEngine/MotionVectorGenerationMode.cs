@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.MotionVectorGenerationMode.
+namespace UnityEngine
+{
+    public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
+}

@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.ParticleSystemStopAction.
+namespace UnityEngine
+{
+    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
+}

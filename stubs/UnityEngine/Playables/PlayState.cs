@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Playables.PlayState.
+namespace UnityEngine.Playables
+{
+    public enum PlayState
+    {
+        Paused,
+        Playing,
+        Delayed
+    }
+}

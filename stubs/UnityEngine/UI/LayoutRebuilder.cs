@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.UI.LayoutRebuilder: nothing is laid out without a renderer, so a rebuild changes nothing.
+namespace UnityEngine.UI
+{
+    public class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Reflection;
+using I2.Loc;
+using UnityEngine;
+
+namespace Tests.UiStory
+{
+    // Plays the scene's part: objects with the serialized fields a scene or asset would hold.
+    static class Scene
+    {
+        public static T Set<T>(T target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return target; }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static object Get(object target, string field)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(target);
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        // An inactive object, so that components get their fields before Awake and OnEnable, as in a loaded scene.
+        public static GameObject Object(string name, Transform parent = null)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        // The language source of the scene: languages (name, code) and terms with a translation per language.
+        public static LanguageSource Languages(string[] languages, params string[][] terms)
+        {
+            var go = new GameObject("I2Languages");
+            var source = go.AddComponent<LanguageSource>();
+            foreach (string language in languages)
+            {
+                string[] nameCode = language.Split('/');
+                source.mSource.mLanguages.Add(new LanguageData { Name = nameCode[0], Code = nameCode[1] });
+            }
+            foreach (string[] term in terms)
+                source.mSource.mTerms.Add(new TermData { Term = term[0], Languages = term[1..] });
+            return source;
+        }
+    }
+}
