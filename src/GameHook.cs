@@ -21,8 +21,6 @@ using Playful.SuperLucky.UserManagement;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.Utilities;
-using Rewired;
-using Rewired.Utils;
 
 public partial class GameHook : MonoBehaviour {
 	public enum LoadType
@@ -659,7 +657,7 @@ public partial class GameHook : MonoBehaviour {
 					{
 						if ( !GlobalFadeController.IsFadedOut && !GlobalFadeController.IsPartiallyFadedOut )	//This prevents the pause menu from starting when on the map
 						{
-							if( _pauseScreen == null && FindObjectOfType<UIPause>() == null) {
+							if( _pauseScreen == null && FindObjectOfType<UIPauseScreen>() == null) {
 								GlobalInputManager.StopManualVibrationActiveDevice();
 								Vector3 spawnPosition;
 								if( PlayerController.Instance != null ) {

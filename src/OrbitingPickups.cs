@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Playful.SuperLucky.Input;
-using Playful.SuperLucky.Math;
 
 /// <summary>
 /// Spawns PickupCount copies of SpawnPrefab evenly around this object and rotates them about its up

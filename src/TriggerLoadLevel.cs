@@ -5,7 +5,6 @@ using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.WorldMap;
-using Playful.Unity.AI;
 using Playful.Unity.Audio;
 using Playful.Unity.Config;
 using Playful.Unity.Debug;

@@ -1,5 +1,4 @@
 using System;
-using Playful.Configuration;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
@@ -8,9 +7,6 @@ using UnityEngine;
 using Playful.Unity.Audio;
 using System.Collections;
 using System.Collections.Generic;
-using Playful.Logging;
-using Playful.SuperLucky.GameSystems.UnlockSystem;
-using Playful.SuperLucky.Ui.PauseMenu;
 
 
 /// <summary>

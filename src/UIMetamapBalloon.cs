@@ -5,7 +5,6 @@ using Playful.Events;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Input;
-using Playful.SuperLucky.MetaMap;
 using Playful.Unity.Audio;
 
 /// <summary>

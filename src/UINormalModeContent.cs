@@ -5,7 +5,6 @@ using TMPro;
 
 using Playful.Events;
 using Playful.Unity.Audio;
-using Playful.SuperLucky.Levels;
 
 public class UINormalModeContent : Element
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.Utility;
 
 /// <summary>
 /// Set an object active or inactive depending on whether or not a door is present.

@@ -22,7 +22,7 @@ namespace InControl
 
         public string Name { get; private set; }
 
-        public string LocTerm { get; private set; }
+        public string LocTerm { get; set; }
 
         public PlayerActionSet Owner { get; private set; }
 

@@ -7,30 +7,8 @@ namespace UnityEngine
 
         public Camera worldCamera { get; set; }
 
-        public float planeDistance { get; set; } = 100f;
-
         public float scaleFactor { get; set; } = 1f;
 
-        public int sortingOrder { get; set; }
-
-        public bool overrideSorting { get; set; }
-
-        public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (var t = transform.parent; t != null; t = t.parent)
-                {
-                    var c = t.GetComponent<Canvas>();
-                    if (c != null) root = c;
-                }
-                return root;
-            }
-        }
-
-        public static void ForceUpdateCanvases() { }
+        public bool pixelPerfect { get; set; }
     }
 }

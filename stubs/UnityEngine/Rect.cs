@@ -31,12 +31,8 @@ namespace UnityEngine
         }
 
         public Vector2 position { get => new Vector2(_x, _y); set { _x = value.x; _y = value.y; } }
-        public float xMin => _x;
-        public float yMin => _y;
-        public float xMax => _x + _width;
-        public float yMax => _y + _height;
-
-        public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
+        public Vector2 min => new Vector2(_x, _y);
+        public bool Contains(Vector2 point) { return point.x >= _x && point.x < _x + _width && point.y >= _y && point.y < _y + _height; }
 
         public Vector2 center
         {

@@ -8,7 +8,5 @@ namespace UnityEngine
         public int height { get; set; }
 
         public int refreshRate { get; set; }
-
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 }

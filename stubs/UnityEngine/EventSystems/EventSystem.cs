@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem: keeps the selected object and sends OnDeselect/OnSelect
-// to its handlers when the selection changes; its input module processes every frame.
+// to its handlers when the selection changes; the first selected object is selected when it starts.
 namespace UnityEngine.EventSystems
 {
     public class EventSystem : UIBehaviour
@@ -7,50 +7,26 @@ namespace UnityEngine.EventSystems
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
 
-        public static EventSystem current { get; set; }
-
         public GameObject firstSelectedGameObject { get; set; }
 
         public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 
-        public bool sendNavigationEvents { get; set; } = true;
-
-        public bool alreadySelecting { get { return m_SelectionGuard; } }
-
-        public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
-
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        public void SetSelectedGameObject(GameObject selected)
         {
             if (m_SelectionGuard || selected == m_CurrentSelected) return;
             m_SelectionGuard = true;
+            var eventData = new BaseEventData(this);
             if (m_CurrentSelected != null)
-                foreach (var h in m_CurrentSelected.GetComponents<IDeselectHandler>()) h.OnDeselect(pointer);
+                foreach (var h in m_CurrentSelected.GetComponents<IDeselectHandler>()) h.OnDeselect(eventData);
             m_CurrentSelected = selected;
             if (m_CurrentSelected != null)
-                foreach (var h in m_CurrentSelected.GetComponents<ISelectHandler>()) h.OnSelect(pointer);
+                foreach (var h in m_CurrentSelected.GetComponents<ISelectHandler>()) h.OnSelect(eventData);
             m_SelectionGuard = false;
-        }
-
-        protected override void OnEnable()
-        {
-            if (current == null) current = this;
-        }
-
-        protected override void OnDisable()
-        {
-            if (current == this) current = null;
         }
 
         protected override void Start()
         {
             if (firstSelectedGameObject != null && m_CurrentSelected == null) SetSelectedGameObject(firstSelectedGameObject);
-        }
-
-        protected virtual void Update()
-        {
-            if (current != this) return;
-            var module = GetComponent<BaseInputModule>();
-            if (module != null && module.isActiveAndEnabled) module.Process();
         }
     }
 }

@@ -16,15 +16,7 @@ namespace UnityEngine.UI
 
         public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
 
-        public Vector2 referenceResolution { get { return m_ReferenceResolution; } set { m_ReferenceResolution = value; } }
-
-        public ScreenMatchMode screenMatchMode { get { return m_ScreenMatchMode; } set { m_ScreenMatchMode = value; } }
-
-        public float matchWidthOrHeight { get { return m_MatchWidthOrHeight; } set { m_MatchWidthOrHeight = value; } }
-
-        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
-
-        public float referencePixelsPerUnit { get; private set; } = 100f;
+        float m_CurrentReferencePixelsPerUnit = 100f;
 
         protected override void OnEnable()
         {
@@ -61,7 +53,7 @@ namespace UnityEngine.UI
             if (m_Canvas != null) m_Canvas.scaleFactor = factor;
         }
 
-        protected void SetReferencePixelsPerUnit(float pixelsPerUnit) { referencePixelsPerUnit = pixelsPerUnit; }
+        protected void SetReferencePixelsPerUnit(float pixelsPerUnit) { m_CurrentReferencePixelsPerUnit = pixelsPerUnit; }
 
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Mask: clips its children to its RectTransform; keeps its settings.
+// Stand-in for UnityEngine.UI.Mask: clips its children to its RectTransform; draws nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -6,9 +6,5 @@ namespace UnityEngine.UI
     public class Mask : UIBehaviour
     {
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-
-        public bool showMaskGraphic { get; set; } = true;
-
-        public Graphic graphic { get { return GetComponent<Graphic>(); } }
     }
 }

@@ -26,7 +26,7 @@ namespace Playful.SuperLucky.UI {
                 // A missing font is logged and skipped, so later GetFont calls for it return null
                 // instead of failing here.
                 if (font == null) {
-                    Debug.Log("Failed to load font: " + FontsToAutoLoad[i]);
+                    UnityEngine.Debug.Log("Failed to load font: " + FontsToAutoLoad[i]);
                     continue;
                 }
                 _fonts.Add(FontsToAutoLoad[i], font);

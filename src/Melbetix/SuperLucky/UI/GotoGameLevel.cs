@@ -10,7 +10,7 @@ namespace Playful.SuperLucky.Ui
         private void Awake()
         {
             #if !ENABLE_DEBUG_MENUS
-                Debug.LogError("Hey, I hate to tell you this, but:  Ui.GotoGameLevel is only intended for testing.  You should not have this in Playable Build Scene(s), and do not use 'Ui.GotoGameLevel' is not intended for release.");
+                UnityEngine.Debug.LogError("Hey, I hate to tell you this, but:  Ui.GotoGameLevel is only intended for testing.  You should not have this in Playable Build Scene(s), and do not use 'Ui.GotoGameLevel' is not intended for release.");
             #endif
         }
         

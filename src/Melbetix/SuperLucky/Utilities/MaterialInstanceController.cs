@@ -235,7 +235,7 @@ public class MaterialInstanceController : MonoBehaviour
 
 	public void DebugMe()
 	{
-		Debug.LogFormat( "Logging locks on MaterialReplacementTracker {0}", name );
+		UnityEngine.Debug.LogFormat( "Logging locks on MaterialReplacementTracker {0}", name );
 		_instanceLock.DebugLocks();
 	}
 

@@ -51,7 +51,7 @@ namespace Playful.Unity.Audio
 			DestroyMe ();
 		}
 
-		public void Stop (float fadeDuration)
+		public void Stop (float fadeDuration = 0f)
 		{
 			if (_playID != 0) {
 				PlayfulAudio.Stop (_playID, fadeDuration);

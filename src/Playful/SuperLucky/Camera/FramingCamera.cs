@@ -1270,11 +1270,11 @@ namespace Playful.SuperLucky.Camera
 
             if (FlatScreenCameraActiveSettings == null)
             {
-                Debug.LogError("FlatScreen Camera Settings are null");
+                DebugPlayful.LogError("FlatScreen Camera Settings are null");
                 return;
             }
-            if (MyCamera == null) { Debug.LogError("refcam null"); return; }
-            if (Tracking == null) { if (PlayerController.Instance != null) { Debug.LogError("Tracking null"); } return; }
+            if (MyCamera == null) { DebugPlayful.LogError("refcam null"); return; }
+            if (Tracking == null) { if (PlayerController.Instance != null) { DebugPlayful.LogError("Tracking null"); } return; }
             if (!_baseInitialized) { return; }
 
             PlayerController player = Tracking;
@@ -1794,7 +1794,7 @@ namespace Playful.SuperLucky.Camera
                 if (_cameraAnimation[_autoHeadLookMoment.OrbitHeadLookAnimName] == null)
                 {
                     _autoHeadLookHasOrbitClip = false;
-                    Debug.LogError("AutoHeadLookMoment orbit anim name not found");
+                    DebugPlayful.LogError("AutoHeadLookMoment orbit anim name not found");
                 }
                 else
                 {
@@ -1811,7 +1811,7 @@ namespace Playful.SuperLucky.Camera
                 if (_cameraAnimation[_autoHeadLookMoment.VerticalHeadLookAnimName] == null)
                 {
                     _autoHeadLookHasVertClip = false;
-                    Debug.LogError("AutoHeadLookMoment vertical anim name not found");
+                    DebugPlayful.LogError("AutoHeadLookMoment vertical anim name not found");
                 }
                 else
                 {

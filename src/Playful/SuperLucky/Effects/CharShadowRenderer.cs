@@ -170,7 +170,7 @@ public class CharShadowRenderer : MonoBehaviour
 		if ((int)desiredSize <= 0)
 		{
 			_desiredShadowMapSize = ShadowSize.x512;
-			Debug.LogErrorFormat("Attempting to SetShadowMapDimensions with a size of {0}! Not cool! Setting to {1} instead.", desiredSize, _desiredShadowMapSize);
+			UnityEngine.Debug.LogErrorFormat("Attempting to SetShadowMapDimensions with a size of {0}! Not cool! Setting to {1} instead.", desiredSize, _desiredShadowMapSize);
 		}
 		else
 		{

@@ -45,7 +45,7 @@ public class CloudDisplacement : MonoBehaviour
 		if (_worleyNoiseBuffer == null)
 		{
 			string path = "Assets/SuperLucky/Art/Resources/WorelyNoise";
-			Debug.Log(path);
+			UnityEngine.Debug.Log(path);
 			// Loads by resource name; the path string is only logged.
 			_worleyNoiseBuffer = Resources.Load("WorelyNoise", typeof(Texture3D)) as Texture3D;
 		}

@@ -24,7 +24,7 @@ namespace Playful.SuperLucky.Effects {
 		private void OnEnable () {
 			_lineRenderer = GetComponent<LineRenderer>();
 			if(_lineRenderer == null) {
-				Debug.LogError("Missing line renderer on " + gameObject);
+				UnityEngine.Debug.LogError("Missing line renderer on " + gameObject);
 				gameObject.SetActive(false);
 				return;
 			}

@@ -27,13 +27,13 @@ namespace Playful.SuperLucky.Effects {
 		}
 
 		private void Update () {
-			if(Input.GetKeyDown(KeyCode.Q)) {
+			if(UnityEngine.Input.GetKeyDown(KeyCode.Q)) {
 				EmitParticle(0);
 			}
-			if(Input.GetKeyDown(KeyCode.W)) {
+			if(UnityEngine.Input.GetKeyDown(KeyCode.W)) {
 				EmitParticle(1);
 			}
-			if(Input.GetKeyDown(KeyCode.S)) {
+			if(UnityEngine.Input.GetKeyDown(KeyCode.S)) {
 				StopAllParticles();
 			}
 		}

@@ -74,7 +74,7 @@ namespace Playful.SuperLucky.Effects
             if (_shadowParent == null)
             {
                 _shadowParent = new GameObject();
-                Debug.Assert(_shadowParent != null);
+                UnityEngine.Debug.Assert(_shadowParent != null);
                 _shadowParent.name = "_Shadows";
             }
 

@@ -40,7 +40,7 @@ namespace Playful.SuperLucky.Effects
 
                 Vector3 pos = PlayerController.Instance.transform.position;
                 Vector3 offset = new Vector3(Random.Range(-1.0f, 1.0f), 0, Random.Range(-1.0f, 1.0f));
-                Vector3 forward = Camera.main.transform.forward;
+                Vector3 forward = UnityEngine.Camera.main.transform.forward;
 
                 offset += forward;
                 offset.y = 0;

@@ -33,11 +33,11 @@ namespace Playful.SuperLucky.Effects
             bool triggerSpawn = false;
             // Centre-screen mode ignores mouse clicks entirely. Key plus mouse mode needs the key
             // held at the moment of the click.
-            if (!_useKeyAndCenterScreen && Input.GetMouseButtonDown(0))
+            if (!_useKeyAndCenterScreen && UnityEngine.Input.GetMouseButtonDown(0))
             {
                 if (_useKeyAndMouse)
                 {
-                    if (Input.GetKey(_keyCode))
+                    if (UnityEngine.Input.GetKey(_keyCode))
                     {
                         triggerSpawn = true;
                     }
@@ -48,21 +48,21 @@ namespace Playful.SuperLucky.Effects
                 }
             }
 
-            if (_useKeyAndCenterScreen && Input.GetKeyDown(_keyCode))
+            if (_useKeyAndCenterScreen && UnityEngine.Input.GetKeyDown(_keyCode))
             {
                 triggerSpawn = true;
             }
             
             // Nothing spawns without a main camera. Camera.main is looked up on every use here.
-            if (triggerSpawn && Camera.main)
+            if (triggerSpawn && UnityEngine.Camera.main)
             {
                 RaycastHit hit;
-                Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+                Ray ray = UnityEngine.Camera.main.ScreenPointToRay(UnityEngine.Input.mousePosition);
 
                 if (_useKeyAndCenterScreen)
                 {
                     // Integer halves of the pixel size, e.g. 1920x1080 aims at pixel (960, 540).
-                    ray = Camera.main.ScreenPointToRay(new Vector3(Camera.main.pixelWidth / 2, Camera.main.pixelHeight / 2, 0));
+                    ray = UnityEngine.Camera.main.ScreenPointToRay(new Vector3(UnityEngine.Camera.main.pixelWidth / 2, UnityEngine.Camera.main.pixelHeight / 2, 0));
                 }
 
                 // Hits are limited to 1000 units and to the configured layers. A miss spawns

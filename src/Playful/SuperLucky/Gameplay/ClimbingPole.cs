@@ -1,5 +1,4 @@
 using UnityEngine;
-using Playful.Signal;
 using UnityEngine.Events;
 using Playful.Unity.Debug;
 using System.Linq;
@@ -8,7 +7,6 @@ using Playful.SuperLucky.Camera;
 using Playful.Unity.Events;
 using Playful.Unity.Utility;
 using Playful.SuperLucky.Gameplay.Trinkets;
-using Playful.StatesMachine;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Global;
 

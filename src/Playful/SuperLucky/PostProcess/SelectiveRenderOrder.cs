@@ -156,7 +156,7 @@ namespace Playful.SuperLucky.PostProcess {
                 return;
             }
 
-            Camera mainCamera = Camera.main;
+            UnityEngine.Camera mainCamera = UnityEngine.Camera.main;
             // With no main camera, the current state is kept.
             if(mainCamera == null)
             {

@@ -269,7 +269,7 @@ namespace Playful.SuperLucky.PostProcess
             }
             if (_sunlight == null)
             {
-                Debug.Log("No SunLight.Instance");
+                UnityEngine.Debug.Log("No SunLight.Instance");
                 return;
             }
 
@@ -279,7 +279,7 @@ namespace Playful.SuperLucky.PostProcess
             }
             if (_gfc == null)
             {
-                Debug.Log("No GlobalFogControl.Instance");
+                UnityEngine.Debug.Log("No GlobalFogControl.Instance");
                 return;
             }
 

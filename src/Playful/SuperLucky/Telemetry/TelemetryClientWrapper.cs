@@ -21,8 +21,8 @@ namespace Playful.SuperLucky.Telemetry
     public static class TelemetryClientWrapper
     {
         /// <summary>
-        /// Returns early when GameConfiguration disallows telemetry; nothing else happens to the
-        /// payload here.
+        /// Returns early when GameConfiguration disallows telemetry; otherwise the payload goes to
+        /// the telemetry endpoint as JSON.
         /// </summary>
         public static void FireEvent( object payload )
         {
@@ -30,6 +30,8 @@ namespace Playful.SuperLucky.Telemetry
             {
                 return;
             }
+
+            global::Telemetry.TelemetryEndpoint.Post( JsonConvert.SerializeObject( payload ) );
         }
 
         #region Base BaseEvent

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Video;
 
-using Playful.Unity.Settings;
 using Playful.Unity.Config;
 using Playful.Unity.Audio;
 using Playful.Unity.Bink;
 using Playful.Unity.Debug;
-using Playful.Localization;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Achievements;
 using Playful.SuperLucky.Records;
@@ -74,7 +72,7 @@ namespace Playful.SuperLucky.Ui
             else
             {
                 // If there is no instance, play the bink instead
-                BinkUnityCinematic.Play(videoType, null);
+                BinkUnityCinematic.Play(videoType);
             }
         }
 

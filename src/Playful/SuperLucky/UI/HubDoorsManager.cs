@@ -160,7 +160,7 @@ namespace Playful.SuperLucky.Ui
                         {
                             previousDoor.SetNextDoor(door);
                         }
-                        door.TryUnlockLevel(_regionInfo, levelInfo, overrideChanges: false, isHiddenGate: false);
+                        door.TryUnlockLevel(_regionInfo, levelInfo, forceUnlock: false, causedByPlayer: false);
                         previousDoor = door;
                     }
                 }
@@ -192,7 +192,7 @@ namespace Playful.SuperLucky.Ui
             }
             // Force-unlocks the first door with overrideChanges so a region is never fully locked.
             // This needs _regionInfo to be set and Doors[0] to have a DoorInfo.
-            Doors[0].GetComponent<DoorInfo>().TryUnlockLevel(_regionInfo, _regionInfo.GetLevelInfoAt(0), overrideChanges: true, isHiddenGate: false);
+            Doors[0].GetComponent<DoorInfo>().TryUnlockLevel(_regionInfo, _regionInfo.GetLevelInfoAt(0), forceUnlock: true, causedByPlayer: false);
             Initialize();
         }
 

@@ -161,7 +161,7 @@ namespace Playful.SuperLucky.Ui
                         // Indices from the collection manager are used without bounds checks
                         // against this level's clover count.
                         shamrocksCollected[cloverIndexToPlay].SetActive(true);
-                        Debug.Log("PLAYED EFFECT NEW HSAMROCK WOOO");
+                        UnityEngine.Debug.Log("PLAYED EFFECT NEW HSAMROCK WOOO");
                     }
                 }
 

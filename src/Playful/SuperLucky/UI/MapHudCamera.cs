@@ -8,7 +8,7 @@ namespace Playful.SuperLucky.Ui
         // Use this for initialization
         void Awake()
         {
-            var cam = GetComponent<Camera>();
+            var cam = GetComponent<UnityEngine.Camera>();
             // The camera rectangle matches the game's configured viewport from the first frame.
             GameConfiguration.UpdateCameraRect(cam);
         }

@@ -50,7 +50,7 @@ namespace Playful.SuperLucky.Ui
 
         public void WarpPlayerToPosition()
         {
-            PlayerController.Instance.Warp(_warpPosition, true, parentToWorld: false);
+            PlayerController.Instance.Warp(_warpPosition, true);
         }
 
         public void LoadRegionHubWorld()

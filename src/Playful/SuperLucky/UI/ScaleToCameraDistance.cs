@@ -25,7 +25,7 @@ namespace Playful.SuperLucky.Ui
 
 		private void Update()
 		{
-			Camera camera = Camera.main;
+			UnityEngine.Camera camera = UnityEngine.Camera.main;
 
 			if (camera == null)
 				return;

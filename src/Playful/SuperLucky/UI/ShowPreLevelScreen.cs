@@ -33,7 +33,7 @@ namespace Playful.SuperLucky.Ui
             UiPreLevelScreen.ShowLevel(_levelToTransitionTo);
 
             // Polls once per frame until the screen reports a choice.
-            while (UiPreLevelScreen.GetLastShowResult() == UiPreLevelScreen.ShowLevelResult.Pending)
+            while (UiPreLevelScreen.GetLastShowResult() == UiPreLevelScreen.ShowLevelResult.None)
             {
                 yield return null;
             }

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Playful.SuperLucky.Storefronts;
 using Playful.SuperLucky.Achievements;
 using Playful.SuperLucky.Debug;
 using Playful.SuperLucky.Records;

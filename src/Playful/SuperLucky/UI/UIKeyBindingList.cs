@@ -1,6 +1,7 @@
 namespace Playful.SuperLucky.Ui
 {
     using UnityEngine;
+    using Playful.Events;
     using System.Collections.Generic;
     using I2.Loc;
     using InControl;

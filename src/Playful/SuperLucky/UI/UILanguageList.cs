@@ -1,6 +1,7 @@
 namespace Playful.SuperLucky.Ui
 {
     using UnityEngine;
+    using Playful.Events;
     using System.Collections.Generic;
     using I2.Loc;
     using Playful.SuperLucky.Input;
@@ -162,7 +163,7 @@ namespace Playful.SuperLucky.Ui
                     if (newFont != null)
                     {
                         _visibleLabels[i].font = newFont;
-                        _visibleLabels[i].transform.SendEvent(new UISelectEvent(_visibleLabels[i].gameObject));
+                        _visibleLabels[i].transform.SendEvent(new UISelectEvent(_visibleLabels[i].gameObject, index == ScrollListSelectionIndex));
                     }
 
                     if (termData != null)

@@ -250,7 +250,7 @@ namespace Playful.SuperLucky.Ui
 				yield return new WaitForSeconds((float)_timelineToPlayBeforeLoad.duration - offsetFromEndToWaitBeforeLevelLoad);
 			}
 
-			var pauseScreen = HelperFunctions.FindComponentUpwards<UIPause>(this, false);
+			var pauseScreen = HelperFunctions.FindComponentUpwards<UIPauseScreen>(this, false);
 
 			// Make sure the game time stops.
 			TimeController.AddModifier(new GameObject(), 0, -1000);

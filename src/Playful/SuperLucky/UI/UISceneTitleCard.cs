@@ -140,8 +140,8 @@ namespace Playful.SuperLucky.Ui
                 {
                     levelInfo = meta.LevelInfo;
 
-                    // show on all except for Off
-                    if (levelInfo != null && levelInfo.TitleCardMode != LevelInfo.TitleCardDisplayMode.Off)
+                    // show on all except for None
+                    if (levelInfo != null && levelInfo.TitleCardMode != LevelInfo.TitleCardDisplayMode.None)
                     {
                         // reset anim controller
                         if (levelInfo.TitleCardMode == LevelInfo.TitleCardDisplayMode.Automatic)

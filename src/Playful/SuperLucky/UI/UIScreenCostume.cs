@@ -181,7 +181,7 @@ namespace Playful.SuperLucky.Ui
           if (!flag2)
           {
             flag1 = true;
-            playerCostume.SetHasBeenNotified(true, (Object) this);
+            playerCostume.SetHasBeenNotified(true, this);
             this.NewCostumes.Add((PlayerCostumeBody) playerCostume);
           }
         }
@@ -249,7 +249,7 @@ namespace Playful.SuperLucky.Ui
     private IEnumerator CostumeRevealRoutine()
     {
       UIScreenCostume uiScreenCostume = this;
-      CutsceneSequence.AddActiveCutscene((object) uiScreenCostume);
+      CutsceneSequence.AddActiveCutscene(uiScreenCostume);
       PlayerController player = PlayerController.Instance;
       if ((Object) player == (Object) null)
       {
@@ -298,9 +298,9 @@ namespace Playful.SuperLucky.Ui
             uiScreenCostume.UpdatePreview(playerCostume, true);
             if ((UnityEngine.Object) playerCostume.MatchingCostume != (UnityEngine.Object) null)
               uiScreenCostume.UpdatePreview(playerCostume.MatchingCostume, true);
-            playerCostume.SetHasBeenRevealed(true, (UnityEngine.Object) uiScreenCostume);
+            playerCostume.SetHasBeenRevealed(true, uiScreenCostume);
             if ((UnityEngine.Object) playerCostume.MatchingCostume != (UnityEngine.Object) null)
-              playerCostume.MatchingCostume.SetHasBeenRevealed(true, (UnityEngine.Object) uiScreenCostume);
+              playerCostume.MatchingCostume.SetHasBeenRevealed(true, uiScreenCostume);
             if ((UnityEngine.Object) bottomCell != (UnityEngine.Object) null)
               uiScreenCostume._scrollViewBottom.ModifyCellDataSilent(bottomCell.DataIndex, (System.Func<CostumeCellDto, CostumeCellDto>) (data =>
               {
@@ -324,7 +324,7 @@ namespace Playful.SuperLucky.Ui
           // drained. Until then Update ignores all input because of the DoingRevealSequence check.
           uiScreenCostume._costumeUnlock.SetBool("Display", false);
           uiScreenCostume._currentState = UIScreenCostume.State.Idle;
-          CutsceneSequence.RemoveActiveCutscene((object) uiScreenCostume);
+          CutsceneSequence.RemoveActiveCutscene(uiScreenCostume);
           // The completion flags are cleared after a further second so that equip or reaction
           // callbacks fired by the reveal previews cannot satisfy the waits in HideRoutine or
           // NewCostumeEquippedRoutine later.
@@ -364,7 +364,7 @@ namespace Playful.SuperLucky.Ui
         yield return (object) new WaitForSeconds(0.4f);
         cinemachineBrain.m_DefaultBlend = mDefaultBlend;
         player.RemoveControlOverride((MonoBehaviour) uiScreenCostume);
-        player.RemovePositionLock((object) uiScreenCostume);
+        player.RemovePositionLock(uiScreenCostume);
         // The look-at-camera routine started above is stopped through this static flag, not
         // through a coroutine handle.
         TrinketRewardManager.StopPlayerLookAtCameraRoutine = true;
@@ -490,14 +490,14 @@ namespace Playful.SuperLucky.Ui
         uiScreenCostume._prevPlayerRotation = pc.transform.rotation;
         // The player stays position-locked from here until HideRoutine or
         // NewCostumeEquippedRoutine removes the lock.
-        pc.AddPositionLock((object) uiScreenCostume);
+        pc.AddPositionLock(uiScreenCostume);
         PlayfulAudio.PostEventAt(uiScreenCostume._soundScreenOpen, uiScreenCostume._uiSoundPosition);
         // Everything below changes scene state behind a full fade-out, so the swap of cameras,
         // lights and the player warp is never seen.
-        yield return GlobalFadeController.RequestFadeOut((object) uiScreenCostume);
+        yield return GlobalFadeController.RequestFadeOut(uiScreenCostume);
         uiScreenCostume.gameObject.SetActive(true);
         if ((UnityEngine.Object) FlatscreenHUDCamera.Instance != (UnityEngine.Object) null)
-          FlatscreenHUDCamera.Instance.AddHideHudLock((object) uiScreenCostume);
+          FlatscreenHUDCamera.Instance.AddHideHudLock(uiScreenCostume);
         if ((UnityEngine.Object) CameraManager.Instance != (UnityEngine.Object) null)
           CameraManager.Instance.DisableMainCamera(false);
         if ((UnityEngine.Object) CharShadowRenderer.Instance != (UnityEngine.Object) null)
@@ -540,12 +540,12 @@ namespace Playful.SuperLucky.Ui
           // display back.
           UiPlayerCoinDisplay.Instance.SwapInstance(uiScreenCostume._coinDisplay);
         }
-        PlayerHeadLookController.AddDisableMainCameraLock((object) uiScreenCostume);
+        PlayerHeadLookController.AddDisableMainCameraLock(uiScreenCostume);
         pc.Warp(uiScreenCostume._modelAchor.transform, false, false);
         uiScreenCostume._screenCanvas.enabled = true;
         yield return (object) null;
         // The screen becomes visible and accepts input only after the fade has been released.
-        yield return GlobalFadeController.ReleaseFadeOut((object) uiScreenCostume);
+        yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume);
         uiScreenCostume._visible = true;
         uiScreenCostume._activeTransition = (Coroutine) null;
         if (uiScreenCostume._currentState == UIScreenCostume.State.DoingRevealSequence)
@@ -626,13 +626,13 @@ namespace Playful.SuperLucky.Ui
       PlayfulAudio.PostEventAt(uiScreenCostume._soundScreenClose, uiScreenCostume._uiSoundPosition);
       // When a scene change is forced there is no fade-out, so teardown happens at once.
       if (!isForcedSceneChange)
-        yield return GlobalFadeController.RequestFadeOut((object) uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
+        yield return GlobalFadeController.RequestFadeOut(uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
       uiScreenCostume.gameObject.SetActive(false);
       uiScreenCostume.FreeRenderTexture();
       uiScreenCostume.RevertRenderSettingOverrides();
       Resources.UnloadUnusedAssets();
       System.GC.Collect();
-      PlayerHeadLookController.RemoveDisableMainCameraLock((object) uiScreenCostume);
+      PlayerHeadLookController.RemoveDisableMainCameraLock(uiScreenCostume);
       if (!isForcedSceneChange)
       {
         player.Warp(uiScreenCostume._prevPlayerPosition, false, false);
@@ -664,9 +664,9 @@ namespace Playful.SuperLucky.Ui
       CameraManager.Instance.FreeLookCameraModifier.SnapOrbitToHeading(CameraManager.GetLookAtHeading(vector3));
       yield return (object) null;
       if (!isForcedSceneChange)
-        yield return GlobalFadeController.ReleaseFadeOut((object) uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
+        yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
       if ((UnityEngine.Object) FlatscreenHUDCamera.Instance != (UnityEngine.Object) null)
-        FlatscreenHUDCamera.Instance.RemoveHideHudLock((object) uiScreenCostume);
+        FlatscreenHUDCamera.Instance.RemoveHideHudLock(uiScreenCostume);
       if ((UnityEngine.Object) CharShadowRenderer.Instance != (UnityEngine.Object) null)
         CharShadowRenderer.Instance.enabled = true;
       uiScreenCostume._visible = false;
@@ -676,7 +676,7 @@ namespace Playful.SuperLucky.Ui
       if (applyChanges && !isForcedSceneChange)
         StaticCoroutine.Do(uiScreenCostume.NewCostumeEquippedRoutine());
       else
-        player.RemovePositionLock((object) uiScreenCostume);
+        player.RemovePositionLock(uiScreenCostume);
       uiScreenCostume._activeTransition = (Coroutine) null;
     }
 
@@ -842,10 +842,10 @@ namespace Playful.SuperLucky.Ui
       // Ownership is granted before the coin animation plays. Purchasing stays locked until
       // OnPurchaseComplete. The integer division gives, for example, a price of 120 split into 24
       // units.
-      FlatscreenHUDCamera.Instance.DoPurchase(this._activeScrollView.SelectedCostume.Price, new System.Action(this.OnPurchaseComplete), new int?(this._activeScrollView.SelectedCostume.Price / 5), (object) this);
+      FlatscreenHUDCamera.Instance.DoPurchase(this._activeScrollView.SelectedCostume.Price, new System.Action(this.OnPurchaseComplete), new int?(this._activeScrollView.SelectedCostume.Price / 5), this);
     }
 
-    private void OnConfirmDlc() => UnlockableContentManager.Instance.ShowStorePageToUnlock((IWithUnlockStatus) this._activeScrollView.SelectedCostume);
+    private void OnConfirmDlc() => UnlockableContentManager.Instance.ShowStorePageToUnlock(this._activeScrollView.SelectedCostume);
 
     private void OnPurchaseComplete()
     {

@@ -4,7 +4,6 @@ using Playful.SuperLucky.Records;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Playful.SuperLucky.Billing;
 
 namespace Playful.SuperLucky.Ui {
     /// <summary>

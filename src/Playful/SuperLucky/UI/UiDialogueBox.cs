@@ -12,6 +12,11 @@ namespace Playful.SuperLucky.Ui {
     /// and kept across scene loads.
     /// </summary>
     public class UiDialogueBox : MonoBehaviour {
+
+        /// <summary>
+        /// WithCoins also shows the player's coin count, for purchase questions.
+        /// </summary>
+        public enum DialogueBoxOption { None, WithCoins }
         /// <summary>
         /// Seconds for the open and close scale tweens; close completion is delayed by the same
         /// time on unscaled time.
@@ -54,6 +59,9 @@ namespace Playful.SuperLucky.Ui {
 
         [SerializeField]
         Localize _localizeHeader;
+
+        [SerializeField]
+        GameObject _coinDisplay;
 
         System.Action _onConfirmClickedCb;
         System.Action _onCancelClickedCb;
@@ -124,7 +132,7 @@ namespace Playful.SuperLucky.Ui {
             }
         }
 
-        private void ShowDialogue_Internal(string header, string description, string confirmText, string cancelText, System.Action onConfirmClicked, System.Action onCancelClicked, int selectedIdx) {
+        private void ShowDialogue_Internal(string header, string description, string confirmText, string cancelText, System.Action onConfirmClicked, System.Action onCancelClicked, int selectedIdx, DialogueBoxOption option = DialogueBoxOption.None) {
 
             // Reset so the new buttons respond; once closed, further clicks are ignored through
             // this flag.
@@ -154,6 +162,9 @@ namespace Playful.SuperLucky.Ui {
                 }
             }
 
+            if (_coinDisplay != null) {
+                _coinDisplay.SetActive(option == DialogueBoxOption.WithCoins);
+            }
             if (_confirmButton != null) {
                 _confirmButton.Init(confirmText, OnConfirmClicked);
             }
@@ -236,11 +247,11 @@ namespace Playful.SuperLucky.Ui {
         /// <summary>
         /// Yes/no overload without a header.
         /// </summary>
-        public static void ShowDialogue(string description, string confirmText, string cancelText, System.Action onConfirmClicked = null, System.Action onCancelClicked = null, int selectedIdx = 0) {
-            ShowDialogue(string.Empty, description, confirmText, cancelText, onConfirmClicked, onCancelClicked, selectedIdx);
+        public static void ShowDialogue(string description, string confirmText, string cancelText, System.Action onConfirmClicked = null, System.Action onCancelClicked = null, int selectedIdx = 0, DialogueBoxOption uidialogueboxoption = DialogueBoxOption.None) {
+            ShowDialogue(string.Empty, description, confirmText, cancelText, onConfirmClicked, onCancelClicked, selectedIdx, uidialogueboxoption);
         }
 
-        public static void ShowDialogue(string header, string description, string confirmText, string cancelText, System.Action onConfirmClicked = null, System.Action onCancelClicked = null, int selectedIdx = 0) {
+        public static void ShowDialogue(string header, string description, string confirmText, string cancelText, System.Action onConfirmClicked = null, System.Action onCancelClicked = null, int selectedIdx = 0, DialogueBoxOption uidialogueboxoption = DialogueBoxOption.None) {
             // If the prefab fails to load, nothing is shown and an error is logged; loading is
             // tried again on the next call.
             if (_uiDialogYesNoInstance == null) {
@@ -248,7 +259,7 @@ namespace Playful.SuperLucky.Ui {
             }
 
             if (_uiDialogYesNoInstance != null) {
-                _uiDialogYesNoInstance.ShowDialogue_Internal(header, description, confirmText, cancelText, onConfirmClicked, onCancelClicked, selectedIdx);
+                _uiDialogYesNoInstance.ShowDialogue_Internal(header, description, confirmText, cancelText, onConfirmClicked, onCancelClicked, selectedIdx, uidialogueboxoption);
             } else {
                 DebugPlayful.LogError(string.Format("Unable to load Dialoge Box Prefab at location<{0}>", DialougeBoxYesNoPrefabPath));
             }
@@ -257,7 +268,7 @@ namespace Playful.SuperLucky.Ui {
         /// <summary>
         /// Confirm-only box, with no header and no cancel callback.
         /// </summary>
-        public static void ShowDialogue(string description, string confirmText, System.Action onConfirmClicked = null, int selectedIdx = 0) {
+        public static void ShowDialogue(string description, string confirmText = "generic_confirm", System.Action onConfirmClicked = null, int selectedIdx = 0) {
             if (_uiDialogConfirmInstance == null) {
                 _uiDialogConfirmInstance = CreateDialogFromPath(DialougeBoxConfirmPrefabPath);
             }

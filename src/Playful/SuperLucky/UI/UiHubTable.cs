@@ -928,7 +928,7 @@ namespace Playful.SuperLucky.Ui
 
                 var cursorRestingPos = GetCursorRestingPosition(_currNodePathsTuple);
 
-                MapCursor.IntroStyle introStyle = _isNewGame ? MapCursor.IntroStyle.Book : MapCursor.IntroStyle.ForwardDrop;
+                MapCursor.IntroStyle introStyle = _isNewGame ? MapCursor.IntroStyle.FromBook : MapCursor.IntroStyle.FromMapNode;
 
                 yield return StartCoroutine(_mapCursor.PlayIntroSequence(cursorRestingPos, introStyle, _currNodePathsTuple.Node.VisitationBlackboardKey));
 

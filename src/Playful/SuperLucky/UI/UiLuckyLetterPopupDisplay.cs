@@ -88,11 +88,11 @@ namespace Playful.SuperLucky.Ui
 			yield return new WaitForSeconds(_showDelay);
 
 			gameObject.SetActive(true);
-			// The tween scales up from HideScale with an overshoot to BloopScale; forward: false
+			// The tween scales up from HideScale with an overshoot to BloopScale; scaleIn false
 			// plays the shrink.
-			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, forward: true, SmoothStepIn: true, looping: true);
+			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, true, true, true);
 			yield return new WaitForSeconds(_showDuration);
-			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, forward: false, SmoothStepIn: true, looping: true);
+			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, false, true, true);
 			yield return new WaitForSeconds(_scaleDuration);
 
 			gameObject.SetActive(false);
@@ -109,7 +109,7 @@ namespace Playful.SuperLucky.Ui
 			yield return new WaitForSeconds(_showDelay);
 
 			gameObject.SetActive(true);
-			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, forward: true, SmoothStepIn: true, looping: true);
+			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, true, true, true);
 			yield return new WaitForSeconds(0.3f);
 			
 			for (int i = 0; i < _letterMeshes.Length; i++)
@@ -125,7 +125,7 @@ namespace Playful.SuperLucky.Ui
 			
 			yield return new WaitForSeconds(0.5f);
 			
-			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, false, SmoothStepIn: true, looping: true);
+			ScaleTo.PlayTween(transform, _localScale, HideScale, BloopScale, _scaleDuration, false, true, true);
 			yield return new WaitForSeconds(_scaleDuration);
 
 			gameObject.SetActive(false);

@@ -203,10 +203,10 @@ namespace Playful.SuperLucky.Ui
         /// </summary>
         private IEnumerator FadeOutAndDisable(Action onComplete)
         {
-            _fadeController.FadeOut(_fadeDuration, fadeSfx: true);
+            _fadeController.FadeOut(_fadeDuration);
             yield return new WaitForSeconds(_fadeDuration);
             _visualRoot.SetActive(false);
-            _fadeController.FadeIn(_fadeDuration, fadeSfx: true);
+            _fadeController.FadeIn(_fadeDuration);
             yield return new WaitForSeconds(_fadeDuration);
             gameObject.SetActive(false);
             SetControlOverride(false);
@@ -234,11 +234,11 @@ namespace Playful.SuperLucky.Ui
         {
             SetControlOverride(true);
             _visualRoot.SetActive(false);
-            _fadeController.FadeOut(_fadeDuration, fadeSfx: true);
+            _fadeController.FadeOut(_fadeDuration);
             yield return new WaitForSeconds(_fadeDuration);
             ShowLevelContent();
             _visualRoot.SetActive(true);
-            _fadeController.FadeIn(_fadeDuration, fadeSfx: true);
+            _fadeController.FadeIn(_fadeDuration);
             yield return new WaitForSeconds(_fadeDuration);
             // Input listening begins after the fade-in, so presses during the transition are
             // ignored.

@@ -116,7 +116,7 @@ namespace Playful.SuperLucky.Utilities
 
 			if(_animationTime <= 0.0f)
 			{
-				Debug.LogErrorFormat("PlayfulPropertyAnimation has an AnimationTIme <= 0!");
+				UnityEngine.Debug.LogErrorFormat("PlayfulPropertyAnimation has an AnimationTIme <= 0!");
 				return;
 			}
 
@@ -149,7 +149,7 @@ namespace Playful.SuperLucky.Utilities
 
 			if(_animationTime <= 0.0f)
 			{
-				Debug.LogErrorFormat("PlayfulPropertyAnimation has an AnimationTIme <= 0!");
+				UnityEngine.Debug.LogErrorFormat("PlayfulPropertyAnimation has an AnimationTIme <= 0!");
 				return;
 			}
 

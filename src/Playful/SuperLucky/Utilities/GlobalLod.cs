@@ -820,7 +820,7 @@ namespace Playful.SuperLucky.Utilities
             // through AddRenderers or AddSmallObject.
             var renderers = FindObjectsOfType<Renderer>();
 
-            var camera = Camera.main;
+            var camera = UnityEngine.Camera.main;
             var overrideCameraCutDistances = camera != null ? camera.layerCullDistances : null;
 
             foreach (var currentRenderer in renderers)
@@ -1128,7 +1128,7 @@ namespace Playful.SuperLucky.Utilities
                 ? PlayerController.Instance.Position
                 : Vector3.zero;
 
-            var camera = Camera.main;
+            var camera = UnityEngine.Camera.main;
 
             if (camera != null)
             {
@@ -1215,7 +1215,7 @@ namespace Playful.SuperLucky.Utilities
             }
             catch (Exception e)
             {
-                Debug.LogException(e);
+                UnityEngine.Debug.LogException(e);
             }
 
             _topLevelCells.Clear();

@@ -11,7 +11,7 @@ namespace Playful.Unity.Cryptography
 
         private uint[] crcTable;
 
-        public void CrcFast()
+        public CrCFast()
         {
             CrcInit();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cinemachine.Utility;
 using UnityEngine;
 
 namespace Playful.Unity.DesignerTools

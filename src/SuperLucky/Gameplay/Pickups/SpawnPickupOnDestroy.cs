@@ -1,10 +1,8 @@
 using System;
-using Playful.Events.LocalEvents;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using static Playful.SuperLucky.Records.ObjectTable;
-using Playful.SuperLucky.Utils.Utility.SaveData;
 using UnityEngine;
 
 namespace SuperLucky.Gameplay.Pickups

@@ -1,12 +1,10 @@
 using System;
-using Playful.Events.LocalEvents;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using static Playful.SuperLucky.Records.ObjectTable;
 using UnityEngine;
 using Playful.Unity.Debug;
-using Playful.SuperLucky.Utils.Utility.SaveData;
 
 namespace SuperLucky.Gameplay.Pickups
 {

@@ -260,7 +260,7 @@ namespace Playful.SuperLucky.Camera.Cinemachine
                 _validCameraHints.Add(cameraHintRequest);
                 if (!alreadyPresent)
                 {
-                    Debug.Log(
+                    UnityEngine.Debug.Log(
                         "Added camera hint" + cameraHintRequest.CameraHint.name
                                             + " from " + cameraHintRequest.SourceComponent + " to camera hint set,"
                                             + " which is now size " + _validCameraHints.Count 

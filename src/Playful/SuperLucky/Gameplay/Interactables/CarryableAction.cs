@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using Playful.Audio;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Player;
-using Playful.SuperLucky.Gameplay.Traversal;
 using Playful.SuperLucky.Interactions;
 using Playful.Unity.Audio;
-using Playful.Unity.InteractionEvents;
 using Playful.Unity.ProjectileSystem;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Playful.Audio;
 using Playful.Events;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Gameplay.Pickups;
@@ -6,7 +5,6 @@ using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
 using Playful.Unity.Animation;
 using Playful.Unity.Audio;
-using Playful.Unity.Signals;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Interactables {

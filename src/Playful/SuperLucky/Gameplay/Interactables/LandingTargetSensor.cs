@@ -1,4 +1,3 @@
-using Playful.Logging;
 using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,9 +1,8 @@
 using System.Collections.Generic;
 using Playful.SuperLucky.Gameplay.Pickups;
-using Playful.SuperLucky.QuestSystem.Receptacle;
+using static Playful.SuperLucky.QuestSystem.Receptacle;
 using Playful.Unity.Events;
 using UnityEngine;
-using UnityEngine.Scripting;
 
 namespace Playful.SuperLucky.Gameplay.Interactables
 {

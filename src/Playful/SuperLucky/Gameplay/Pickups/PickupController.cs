@@ -1,5 +1,4 @@
 using System.Collections;
-using Playful.Core.Emitters;
 using Playful.Core.Extensions;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay.Interactables;

@@ -15,8 +15,11 @@ namespace Playful.SuperLucky.Gameplay.Trinkets
 		LuckyLetterK,
 		LuckyLetterY,
 		/// <summary>
-		/// All is last, so its integer value, 9, equals the number of segments listed before it.
+		/// All follows the segments, so its integer value, 9, equals the number of segments listed before it.
 		/// </summary>
-		All
+		All,
+		Coins,
+		HighScores,
+		LevelsBeat
 	}
 }

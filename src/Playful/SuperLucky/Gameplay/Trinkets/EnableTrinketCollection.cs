@@ -1,5 +1,4 @@
 using Playful.SuperLucky.Effects;
-using Playful.Unity.Circumstances;
 using Playful.Unity.Debug;
 using UnityEngine;
 

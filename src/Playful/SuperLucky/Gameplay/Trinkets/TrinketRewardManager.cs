@@ -10,8 +10,6 @@ using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
-using Playful.SuperLucky.Tools;
-using Playful.SuperLucky.Memory;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.WorldMap;
 using Playful.Unity.Config;

@@ -101,7 +101,7 @@ namespace Playful.SuperLucky.Ui.MapScreen
             _reachedDestBlackboardKey = reachedDestBlackboardKey;
             if (!string.IsNullOrEmpty(_reachedDestBlackboardKey))
             {
-                SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool(_reachedDestBlackboardKey, true, owner: this);
+                SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool(_reachedDestBlackboardKey, true, source: this);
             }
 
             transform.position = startingPos;
@@ -155,7 +155,7 @@ namespace Playful.SuperLucky.Ui.MapScreen
 
             if (!string.IsNullOrEmpty(_reachedDestBlackboardKey))
             {
-                SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool(_reachedDestBlackboardKey, true, owner: this);
+                SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool(_reachedDestBlackboardKey, true, source: this);
             }
 
             transform.position = startingPos;
@@ -225,7 +225,7 @@ namespace Playful.SuperLucky.Ui.MapScreen
 
                 if (!string.IsNullOrEmpty(_reachedDestBlackboardKey))
                 {
-                    SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool(_reachedDestBlackboardKey, true, owner: this);
+                    SuperLuckyRecordManager.Instance.GlobalBlackboard.SetBool(_reachedDestBlackboardKey, true, source: this);
                 }
 
                 if (_reachedDesCallback != null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Playful.SuperLucky.Core;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Utilities;
 using Playful.Unity.Debug;

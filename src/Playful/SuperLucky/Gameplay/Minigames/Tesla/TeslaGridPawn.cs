@@ -1,5 +1,3 @@
-using FMODUnity;
-using Playful.Core.Flow;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Telemetry;
 using Playful.Unity;

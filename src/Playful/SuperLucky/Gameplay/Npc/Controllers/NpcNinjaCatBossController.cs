@@ -382,7 +382,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
         /// </summary>
         private void OnHealthStateChangeEvent(HealthStateChangeEvent e)
         {
-            if (e.NewState == HealthState.DEAD)
+            if (e.NewState == HealthState.Dead)
             {
                 BattleManager.OnBossDefeated();
             }
@@ -670,7 +670,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
 
         private void OnCloneHealthStateChangeEvent(HealthStateChangeEvent e)
         {
-            if (e.NewState == HealthState.DEAD)
+            if (e.NewState == HealthState.Dead)
             {
                 // The clone is looked up from the event source, because the handler is shared by
                 // all clones.
