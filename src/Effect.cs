@@ -208,7 +208,7 @@ public class Effect : Element
                 }
                 if (attach != null)
                 {
-                    FollowAsIfChild follow = prefabClone.GetComponent<FollowAsIfChild>();
+                    FollowPositionAsIfChild follow = prefabClone.GetComponent<FollowPositionAsIfChild>();
                     if (follow != null)
                     {
                         follow.ToFollow = attach;

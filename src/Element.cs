@@ -1,3 +1,5 @@
+using Playful.Events;
+using Playful.Unity.Events;
 using UnityEngine;
 
 /// <summary>
@@ -5,4 +7,11 @@ using UnityEngine;
 /// </summary>
 public class Element : MonoBehaviour
 {
+    /// <summary>
+    /// The local event node of this element's object: the nearest LocalEvents up the hierarchy, added when missing.
+    /// </summary>
+    public EventNode Events
+    {
+        get { return this.FindLocalEvents(true).Events; }
+    }
 }

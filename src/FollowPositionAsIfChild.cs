@@ -1,12 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Keeps this object where it would be as a child of Target, without being one. Detach stops
+/// Keeps this object where it would be as a child of ToFollow, without being one. Detach stops
 /// the following and leaves the object where it is.
 /// </summary>
 public class FollowPositionAsIfChild : MonoBehaviour
 {
-	public Transform Target;
+	public Transform ToFollow;
 
 	private Vector3 _localOffset;
 	private Quaternion _localRotation;
@@ -14,25 +14,25 @@ public class FollowPositionAsIfChild : MonoBehaviour
 
 	public void Detach()
 	{
-		Target = null;
+		ToFollow = null;
 	}
 
 	private void LateUpdate()
 	{
-		if (Target == null)
+		if (ToFollow == null)
 		{
 			_offsetTarget = null;
 			return;
 		}
 
-		if (_offsetTarget != Target)
+		if (_offsetTarget != ToFollow)
 		{
-			_offsetTarget = Target;
-			_localOffset = Target.InverseTransformPoint(transform.position);
-			_localRotation = Quaternion.Inverse(Target.rotation) * transform.rotation;
+			_offsetTarget = ToFollow;
+			_localOffset = ToFollow.InverseTransformPoint(transform.position);
+			_localRotation = Quaternion.Inverse(ToFollow.rotation) * transform.rotation;
 		}
 
-		transform.position = Target.TransformPoint(_localOffset);
-		transform.rotation = Target.rotation * _localRotation;
+		transform.position = ToFollow.TransformPoint(_localOffset);
+		transform.rotation = ToFollow.rotation * _localRotation;
 	}
 }

@@ -675,7 +675,7 @@ public class GroundCollisionTracker : MonoBehaviour
 
         // Right after a jump the down rays are skipped, so the ground under the feet cannot pull
         // the character back to grounded before MinTimeAfterJumpBeforeBeingGrounded has passed.
-        bool raytrace = playerController.JumpType == JumpType.None || Time.time > playerController.LastJump + playerController.MinTimeAfterJumpBeforeBeingGrounded;
+        bool raytrace = playerController.JumpType == PlayerJumpType.None || Time.time > playerController.LastJump + playerController.MinTimeAfterJumpBeforeBeingGrounded;
 		if (raytrace)
 		{
 			HasTraceContact = false;

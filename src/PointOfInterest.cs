@@ -35,10 +35,11 @@ public class PointOfInterest : MonoBehaviour
 	/// <summary>
 	/// The nearest enabled point within maximumDistance of position and in front of it (on the
 	/// side direction points to), that passes the filter; only Player points when onlyPlayer is
-	/// set. Points on ignore or under it are skipped. Null when there is none.
+	/// set. A direction filter, given the direction and the offset to a point, replaces the
+	/// in-front test. Null when there is none.
 	/// </summary>
 	public static PointOfInterest CalculateNearest(Vector3 position, Vector3 direction, float maximumDistance = DefaultMaximumDistance,
-		bool onlyPlayer = false, Func<PointOfInterest, bool> filter = null, Transform ignore = null)
+		bool onlyPlayer = false, Func<PointOfInterest, bool> filter = null, Func<Vector3, Vector3, bool> directionFilter = null)
 	{
 		PointOfInterest nearest = null;
 		float nearestSqr = maximumDistance * maximumDistance;
@@ -49,13 +50,9 @@ public class PointOfInterest : MonoBehaviour
 				continue;
 			}
 
-			if (ignore != null && (poi.transform == ignore || poi.transform.IsChildOf(ignore)))
-			{
-				continue;
-			}
-
 			Vector3 offset = poi.transform.position - position;
-			if (Vector3.Dot(offset, direction) < 0f || offset.sqrMagnitude > nearestSqr)
+			bool ahead = directionFilter != null ? directionFilter(direction, offset) : Vector3.Dot(offset, direction) >= 0f;
+			if (!ahead || offset.sqrMagnitude > nearestSqr)
 			{
 				continue;
 			}

@@ -29,7 +29,11 @@ public class SurfaceModifier : MonoBehaviour
 	public bool IsDamaging;
 	public bool DoesTransmitVelocity;
 	public bool PreventSlide;
+	public bool IsHot;
 	public float JumpMultiplier = 1f;
+	public float SpeedMultiplier = 1f;
+	public float AccelerationMultiplier = 1f;
+	public float Bounciness;
 
 	/// <summary>
 	/// The shared settings of a surface type: Muddy ground can be burrowed, Autoburrow ground
@@ -66,7 +70,11 @@ public class SurfaceModifier : MonoBehaviour
 			combined.IsDamaging |= IsDamaging;
 			combined.DoesTransmitVelocity |= DoesTransmitVelocity;
 			combined.AllowSlide &= !PreventSlide;
+			combined.IsHot |= IsHot;
 			combined.JumpMultiplier *= JumpMultiplier;
+			combined.SpeedMultiplier *= SpeedMultiplier;
+			combined.AccelerationMultiplier *= AccelerationMultiplier;
+			combined.Bounciness = Mathf.Max(combined.Bounciness, Bounciness);
 			return combined;
 		}
 	}

@@ -25,6 +25,19 @@ public class SurfaceSettings
 	public bool DoesTransmitVelocity;
 	public bool IsDamaging;
 	public float JumpMultiplier = 1f;
+	public float SpeedMultiplier = 1f;
+
+	/// <summary>
+	/// How much grip the surface gives to changes of speed: 1 is full grip, 0.5 and below slides.
+	/// </summary>
+	public float AccelerationMultiplier = 1f;
+
+	/// <summary>
+	/// Landing speed given back as a bounce; above 1 the surface bounces however softly it is landed on.
+	/// </summary>
+	public float Bounciness;
+
+	public bool IsHot;
 
 	public SurfaceSettings Clone()
 	{

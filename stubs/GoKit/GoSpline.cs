@@ -10,6 +10,27 @@ public class GoSpline
 
     public GoSpline(Vector3[] nodes, bool useStraightLines = false) : this(new List<Vector3>(nodes), useStraightLines) { }
 
+    /// <summary>
+    /// Reads the nodes from a text resource holding one "x y z" (or "x,y,z") a line; a missing
+    /// resource gives a path with no nodes.
+    /// </summary>
+    public GoSpline(string pathAssetName, bool useStraightLines = false) : this(ReadNodes(pathAssetName), useStraightLines) { }
+
+    static List<Vector3> ReadNodes(string pathAssetName)
+    {
+        var nodes = new List<Vector3>();
+        var asset = Resources.Load<TextAsset>(pathAssetName);
+        if (asset == null) return nodes;
+        foreach (var line in asset.text.Split('\n'))
+        {
+            var parts = line.Split(new[] { ' ', ',', '\t', '\r' }, System.StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length < 3) continue;
+            var c = System.Globalization.CultureInfo.InvariantCulture;
+            nodes.Add(new Vector3(float.Parse(parts[0], c), float.Parse(parts[1], c), float.Parse(parts[2], c)));
+        }
+        return nodes;
+    }
+
     public GoSpline(List<Vector3> nodes, bool useStraightLines = false)
     {
         this.nodes = nodes;

@@ -10,5 +10,7 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
 
         public bool pixelPerfect { get; set; }
+
+        public int sortingOrder { get; set; }
     }
 }

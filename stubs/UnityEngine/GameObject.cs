@@ -50,6 +50,9 @@ namespace UnityEngine
 
         public bool activeSelf { get { return _activeSelf; } }
 
+        [System.Obsolete("Use activeSelf or activeInHierarchy")]
+        public bool active { get { return _activeSelf; } set { SetActive(value); } }
+
         public bool activeInHierarchy
         {
             get

@@ -22,6 +22,9 @@ namespace UnityEngine
         public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
         public int sortingOrder { get; set; }
 
+        // No static batching is done.
+        public bool isPartOfStaticBatch { get { return false; } }
+
         // Visible while it would be drawn: enabled on an active object.
         public bool isVisible { get { return _enabled && gameObject != null && gameObject.activeInHierarchy; } }
 

@@ -12,7 +12,15 @@ namespace UnityEngine
 
         public static ScriptableObject CreateInstance(Type type)
         {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            // A type without a parameterless constructor is made without running its own constructor, as Unity does.
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            ScriptableObject so;
+            if (type.GetConstructor(flags, null, Type.EmptyTypes, null) != null) so = (ScriptableObject)Activator.CreateInstance(type, true);
+            else
+            {
+                so = (ScriptableObject)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+                typeof(ScriptableObject).GetConstructor(flags, null, Type.EmptyTypes, null).Invoke(so, null);
+            }
             so.Created();
             return so;
         }

@@ -5,6 +5,7 @@ namespace UnityEngine
     {
         public float time { get; set; } = 5f;
         public bool emitting { get; set; } = true;
+        public Color startColor { get; set; } = Color.white;
 
         public void Clear() { }
     }

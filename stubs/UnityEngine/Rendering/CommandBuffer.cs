@@ -9,6 +9,11 @@ namespace UnityEngine.Rendering
 
         public string name { get; set; } = string.Empty;
 
+        // Each recorded command counts as one fixed-size record.
+        public int sizeInBytes { get { return _commands.Count * CommandSize; } }
+
+        const int CommandSize = 16;
+
         public void Clear() { _commands.Clear(); }
         public void Release() { _commands.Clear(); }
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { _commands.Add("DrawRenderer " + (renderer != null ? renderer.name : "null")); }

@@ -16,6 +16,9 @@ namespace UnityEngine.UI
 
         public ScaleMode uiScaleMode { get { return m_UiScaleMode; } set { m_UiScaleMode = value; } }
 
+        // The scale used in ConstantPixelSize mode.
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = Mathf.Max(0.01f, value); } }
+
         float m_CurrentReferencePixelsPerUnit = 100f;
 
         protected override void OnEnable()

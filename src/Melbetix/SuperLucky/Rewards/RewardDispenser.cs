@@ -83,7 +83,7 @@ namespace Playful.SuperLucky.Rewards
 
                             if (shouldLaunchRewards)
                             {
-                                HelperFunctions.LaunchAt(rewardTransform, SplosionDestinationTransform.position, useMinHeight: true,
+                                HelperFunctions.LaunchAt(rewardTransform, SplosionDestinationTransform.position, true,
                                     MaximumBelowDistanceForRewardExplosion);
                             }
                         }

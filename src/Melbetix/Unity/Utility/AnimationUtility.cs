@@ -1,4 +1,3 @@
-using Playful.Unity.ModSupport;
 using UnityEngine;
 using Playful;
 using Playful.Unity.Debug;

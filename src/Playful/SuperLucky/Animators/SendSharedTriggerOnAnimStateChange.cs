@@ -11,12 +11,12 @@ namespace Playful.SuperLucky.Animators
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             // Sent on every entry and exit, even when the trigger name is left empty.
-            SharedTrigger.Send(animator, _stateEnterTrigger);
+            SharedTrigger.Send(animator, _stateEnterTrigger, animator.gameObject);
         }
 
         public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
-            SharedTrigger.Send(animator, _stateExitTrigger);
+            SharedTrigger.Send(animator, _stateExitTrigger, animator.gameObject);
         }
     }
 }

@@ -155,7 +155,7 @@ namespace Playful.SuperLucky.Camera
 
             // ForceLegacyCamera wins over every other reason to use Cinemachine.
             IsCinemachineActive = (GameConfiguration.Instance.ActiveLevelSettings.UseCinemachineCamera
-                                   || GameConfiguration.Instance.ActiveLevelSettings.TypeOfLevel == LevelSettings.LevelType.ProgressViewer
+                                   || GameConfiguration.Instance.ActiveLevelSettings.TypeOfLevel == LevelSettings.LevelType.HubTable
                                    || GameConfiguration.IsHubScene(GameScenesInterface.PersistentLevelName)
                                    || GameConfiguration.Instance.ActiveLevelSettings.TypeOfLevel == LevelSettings.LevelType.Arena)
                                   && !GameConfiguration.Instance.ActiveLevelSettings.ForceLegacyCamera;

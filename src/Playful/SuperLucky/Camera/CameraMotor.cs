@@ -440,7 +440,7 @@ namespace Playful.SuperLucky.Camera
 
 		public enum CameraMode
 		{
-			Normal,
+			Boxed,
 			AxisLocked
 		}
 

@@ -206,7 +206,7 @@ namespace Playful.SuperLucky.Camera
                     if(toGrant > 0)
                     {
                         ActivePurchaseCost -= toGrant;
-                        TrinketRewardManager.CollectPendingCoins(-toGrant, includeFlyoff: true);
+                        TrinketRewardManager.CollectPendingCoins(-toGrant, wasPurchase: true);
                     }
 
                     // Wait a little breath
@@ -216,7 +216,7 @@ namespace Playful.SuperLucky.Camera
             else
             {
                 // we can use this simple transfer for debugging when we don't really need the actual effects
-                TrinketRewardManager.CollectPendingCoins(-ActivePurchaseCost, includeFlyoff: true);
+                TrinketRewardManager.CollectPendingCoins(-ActivePurchaseCost, wasPurchase: true);
                 SuperLuckyRecordManager.Instance.ProfileStats.PendingCoins.SetValue(0);
             }
 

@@ -1686,7 +1686,7 @@ namespace Playful.SuperLucky.Camera
             if(Tracking.ControllerState == PlayerControllerState.Flyby)
             {
                 return true;
-            }else if (Tracking.ControllerState != PlayerControllerState.OnMotor || Tracking.ActionState != PlayerActionState.None)
+            }else if (Tracking.ControllerState != PlayerControllerState.Default || Tracking.ActionState != PlayerActionState.None)
             {
                 return false;
             }

@@ -4,53 +4,49 @@ using I2.Loc;
 namespace Playful.SuperLucky.DialogueSystemV2
 {
 	/// <summary>
-	/// Translates dialogue line terms. A translated line may start with a label in brackets, such
-	/// as "[Happy] Hello!": the label (an emotion for dialogue, a speaker for subtitles) is handed
-	/// out apart from the line. Lines are kept per term until the language changes.
+	/// Translates dialogue line terms. Beside the languages, the localization sources hold an
+	/// "Emotion" column: a line's entry there names the emotion (or speaker) it is said with.
 	/// </summary>
 	public static class DialogueLineManager
 	{
-		private static readonly Dictionary<string, KeyValuePair<string, string>> _lines = new Dictionary<string, KeyValuePair<string, string>>();
+		private const string EmotionColumn = "Emotion";
+
+		/// <summary>
+		/// The index of the Emotion column in each source, -1 where a source has none.
+		/// </summary>
+		private static readonly Dictionary<LanguageSourceData, int> _emotionColumns = new Dictionary<LanguageSourceData, int>();
 
 		public static void Initialize()
 		{
-			LocalizationManager.OnLocalizeEvent -= _lines.Clear;
-			LocalizationManager.OnLocalizeEvent += _lines.Clear;
-			_lines.Clear();
+			_emotionColumns.Clear();
 		}
 
 		/// <summary>
-		/// False when no source translates the term; the line is then the term itself and the label
-		/// is empty.
+		/// False when no source translates the term into the current language; the line is then the
+		/// term itself. The emotion is empty where the line has none.
 		/// </summary>
-		public static bool TryGetTranslatedLine(string term, out string line, out string label)
+		public static bool TryGetTranslatedLine(string term, out string line, out string emotion)
 		{
-			KeyValuePair<string, string> cached;
-			if (term != null && _lines.TryGetValue(term, out cached))
-			{
-				line = cached.Key;
-				label = cached.Value;
-				return true;
-			}
-
-			label = string.Empty;
+			emotion = string.Empty;
 			if (!LocalizationManager.TryGetTermTranslation(term, out line))
 			{
 				line = term;
 				return false;
 			}
 
-			if (line.StartsWith("["))
+			LanguageSourceData source = LocalizationManager.GetSourceContaining(term, false);
+			if (source != null)
 			{
-				int close = line.IndexOf(']');
-				if (close > 0)
+				int column;
+				if (!_emotionColumns.TryGetValue(source, out column))
 				{
-					label = line.Substring(1, close - 1).Trim();
-					line = line.Substring(close + 1).TrimStart();
+					column = source.GetLanguageIndex(EmotionColumn, false);
+					_emotionColumns[source] = column;
 				}
+
+				emotion = source.GetTermData(term).GetTranslation(column) ?? string.Empty;
 			}
 
-			_lines[term] = new KeyValuePair<string, string>(line, label);
 			return true;
 		}
 	}

@@ -22,7 +22,7 @@ namespace Playful.SuperLucky.Effects {
                 if (String.IsNullOrEmpty(effectString)) {
                     continue;
                 }
-                Playful.SuperLucky.Effects.Effect.PlayUnattached(effectString, position, rotation);
+                Effect.PlayUnattached(effectString, position, rotation);
             }
 
             if(playSounds) {

@@ -46,7 +46,7 @@ namespace Playful.SuperLucky.Global
             private System.Action<int> _onComplete;
         }
 
-        public static PendingRequest CreateRequest<T>(string eventName, System.Action<T> callback, params T[] options)
+        public static PendingRequest CreateRequest<T>(this string eventName, System.Action<T> callback, params T[] options)
         {
             // Always returns null, so callers must handle a null request.
             return null;

@@ -26,7 +26,7 @@ namespace Playful.SuperLucky.Interactions
             Init(source, hitCollider);
         }
 
-        public CollisionInteractionEvent(Component source, Collider hitCollider, Vector3 normal, bool isTrigger)
+        public CollisionInteractionEvent(Component source, Collider hitCollider, Vector3 normal, bool isTrigger = false)
         {
             Init(source, hitCollider, normal, isTrigger);
         }
@@ -71,7 +71,7 @@ namespace Playful.SuperLucky.Interactions
             SourceOrigin = source.transform.position;
         }
 
-        public void Init(Component source, Collider hitCollider, Vector3 normal, bool isTrigger)
+        public void Init(Component source, Collider hitCollider, Vector3 normal, bool isTrigger = false)
         {
             Init(source);
 

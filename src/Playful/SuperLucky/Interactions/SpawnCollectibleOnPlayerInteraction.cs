@@ -188,7 +188,7 @@ namespace Playful.SuperLucky.Interactions
 			{
 				if (!GetComponent<Gameplay.Burrow.BurrowInteractable>())
 				{
-					Debug.LogError("[SpawnCollectibleOnPlayerInteraction " + name + "] has been set to trigger on BurrowInteractions but is missing the REQUIRED component BurrowInteractable.");
+					UnityEngine.Debug.LogError("[SpawnCollectibleOnPlayerInteraction " + name + "] has been set to trigger on BurrowInteractions but is missing the REQUIRED component BurrowInteractable.");
 				}
 
 				Events.RegisterEventHandler<BurrowInteractionEvent>(OnBurrowInteractionEvent);

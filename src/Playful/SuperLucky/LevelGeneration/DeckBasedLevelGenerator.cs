@@ -146,15 +146,15 @@ namespace Playful.SuperLucky.LevelGeneration
                         continue;
                     }
 
-                    // Randomize weight multipliers on each card.
+                    // Randomize weight multipliers on each card, on a copy of the set so the
+                    // source asset keeps its tickets from one generation to the next.
+                    setInfo.Set = Instantiate(setInfo.Set);
                     for (int ticketIx = 0; ticketIx < setInfo.Set.Items.Count; ++ticketIx)
                     {
                         var ticketInfo = setInfo.Set.Items[ticketIx];
-                        // The tickets are changed in place on the shared set items, so repeated
-                        // BuildDeck calls on the same set compound the multiplier. Multiplying by
-                        // 10 before rounding keeps small weights from rounding down to zero. For
-                        // example, 3 tickets with a multiplier of 0.25 give round(7.5), which is
-                        // 8.
+                        // Multiplying by 10 before rounding keeps small weights from rounding
+                        // down to zero. For example, 3 tickets with a multiplier of 0.25 give
+                        // round(7.5), which is 8.
                         ticketInfo.Tickets = Mathf.RoundToInt(
                             ticketInfo.Tickets * WeightMultiplierForGranularity
                                                * UnityEngine.Random.Range(_minWeightMultiplier,

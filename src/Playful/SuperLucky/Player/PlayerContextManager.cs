@@ -14,7 +14,7 @@ namespace Playful.SuperLucky.Player
         {
             // Distances are refreshed and the list re-sorted periodically, not every frame, so
             // priority can lag briefly.
-            DelayedWork.AddRepeated(new DelayedWork.DelayedWorkAction(this, () => UpdateContextDistances(), null), 10);
+            DelayedWork.AddRepeated(new DelayedWorkAction(this, () => UpdateContextDistances(), null), 10);
         }
 
         public void AddContext(ContextInteractor ci)

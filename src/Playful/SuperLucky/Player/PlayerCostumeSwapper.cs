@@ -195,7 +195,7 @@ namespace Playful.SuperLucky.Player
             {
                 // The costume asset switches mode before any of its meshes are copied, so renderer
                 // settings follow the UI or Game mode.
-                newCostume.SwitchMode(uiMode ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Game);
+                newCostume.SwitchMode(uiMode ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Default);
 
                 // A costume may be a head costume, a body costume, or, if it inherits from both,
                 // handled as each.
@@ -326,7 +326,7 @@ namespace Playful.SuperLucky.Player
                     // Shadows are turned off for attachments; CharShadow is only added where the
                     // attachment asks for it.
                     renderer.shadowCastingMode = ShadowCastingMode.Off;
-                    PlayerCostume.ActivateRendererSettings(renderer, uiMode ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Game);
+                    PlayerCostume.ActivateRendererSettings(renderer, uiMode ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Default);
                 }
                 // Listeners get both the source attachment data and the new instance, after layer,
                 // components and renderer settings are applied.
@@ -366,7 +366,7 @@ namespace Playful.SuperLucky.Player
             existingComponentMeshRenderer.sharedMaterials = newlySwappedMeshRenderer.sharedMaterials;
 
             //Apply renderer settings
-            PlayerCostume.ActivateRendererSettings(existingComponentMeshRenderer, uiMode ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Game);
+            PlayerCostume.ActivateRendererSettings(existingComponentMeshRenderer, uiMode ? PlayerCostume.Mode.UI : PlayerCostume.Mode.Default);
 
             //refresh outline
             var outline = existingComponentMeshRenderer.GetComponent<DrawBehind>();

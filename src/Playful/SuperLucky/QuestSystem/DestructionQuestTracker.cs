@@ -120,7 +120,7 @@ namespace Playful.SuperLucky.QuestSystem {
 		private void OnCelebrationComplete() {
 			if (!_setCompleteImmediately) {
 				SetProgress(QuestInfo.QuestProgressInfo.Satisfied);
-				SharedTrigger.Send(this, _triggerOnComplete);
+				SharedTrigger.Send(this, _triggerOnComplete, gameObject);
 			}
 
 			// Sets a checkpoint after completion, so the finished state is the one that is
@@ -167,7 +167,7 @@ namespace Playful.SuperLucky.QuestSystem {
 
 					if (_setCompleteImmediately) {
 						SetProgress(QuestInfo.QuestProgressInfo.Satisfied);
-						SharedTrigger.Send(this, _triggerOnComplete);
+						SharedTrigger.Send(this, _triggerOnComplete, gameObject);
 					}
 
 					if (_skipCelebration) {
@@ -181,7 +181,7 @@ namespace Playful.SuperLucky.QuestSystem {
 
 
 					// This uses PlayerController.Instance without a null check.
-					var evt = new ExitBurrowInteractionEvent(this, PlayerController.Instance.Velocity.normalized);
+					var evt = new ExitBurrowInteractionEvent(this, PlayerController.Instance.Velocity.normalized, 0f);
 					PlayerController.Instance.SendEvent(evt);
 					TrinketRewardManager.DoCelebration(null, OnCelebrationComplete);
 				}

@@ -36,7 +36,7 @@ namespace Playful.SuperLucky.QuestSystem {
 
 			if (QuestProgress == QuestProgressInfo.Satisfied) {
 				// Achievement unlocks
-				var achievement = Unity.Config.TypeRegistry.Resolve<IAchievementHandler>();
+				var achievement = Unity.Config.TypeRegistry.Resolve<Achievements.IAchievementHandler>();
 				// The achievement unlock runs on every update that leaves the quest Satisfied, not
 				// only the first.
 				if (achievement != null && Quest.AchievementToUnlock != Achievements.AchievementTable.Achievements.Invalid) {

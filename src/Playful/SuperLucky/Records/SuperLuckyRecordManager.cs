@@ -957,7 +957,7 @@ namespace Playful.SuperLucky.Records
 			// is looked up again by ID in the new one.
 			if (ActiveLevelContainer != null)
 			{
-				Debug.LogErrorFormat("ACTIVE LEVEL CONTAINER ALREADY EXISTS. RE-INITIALIZING IT AS {0}", ActiveLevelContainer.ID);
+				UnityEngine.Debug.LogErrorFormat("ACTIVE LEVEL CONTAINER ALREADY EXISTS. RE-INITIALIZING IT AS {0}", ActiveLevelContainer.ID);
 				SetActiveLevelContainer(ActiveLevelContainer.ID);
 			}
 		}

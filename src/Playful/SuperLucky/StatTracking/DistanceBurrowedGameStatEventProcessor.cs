@@ -27,7 +27,7 @@ namespace Playful.SuperLucky.StatTracking
 
                 float distanceTravelled = SuperLuckyRecordManager.Instance.ProfileStats.DistanceBurrowed.GetValue();
                 string distanceAchievementID = AchievementTable.AchievementIdToString(AchievementTable.Achievements.ACH_BURROWDISTANCE);
-                Debug.Log("TotalDistanceBurrowed:  " + distanceTravelled.ToString() + "m");
+                UnityEngine.Debug.Log("TotalDistanceBurrowed:  " + distanceTravelled.ToString() + "m");
                 // Progress is a percentage of 8000 metres. For example, 2000 m gives 25. The value
                 // is not capped, so distances above 8000 give more than 100.
                 handler.UpdateAchievementProgress(distanceAchievementID, (int)((distanceTravelled /8000) * 100));

@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Playful.Unity.Debug;
-using Playful.SuperLucky.Billing;
 
 namespace Playful.SuperLucky.Ui {
     /// <summary>

@@ -11,6 +11,7 @@ using Playful.Unity.Storage;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
+using UnityStandardAssets.ImageEffects;
 
 namespace Playful.SuperLucky.UserManagement
 {
@@ -108,7 +109,7 @@ namespace Playful.SuperLucky.UserManagement
         {
             _visibleUiState = VisibleUiState.Invalid;
 
-            Camera mainCamera = Camera.main;
+            UnityEngine.Camera mainCamera = UnityEngine.Camera.main;
             if (mainCamera != null)
             {
                 GameObject prefab = ResourceLoader.Load<GameObject>("Prefabs/Camera/AntialisingSettings");
@@ -130,7 +131,7 @@ namespace Playful.SuperLucky.UserManagement
             var recordManager = SuperLuckyRecordManager.Instance;
 
             // Perform scene initialization
-            GlobalBlackboard blackboard = recordManager.GlobalBlackboard;
+            var blackboard = recordManager.GlobalBlackboard;
             // A save with the intro finished opens the continue menu and Book preview; otherwise
             // the new-game menu and Lucky.
             if (blackboard.IsBoolTrue("Intro_Finished"))

@@ -36,7 +36,7 @@ namespace Playful.SuperLucky.UserManagement
                 // Stop costumize and prepare to return when logged back in
                 if (UIScreenCostume.Instance != null)
                 {
-                    UIScreenCostume.Instance.Hide(blockInput: false, runOutTransition: true);
+                    UIScreenCostume.Instance.Hide(applyChanges: false, isForcedSceneChange: true);
                 }
 
                 // Unload the storage first so we won't receive a dummy user logout notification in case the user preferences fails

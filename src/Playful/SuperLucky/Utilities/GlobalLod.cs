@@ -827,7 +827,7 @@ namespace Playful.SuperLucky.Utilities
             {
                 var lodSettings = currentRenderer.GetComponentInParent<LodSettings>();
 
-                if (lodSettings != null && lodSettings.SizeOverride == LodSettings.Size.Ignore)
+                if (lodSettings != null && lodSettings.SizeOverride == LodSettings.SizeCategory.IgnoreMe)
                 {
                     continue;
                 }

@@ -158,15 +158,15 @@ namespace Playful.SuperLucky.Utilities
             // Add the burrow interaction components.
             var burrowInteraction = burrowInteractionObject.AddComponent<Gameplay.Burrow.BurrowInteractable>();
             // Charm is the only stimulus disallowed; timeToIgnore is one second.
-            burrowInteraction.InitializeStimuli(allowBounce: true,
-                allowSpin: true,
-                allowFling: true,
-                allowCharm: false,
-                pauseVelocity: true,
-                preventAutoNearBurrow: false,
-                shouldReset: false,
-                timeToIgnore: 1f,
-                snapToGround: false);
+            burrowInteraction.InitializeStimuli(true,
+                true,
+                true,
+                false,
+                true,
+                false,
+                false,
+                1f,
+                false);
             var trigger = burrowInteractionObject.AddComponent<SphereCollider>();
             trigger.radius = 1f;
             trigger.isTrigger = true;

@@ -120,8 +120,9 @@ namespace Playful.Unity.Physics {
 		/// <param name="minSpeed">Minimum speed our projectile must maintain (distance per second)</param>
 		/// <param name="maxSpeed">Maximum speed our projectile can maintain (distance per second)</param>
 		/// <param name="highArc">Should we take the high or low ballistic arc to the target?</param>
+		/// <param name="onlyUseIfValid">When no arc within maxSpeed reaches the target, return zero instead of a NaN vector.</param>
 		/// <returns>Launch velocity if a projectile were to be launched from the origin to the target.</returns>
-		public static Vector3 CalculateLaunchVelocity(Vector3 origin, Vector3 target, float gravity, float minSpeed, float maxSpeed, bool highArc = true) {
+		public static Vector3 CalculateLaunchVelocity(Vector3 origin, Vector3 target, float gravity, float minSpeed, float maxSpeed, bool highArc = true, bool onlyUseIfValid = false) {
 			// startSpeed is the desired target speed when maxed
 			if (gravity <= 0.0f) {
 				throw new System.ArgumentException("Gravity must be a positive float value defined in units/s^2", "gravity");
@@ -147,6 +148,10 @@ namespace Playful.Unity.Physics {
 			// maxSpeed. If even maxSpeed fails, angle stays NaN and the returned vector is NaN.
 			while (float.IsNaN(angle = CalculateLaunchAngle(dist, height, speed, gravity, highArc)) && speed < maxSpeed) {
 				speed = Mathf.Min(speed + 1f, maxSpeed);
+			}
+
+			if (onlyUseIfValid && float.IsNaN(angle)) {
+				return Vector3.zero;
 			}
 
 			// LookRotation needs a non-zero direction. A purely vertical shot falls back to facing

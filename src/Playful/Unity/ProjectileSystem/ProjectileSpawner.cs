@@ -9,6 +9,7 @@ namespace Playful.Unity.ProjectileSystem
 	using Playful.Unity.Utility;
 	using System.Linq;
 	using Playful.Unity.Events;
+	using Playful.Unity.Animation;
 	using Playful.Unity.Debug;
 	using System.Collections;
 	

@@ -996,7 +996,7 @@ namespace Playful.Unity.Storage
                maxPrefabTotal = 7;
             }
 
-            PrefabPooler.Instance.RegisterPrefab(prefab, CreateVfx, x => { ResetVfx(x, false); }, maxPrefabTotal, 5, enableLogging: false);
+            PrefabPooler.Instance.RegisterPrefab(prefab, CreateVfx, x => { ResetVfx(x, false); }, maxPrefabTotal, 5);
          }
       }
 

@@ -175,7 +175,7 @@ namespace Playful.Unity.Utility
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static bool IsZero(float value)
+        public static bool IsZero(this float value)
         {
             return (value >= -Epsilon && value <= Epsilon);
         }

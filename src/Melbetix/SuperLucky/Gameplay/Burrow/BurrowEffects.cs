@@ -302,7 +302,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			RaycastHit raycastHit = new RaycastHit();
 			// Trigger colliders are included, so characters caught by the rays can be splashed as
 			// well as walls.
-			if (Physics.Raycast(ray, out raycastHit, this._curMudDecalRequest.TraceDist, GameConfiguration.LayerMaskForDefaultSurfaces, QueryTriggerInteraction.Collide))
+			if (UnityEngine.Physics.Raycast(ray, out raycastHit, this._curMudDecalRequest.TraceDist, GameConfiguration.LayerMaskForDefaultSurfaces, QueryTriggerInteraction.Collide))
 			{
 				this._curMudDecalRequest.NumSuccessfulTraces++;
 				Transform transform = raycastHit.transform;

@@ -221,23 +221,23 @@ namespace Playful.SuperLucky.Gameplay.Context
             case ContextInteractionType.Pickup:
                 // The prompt for the object currently being carried is suppressed.
                 _isActiveInteraction = playerIsHoldingSomething && _contextInteractionObject == PlayerController.Instance.PickedUpObject.gameObject;
-                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Walking
+                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Default
                     && !_isActiveInteraction
                     && playerIsGrounded
                     && !(_onlyInteractOnce && _hasInteracted);
                 break;
             case ContextInteractionType.Burrow:
-                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Walking
+                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Default
                     && playerIsGrounded
                     && !(_onlyInteractOnce && _hasInteracted);
                 break;
             case ContextInteractionType.SendTrigger:
-                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Walking
+                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Default
                     && playerIsGrounded
                     && !(_onlyInteractOnce && _hasInteracted);
                 break;
             case ContextInteractionType.DialogueStart:
-                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Walking
+                _canDoContextInteraction = PlayerController.Instance.ControllerState == PlayerControllerState.Default
                     && playerIsGrounded
                     && !DialogueManager.Instance.IsPlaying();
                 break;
@@ -258,7 +258,7 @@ namespace Playful.SuperLucky.Gameplay.Context
                 // A showing prompt is hidden when the player leaves range, dies or becomes
                 // airborne, and the out-of-range trigger is sent.
                 if (!IsPlayerInRange || PlayerController.Instance.ControllerState == PlayerControllerState.Dead
-                    || PlayerController.Instance.MoveState == PlayerMoveState.Airborne)
+                    || PlayerController.Instance.MoveState == PlayerMoveState.InAir)
                 {
                     HideButton();
                     SharedTrigger.Send(_triggerToSendWhenOutOfRange, gameObject, ClockworkTriggerType.Manual);
@@ -296,7 +296,7 @@ namespace Playful.SuperLucky.Gameplay.Context
             }
 
             // Determine whether to interact or hide based off of input.
-            PlayerInputManager input = PlayerController.Instance.Input;
+            var input = PlayerController.Instance.Input;
             switch (InputButton)
             {
             case ContextInput.Grab:

@@ -321,9 +321,9 @@ namespace Playful.SuperLucky.Camera.Cinemachine
                     _activeCameraHint = _validCameraHints.GetFirst();
                     if (_activeCameraHint.CameraHint.RigSettingsOverride != null)
                     {
-                        // resetOverridePitch is false so the pitch the hint is steering toward is
-                        // not reset.
-                        _freeLookModifier.OverrideFreeLookSettings(_activeCameraHint.CameraHint.RigSettingsOverride, resetOverridePitch: false);
+                        // Not an idle override, so nothing is reset and the pitch the hint is
+                        // steering toward stays.
+                        _freeLookModifier.OverrideFreeLookSettings(_activeCameraHint.CameraHint.RigSettingsOverride, isIdleOverride: false);
                     }
                 }
             }

@@ -291,7 +291,7 @@ namespace Playful.SuperLucky.Camera.Cinemachine
             // following the jump.
             bool playerHadJustBeenGrounded = _playerController.GroundTracker.OnAnyGround
                                              && Time.time - _playerController.LastJump > _verticalDeadTimeAfterJump
-                                             && _playerController.JumpType == PlayerJumpType.Plain
+                                             && _playerController.JumpType == PlayerJumpType.Normal
                                              && !_playerController.GroundTracker.IsLastContactBouncy();
 
             // i.e. if falling, track down to where player's actual position is
@@ -324,7 +324,7 @@ namespace Playful.SuperLucky.Camera.Cinemachine
                 {
                     _midViolationJump = true;
                 }
-                if (_playerController.JumpType != PlayerJumpType.Plain)
+                if (_playerController.JumpType != PlayerJumpType.Normal)
                 {
                     // Non-plain jumps hold the target at the jump origin while above it, unless
                     // mid violation or burrow diving. In that case they request the pitch hint
@@ -524,7 +524,7 @@ namespace Playful.SuperLucky.Camera.Cinemachine
             {
                 StopCoroutine(_lerpToCoroutine);
             }
-            CameraManager.Instance.GetFlatScreenCamera().ResetLeadOffset(resetImmediately: false);
+            CameraManager.Instance.GetFlatScreenCamera().ResetLeadOffset(smoothReset: true);
             RemovePositionLock(this);
         }
         #endregion

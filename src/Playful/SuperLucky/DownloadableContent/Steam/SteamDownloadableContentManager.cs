@@ -91,8 +91,9 @@ namespace Playful.SuperLucky.DownloadableContent.Steam
 		public void Initialize()
 		{
 			// The callback object must stay referenced to keep receiving installs; each install
-			// triggers a full refresh.
+			// triggers a full refresh, as does initializing.
 			_dlcInstalled = Callback<DlcInstalled_t>.Create(OnDlcInstalled);
+			RefreshPlatformPackages();
 		}
 
 		public void Dispose()

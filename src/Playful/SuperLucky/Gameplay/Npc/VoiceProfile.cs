@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Playful.Unity.Disposal;
 using Playful.Unity.Debug;
-using Playful.Entitas.Elements;
-using Playful.Unity.Math;
-using Playful.SuperLucky.Gameplay.Npc.Entitas;
 
 namespace Playful.SuperLucky.Gameplay.Npc
 {

@@ -402,7 +402,7 @@ namespace Playful.SuperLucky.Gameplay.Physics
 				}
 				else
 				{
-					var damageEvent = new DamageInteractionEvent(this.transform, DamageType.Default, 1, DeathType.Default, Vector3.zero);
+					var damageEvent = new DamageInteractionEvent(this.transform, DamageType.Default, 1, DeathType.Damage, Vector3.zero);
 
 					// Apply damage to target
 					hitBody.SendEvent(damageEvent);

@@ -31,7 +31,7 @@ namespace Playful.SuperLucky.Gameplay.Physics
             // Every swipe is accepted, wherever it happens.
             e.Accept();
             Vector3 sDir = e.Direction;
-            Debug.Log(e.Direction);
+            UnityEngine.Debug.Log(e.Direction);
             if (_launchAngle != 0)
             {
                 // The direction is tilted up and y is then cleared, so only the horizontal part is
@@ -63,7 +63,7 @@ namespace Playful.SuperLucky.Gameplay.Physics
 
         void OnCollisionEnter(Collision c)
         {
-            Debug.Log(c.gameObject);
+            UnityEngine.Debug.Log(c.gameObject);
             // Only a mrBits_tile on the collided object itself counts. Components on parents are
             // not looked at.
             if (hasBitsTileScript(c.gameObject))

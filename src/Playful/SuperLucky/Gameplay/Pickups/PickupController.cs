@@ -209,7 +209,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
                                 && PlayerController.Instance.VisualController.CurrentMovementType == PlayerVisualController.MovementType.HasPickup 
                                 && PlayerController.Instance.JumpType == PlayerJumpType.Normal
                                 && PlayerController.Instance.MoveState == PlayerMoveState.Grounded
-                                && PlayerController.Instance.ControllerState == PlayerControllerState.Normal
+                                && PlayerController.Instance.ControllerState == PlayerControllerState.Default
                                 && PlayerController.Instance.ActionState == PlayerActionState.None
                 ;
             
@@ -369,7 +369,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
             
             // Any controller state other than Normal or Gliding forces an immediate drop, skipping
             // the checks and the cooldown.
-            if (PickedUpObject != null && PlayerController.Instance.ControllerState != PlayerControllerState.Normal && PlayerController.Instance.ControllerState != PlayerControllerState.Gliding)
+            if (PickedUpObject != null && PlayerController.Instance.ControllerState != PlayerControllerState.Default && PlayerController.Instance.ControllerState != PlayerControllerState.Gliding)
                 TryDrop(true, false, true);
 
             // While burrowing, the object is attached to the player root instead of the bone.

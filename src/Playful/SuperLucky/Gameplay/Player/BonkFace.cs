@@ -22,13 +22,13 @@ namespace Playful.SuperLucky.Gameplay.Player
 
             // The bounce direction comes from the main camera, so without one the event is not
             // consumed.
-            if (Camera.main == null)
+            if (UnityEngine.Camera.main == null)
             {
                 return;
             }
 
             e.Consume();
-            e.SendBack(new BounceInteractionEvent(this, Camera.main.transform.forward, BounceDistance, StrongBounceDistance, true, PlayerJumpType.PlatformBounce));
+            e.SendBack(new BounceInteractionEvent(this, UnityEngine.Camera.main.transform.forward, BounceDistance, StrongBounceDistance, true, PlayerJumpType.PlatformBounce));
         }
     }
 }

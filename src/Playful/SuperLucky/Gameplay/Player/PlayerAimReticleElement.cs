@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Player
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Draws the aim arc and target marker while the alternate action is held, and on the action
     /// button sends the companion to the looked-at target or the reticle point.
@@ -76,7 +77,7 @@ namespace Playful.SuperLucky.Gameplay.Player
             speed = LaunchSpeed;
             // Raises the speed in 5 unit steps until a lob angle exists or the cap is hit, e.g.
             // 25, 30 up to 60; NaN means the target is out of reach at that speed.
-            while (float.IsNaN(angle = Ballistics.CalculateLaunchAngle(dx, dy, speed, -Physics.gravity.y, HighArc)) && speed < MaximumLaunchSpeed)
+            while (float.IsNaN(angle = Ballistics.CalculateLaunchAngle(dx, dy, speed, -UnityEngine.Physics.gravity.y, HighArc)) && speed < MaximumLaunchSpeed)
             {
                 speed = Mathf.Min(speed + 5, MaximumLaunchSpeed);
             }
@@ -98,7 +99,7 @@ namespace Playful.SuperLucky.Gameplay.Player
             Vector3 forward = Camera.main.transform.forward;
 
             RaycastHit hit;
-            if (Physics.Raycast(Camera.main.transform.position, forward, out hit, MaxTraceDistance, _traceLayer, QueryTriggerInteraction.Ignore))
+            if (UnityEngine.Physics.Raycast(Camera.main.transform.position, forward, out hit, MaxTraceDistance, _traceLayer, QueryTriggerInteraction.Ignore))
             {
                 _reticleState.ReticleWorldPosition = target = hit.point;
 
@@ -196,7 +197,7 @@ namespace Playful.SuperLucky.Gameplay.Player
                 {
                     line.PositionCount = 3;
 
-                    Vector3 gravity = Physics.gravity;
+                    Vector3 gravity = UnityEngine.Physics.gravity;
                     Vector3 position = transform.position;
                     Vector3 velocity = forward * LastSpeed;
 

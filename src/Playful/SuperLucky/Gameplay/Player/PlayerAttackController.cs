@@ -337,7 +337,7 @@ namespace Playful.SuperLucky.Gameplay.Player
                 }
 
                 if (slowTime)
-                    TimeController.SlowTime(0.25f, 0.3f, 0f);
+                    TimeController.SlowTime(0.25f, 0.3f, 0);
                 // Landing swipe radius is 2.5 × 1.5 = 3.75, lowered 0.2 below the player, done in
                 // one pass.
                 ApplyTailSwipeImpact(Vector3.zero, StompRadiusMultiplier, StompSwipeYOffset);

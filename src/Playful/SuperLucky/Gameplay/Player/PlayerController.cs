@@ -1570,7 +1570,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 						nextLevel = CheckpointManager.ActiveLevelName;
 					}
 
-					GameHook.Instance.LoadScene(nextLevel, Game.ShouldPlayerLoseLives() ? GameHook.LoadType.LifeLost : GameHook.LoadType.CheckpointRestart);
+					GameHook.Instance.LoadScene(nextLevel, Game.ShouldPlayerLoseLives() ? GameHook.LoadType.LifeLost : GameHook.LoadType.Reload);
 				}
 			}
 			yield break;
@@ -1977,7 +1977,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 						ActiveMotor.TakeDamage(e);
 					}
 
-					if (e.NewState == CharacterHealth.HealthState.Dead)
+					if (e.NewState == HealthState.Dead)
 					{
 						// The pole is left before dying so its cooldowns and state reset run
 						// first.
@@ -3993,7 +3993,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 
 		public void RepelFrom(Transform repelFrom, SwipeResultReaction swipeResultReaction)
 		{
-			if (swipeResultReaction == SwipeResultReaction.Nothing)
+			if (swipeResultReaction == SwipeResultReaction.None)
 			{
 				return;
 			}

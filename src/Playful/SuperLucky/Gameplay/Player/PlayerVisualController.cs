@@ -640,7 +640,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       // FallSpeed is vertical velocity normalized by the last jump's launch speed. When no jump
       // speed is recorded (on the ground), it uses gravity's magnitude instead. For example, a
       // -9.81 velocity under default gravity gives -1. The value is damped over 0.1 s.
-      this.SetAnimFloat(this._fallSpeedAnimFloat, Controller.Velocity.y / (PlayerController.LastJumpSpeed > 0f ? PlayerController.LastJumpSpeed : -1f * Physics.gravity.y), 0.1f, Time.deltaTime);
+      this.SetAnimFloat(this._fallSpeedAnimFloat, Controller.Velocity.y / (PlayerController.LastJumpSpeed > 0f ? PlayerController.LastJumpSpeed : -1f * UnityEngine.Physics.gravity.y), 0.1f, Time.deltaTime);
 
       this.SetAnimBool(this._underExternalControlAnimBool, this.Controller.UnderExternalControl);
 
@@ -751,7 +751,7 @@ namespace Playful.SuperLucky.Gameplay.Player
         return;
       }
 
-      PlayerControllerState prevsState = (e.Controller == null ? PlayerControllerState.Normal : e.Controller.ControllerState);
+      PlayerControllerState prevsState = (e.Controller == null ? PlayerControllerState.Default : e.Controller.ControllerState);
 
       switch (e.NewState)
       {
@@ -766,7 +766,7 @@ namespace Playful.SuperLucky.Gameplay.Player
         case PlayerMoveState.Grounded:
           // The very first grounding, from the None state, plays no land effect and discards any
           // queued one.
-          if (e.CurrentState == PlayerMoveState.None)
+          if (e.CurrentState == PlayerMoveState.Locked)
           {
             // first ground
             this.NextLandEffect = null;
@@ -969,7 +969,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       else if (e.NewState == PlayerActionState.TailSwipe)
       {
         this.Animator.SetInteger("SwipeCombo", Controller.AttackController.TailSwipeCombo);
-        if (Controller.MoveState == PlayerMoveState.InAir && Controller.ControllerState == PlayerControllerState.Normal)
+        if (Controller.MoveState == PlayerMoveState.InAir && Controller.ControllerState == PlayerControllerState.Default)
         {
           this.Animator.SetTrigger(this._airTailSwipeAnimTrigger);
         }
@@ -1064,7 +1064,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 
     private void UpdateOnEdge()
     {
-      if (!this.Controller.IsInitialized || this.Controller.UnderExternalControl || this.Controller.MoveState == PlayerMoveState.None || this.Controller.IsDead)
+      if (!this.Controller.IsInitialized || this.Controller.UnderExternalControl || this.Controller.MoveState == PlayerMoveState.Locked || this.Controller.IsDead)
       {
         this.Animator.ResetTrigger(this.OnEdgeAnimTrigger);
         return;
@@ -1121,9 +1121,9 @@ namespace Playful.SuperLucky.Gameplay.Player
       Vector3 raycastDirection = this.transform.forward;
       // Edge check: nothing blocking 1 unit ahead at chest height, and no ground within 6 units
       // below a point 1 unit ahead. Only then is the player treated as standing at a ledge.
-      if (!Physics.Raycast(this.transform.position + Vector3.up * 1f, raycastDirection, 1f))
+      if (!UnityEngine.Physics.Raycast(this.transform.position + Vector3.up * 1f, raycastDirection, 1f))
       {
-        if (!Physics.Raycast(this.transform.position + Vector3.up * 1f + (raycastDirection * 1f), Vector3.down, 6f))
+        if (!UnityEngine.Physics.Raycast(this.transform.position + Vector3.up * 1f + (raycastDirection * 1f), Vector3.down, 6f))
         {
           //The spot is clear and we're on a ledge
           this._triggeredOnEdge = true;
@@ -1211,7 +1211,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       Quaternion rot = this.transform.rotation;
 
       // unsquish on land
-      if (this._squished && this.Controller.MoveState != PlayerMoveState.None)
+      if (this._squished && this.Controller.MoveState != PlayerMoveState.Locked)
       {
         this.Unsquish();
       }
@@ -1278,7 +1278,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       }
 
       // background input magnitude
-      SetAnimFloat(_inputMagnitudeFloat, this.Controller.MoveState == PlayerMoveState.None ? 0f : this.Controller.Input.WorldSpaceInput.magnitude);
+      SetAnimFloat(_inputMagnitudeFloat, this.Controller.MoveState == PlayerMoveState.Locked ? 0f : this.Controller.Input.WorldSpaceInput.magnitude);
 
       EvaluatePushing();
 
@@ -1634,7 +1634,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       {
         this.SetAnimFloat(this._groundDistanceFloat, float.PositiveInfinity);
       }
-      else if (Physics.Raycast(bodyCollider.transform.position + bodyCollider.center, Vector3.down, out this._groundHit, _maxGroundDistanceCheck, this.Controller.GroundTracker.GroundTraceLayer))
+      else if (UnityEngine.Physics.Raycast(bodyCollider.transform.position + bodyCollider.center, Vector3.down, out this._groundHit, _maxGroundDistanceCheck, this.Controller.GroundTracker.GroundTraceLayer))
       {
         var modifier = this._groundHit.collider.FindComponentUpwards<SurfaceModifier>();
 
@@ -1668,7 +1668,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 
     public void FaceCamera()
     {
-      Vector3 forward = Camera.main.transform.position - this.transform.position;
+      Vector3 forward = UnityEngine.Camera.main.transform.position - this.transform.position;
 
       forward.y = 0;
       forward.Normalize();
@@ -1815,7 +1815,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       if (GameConfiguration.Instance == null || GameConfiguration.Instance.ActiveLevelSettings == null || !GameConfiguration.Instance.ActiveLevelSettings.UseXzInputAxisLock)
       {
         // stop movement, face the camera
-        Camera cam = Camera.main;
+        UnityEngine.Camera cam = UnityEngine.Camera.main;
         if (cam != null)
         {
           Vector3 direction = cam.transform.position - this.Controller.transform.position;

@@ -88,8 +88,8 @@ namespace Playful.SuperLucky.Records.Helpers
 
         private void OnEnable()
         {
-            RegisterRecordElement();
             StoreActivated(true);
+            RegisterRecordElement();
         }
 
         private void OnDisable()

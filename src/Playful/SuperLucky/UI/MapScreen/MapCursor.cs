@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Playful.SuperLucky.Records;
+using Playful.Unity.Animation;
 using Playful.Unity.Debug;
 using UnityEngine;
 

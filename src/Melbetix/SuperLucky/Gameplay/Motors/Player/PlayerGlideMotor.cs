@@ -123,7 +123,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             _isGliding = false;
             // After the jump the vertical ease rate becomes gravity's Y, a negative value, instead
             // of the glide rate.
-            _currentGlideYAcceleration = Physics.gravity.y;
+            _currentGlideYAcceleration = UnityEngine.Physics.gravity.y;
             Controller.JumpWithVelocity(jumpVelocity, PlayerJumpType.ForcedJump, false, true, false);
         }
 

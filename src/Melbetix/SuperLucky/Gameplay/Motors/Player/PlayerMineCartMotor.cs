@@ -117,7 +117,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             Events.RegisterEventHandler<MineCartTrackEvent>(OnTrackEvent);
             // Begins off track, falling at gravity, until a track event or landing attaches it.
             _offTracks = true;
-            _offTrackVelocity = Physics.gravity;
+            _offTrackVelocity = UnityEngine.Physics.gravity;
             AttachPlayer(Controller);
             PlayfulAudio.PostEventAttached(ActivateSound, transform);
             Cart.SetAnimSpeed(1);
@@ -218,7 +218,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 
         void Jump(float height)
         {
-            var jumpVel = Unity.Physics.Ballistics.CalculateVerticalSpeed(height, -Physics.gravity.y);
+            var jumpVel = Unity.Physics.Ballistics.CalculateVerticalSpeed(height, -UnityEngine.Physics.gravity.y);
             //If we're going upwards, jump faster.
             if (_normalizedSplineVelocity.y > 0)
             {
@@ -354,7 +354,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             {
                 // Stomping makes gravity three times stronger.
                 float stompMultiplier = _isMineCartStomping ? 3 : 1;
-                _offTrackVelocity.y += stompMultiplier * Physics.gravity.y * Time.deltaTime;
+                _offTrackVelocity.y += stompMultiplier * UnityEngine.Physics.gravity.y * Time.deltaTime;
                 transform.position += _offTrackVelocity * Time.deltaTime;
                 if (_track != null)
                 {

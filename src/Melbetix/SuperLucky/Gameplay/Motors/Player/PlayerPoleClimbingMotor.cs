@@ -89,7 +89,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 					// Everything except the Player layer, so the ray never stops on the hero's own
 					// colliders.
 					LayerMask mask = ~(1 << LayerMask.NameToLayer("Player"));
-					if (Physics.Raycast(ray, out hitInfo, 1f, mask, QueryTriggerInteraction.Ignore) && hitInfo.collider.gameObject != base.Controller.ActivePole.gameObject)
+					if (UnityEngine.Physics.Raycast(ray, out hitInfo, 1f, mask, QueryTriggerInteraction.Ignore) && hitInfo.collider.gameObject != base.Controller.ActivePole.gameObject)
 					{
 						base.Controller.ExitClimbingPole();
 						base.Controller.ForceJumpWithVelocity(base.transform.forward * 3f + base.transform.up * PlayerController.CalculateJumpSpeed(base.Controller.DoubleJumpHeight * 1.5f), PlayerJumpType.ForcedJump);
@@ -109,7 +109,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 					Ray ray2 = new Ray(base.Controller.Position + Vector3.up * 0.5f, Vector3.down);
 					RaycastHit hitInfo2;
 					LayerMask mask2 = ~(1 << LayerMask.NameToLayer("Player"));
-					if (Physics.Raycast(ray2, out hitInfo2, 1f, mask2, QueryTriggerInteraction.Ignore) && hitInfo2.collider.gameObject != base.Controller.ActivePole.gameObject)
+					if (UnityEngine.Physics.Raycast(ray2, out hitInfo2, 1f, mask2, QueryTriggerInteraction.Ignore) && hitInfo2.collider.gameObject != base.Controller.ActivePole.gameObject)
 					{
 						base.Controller.ExitClimbingPole();
 					}
@@ -135,7 +135,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 				// Probes twice the step ahead, so a neighbouring pole wins slightly before the
 				// hero would actually reach it.
 				Vector3 vector4 = vector3 + vector2 * d * 2f;
-				Debug.DrawLine(base.transform.position, vector4, Color.blue);
+				UnityEngine.Debug.DrawLine(base.transform.position, vector4, Color.blue);
 				Vector3 nearestPoint = activePole.GetNearestPoint(vector4);
 				float num = Vector3.SqrMagnitude(nearestPoint - vector4);
 				ClimbingPole climbingPole = activePole;

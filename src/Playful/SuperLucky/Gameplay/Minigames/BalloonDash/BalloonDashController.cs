@@ -45,7 +45,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.BalloonDash
             _motor = GetComponent<BalloonDashMotor>();
 
             // subscribe to events
-            Events.RegisterEventHandler<Interactions.DamageInteractionEvent>(OnDamageInteraction);
+            Events.RegisterEventHandler<DamageInteractionEvent>(OnDamageInteraction);
 
             if (_beginOnStart)
             {
@@ -75,7 +75,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.BalloonDash
         }
 
         // override from super class PlayerControlOverride
-        public override void OnDamageInteraction(Interactions.DamageInteractionEvent e)
+        public override void OnDamageInteraction(DamageInteractionEvent e)
         {
             Die();
         }

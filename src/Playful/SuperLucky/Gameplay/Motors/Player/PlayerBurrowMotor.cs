@@ -23,6 +23,7 @@ using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Motors.Player
 {
+    using Physics = UnityEngine.Physics;
     /// <summary>
     /// Motor that runs while the player is burrowing: it enters soft ground, steers underground,
     /// bumps off obstacles, follows autopilot destinations and jumps back out, restoring meshes and
@@ -274,7 +275,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
                         LocalEvents ev = e.SourceComponent.FindLocalEvents();
                         // The event goes only to the other object's own local events, not back to
                         // this player's, to avoid handling its own collision.
-                        if (ev != null && ev != FindLocalEvents())
+                        if (ev != null && ev != this.FindLocalEvents())
                         {
                             ev.SendEvent(burrowEvent);
                         }
@@ -987,7 +988,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             vfx.AddComponent<UnscaledTimeParticleSystem>();
             PlayfulAudio.PostEventAt("Vox_Hurt", transform.position);
 
-            if (e.NewState != PlayerHealthState.FullHealth) {
+            if (e.NewState != Controller.Health.MaxHealth) {
                 Controller.VisualController.StartDamageBlink(HelperFunctions.BlinkRate.Medium);
             }
         }
@@ -1201,7 +1202,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             if (_isBurrowing)
             {                
                 // Stopping all movement (MoveState Stay) also ends the burrow.
-                if (Controller.ControllerState != PlayerControllerState.Burrowing || Controller.MoveState == PlayerMoveState.Stay) {
+                if (Controller.ControllerState != PlayerControllerState.Burrowing || Controller.MoveState == PlayerMoveState.Locked) {
                     EndBurrow(skipBurrowCheck: true);
                 }
             }

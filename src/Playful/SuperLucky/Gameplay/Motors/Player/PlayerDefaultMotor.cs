@@ -609,7 +609,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 		                        return;
 	                        }
 
-	                        Debug.DrawLine(hit.point, hit.point + hit.normal * 1.1f, Color.yellow, 10.0f);
+	                        UnityEngine.Debug.DrawLine(hit.point, hit.point + hit.normal * 1.1f, Color.yellow, 10.0f);
 	                        // A 1 m sphere over the ledge point must be free, so the player has
 	                        // room to stand there.
 	                        if (Physics.CheckSphere(hit.point + hit.normal * 1.1f, 1f, layerMask))

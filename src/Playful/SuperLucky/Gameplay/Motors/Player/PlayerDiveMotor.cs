@@ -319,7 +319,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
                 {
                     // Probes 1 unit along the dive velocity. Only the first 10 hits fit in the
                     // buffer.
-                    int numHits = Physics.RaycastNonAlloc(new Ray(transform.position, _diveVelocity),
+                    int numHits = UnityEngine.Physics.RaycastNonAlloc(new Ray(transform.position, _diveVelocity),
                         _stuckRays, _stuckRayLength, Controller.DefaultLayerMask);
 
                     for (int i = 0; i < numHits; i++)
@@ -447,7 +447,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             effect.AddComponent<UnscaledTimeParticleSystem>();
             PlayfulAudio.PostEventAt("Vox_Hurt", transform.position);
 
-            if (e.NewState != HealthState.Normal)
+            if (e.NewState != Controller.Health.MaxHealth)
             {
                 Controller.VisualController.StartDamageBlink(HelperFunctions.BlinkRate.Medium);
             }

@@ -489,7 +489,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
                 Vector3 wallRayStart = Controller.VisualController.LuckyHeadBone.position + Vector3.up * _wallRayCheckVerticalOffset;
                 Vector3 wallRayDir = _velocity.normalized;
                 Ray wallRay = new Ray(wallRayStart, wallRayDir);
-                int numHits = Physics.RaycastNonAlloc(wallRay, _wallRayResults, _wallRayCheckDist, GameConfiguration.LayerMaskForDefaultSurfaces);
+                int numHits = UnityEngine.Physics.RaycastNonAlloc(wallRay, _wallRayResults, _wallRayCheckDist, GameConfiguration.LayerMaskForDefaultSurfaces);
 
                 if (_timeNotMoving > _timeNotMovingBeforeExit && numHits > 0)
                 {

@@ -131,7 +131,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             var vec = -transform.forward * HorizontalJumpSpeed;
             vec.y = PlayerController.CalculateJumpSpeed(JumpHeight);
             Controller.SetDesiredControllerState(PlayerControllerState.Default);
-            Controller.JumpWithVelocity(vec, PlayerJumpType.ClimbingWall, canBounce: true);
+            Controller.JumpWithVelocity(vec, PlayerJumpType.ClimbingWall);
         }
 
         public override bool ApplyMotor()
@@ -217,7 +217,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             var ledgeRayCast = currentPosition + (wallDir * LedgeForward) + Vector3.up * YTraceUnitCount * YTraceScalar;
             // A ledge is looked for only when no top trace hits the wall, by casting 1.5 units
             // down from a point 1 unit into the wall and 1 unit up.
-            if (!_anyTopTracesOnWall && Physics.Raycast(new Ray(ledgeRayCast, Vector3.down), out var ledgeInfo, 1.5f, _wallTraceLayerMask))
+            if (!_anyTopTracesOnWall && UnityEngine.Physics.Raycast(new Ray(ledgeRayCast, Vector3.down), out var ledgeInfo, 1.5f, _wallTraceLayerMask))
             {
                 _hasLedgeOnWall = true;
                 _ledgePosition = ledgeInfo.point;
@@ -244,7 +244,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 
         bool StickToWall(Vector3 basePosition, Vector3 rayPosition, Vector3 rayDirection, out RaycastHit hit)
         {
-            if (Physics.Raycast(rayPosition, rayDirection, out hit, 0.8f, _wallTraceLayerMask))
+            if (UnityEngine.Physics.Raycast(rayPosition, rayDirection, out hit, 0.8f, _wallTraceLayerMask))
             {
                 return true;
             }

@@ -1,4 +1,3 @@
-using Playful.SuperLucky.Gameplay.Navigation;
 using Playful.Unity.Debug;
 using UnityEngine;
 
