@@ -911,7 +911,7 @@ public class FoxHole : PlayerControlOverride
             {
                 warpToAnotherScene = true;
                 GameHook.Instance.LoadScene(target, GameConfiguration.IsHubScene(target) ? 
-                                                        GameHook.LoadType.Transition : 
+                                                        GameHook.LoadType.HubTransition : 
                                                         GameHook.LoadType.Start);
             }
 

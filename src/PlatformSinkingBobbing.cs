@@ -141,7 +141,7 @@ public class PlatformSinkingBobbing : Platform
 
             // During a small jump the player's vertical velocity is zeroed for the whole bounce,
             // keeping the player on the rising platform.
-            if (PlayerController.Instance.JumpType == PlayerController.PlayerJump.Small)
+            if (PlayerController.Instance.HasDonePartialJump)
             {
                 var vel = PlayerController.Instance.GetComponent<Rigidbody>().velocity;
                 vel.y = 0f;

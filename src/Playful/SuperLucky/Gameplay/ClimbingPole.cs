@@ -153,7 +153,7 @@ namespace Playful.SuperLucky.Gameplay
             // Ignore if on cooldown, the player has/is climbing another pole or the player can;t grab on
             if (Time.time < _nextAvailable || player == null || player.ActivePole != null ||
                 (player.Velocity.y > 0.0f && _wasLastPole) || // Prevent player from hooking after jumping off or ignore if last pole was entered within time
-                player.AttackController.IsStomping || player.ControllerState != PlayerSubState.Invalid || 
+                player.AttackController.IsStomping || player.ControllerState != PlayerControllerState.Default || 
                 player.IsBurrowDiving)
             {
                 return;
@@ -176,7 +176,7 @@ namespace Playful.SuperLucky.Gameplay
             // Clears the leave state before attaching, so Update stops its post-leave handling.
             _wasLastPole = false;
             // Any held pickup is thrown before climbing.
-            player.TryDropPickup(shouldThrow: true, fullSpeed: true);
+            player.TryDropPickup(immediateDrop: true);
             player.EnterClimbingPole(this);
 
             // Add pitch on enter if appropriate

@@ -26,7 +26,7 @@ namespace Playful.SuperLucky.Gameplay
             {
                 // A second manager logs an error and stays enabled, but is never registered, so it
                 // ticks nothing.
-                Debug.LogErrorFormat("PlayfulPlayableManager an instance already exists");
+                UnityEngine.Debug.LogErrorFormat("PlayfulPlayableManager an instance already exists");
                 return;
             }
             Instance = this;

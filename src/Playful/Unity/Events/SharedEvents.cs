@@ -123,7 +123,7 @@ namespace Playful.Unity.Events
         /// Names starting with "local_" go to a relay on the source or else the nearest
         /// LocalEvents; others go to the global node.
         /// </summary>
-        public static void Send(Component source, string triggerName, GameObject context, ClockworkTriggerType triggerType = ClockworkTriggerType.Manual)
+        public static void Send(Component source, string triggerName, GameObject context = null, ClockworkTriggerType triggerType = ClockworkTriggerType.Manual)
         {
             if (triggerName.StartsWith("local_", StringComparison.OrdinalIgnoreCase))
             {

@@ -145,7 +145,7 @@ namespace Playful.Unity.Utility
         /// <param name="value2">The second value.</param>
         /// <param name="epsilon">The epsilon, this defines the maximum distance between the values that will still return true.</param>
         /// <returns>Whether or not the two values are approximately the same (defined by epsilon).</returns>
-        public static bool Approximately(float value1, float value2, float epsilon = Epsilon)
+        public static bool Approximately(this float value1, float value2, float epsilon = Epsilon)
         {
             float delta = value1 - value2;
 

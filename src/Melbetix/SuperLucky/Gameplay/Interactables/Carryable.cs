@@ -4,9 +4,9 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
 	using Player;
 	using Pickups;
 	using UnityEngine;
-	using Events;
+	using Playful.Events;
 	using Global;
-	using Interactions;
+	using SuperLucky.Interactions;
 	using Unity;
 	using Unity.Events;
 	using Gameplay.Platforms;

@@ -67,7 +67,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
 		{
 			if (this != null && PlayerController.Instance != null)
 			{
-				if (_onlyExplodeOnBump && e.StateEventType == BurrowStateEvent.BurrowStateEventType.Start)
+				if (_onlyExplodeOnBump && e.StateEventType == BurrowStateEvent.BurrowStateEventType.Collision)
 				{
 					Explode();
 				}

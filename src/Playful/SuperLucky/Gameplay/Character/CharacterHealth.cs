@@ -44,7 +44,7 @@ namespace Playful.SuperLucky.Gameplay.Character
             return CurrentHealth != MaxHealth;
         }
 
-        public bool AddHealth(int amount)
+        public bool AddHealth(int amount = 1)
         {
             if (amount <= 0)
             {

@@ -292,7 +292,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
             // After a coin burst the sound plays once at each spawned coin, not at the item.
             if (_spawnedObjects != null) {
                 for (int i = 0; i < _spawnedObjects.Count; i++) {
-                    Debug.LogError("Play sound: " + ActionSound + " at " + _spawnedObjects[i].transform.position);
+                    UnityEngine.Debug.LogError("Play sound: " + ActionSound + " at " + _spawnedObjects[i].transform.position);
                     PlayfulAudio.PostEventAt(ActionSound, _spawnedObjects[i].transform.position);
                 }
             }
@@ -302,7 +302,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
         }
 
         private bool DoTailSwipe() {
-            var sphereHits = Physics.OverlapSphere(transform.position, EffectRadius);
+            var sphereHits = UnityEngine.Physics.OverlapSphere(transform.position, EffectRadius);
             var alreadyHit = new List<GameObject>();
             foreach (Collider c in sphereHits) {
                 // A body with several colliders is hit only once per swipe.
@@ -333,7 +333,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
         }
 
         private bool DoVacuum() {
-            var sphereHits = Physics.OverlapSphere(transform.position, EffectRadius);
+            var sphereHits = UnityEngine.Physics.OverlapSphere(transform.position, EffectRadius);
             var alreadyHit = new List<GameObject>();
             foreach (Collider c in sphereHits) {
                 if (alreadyHit.Contains(c.gameObject)) {

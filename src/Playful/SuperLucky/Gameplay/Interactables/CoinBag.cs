@@ -87,7 +87,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
         }
 
         private void OnBurrowStateEvent(BurrowStateEvent e) {
-            if (e.StateEventType == BurrowStateEvent.EventType.KnockUp) {
+            if (e.StateEventType == BurrowStateEvent.BurrowStateEventType.Collision) {
                 e.Accept();
                 BagReaction();
             }

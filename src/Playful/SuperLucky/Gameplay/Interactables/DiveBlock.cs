@@ -243,7 +243,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
                 // of 1.
                 Vector3 position = transform.position + Vector3.up * (_blockHeight + 0.0f);
 
-                int numCasts = Physics.OverlapBoxNonAlloc(position, Vector3.one, _trinketCastColliders, Quaternion.identity, _trinketLayerMask, QueryTriggerInteraction.Collide);
+                int numCasts = UnityEngine.Physics.OverlapBoxNonAlloc(position, Vector3.one, _trinketCastColliders, Quaternion.identity, _trinketLayerMask, QueryTriggerInteraction.Collide);
                 for (int i = 0; i < numCasts; i++)
                 {
                     var trinket = _trinketCastColliders[i].gameObject.GetComponent<Trinket>();
@@ -321,7 +321,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
 
             // Gives the launch speed needed to rise 0.5 units under normal gravity, scaled by
             // multi.
-            float speed = multi * Ballistics.CalculateVerticalSpeed(_desiredJumpHeight, -Physics.gravity.y);
+            float speed = multi * Ballistics.CalculateVerticalSpeed(_desiredJumpHeight, -UnityEngine.Physics.gravity.y);
 
             Vector3 velocity = rb.velocity;
             velocity.y = speed;

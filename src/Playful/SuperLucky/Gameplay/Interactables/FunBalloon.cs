@@ -129,7 +129,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
             {
                 // The player's gravity modifier is used so the apex height stays the same for the
                 // player.
-                bounceVelocity = transform.up * Ballistics.CalculateVerticalSpeed(8.0f + newHeightConsideringScale, -Physics.gravity.y * controller.DefaultGravityModifier);
+                bounceVelocity = transform.up * Ballistics.CalculateVerticalSpeed(8.0f + newHeightConsideringScale, -UnityEngine.Physics.gravity.y * controller.DefaultGravityModifier);
 
                 if (controller.Input.WorldSpaceInput.sqrMagnitude > 0.1f)
                 {
@@ -142,7 +142,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
             }
             else
             {
-                bounceVelocity = transform.up * Ballistics.CalculateVerticalSpeed(8.0f + newHeightConsideringScale, -Physics.gravity.y);
+                bounceVelocity = transform.up * Ballistics.CalculateVerticalSpeed(8.0f + newHeightConsideringScale, -UnityEngine.Physics.gravity.y);
             }
 
             BounceInteractionEvent bounce = new BounceInteractionEvent(this, bounceVelocity, true, PlayerJumpType.PlatformBounce, _waitForPlayerToBeGroundedBelowYThresholdToReset, _yThreshold);

@@ -89,7 +89,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
             }
             // The ray starts one unit toward the target and stops 0.9 short of it. Any hit that is
             // not part of the target counts as blocking it.
-            var length = Physics.RaycastNonAlloc(
+            var length = UnityEngine.Physics.RaycastNonAlloc(
                 new Ray(_senseOrigin - originToPoint.normalized, -originToPoint),
                 _diveCheckRaycastHits, originToPoint.magnitude - _obstructorCheckRayLengthOffset, _layerMaskNotPlayer, QueryTriggerInteraction.Ignore);
             for (int i = 0; i < length; i++)
@@ -111,7 +111,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
             var layerMask = ~0; //Collide with everything
 
 
-            var length = Physics.OverlapCapsuleNonAlloc(
+            var length = UnityEngine.Physics.OverlapCapsuleNonAlloc(
                 _senseOrigin, 
                 _senseOrigin + Vector3.down * _maxVerticalDistanceForLanding, 
                 MaxDistanceForLanding, 
@@ -147,7 +147,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
                     continue;
                 }
 
-                Debug.DrawLine(_senseOrigin, checkPosition, Color.cyan, 1f);
+                UnityEngine.Debug.DrawLine(_senseOrigin, checkPosition, Color.cyan, 1f);
 
                 // The first valid target becomes the best; later ones replace it only if
                 // IsBestTargetYet prefers them.
@@ -166,7 +166,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
 
             if (BestTarget != null)
             {
-                Debug.DrawLine(_senseOrigin, BestLandingPoint, Color.green, 1f);
+                UnityEngine.Debug.DrawLine(_senseOrigin, BestLandingPoint, Color.green, 1f);
             }
         }
 

@@ -11,5 +11,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 		public class FairyPickupCollectedEvent
 		{
 		}
+
+		public string CollectSound = "foxberry_collect";
 	}
 }

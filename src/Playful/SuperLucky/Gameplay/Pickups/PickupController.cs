@@ -92,7 +92,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
             // object.
             _pickedUpAnchor = null;
 
-            if (PlayerController.Instance.MoveState == PlayerMoveState.Air)
+            if (PlayerController.Instance.MoveState == PlayerMoveState.InAir)
                 return false;
 
             if (PickedUpObject == targetObject)

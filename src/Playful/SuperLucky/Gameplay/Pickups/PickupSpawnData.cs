@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Playful.Core.Extensions;
 using Playful.Core.Pool;
+using Playful.Events;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Events;
 using Playful.SuperLucky.Gameplay.Player;

@@ -95,7 +95,7 @@ namespace Playful.SuperLucky.Gameplay.Platforms
             }
 
             IsRunning = true;
-            EffectUtil.PlayEffect(this, StartEffect, playReset: false);
+            EffectUtil.PlayEffect(this, StartEffect);
         }
 
         private void OnStopTrigger()
@@ -106,7 +106,7 @@ namespace Playful.SuperLucky.Gameplay.Platforms
             }
 
             IsRunning = false;
-            EffectUtil.PlayEffect(this, StopEffect, playReset: false);
+            EffectUtil.PlayEffect(this, StopEffect);
         }
 
         protected override void Start()

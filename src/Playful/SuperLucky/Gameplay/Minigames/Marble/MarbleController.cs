@@ -79,7 +79,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.Marble
         {
             RaycastHit hit;
             float testDist = 0.1f + _sphereCollider.radius;
-            _isOnGround = Physics.Raycast(transform.position, Vector3.down, out hit, testDist);
+            _isOnGround = UnityEngine.Physics.Raycast(transform.position, Vector3.down, out hit, testDist);
         }
 
         /// <summary>

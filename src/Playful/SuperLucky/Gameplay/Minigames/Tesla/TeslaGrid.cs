@@ -98,7 +98,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.Tesla
 
         private void GenerateSplinesForGrid()
         {
-            Debug.Log(gameObject.name);
+            UnityEngine.Debug.Log(gameObject.name);
             
             //For each node:
             for (int i = 0; i < AllNodes.Count; i++)
