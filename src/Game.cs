@@ -177,8 +177,32 @@ public class Game
 		}
 	}
 
+	private static bool _settingUp;
+
+	/// <summary>
+	/// Makes the game's setup (the managers that outlive scenes) from its prefab, once, unless a
+	/// GameConfiguration already exists.
+	/// </summary>
 	public static void EnsureSetup()
 	{
+		if (_settingUp || GameConfiguration.Instance != null)
+		{
+			return;
+		}
+		_settingUp = true;
+		var setupPrefab = Resources.Load<GameObject>(Path.GetFileNameWithoutExtension(_setupPrefabPath));
+		if (setupPrefab == null)
+		{
+			DebugPlayful.LogError("Game setup prefab is missing: " + _setupPrefabPath);
+		}
+		else
+		{
+			var setup = UnityEngine.Object.Instantiate(setupPrefab);
+			setup.name = setupPrefab.name;
+			UnityEngine.Object.DontDestroyOnLoad(setup);
+			EventLog.Info("Game setup created");
+		}
+		_settingUp = false;
 	}
 
 	public static void NotifySceneComplete()
@@ -192,7 +216,7 @@ public class Game
 		}
 		catch (Exception ex)
 		{
-			Debug.LogException(ex);
+			UnityEngine.Debug.LogException(ex);
 		}
 	}
 

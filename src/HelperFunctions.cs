@@ -123,7 +123,7 @@ public static partial class HelperFunctions
         return null;
     }
 
-    public static void ToggleAllColliders(Transform root, bool state = false, bool includeChildren = true, bool includeTriggers = true)
+    public static void ToggleAllColliders(this Transform root, bool state = false, bool includeChildren = true, bool includeTriggers = true)
     {
         Collider[] colliders = includeChildren ? root.GetComponentsInChildren<Collider>(true) : root.GetComponents<Collider>();
         foreach (Collider collider in colliders)

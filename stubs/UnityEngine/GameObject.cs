@@ -315,6 +315,19 @@ namespace UnityEngine
             EngineLoop.Unregister(this);
         }
 
+        // A shape object: a mesh filter and renderer and the matching collider (no mesh data is made).
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
+            else go.AddComponent<MeshCollider>();
+            return go;
+        }
+
         public static GameObject Find(string name)
         {
             foreach (var go in EngineLoop.AllGameObjects())

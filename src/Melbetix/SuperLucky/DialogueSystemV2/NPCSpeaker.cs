@@ -835,7 +835,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
 			// radius, free to move, and no dialogue or cutscene is running.
 			if (Vector3.SqrMagnitude(PlayerController.Instance.transform.position - InteractPosition)
 				< InteractDistance * InteractDistance
-				&& PlayerController.Instance.ControllerState == PlayerController.PlayerControllerState.Active
+				&& PlayerController.Instance.ControllerState == PlayerControllerState.Default
 				&& !DialogueManager.Instance.DialogueShown
 				&& !CutsceneSequence.HasActiveCutscene
 				&& !_hasShownLegacyMandatory)

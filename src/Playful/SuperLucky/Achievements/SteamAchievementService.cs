@@ -5,7 +5,7 @@ namespace Playful.SuperLucky.Achievements
 	/// <summary>
 	/// Achievements through Steam user stats. Progress is a percentage; reaching 100 unlocks.
 	/// </summary>
-	internal class SteamAchievementService : IAchievementHandler
+	internal class SteamAchievementService : IAchievementHandler, Playful.SuperLucky.StatTracking.IUserStatsManager
 	{
 		public void UpdateAchievementProgress(string achievementId, int progress)
 		{

@@ -435,13 +435,13 @@ namespace Playful.SuperLucky.Global
             if (GameHook.Instance.NeedsCheckpointHack)
             {
                 // A few scenes need to be patched up, because they don't have a start checkpoint.
-                if (Player.PlayerController.Instance == null)
+                if (Gameplay.Player.PlayerController.Instance == null)
                 {
                     DebugPlayful.LogError("New  Level [" + SceneManager.GetActiveScene().name + "] does not have a Start Position.");
                 }
                 else if (!(Game.ActiveMode is RedCoinModeController))
                 {
-                    CheckpointManager.MarkCheckpoint(Player.PlayerController.Instance.transform.position, false, true, false);
+                    CheckpointManager.MarkCheckpoint(Gameplay.Player.PlayerController.Instance.transform.position, false, true, false);
                 }
             }
 
@@ -696,7 +696,7 @@ namespace Playful.SuperLucky.Global
                 return;
             }
 
-            Player.PlayerController pc = Player.PlayerController.Instance;
+            Gameplay.Player.PlayerController pc = Gameplay.Player.PlayerController.Instance;
             if (pc == null)
             {
                 return;
@@ -1911,7 +1911,9 @@ namespace Playful.SuperLucky.Global
             TypeRegistry.Register<ILocalStorageManager>(storageAccess);
 
             TypeRegistry.Register<IUserManager>(new Playful.SuperLucky.UserManagement.Steam.SteamUserManager());
-            TypeRegistry.Register<IAchievementHandler>(new SteamAchievementService());
+            SteamAchievementService achievementService = new SteamAchievementService();
+            TypeRegistry.Register<IAchievementHandler>(achievementService);
+            TypeRegistry.Register<IUserStatsManager>(achievementService);
             TypeRegistry.Register<ILifecycleManager>(new StandaloneLifecycleManager());
             TypeRegistry.Register<IDownloadableContentManager>(new Playful.SuperLucky.DownloadableContent.Steam.SteamDownloadableContentManager());
             

@@ -120,7 +120,7 @@ namespace Playful.SuperLucky.QuestSystem {
 		private void OnCelebrationComplete() {
 			if (!_setCompleteImmediately) {
 				SetProgress(QuestInfo.QuestProgressInfo.Satisfied);
-				SharedTrigger.Send(this, _triggerOnComplete, gameObject);
+				SharedTrigger.Send(this, _triggerOnComplete);
 			}
 
 			// Sets a checkpoint after completion, so the finished state is the one that is
@@ -167,7 +167,7 @@ namespace Playful.SuperLucky.QuestSystem {
 
 					if (_setCompleteImmediately) {
 						SetProgress(QuestInfo.QuestProgressInfo.Satisfied);
-						SharedTrigger.Send(this, _triggerOnComplete, gameObject);
+						SharedTrigger.Send(this, _triggerOnComplete);
 					}
 
 					if (_skipCelebration) {

@@ -336,7 +336,7 @@ namespace Playful.Unity.Events
 			//Because DisableOnStart can apparently turn your objects off even if the stem is on, we need to make sure we aren't turning things off that we don't want turned off.
 			if (ObjectToEnable != null && ObjectToEnable.activeSelf)
 				{
-					Playful.SuperLucky.Items.DisableOnStart dos = ObjectToEnable.GetComponent<Playful.SuperLucky.Items.DisableOnStart>();
+					DisableOnStart dos = ObjectToEnable.GetComponent<DisableOnStart>();
 					if (dos != null)
 					{
 						dos.enabled = false;
@@ -761,7 +761,7 @@ namespace Playful.Unity.Events
 				//Because DisableOnStart can apparently turn your objects off even if the stem is on, we need to make sure we aren't turning things off that we don't want turned off.
 				if (_objectToEnable != null && _objectToEnable.activeSelf)
 				{
-					Playful.SuperLucky.Items.DisableOnStart dos = _objectToEnable.GetComponent<Playful.SuperLucky.Items.DisableOnStart>();
+					DisableOnStart dos = _objectToEnable.GetComponent<DisableOnStart>();
 					if(dos != null)
 					{
 						dos.enabled = false;

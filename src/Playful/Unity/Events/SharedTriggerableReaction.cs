@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Playful.Core.Extensions;
 using Playful.Events;
 using Playful.SuperLucky.EditorHelpers;
 using Playful.SuperLucky.Effects;

@@ -89,7 +89,7 @@ namespace Playful.SuperLucky.Gameplay.Triggerable
                 // Turns the player to face the camera and stops visuals, input, movement and
                 // colliders, so nothing changes the pose during the sequence.
                 player.transform.rotation = Quaternion.LookRotation(lookDir);
-                luckyHeadLook.ForcedLookTarget = Camera.main.transform;
+                luckyHeadLook.ForcedLookTarget = UnityEngine.Camera.main.transform;
                 luckyHeadLook.InteractWithCamera = false;
 
                 player.AddControlOverride(this);
@@ -129,7 +129,7 @@ namespace Playful.SuperLucky.Gameplay.Triggerable
 
         private void Start()
         {
-            RegisterEventHandler<PlayerCollisionEvent>(OnPlayerCollision);
+            this.RegisterEventHandler<PlayerCollisionEvent>(OnPlayerCollision);
 
             DetermineCoinType();
         }
