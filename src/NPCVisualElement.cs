@@ -1,5 +1,4 @@
 using System;
-using ArabicSupport;
 using Playful.SuperLucky.Gameplay;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;

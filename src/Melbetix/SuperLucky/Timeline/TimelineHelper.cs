@@ -576,7 +576,7 @@ namespace Playful.SuperLucky.Timeline
                 // request.
                 if (time >= duration - 4) {
                     _hasRequestedHackEarlyFade = true;
-                    GlobalFadeController.RequestFadeOutFireAndForget(this, fast: false);
+                    GlobalFadeController.RequestFadeOutFireAndForget(this, instant: false);
                 }
             }
 

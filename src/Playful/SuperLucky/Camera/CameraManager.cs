@@ -1,6 +1,7 @@
 namespace Playful.SuperLucky.Camera
 {
     using global::Cinemachine;
+    using global::Cinemachine.Utility;
     using Gameplay.Player;
     using Playful.Events;
     using Playful.Unity.Audio;

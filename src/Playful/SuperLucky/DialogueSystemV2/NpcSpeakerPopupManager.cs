@@ -149,7 +149,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
             // both land in the same frame.
             _animator.ResetTrigger(ClosePopupTriggerId);
             _animator.SetTrigger(OpenPopupTriggerId);
-            Debug.Log("Open Popup");
+            UnityEngine.Debug.Log("Open Popup");
             _isOpen = true;
             _nextChangePopupStateTime = Time.time + ChangePopupStateCooldown;
             
@@ -166,7 +166,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
             
             _animator.ResetTrigger(OpenPopupTriggerId);
             _animator.SetTrigger(ClosePopupTriggerId);
-            Debug.Log("Close Popup");
+            UnityEngine.Debug.Log("Close Popup");
             _isOpen = false;
             _nextChangePopupStateTime = Time.time + ChangePopupStateCooldown;
             
@@ -240,8 +240,8 @@ namespace Playful.SuperLucky.DialogueSystemV2
             CameraManager cameraManager = CameraManager.Instance;
             // The world position is projected with the gameplay camera, then mapped into this
             // canvas rect using the HUD camera.
-            Camera worldCamera = cameraManager.HudCamera.GetComponentInChildren<Camera>();
-            Camera cameraComponent = cameraManager.GetCameraComponent();
+            UnityEngine.Camera worldCamera = cameraManager.HudCamera.GetComponentInChildren<UnityEngine.Camera>();
+            UnityEngine.Camera cameraComponent = cameraManager.GetCameraComponent();
             
             var newPos = cameraComponent.WorldToScreenPoint(speakerPos);
             

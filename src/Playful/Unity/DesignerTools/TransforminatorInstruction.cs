@@ -126,6 +126,7 @@ namespace Playful.Unity.DesignerTools
             Forward = 1,
             Backward = 2,
             Auto = 3,
+            Inherit = 4,
         }
 
         public enum InstructionType

@@ -9,6 +9,7 @@ using UnityEngine;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Interactions;
 using Playful.Unity.Extensions;
+using Cinemachine.Utility;
 
 namespace Playful.SuperLucky.Camera.Cinemachine
 {

@@ -3,23 +3,15 @@ using System.Collections;
 using Playful;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay.Burrow;
-using Playful.SuperLucky.Gameplay.Checkpointing;
-using Playful.SuperLucky.Gameplay.Data;
 using Playful.SuperLucky.Gameplay.MineCartSystem;
 using Playful.SuperLucky.Gameplay.Npc.Companion;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using static Playful.SuperLucky.Records.ObjectTable;
-using Playful.SuperLucky.Statistics;
-using Playful.SuperLucky.Statistics.Definitions;
-using Playful.SuperLucky.SuperLuckyTutorial;
-using Playful.SuperLucky.Title;
 using Playful.Unity.Audio;
 using Playful.Unity.Debug;
 using SuperLucky.Gameplay.Npc.Companion;
-using SuperLucky.UI;
-using SuperLucky.Vox;
 using UnityEngine;
 using BallHitEvent = Playful.SuperLucky.Gameplay.Physics.BallHitEvent;
 
@@ -67,6 +59,17 @@ namespace Playful.SuperLucky.Gameplay.Pickups
         public const int AddLifeScore = 1000;
         public const int AddCoinScore = 100;
         public const float SpinSpeed = 180;
+
+        /// <summary>
+        /// Special coins (keys) are recorded as collected items named the prefix plus an index
+        /// below the length; levels hold a single key.
+        /// </summary>
+        public const string SPECIAL_COIN_ID_PREFIX = "special_coin_";
+        public const int SPECIAL_COIN_ITEMS_LENGTH = 1;
+        /// <summary>
+        /// The size the red coin tally text uses for its "of".
+        /// </summary>
+        public const int RED_COIN_TYPE = 4;
 
         [SerializeField] private PickupEffect _pickupEffect;
         [SerializeField] private float _destroyDelay;

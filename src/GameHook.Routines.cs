@@ -1,0 +1,38 @@
+using System.Collections;
+using Playful.Unity.Audio;
+using Playful.SuperLucky.Global;
+using UnityEngine;
+
+/// <summary>
+/// The load and exit routines that GameHook's LoadMetamap, LoadScoreScreen and ExitGame start.
+/// </summary>
+public partial class GameHook
+{
+	/// <summary>
+	/// Goes to the metamap hub as a hub transition. The transition sound is left out after a game
+	/// over, whose screen has already played its own.
+	/// </summary>
+	IEnumerator DoMetamapLevelLoad(bool fromGameOver) {
+		if (!fromGameOver) {
+			PlayfulAudio.PostEvent(MetaMapSound);
+		}
+		yield return LoadNextScene(MetaMapLevel, LoadType.HubTransition);
+	}
+
+	/// <summary>
+	/// Shows the score screen after a completed level. Every caller lets it lead on by the build order,
+	/// so the level to go on to is not used here.
+	/// </summary>
+	IEnumerator DoScoreScreenLoad(string nextLevel) {
+		yield return LoadNextScene(ScoreScreenLevel, LoadType.Progress);
+	}
+
+	/// <summary>
+	/// Fades out, then quits the application.
+	/// </summary>
+	IEnumerator ExitRoutine() {
+		EventLog.Info("Exiting game");
+		yield return GlobalFadeController.RequestFadeOut(this);
+		Application.Quit();
+	}
+}
