@@ -14,6 +14,7 @@ public static class Program
         var boot = new GameObject("GameHook");
         boot.AddComponent<GameHook>();
         boot.AddComponent<LoadNextLevelAfterInitialization>();
+        boot.AddComponent<DoNotDestroyOnLoad>();
 
         int frame = 0;
         bool askedToExit = false;

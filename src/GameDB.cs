@@ -1,4 +1,5 @@
 using System.IO;
+using Newtonsoft.Json;
 using Playful.Unity.Debug;
 using SimpleJSON;
 using UnityEngine;
@@ -56,6 +57,28 @@ public static class GameDB
 	public static JSONNode ParseJSON(string text)
 	{
 		return JSON.Parse(text);
+	}
+
+	/// <summary>
+	/// A record read from the JSON file of a save profile; null when there is none or it cannot
+	/// be read.
+	/// </summary>
+	public static T LoadJSONRecord<T>(string profile) where T : class
+	{
+		string text = LoadStringFromPath(PersistentSettings.ConvertToSavePath(profile));
+		if (string.IsNullOrEmpty(text))
+		{
+			return null;
+		}
+		try
+		{
+			return JsonConvert.DeserializeObject<T>(text);
+		}
+		catch (JsonException e)
+		{
+			DebugPlayful.LogErrorFormat("GameDB: unreadable record {0}: {1}", profile, e.Message);
+			return null;
+		}
 	}
 
 	public static void SaveJSONAsset(JSONNode json, string path)

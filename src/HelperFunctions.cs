@@ -40,18 +40,15 @@ public static partial class HelperFunctions
         return found != null ? found : gameObject.GetComponentInChildren<T>(true);
     }
 
-    /// <summary>The nearest component up the parents, starting at the object itself unless includeSelf is false.</summary>
-    public static T FindComponentUpwards<T>(this Component component, bool includeSelf = true)
+    /// <summary>The nearest component on the object or up its parents; inactive objects are searched when includeInactive.</summary>
+    public static T FindComponentUpwards<T>(this Component component, bool includeInactive = true)
     {
-        return component == null ? default(T) : FindComponentUpwards<T>(component.gameObject, includeSelf);
+        return component == null ? default(T) : FindComponentUpwards<T>(component.gameObject, includeInactive);
     }
 
-    public static T FindComponentUpwards<T>(this GameObject gameObject, bool includeSelf = true)
+    public static T FindComponentUpwards<T>(this GameObject gameObject, bool includeInactive = true)
     {
-        if (gameObject == null)
-            return default(T);
-        Transform start = includeSelf ? gameObject.transform : gameObject.transform.parent;
-        return start == null ? default(T) : start.GetComponentInParent<T>(true);
+        return gameObject == null ? default(T) : gameObject.transform.GetComponentInParent<T>(includeInactive);
     }
 
     public static bool IsDeepChildOf(this Transform child, Transform parent)

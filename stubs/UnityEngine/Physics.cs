@@ -127,8 +127,10 @@ namespace UnityEngine
             _ignoredLayers[layer2, layer1] = ignore;
         }
 
+        // A layer number outside 0..31 (an unknown layer name) collides with everything.
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)
         {
+            if (layer1 < 0 || layer1 > 31 || layer2 < 0 || layer2 > 31) return false;
             return _ignoredLayers[layer1, layer2];
         }
 

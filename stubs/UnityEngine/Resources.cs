@@ -22,9 +22,19 @@ namespace UnityEngine
         {
             Object blank = null;
             if (type == typeof(Material)) blank = new Material(Shader.Find("Standard"));
-            else if (typeof(Texture).IsAssignableFrom(type) && !type.IsAbstract) blank = (Object)Activator.CreateInstance(type, true);
+            else if (IsArt(type)) blank = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
             if (blank != null) blank.name = System.IO.Path.GetFileName(path);
             return blank;
+        }
+
+        // Textures, fonts, sprites, sounds, meshes and clips are art; the player's data is not.
+        static bool IsArt(Type type)
+        {
+            if (type.IsAbstract) return false;
+            if (typeof(Texture).IsAssignableFrom(type) || typeof(Motion).IsAssignableFrom(type)) return true;
+            foreach (var name in new[] { "UnityEngine.Font", "UnityEngine.Sprite", "UnityEngine.AudioClip", "UnityEngine.Mesh", "TMPro.TMP_FontAsset", "TMPro.TMP_SpriteAsset" })
+                if (type.FullName == name) return true;
+            return false;
         }
 
         public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }

@@ -38,7 +38,11 @@ namespace Playful.SuperLucky.UserManagement.Steam
     public bool TrySilentUserLogin()
     {
       if (SteamManager.Initialized)
+      {
+        // Announced as the other user managers announce theirs, so the game loads the user's storage.
+        ApplicationEvents.Node.SendEvent(new PrimaryUserStateChangedEvent(_primaryUser));
         return true;
+      }
 
       return false;
     }

@@ -1,0 +1,6 @@
+/// <summary>
+/// The session's tutorial state, kept in StaticData; choosing another save profile clears it.
+/// </summary>
+public class TutorialEvents
+{
+}

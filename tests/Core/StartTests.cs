@@ -1,0 +1,41 @@
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Storage;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests.Core
+{
+    [Collection("Game")]
+    public class StartTests
+    {
+        [Fact]
+        public void TheBootSceneSetsUpTheGameAndLoadsTheFirstLevel()
+        {
+            GameBoot.Ensure();
+
+            Assert.NotNull(GameConfiguration.Instance);
+            Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
+            Assert.True(GameConfiguration.Instance.IsSceneActiveAndReady);
+            Assert.False(Game.IsLoadingLevel);
+            Assert.Equal("normal", Game.ActiveMode.ID);
+            Assert.Equal(InitializationState.Initialized, SuperLuckyRecordManager.GetState());
+            Assert.Contains("Game setup created", string.Join("\n", GameBoot.Log));
+            Assert.Contains(GameBoot.Log, l => l.Contains("Game.AfterLoadLevel()"));
+        }
+    }
+
+    [Collection("Game Exit")]
+    public class ExitTests
+    {
+        [Fact]
+        public void ExitingFadesOutAndQuits()
+        {
+            GameBoot.Ensure();
+            GameHook.Instance.ShouldExit = true;
+            GameBoot.RunUntil(() => EngineLoop.QuitRequested, 500);
+            Assert.Contains(GameBoot.Log, l => l.Contains("Exiting game"));
+        }
+    }
+}
