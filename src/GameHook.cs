@@ -352,6 +352,8 @@ public partial class GameHook : MonoBehaviour {
             // This stops every coroutine on this component, not just the load, including a pending
             // FinishUnpausing or Initialize.
             StopAllCoroutines();
+            // The stopped load may hold the fade out; releasing it keeps the screen from staying dark.
+            GlobalFadeController.ReleaseFadeOutFireAndForget(this);
             SetDeathScreenState(DeathScreenState.Hidden);
         }
     }

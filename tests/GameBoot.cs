@@ -54,14 +54,14 @@ namespace Tests
     }
 
     /// <summary>
-    /// Runs the test collections named "Game..." after all others, in name order, so that tests which
-    /// reset the engine never run after the game has started.
+    /// Runs the test collections named "Game..." after all others, in name order and "Game Exit" last,
+    /// so that tests which reset the engine never run after the game has started or ended.
     /// </summary>
     public class GameCollectionsLast : ITestCollectionOrderer
     {
         public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
         {
-            return collections.OrderBy(c => c.DisplayName.StartsWith("Game") ? 1 : 0).ThenBy(c => c.DisplayName);
+            return collections.OrderBy(c => c.DisplayName.StartsWith("Game") ? 1 : 0).ThenBy(c => c.DisplayName == "Game Exit").ThenBy(c => c.DisplayName);
         }
     }
 }

@@ -2,6 +2,7 @@
 // itself where none has it), keeps and switches the current language, and relocalizes the Localize components.
 using System.Collections.Generic;
 using InControl;
+using Playful.SuperLucky.UI;
 using TMPro;
 using UnityEngine;
 
@@ -130,7 +131,7 @@ namespace I2.Loc
         public static TMP_FontAsset GetCurrentFont()
         {
             string fontName;
-            return TryGetTermTranslation(FontTerm, out fontName) ? null : null; // TEMP until FontManager builds
+            return TryGetTermTranslation(FontTerm, out fontName) ? FontManager.GetFont(fontName) : null;
         }
 
         public static void LocalizeAll(bool Force = false)

@@ -1,5 +1,6 @@
 // Stand-in for I2 Localization's Localize: puts the translation of its term (the term itself where no source has
-// one) into the text component beside it, and the font named by its secondary term.
+// one) into the text component beside it, and the font (from the game's font store) named by its secondary term.
+using Playful.SuperLucky.UI;
 using TMPro;
 using UnityEngine;
 
@@ -55,7 +56,8 @@ namespace I2.Loc
             string fontName;
             if (!string.IsNullOrEmpty(mTermSecondary) && LocalizationManager.TryGetTermTranslation(mTermSecondary, out fontName))
             {
-                // TEMP until FontManager builds
+                TMP_FontAsset font = FontManager.GetFont(fontName);
+                if (font != null) label.font = font;
             }
         }
     }

@@ -42,6 +42,10 @@ namespace UnityEngine
 
         public void Release() { _created = false; }
 
+        // Like the engine, asking for the native texture creates the target first.
+        public override System.IntPtr GetNativeTexturePtr() { if (!_created) Create(); return base.GetNativeTexturePtr(); }
+
+        // There is no depth buffer behind a stand-in target.
         public System.IntPtr GetNativeDepthBufferPtr() { return System.IntPtr.Zero; }
 
         // Temporary targets are pooled: a released one of the same size and format is handed out again.

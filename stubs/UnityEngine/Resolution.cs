@@ -8,5 +8,7 @@ namespace UnityEngine
         public int height { get; set; }
 
         public int refreshRate { get; set; }
+
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
 
         public virtual Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
 
-        // No graphics device: there is no native texture.
-        public System.IntPtr GetNativeTexturePtr() { return System.IntPtr.Zero; }
+        // No graphics device: the native handle is a stand-in number, unique to this texture and never zero.
+        public virtual System.IntPtr GetNativeTexturePtr() { return new System.IntPtr(GetInstanceID() != 0 ? GetInstanceID() : int.MinValue); }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Playful.SuperLucky.Gameplay.BossBattle;
-using Tests.UiStory;
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,6 @@
-using System.Reflection;
+using I2.Loc;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Ui;
 using TMPro;
 using UnityEngine;
@@ -10,17 +12,92 @@ namespace Tests.UiMenus
     {
         public HudTests()
         {
-            EngineLoop.Reset();
+            Game.Boot();
         }
 
-        static T Set<T>(T target, string field, object value)
+        [Fact]
+        public void CoinsPaidToThePlayerShowTheNewTotalOnTheHudAndFlyOff()
         {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
+            var hud = Game.Object("CoinDisplay", null, typeof(UiPlayerCoinDisplay));
+            var count = Game.Object("Count", hud.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+            var flyoffLabel = Game.Object("Flyoff", hud.transform, typeof(TextMeshPro), typeof(UICoinFlyoff)).GetComponent<TextMeshPro>();
+            Game.Set(flyoffLabel.GetComponent<UICoinFlyoff>(), "_textLabel", flyoffLabel);
+            Game.Set(flyoffLabel.GetComponent<UICoinFlyoff>(), "_fadeDuration", 0.5f);
+            Game.Set(hud.GetComponent<UiPlayerCoinDisplay>(), "_countText", count);
+            Game.Set(hud.GetComponent<UiPlayerCoinDisplay>(), "_flyoff", flyoffLabel.GetComponent<UICoinFlyoff>());
+            foreach (var t in hud.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+            EngineLoop.RunFrames(1);
+            int before = SuperLuckyRecordManager.Instance.LevelStats.TotalCoins.GetIntValue();
+
+            TrinketRewardManager.CollectPendingCoins(5);
+            Assert.Equal((before + 5).ToString(), count.text);
+            Assert.Equal("5", flyoffLabel.text);
+            Assert.Equal(1f, flyoffLabel.color.a);
+            EngineLoop.RunFrames(40);
+            Assert.Equal(0f, flyoffLabel.color.a);
+
+            // A purchase pays out without a flyoff of its own.
+            TrinketRewardManager.CollectPendingCoins(-3, wasPurchase: true);
+            Assert.Equal((before + 2).ToString(), count.text);
+            Assert.Equal(0f, flyoffLabel.color.a);
+        }
+
+        [Fact]
+        public void MessageScreenShowsItsTitleAndTextAndHidesAnEmptyTitle()
+        {
+            var message = UIMessage.Show("Warning", "Your machine does not meet the min spec.");
+            var screen = message.GetComponent<UIMessage>();
+            Assert.Equal("Warning", screen.TitleText.GetComponent<TextMeshPro>().text);
+            Assert.Equal("Your machine does not meet the min spec.", screen.BodyText.GetComponent<TextMeshPro>().text);
+
+            var untitled = UIMessage.Show(string.Empty, "Controller disconnected").GetComponent<UIMessage>();
+            Assert.False(untitled.TitleText.activeSelf);
+            Assert.True(untitled.BodyText.activeSelf);
+            untitled.Destroy();
+            EngineLoop.RunFrames(1);
+            Assert.True(untitled == null);
+        }
+
+        [Fact]
+        public void LoadingScreenShowsATipWhileALevelLoadsAndGoesAway()
+        {
+            var languages = new GameObject("Languages").AddComponent<LanguageSource>();
+            languages.mSource.mLanguages.Add(new LanguageData { Name = "English", Code = "en" });
+            languages.mSource.mTerms.Add(new TermData { Term = "loading_tip_01", Languages = new[] { "Burrow under fences!" } });
+            LocalizationManager.CurrentLanguage = "English";
+            var tipText = UiLoadingScreen.Instance.transform.Find("Tip/TipText").GetComponent<TextMeshProUGUI>();
+
+            bool shown = false;
+            GameHook.Instance.LoadScene("SC_GatheringGolems_01", GameHook.LoadType.Start);
+            for (int i = 0; i < 300 && !shown; i++)
             {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
+                EngineLoop.RunFrames(1);
+                shown = UiLoadingScreen.Instance.gameObject.activeSelf;
             }
-            throw new System.MissingFieldException(target.GetType().Name, field);
+            Assert.True(shown);
+            Assert.Equal("Burrow under fences!", tipText.text);
+            Game.Wait(300);
+            Assert.False(UiLoadingScreen.Instance.gameObject.activeSelf);
+            Assert.Equal("SC_GatheringGolems_01", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void ShamrockCounterShowsTheDisplayForTheLevelsCloverCount()
+        {
+            var counter = Game.Object("ShamrockCounter", null, typeof(UIShamrockCounter));
+            var one = Game.Object("One", counter.transform);
+            var four = Game.Object("Four", counter.transform);
+            Game.Set(counter.GetComponent<UIShamrockCounter>(), "_oneCloverLevelDisplay", one);
+            Game.Set(counter.GetComponent<UIShamrockCounter>(), "_fourCloverLevelDisplay", four);
+            Object.DontDestroyOnLoad(counter);
+            counter.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Assert.False(one.activeSelf || four.activeSelf);
+
+            GameHook.Instance.LoadScene("SC_GatheringGolems_01", GameHook.LoadType.Start);
+            Game.Wait(300);
+            Assert.True(four.activeSelf);
+            Assert.False(one.activeSelf);
         }
 
         // Plays the toast's animator controller: its State (0 hidden, 2 visible) follows BeVisible a frame later.
@@ -42,8 +119,8 @@ namespace Tests.UiMenus
             var content = new GameObject("Content").AddComponent<TextMeshPro>();
             content.transform.SetParent(go.transform);
             var toast = go.AddComponent<UiToast>();
-            Set(toast, "_animator", animator);
-            Set(toast, "_content", content);
+            Game.Set(toast, "_animator", animator);
+            Game.Set(toast, "_content", content);
             go.SetActive(true);
             return content;
         }

@@ -1196,6 +1196,8 @@ namespace Playful.SuperLucky.Global
         /// </summary>
         IEnumerator LoadStorageRoutine()
         {
+            // A load that finished inside StartCoroutine would leave the handle set for good.
+            yield return null;
             IStorageManager storageManager = TypeRegistry.Resolve<IStorageManager>();
             storageManager.Initialize();
 

@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.IO;
+using I2.Loc;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Storage;
+using Playful.SuperLucky.Ui;
+using Playful.Unity.Bink;
+using Playful.Unity.Config;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.CameraAudioFx
+{
+    public class VideoJobTests
+    {
+        public VideoJobTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        // A blank Bink 2 movie: only the header (frames, size, frame rate); there is no art in this tree.
+        static string Movie(uint frames, uint fps)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "standin-movie-" + frames + "-" + fps + ".bk2");
+            using (var w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write(new[] { (byte)'K', (byte)'B', (byte)'2', (byte)'j' });
+                foreach (uint v in new uint[] { 36, frames, 0, 0, 1920, 1080, fps, 1 }) w.Write(v);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void TheIntroCinematicPlaysItsClipShowsTheSubtitleOnItsFramesAndRecordsTheEnd()
+        {
+            new GameObject("GameConfiguration").AddComponent<GameConfiguration>();
+            var records = new GameObject("Records").AddComponent<SuperLuckyRecordManager>();
+            TypeRegistry.Resolve<IStorageManager>().DeleteSave();
+            GameConfiguration.Instance.LoadStorage();
+            for (int i = 0; i < 20 && GameConfiguration.Instance.IsLoadStorageInProgress(); i++) EngineLoop.RunFrames(1);
+
+            var screen = Scene.Object("CinematicScreen");
+            var canvas = screen.AddComponent<Canvas>();
+            var subtitle = Scene.Object("Subtitle", screen.transform);
+            var text = subtitle.AddComponent<TextMeshPro>();
+            var term = subtitle.AddComponent<Localize>();
+            var player = Scene.Object("IntroCinematic");
+            var cinematic = player.AddComponent<BinkUnityCinematic>();
+            Scene.Set(cinematic, "_videoType", CinematicVideoType.Intro);
+            Scene.Set(cinematic, "_subtitleScreenCanvas", canvas);
+            Scene.Set(cinematic, "_subtitleText", text);
+            Scene.Set(cinematic, "_subtitleTextLoc", term);
+            Scene.Set(cinematic, "_loadNextLevelAfterSequence", true);
+            var clip = new BinkUnityCinematic.VideoClipDefinition
+            {
+                VideoToShow1080p = Movie(60, 30),
+                Subtitles = new List<BinkUnityCinematic.SubtitleEntry> { new BinkUnityCinematic.SubtitleEntry { StringToDisplay = "INTRO_LINE_1", StartFrame = 10, EndFrame = 30 } },
+            };
+            Scene.Set(cinematic, "_videosToShowWithSubtitles", new List<BinkUnityCinematic.VideoClipDefinition> { clip });
+            screen.SetActive(true);
+            player.SetActive(true);
+            EngineLoop.RunFrames(1);
+
+            BinkUnityCinematic.Play(CinematicVideoType.Intro);
+            // 30 movie frames a second against 50 engine frames: frame 10 comes after 0.3 s.
+            EngineLoop.RunFrames(20);
+            Assert.Equal("INTRO_LINE_1", text.text);
+            EngineLoop.RunFrames(40);
+            Assert.Equal(string.Empty, text.text);
+            Assert.False(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
+            EngineLoop.RunFrames(45);
+            Assert.True(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
+        }
+    }
+}

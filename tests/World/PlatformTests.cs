@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using Playful.SuperLucky.Gameplay.Platforms;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.World
+{
+    public class PlatformTests
+    {
+        public PlatformTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        static T Platform<T>(string name, Vector3 position, Transform parent = null) where T : Component
+        {
+            var go = Scene.Object(name, parent, position);
+            return go.AddComponent<T>();
+        }
+
+        [Fact]
+        public void MovingPlatformRestsAtEachEndThenEasesAcrossAndReportsEachStage()
+        {
+            var level = new GameObject("Level").transform;
+            var start = Scene.Object("Start", level, Vector3.zero);
+            var end = Scene.Object("End", level, new Vector3(10f, 0f, 0f));
+            var platform = Platform<PlatformMoving>("Platform", Vector3.zero, level);
+            platform.StartPoint = start;
+            platform.EndPoint = end;
+            platform.TranslationTime = 1f;
+            platform.ForwardDelay = 0.5f;
+            platform.BackwardDelay = 0.5f;
+            platform.FallWarningDelay = 0.2f;
+            platform.UpEffect = platform.DownEffect = platform.FallWarningEffect = platform.RumbleUpEffect = platform.RumbleDownEffect = "";
+            var stages = new List<PlatformActionType>();
+            platform.Events.RegisterEventHandler<PlatformActionEvent>(e => stages.Add(e.ActionType));
+            int warnings = 0;
+            platform.Events.RegisterEventHandler<PlatformMovingFallWarningEvent>(e => warnings++);
+            platform.gameObject.SetActive(true);
+
+            EngineLoop.RunFrames(20); // 0.4 s: resting at the start
+            Assert.Equal(0f, platform.transform.position.x, 3);
+            Assert.Equal(new[] { PlatformActionType.OnEndMovement, PlatformActionType.OnEndMovementTranslation, PlatformActionType.OnBeginRumble }, stages);
+            Assert.Equal(1, warnings);
+
+            EngineLoop.RunFrames(35); // about half way across, on the eased curve
+            Assert.InRange(platform.transform.position.x, 3f, 7f);
+            Assert.Contains(PlatformActionType.OnBeginMovement, stages);
+
+            EngineLoop.RunFrames(30); // arrived and resting at the end
+            Assert.Equal(10f, platform.transform.position.x, 3);
+            Assert.Equal(2, stages.FindAll(s => s == PlatformActionType.OnEndMovement).Count);
+        }
+
+        [Fact]
+        public void PlatformsStandStillWhileTheGameIsPausedAndResumeWhereTheyStopped()
+        {
+            var spinner = Platform<PlatformRotating>("Spinner", Vector3.zero);
+            spinner.gameObject.AddComponent<Rigidbody>();
+            Scene.Set(spinner, "_rotationPerSecond", 90f);
+            spinner.gameObject.SetActive(true);
+            EngineLoop.RunFrames(51); // fifty physics steps after Start: a quarter turn
+            Assert.Equal(90f, spinner.transform.eulerAngles.y, 1);
+
+            var pause = TimeController.AddModifier(spinner, 0f, 0);
+            EngineLoop.RunFrames(50);
+            Assert.Equal(90f, spinner.transform.eulerAngles.y, 1);
+        }
+    }
+}
