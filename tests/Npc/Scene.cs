@@ -1,4 +1,10 @@
+using System.Collections.Generic;
 using System.Reflection;
+using Playful.SuperLucky.Gameplay.Character;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Gameplay.Npc.Modifiers;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.Unity.Events;
 using UnityEngine;
 
 namespace Tests.Npc
@@ -34,6 +40,49 @@ namespace Tests.Npc
             if (parent != null) go.transform.SetParent(parent, false);
             go.transform.position = position;
             return go;
+        }
+    
+        // The player as a level holds it: body, controller with its default motor, tail swipe and visual rig.
+        public static PlayerController Player(Vector3 position = default(Vector3))
+        {
+            var go = Object("Player", null, position);
+            go.tag = "Player";
+            var visual = go.AddComponent<PlayerVisualController>();
+            var rig = new GameObject("Rig");
+            rig.transform.SetParent(go.transform, false);
+            rig.AddComponent<Animator>();
+            visual.VisualAnchor = rig;
+            var player = go.AddComponent<PlayerController>();
+            player.Collider = go.AddComponent<CharacterController>();
+            player.BodyCollider = go.AddComponent<CapsuleCollider>();
+            player.Pusher = go.AddComponent<Rigidbody>();
+            player.Pusher.isKinematic = true;
+            player.TailSwipeEnabled = true;
+            Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            go.AddComponent<PlayerAttackController>();
+            go.SetActive(true);
+            return player;
+        }
+
+        // An enemy as its prefab holds it (inactive, for the caller to add its controller): body, visual rig, health and
+        // the damage responses that take every damage type.
+        public static NPCElement Enemy(string name, Vector3 position, int health)
+        {
+            var go = Object(name, null, position);
+            go.AddComponent<LocalEvents>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<CapsuleCollider>();
+            var npc = go.AddComponent<NPCElement>();
+            npc.DeathPieces = new GameObject[0];
+            var rig = new GameObject("Rig");
+            rig.transform.SetParent(go.transform, false);
+            rig.AddComponent<Animator>();
+            go.AddComponent<NPCVisualElement>();
+            var hp = go.AddComponent<CharacterHealth>();
+            hp.MaxHealth = hp.CurrentHealth = health;
+            go.AddComponent<NpcReduceHealthDamageResponse>().DamageMask = -1;
+            go.AddComponent<NpcStunnedDamageResponse>().DamageMask = -1;
+            return npc;
         }
     }
 }

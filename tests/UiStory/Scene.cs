@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.Reflection;
 using I2.Loc;
+using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 
 namespace Tests.UiStory
@@ -33,6 +37,27 @@ namespace Tests.UiStory
             var go = new GameObject(name);
             go.SetActive(false);
             if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        // The level's settings and a player standing at the origin, as a level scene holds them.
+        public static GameObject Player(out GameObject levelSettings)
+        {
+            levelSettings = new GameObject("LevelSettings");
+            levelSettings.AddComponent<LevelSettings>();
+            var go = Object("Player");
+            go.tag = "Player";
+            var rig = new GameObject("Rig");
+            rig.transform.SetParent(go.transform, false);
+            rig.AddComponent<Animator>();
+            go.AddComponent<PlayerVisualController>().VisualAnchor = rig;
+            var controller = go.AddComponent<PlayerController>();
+            controller.Collider = go.AddComponent<CharacterController>();
+            controller.BodyCollider = go.AddComponent<CapsuleCollider>();
+            controller.Pusher = go.AddComponent<Rigidbody>();
+            controller.Pusher.isKinematic = true;
+            Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            go.SetActive(true);
             return go;
         }
 

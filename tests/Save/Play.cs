@@ -1,0 +1,65 @@
+using System.Reflection;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Ui;
+using Playful.SuperLucky.UserManagement;
+using Playful.Unity.Config;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Save
+{
+    // Plays the player and the scene around the booted game: its own ways to wipe the save, sign in again and load a
+    // level, and scene objects with the fields a scene would set.
+    static class Play
+    {
+        public const string Hub = GameConfiguration.DefaultHubScene, Level = GameConfiguration.StartingLevelScene;
+
+        // The hub table's "delete save": the game deletes the file and loads an empty profile.
+        public static SuperLuckyRecordManager FreshSave()
+        {
+            GameBoot.Ensure();
+            ApplicationEvents.Node.SendEvent(new UiHubTable.SaveDeleted());
+            return Loaded();
+        }
+
+        // The next session: Steam announces its signed-in user and the game reads the save file again.
+        public static SuperLuckyRecordManager NextSession()
+        {
+            TypeRegistry.Resolve<IUserManager>().TrySilentUserLogin();
+            return Loaded();
+        }
+
+        static SuperLuckyRecordManager Loaded()
+        {
+            GameBoot.RunUntil(() => !GameConfiguration.Instance.IsLoadStorageInProgress(), 100);
+            return SuperLuckyRecordManager.Instance;
+        }
+
+        public static void Load(string scene, GameHook.LoadType type)
+        {
+            GameHook.Instance.LoadScene(scene, type);
+            try {
+            GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == scene && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
+                && GameConfiguration.Instance.IsSceneActiveAndReady, 3000);
+            } catch { throw new System.Exception(SceneManager.GetActiveScene().name + GameHook.ReloadingLevel + Game.IsLoadingLevel + GameConfiguration.Instance.IsSceneActiveAndReady); }
+        }
+
+        public static T Add<T>(string name, Vector3 position = default(Vector3)) where T : Component
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            return go.AddComponent<T>();
+        }
+
+        public static T Set<T>(T target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return target; }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using InControl;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Ui;
+using UnityEngine;
+
+namespace Tests.UiMenus
+{
+    // Plays the engine's part for the menu and HUD tests: scene objects, frames and the player's keyboard.
+    static class Ui
+    {
+        // An object as a loaded scene holds it: inactive until its components have their fields.
+        public static GameObject Object(string name, Transform parent = null, params System.Type[] components)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            foreach (var type in components) go.AddComponent(type);
+            return go;
+        }
+
+        public static T Set<T>(T target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return target; }
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+
+        // Frames until no load runs, the level is ready and the loading screen and the fade are gone.
+        public static void Settle()
+        {
+            GameBoot.RunUntil(() => !GameHook.ReloadingLevel && !global::Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady
+                && !UiLoadingScreen.Instance.gameObject.activeSelf && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+        }
+
+        // Loads a scene through GameHook, as the game's menus do, and waits until it is ready.
+        public static void Load(string scene)
+        {
+            GameHook.Instance.LoadScene(scene, GameHook.LoadType.Start);
+            GameBoot.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 2000);
+            Settle();
+        }
+
+        // A key press as the player makes it: down for a few frames, then up, and a pause before the next.
+        public static void Press(Key key)
+        {
+            Keyboard.Press(key);
+            EngineLoop.RunFrames(2);
+            Keyboard.Release(key);
+            EngineLoop.RunFrames(15);
+        }
+    }
+}
