@@ -30,6 +30,9 @@ namespace Tests
             _booted = true;
             EngineLoop.Reset();
             Application.logMessageReceived += (text, stack, type) => Log.Add(text);
+            // A fresh install: no saves left by an earlier run (the game keeps them under Application.dataPath).
+            string saves = System.IO.Path.Combine(Application.dataPath, "SavesDir");
+            if (System.IO.Directory.Exists(saves)) System.IO.Directory.Delete(saves, true);
             var boot = new GameObject("GameHook");
             boot.AddComponent<GameHook>();
             boot.AddComponent<LoadNextLevelAfterInitialization>();

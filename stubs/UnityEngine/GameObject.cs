@@ -303,14 +303,15 @@ namespace UnityEngine
         {
             if (_destroyed) return;
             bool wasActive = activeInHierarchy;
-            for (int i = transform.childCount - 1; i >= 0; i--) transform.GetChild(i).gameObject.DestroyNow();
+            Transform t = transform; // held: the transform leaves the component list below
+            for (int i = t.childCount - 1; i >= 0; i--) t.GetChild(i).gameObject.DestroyNow();
             foreach (var c in _components.ToArray())
             {
                 if (c._destroyed) continue;
                 if (wasActive) c.OnBecameInactive();
                 c.DestroyComponent();
             }
-            transform.DetachFromParent();
+            t.DetachFromParent();
             _destroyed = true;
             EngineLoop.Unregister(this);
         }

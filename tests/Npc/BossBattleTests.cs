@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Playful.SuperLucky.Gameplay.BossBattle;
+using Playful.SuperLucky.Sequences;
+using UnityEngine.Events;
 using UnityEngine;
 using Xunit;
 
@@ -52,6 +54,56 @@ namespace Tests.Npc
 
             Assert.Equal(new[] { BossBattleManager.BossPhase.Phase2, BossBattleManager.BossPhase.Phase3 }, phases);
             Assert.Equal(BossBattleManager.BossPhase.Phase3, manager.GetCurrentPhase());
+            Assert.True(defeated);
+        }
+
+        // A response of the boss's action controller: the animation trigger it sets and the call the scene wires to it.
+        static AnimationAction.ActionTrigger Response(string trigger, UnityAction call)
+        {
+            var action = new UnityEvent();
+            action.AddListener(call);
+            var response = new AnimationAction.ActionTrigger();
+            Scene.Set(response, "_responseTrigger", trigger);
+            Scene.Set(response, "_animationTrigger", "Anim_" + trigger);
+            Scene.Set(response, "_action", action);
+            return response;
+        }
+
+        [Fact]
+        public void HitsTakeTheBossThroughItsRoundsToDefeat()
+        {
+            var manager = Manager("SafeZone");
+            var boss = Scene.Object("Boss");
+            var animator = boss.AddComponent<Animator>();
+            var actions = boss.AddComponent<AnimationActionController>();
+            boss.AddComponent<AnimationActionSequenceController>();
+            var rounds = boss.AddComponent<BossRoundManager>();
+            var damage = boss.AddComponent<BossDamageController>();
+            Scene.Set(rounds, "_hitTotalsToEndEachRound", new List<int> { 2, 3 });
+            var heard = new List<string>();
+            Scene.Set(actions, "_animator", animator);
+            Scene.Set(actions, "_triggers", new[]
+            {
+                Response("on_damage", rounds.TakeDamage),
+                Response("round_progress", () => heard.Add("progress")),
+                Response("round_complete", () => { heard.Add("round"); manager.GoToNextPhase(); }),
+                Response("boss_defeated", () => { heard.Add("defeated"); manager.OnBossDefeated(); }),
+            });
+            bool defeated = false;
+            manager.Events.RegisterEventHandler<BossBattleManager.BossDefeatedEvent>(e => defeated = true);
+            Scene.Activate(boss);
+            EngineLoop.RunFrames(1);
+
+            damage.TryDamage();
+            damage.SetCanTakeDamage(false);
+            damage.TryDamage();
+            damage.OnDamageReady();
+            damage.TryDamage();
+            damage.TryDamage();
+            EngineLoop.RunFrames(1);
+
+            Assert.Equal(new[] { "progress", "round", "defeated" }, heard);
+            Assert.Equal(BossBattleManager.BossPhase.Phase2, manager.GetCurrentPhase());
             Assert.True(defeated);
         }
     }

@@ -32,6 +32,28 @@ namespace Tests.Npc
             throw new System.MissingFieldException(target.GetType().Name, field);
         }
 
+        // Activates an object built with Object, its serialized fields first given what a scene holds in place of
+        // null: empty strings, arrays and lists.
+        public static GameObject Activate(GameObject go)
+        {
+            foreach (var c in go.GetComponentsInChildren<Component>(true))
+            {
+                for (var t = c.GetType(); t != null && t.Assembly == c.GetType().Assembly; t = t.BaseType)
+                {
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (f.GetValue(c) != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                        var ft = f.FieldType;
+                        if (ft == typeof(string)) f.SetValue(c, "");
+                        else if (ft.IsArray) f.SetValue(c, System.Array.CreateInstance(ft.GetElementType(), 0));
+                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, System.Activator.CreateInstance(ft));
+                    }
+                }
+            }
+            go.SetActive(true);
+            return go;
+        }
+
         // An inactive object, so that components get their fields before Awake and OnEnable, as in a loaded scene.
         public static GameObject Object(string name, Transform parent = null, Vector3 position = default(Vector3))
         {
@@ -60,7 +82,7 @@ namespace Tests.Npc
             player.TailSwipeEnabled = true;
             Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
             go.AddComponent<PlayerAttackController>();
-            go.SetActive(true);
+            Activate(go);
             return player;
         }
 
@@ -73,7 +95,6 @@ namespace Tests.Npc
             go.AddComponent<Rigidbody>();
             go.AddComponent<CapsuleCollider>();
             var npc = go.AddComponent<NPCElement>();
-            npc.DeathPieces = new GameObject[0];
             var rig = new GameObject("Rig");
             rig.transform.SetParent(go.transform, false);
             rig.AddComponent<Animator>();

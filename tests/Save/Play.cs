@@ -1,4 +1,5 @@
 using System.Reflection;
+using Playful.SuperLucky._Old.Checkpoint;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Ui;
@@ -36,13 +37,29 @@ namespace Tests.Save
             return SuperLuckyRecordManager.Instance;
         }
 
-        public static void Load(string scene, GameHook.LoadType type)
+        // Loads a scene the game's way; its objects (a resettable barrel, as levels hold, and what build adds) come
+        // into being as it loads.
+        public static void Load(string scene, GameHook.LoadType type, System.Action build = null)
         {
+            bool loaded = false;
+            System.Action<Scene, LoadSceneMode> onLoaded = null;
+            onLoaded = (s, m) =>
+            {
+                if (s.name != scene) return;
+                SceneManager.sceneLoaded -= onLoaded;
+                loaded = true;
+                Add<Resettable>("Barrel");
+                build?.Invoke();
+            };
+            SceneManager.sceneLoaded += onLoaded;
             GameHook.Instance.LoadScene(scene, type);
-            try {
-            GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == scene && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
-                && GameConfiguration.Instance.IsSceneActiveAndReady, 3000);
-            } catch { throw new System.Exception(SceneManager.GetActiveScene().name + GameHook.ReloadingLevel + Game.IsLoadingLevel + GameConfiguration.Instance.IsSceneActiveAndReady); }
+            GameBoot.RunUntil(() => loaded && !GameHook.ReloadingLevel && !Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady, 3000);
+        }
+
+        // Leaves the level for the hub, which saves the level's progress; the hub scene holds its door manager.
+        public static void LeaveToHub()
+        {
+            Load(Hub, GameHook.LoadType.HubTransition, () => Set(Add<HubDoorsManager>("HubDoors"), "Doors", new GameObject[0]));
         }
 
         public static T Add<T>(string name, Vector3 position = default(Vector3)) where T : Component

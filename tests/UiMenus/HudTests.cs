@@ -8,23 +8,30 @@ using Xunit;
 
 namespace Tests.UiMenus
 {
-    public class HudTests
+    [Collection("Game UiMenus")]
+    public class HudTests : System.IDisposable
     {
         public HudTests()
         {
-            Game.Boot();
+            GameBoot.Ensure();
+            Ui.BackToTitle();
+        }
+
+        public void Dispose()
+        {
+            Ui.BackToTitle();
         }
 
         [Fact]
         public void CoinsPaidToThePlayerShowTheNewTotalOnTheHudAndFlyOff()
         {
-            var hud = Game.Object("CoinDisplay", null, typeof(UiPlayerCoinDisplay));
-            var count = Game.Object("Count", hud.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
-            var flyoffLabel = Game.Object("Flyoff", hud.transform, typeof(TextMeshPro), typeof(UICoinFlyoff)).GetComponent<TextMeshPro>();
-            Game.Set(flyoffLabel.GetComponent<UICoinFlyoff>(), "_textLabel", flyoffLabel);
-            Game.Set(flyoffLabel.GetComponent<UICoinFlyoff>(), "_fadeDuration", 0.5f);
-            Game.Set(hud.GetComponent<UiPlayerCoinDisplay>(), "_countText", count);
-            Game.Set(hud.GetComponent<UiPlayerCoinDisplay>(), "_flyoff", flyoffLabel.GetComponent<UICoinFlyoff>());
+            var hud = Ui.Object("CoinDisplay", null, typeof(UiPlayerCoinDisplay));
+            var count = Ui.Object("Count", hud.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+            var flyoffLabel = Ui.Object("Flyoff", hud.transform, typeof(TextMeshPro), typeof(UICoinFlyoff)).GetComponent<TextMeshPro>();
+            Ui.Set(flyoffLabel.GetComponent<UICoinFlyoff>(), "_textLabel", flyoffLabel);
+            Ui.Set(flyoffLabel.GetComponent<UICoinFlyoff>(), "_fadeDuration", 0.5f);
+            Ui.Set(hud.GetComponent<UiPlayerCoinDisplay>(), "_countText", count);
+            Ui.Set(hud.GetComponent<UiPlayerCoinDisplay>(), "_flyoff", flyoffLabel.GetComponent<UICoinFlyoff>());
             foreach (var t in hud.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
             EngineLoop.RunFrames(1);
             int before = SuperLuckyRecordManager.Instance.LevelStats.TotalCoins.GetIntValue();
@@ -76,7 +83,7 @@ namespace Tests.UiMenus
             }
             Assert.True(shown);
             Assert.Equal("Burrow under fences!", tipText.text);
-            Game.Wait(300);
+            Ui.Settle();
             Assert.False(UiLoadingScreen.Instance.gameObject.activeSelf);
             Assert.Equal("SC_GatheringGolems_01", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
@@ -84,20 +91,20 @@ namespace Tests.UiMenus
         [Fact]
         public void ShamrockCounterShowsTheDisplayForTheLevelsCloverCount()
         {
-            var counter = Game.Object("ShamrockCounter", null, typeof(UIShamrockCounter));
-            var one = Game.Object("One", counter.transform);
-            var four = Game.Object("Four", counter.transform);
-            Game.Set(counter.GetComponent<UIShamrockCounter>(), "_oneCloverLevelDisplay", one);
-            Game.Set(counter.GetComponent<UIShamrockCounter>(), "_fourCloverLevelDisplay", four);
+            var counter = Ui.Object("ShamrockCounter", null, typeof(UIShamrockCounter));
+            var one = Ui.Object("One", counter.transform);
+            var four = Ui.Object("Four", counter.transform);
+            Ui.Set(counter.GetComponent<UIShamrockCounter>(), "_oneCloverLevelDisplay", one);
+            Ui.Set(counter.GetComponent<UIShamrockCounter>(), "_fourCloverLevelDisplay", four);
             Object.DontDestroyOnLoad(counter);
             counter.SetActive(true);
             EngineLoop.RunFrames(1);
             Assert.False(one.activeSelf || four.activeSelf);
 
-            GameHook.Instance.LoadScene("SC_GatheringGolems_01", GameHook.LoadType.Start);
-            Game.Wait(300);
+            Ui.Load("SC_GatheringGolems_01");
             Assert.True(four.activeSelf);
             Assert.False(one.activeSelf);
+            Object.Destroy(counter);
         }
 
         // Plays the toast's animator controller: its State (0 hidden, 2 visible) follows BeVisible a frame later.
@@ -119,8 +126,8 @@ namespace Tests.UiMenus
             var content = new GameObject("Content").AddComponent<TextMeshPro>();
             content.transform.SetParent(go.transform);
             var toast = go.AddComponent<UiToast>();
-            Game.Set(toast, "_animator", animator);
-            Game.Set(toast, "_content", content);
+            Ui.Set(toast, "_animator", animator);
+            Ui.Set(toast, "_content", content);
             go.SetActive(true);
             return content;
         }

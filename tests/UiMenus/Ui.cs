@@ -2,6 +2,7 @@ using InControl;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Ui;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Tests.UiMenus
 {
@@ -35,12 +36,23 @@ namespace Tests.UiMenus
                 && !UiLoadingScreen.Instance.gameObject.activeSelf && !GlobalFadeController.IsPartiallyFadedOut, 2000);
         }
 
-        // Loads a scene through GameHook, as the game's menus do, and waits until it is ready.
+        // Loads a scene through GameHook, as the game's menus do, and waits until it is loaded and ready.
         public static void Load(string scene)
         {
+            bool loaded = false;
+            System.Action<Scene, LoadSceneMode> onLoaded = (s, mode) => loaded |= s.name == scene;
+            SceneManager.sceneLoaded += onLoaded;
             GameHook.Instance.LoadScene(scene, GameHook.LoadType.Start);
-            GameBoot.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == scene, 2000);
+            GameBoot.RunUntil(() => loaded, 2000);
+            SceneManager.sceneLoaded -= onLoaded;
             Settle();
+        }
+
+        // Leaves the shared game as the boot left it: settled on the title screen.
+        public static void BackToTitle()
+        {
+            Settle();
+            if (SceneManager.GetActiveScene().name != "TitleScreen") Load("TitleScreen");
         }
 
         // A key press as the player makes it: down for a few frames, then up, and a pause before the next.

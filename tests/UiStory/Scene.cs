@@ -16,7 +16,9 @@ namespace Tests.UiStory
             for (var t = target.GetType(); t != null; t = t.BaseType)
             {
                 var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
+                if (f == null) continue;
+                f.SetValue(target, value is string name && f.FieldType.IsEnum ? System.Enum.Parse(f.FieldType, name) : value);
+                return target;
             }
             throw new System.MissingFieldException(target.GetType().Name, field);
         }

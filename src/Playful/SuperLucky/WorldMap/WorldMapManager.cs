@@ -206,7 +206,9 @@ namespace Playful.SuperLucky.WorldMap
         }
 
         /// <summary>
-        /// Shamrocks collected in a level, from its record, no more than the level holds.
+        /// Shamrocks collected in a level, from its record, no more than the level holds. A shamrock
+        /// counts once collected in this attempt or marked as ever collected in the level's permanent
+        /// stats (the mark that a fresh attempt does not clear).
         /// </summary>
         private static int CollectedShamrocks(LevelInfo level)
         {
@@ -218,7 +220,7 @@ namespace Playful.SuperLucky.WorldMap
             int count = 0;
             foreach (string key in TrinketRewardManager.ShamrockKeys)
             {
-                if (stats.HasCollectedItem(key))
+                if (stats.HasCollectedItem(key) || stats.GetPermanentIntStat(key) != 0)
                 {
                     count++;
                 }

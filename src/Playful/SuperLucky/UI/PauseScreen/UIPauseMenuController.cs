@@ -201,14 +201,17 @@ namespace Playful.SuperLucky.UI.PauseScreen
 
         public void AddHideLevelPreviewLock( Object obj)
         {
+            _currentLevelPreviewHidden.AddLock(obj);
         }
 
         public void RemoveHideLevelPreviewLock(Object obj)
         {
+            _currentLevelPreviewHidden.RemoveLock(obj);
         }
 
         private void OnCurrentLevelPreviewHiddenCb( bool hidden )
         {
+            _currentLevelPreviewRoot.SetActive(!hidden);
         }
 
         void GiveFocus() {

@@ -1,0 +1,162 @@
+using System;
+using System.Linq;
+using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Gameplay.Obstacles;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Spawners;
+using Playful.Unity.Events;
+using Playful.Unity.ProjectileSystem;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests.Npc
+{
+    [Collection("Game Npc")]
+    public class HazardTests : IDisposable
+    {
+        readonly PlayerController _player;
+        readonly GameObject _level;
+
+        public HazardTests()
+        {
+            GameBoot.Ensure();
+            _level = new GameObject("LevelSettings");
+            _level.AddComponent<LevelSettings>();
+            _player = Scene.Player(new Vector3(0, 0, -20));
+            EngineLoop.RunFrames(1);
+        }
+
+        public void Dispose()
+        {
+            foreach (var o in new Object[] { _player.gameObject, _level }) Object.Destroy(o);
+            foreach (var n in Object.FindObjectsOfType<NPCElement>(true)) Object.Destroy(n.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        // A projectile prefab as its asset holds it: a ball with a collider and the mover.
+        static Projectile Ball()
+        {
+            var go = Scene.Object("Fireball");
+            go.AddComponent<SphereCollider>();
+            go.AddComponent<ProjectileMover>().ForwardEffect = Scene.Object("FireballTrail");
+            var p = go.AddComponent<Projectile>();
+            Scene.Activate(go);
+            go.SetActive(false);
+            return p;
+        }
+
+        static Projectile[] Flying()
+        {
+            return Object.FindObjectsOfType<Projectile>().Where(p => p.gameObject.activeInHierarchy).ToArray();
+        }
+
+        [Fact]
+        public void SpawnerFiresASpreadSalvoThatFliesForwardUntilItsLifetimeEnds()
+        {
+            var go = Scene.Object("Spawner", null, new Vector3(0, 0, 10));
+            var spawner = go.AddComponent<ProjectileSpawner>();
+            spawner.ProjectilePrefab = Ball();
+            spawner.MoverType = ProjectileMover.ProjectileMoverType.Forward;
+            spawner.Speed = 10f;
+            spawner.UseGravity = false;
+            spawner.NumShots = 3;
+            spawner.MaxSpreadDegrees = 90f;
+            spawner.Cooldown = 100f;
+            spawner.Lifetime = 2f;
+            Scene.Activate(go);
+
+            EngineLoop.RunFrames(60);
+            var balls = Flying().OrderBy(b => b.transform.position.x).ToArray();
+            Assert.Equal(3, balls.Length);
+            // Each flew Speed x TimeAlive from the spawner, at -45, 0 and +45 degrees.
+            for (int i = 0; i < 3; i++)
+            {
+                var travelled = balls[i].transform.position - go.transform.position;
+                Assert.Equal(10f * balls[i].TimeAlive, travelled.magnitude, 2);
+                Assert.Equal(45f * (i - 1), Vector3.SignedAngle(Vector3.forward, travelled, Vector3.up), 1);
+            }
+            EngineLoop.RunFrames(100);
+            Assert.Empty(Flying());
+            Object.Destroy(go);
+        }
+
+        [Fact]
+        public void ProjectileHittingThePlayerHurtsItAndIsReturned()
+        {
+            // The player moves (and so touches what it meets) once the spawn lock that the level's fade-in releases is off;
+            // it is let go when the shot is on its way, so that it has not fallen far by then.
+            _player.transform.position = Vector3.zero;
+            _player.Health.MaxHealth = _player.Health.CurrentHealth = 3;
+            var go = Scene.Object("Spawner", null, new Vector3(0, 0, 3));
+            go.transform.rotation = Quaternion.LookRotation(Vector3.back);
+            var spawner = go.AddComponent<ProjectileSpawner>();
+            spawner.ProjectilePrefab = Ball();
+            spawner.Speed = 10f;
+            spawner.UseGravity = false;
+            spawner.Cooldown = 100f;
+            Scene.Activate(go);
+            EngineLoop.RunFrames(25);
+            _player.Frozen = true;
+            _player.Frozen = false;
+            GameBoot.RunUntil(() => Flying().Length == 1, 10);
+            GameBoot.RunUntil(() => Flying().Length == 0, 30);
+            Assert.Equal(2, _player.Health.CurrentHealth);
+            Object.Destroy(go);
+        }
+
+        [Fact]
+        public void SpawnerPutsAnEnemyOnEachLocationAndATriggerReplacesThem()
+        {
+            var go = Scene.Object("WaveSpawner");
+            var spawner = go.AddComponent<RefreshablePrefabSpawner>();
+            var locations = new System.Collections.Generic.List<Transform>();
+            for (int i = 0; i < 2; i++) locations.Add(Scene.Object("Spot" + i, go.transform, new Vector3(5 * i, 0, 8)).transform);
+            Scene.Set(spawner, "_prefab", Scene.Enemy("Wriggle", Vector3.zero, 1).gameObject);
+            Scene.Set(spawner, "_spawnLocations", locations);
+            Scene.Set(spawner, "_spawnTrigger", "wave");
+            Scene.Activate(go);
+            EngineLoop.RunFrames(1);
+
+            SharedTrigger.Send("wave", go);
+            var first = Wave();
+            Assert.Equal(new[] { new Vector3(0, 0, 8), new Vector3(5, 0, 8) }, first.Select(n => n.transform.position));
+            SharedTrigger.Send("wave", go);
+            EngineLoop.RunFrames(1);
+            Assert.All(first, n => Assert.True(n == null));
+            Assert.Equal(2, Wave().Length);
+            Object.Destroy(go);
+        }
+
+        static NPCElement[] Wave()
+        {
+            return Object.FindObjectsOfType<NPCElement>(true).Where(n => n.name.StartsWith("Wriggle(")).OrderBy(n => n.transform.position.x).ToArray();
+        }
+
+        [Fact]
+        public void DamageRingHurtsThePlayerOnlyOnItsEdgeAndNotWhileItIsHeld()
+        {
+            _player.transform.position = Vector3.zero;
+            _player.Health.MaxHealth = _player.Health.CurrentHealth = 3;
+            var go = Scene.Object("Shockwave");
+            Scene.Set(go.AddComponent<DamageRing>(), "_ringLocalRadius", 3f);
+            Scene.Activate(go);
+            go.transform.position = new Vector3(3, 0, 0);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(3, _player.Health.CurrentHealth);
+
+            // Let go of the spawn lock (the level's fade-in would): inside the ring is safe, its edge is not.
+            _player.Frozen = true;
+            _player.Frozen = false;
+            go.transform.position = Vector3.zero;
+            EngineLoop.RunFrames(2);
+            Assert.Equal(3, _player.Health.CurrentHealth);
+            go.transform.position = new Vector3(3, 0, 0);
+            EngineLoop.RunFrames(1);
+            go.transform.position = new Vector3(9, 0, 0);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(2, _player.Health.CurrentHealth);
+            Object.Destroy(go);
+        }
+    }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using InControl;
+using Playful.SuperLucky.Camera;
+using Cinemachine;
+using Playful.SuperLucky.Camera.Cinemachine;
+using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Gameplay.Character;
+using Playful.SuperLucky.Gameplay.Interactables;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Utilities;
+using Playful.SuperLucky.Utility;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Tests.Player
+{
+    /// <summary>
+    /// Plays a level scene holding the player: each time the game loads the level, the scene's objects are built
+    /// (level settings, camera rig, a floor, the player with its motors and the test's extra objects), as the
+    /// scene file would hold them. The game is driven by a pad attached as a device. Dispose goes back to the title.
+    /// </summary>
+    sealed class PlayerScene : IDisposable
+    {
+        public const string Level = "SC_GatheringGolems_01";
+        public readonly InputDevice Pad = new InputDevice("Pad");
+        public PlayerController Player { get; private set; }
+        public int Builds { get; private set; }
+        readonly Action<PlayerScene> _extra;
+
+        public PlayerScene(Action<PlayerScene> extra = null)
+        {
+            GameBoot.Ensure();
+            _extra = extra;
+            InputManager.AttachDevice(Pad);
+            SceneManager.sceneLoaded += Build;
+            GameHook.Instance.LoadScene(Level);
+            WaitForPlayer();
+        }
+
+        public Transform P { get { return Player.transform; } }
+
+        /// <summary>Frames until the (re)spawned player stands with its input free.</summary>
+        public void WaitForPlayer()
+        {
+            GameBoot.RunUntil(() => Player != null && Player.MoveState == PlayerMoveState.Grounded && !Player.HasInputLock && !GameHook.ReloadingLevel, 2000);
+        }
+
+        public static T Set<T>(T target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) { f.SetValue(target, value); return target; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        public static GameObject Object(string name, Vector3 position, Transform parent = null)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            go.transform.position = position;
+            return go;
+        }
+
+        static AnimationCurveAsset Curve()
+        {
+            var curve = ScriptableObject.CreateInstance<AnimationCurveAsset>();
+            curve.AnimCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            return curve;
+        }
+
+        static LandingTargetSensor Sensor(GameObject player)
+        {
+            var sensor = new GameObject("Sensor");
+            sensor.transform.SetParent(player.transform, false);
+            return sensor.AddComponent<LandingTargetSensor>();
+        }
+
+        void Build(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name != Level) return;
+            Builds++;
+            var settings = Object("LevelSettings", Vector3.zero).AddComponent<LevelSettings>();
+            settings.DeathY = -5000f;
+            settings.gameObject.SetActive(true);
+
+            var rig = Object("CameraRig", Vector3.zero);
+            var manager = rig.AddComponent<CameraManager>();
+            GameObject Child(string n) { var c = new GameObject(n); c.transform.SetParent(rig.transform, false); return c; }
+            var flat = Child("FlatCamera");
+            flat.tag = "MainCamera";
+            flat.AddComponent<Camera>();
+            var motor = Child("MotorTemplate").AddComponent<FramingCamera>();
+            motor.enabled = false;
+            Set(motor, "_levelStartIdleCameraHint", ScriptableObject.CreateInstance<CameraHint>());
+            Set(motor, "_idleCameraHint", ScriptableObject.CreateInstance<CameraHint>());
+            Set(manager, "_vrCamera", Child("VRCamera"));
+            Set(manager, "_flatScreenCamera", flat);
+            Set(manager, "_flatScreenListener", Child("Listener"));
+            Set(manager, "_flatScreenCameraMotor", motor);
+            manager.CinemachineBrain = flat.AddComponent<CinemachineBrain>();
+            manager.TrackingTarget = Child("TrackingTarget").AddComponent<CameraTrackingTargetPositioner>();
+            var freeLook = Child("FreeLook");
+            freeLook.AddComponent<CinemachineCollider>();
+            var modifier = freeLook.AddComponent<DefaultFreeLookCameraModifier>();
+            Set(modifier, "_freeLook", freeLook.AddComponent<CinemachineFreeLook>());
+            Set(modifier, "_cameraHintController", freeLook.AddComponent<CameraHintController>());
+            Set(modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Set(modifier, "_lowPitchCorrectionHint", ScriptableObject.CreateInstance<CameraHint>());
+            manager.FreeLookCameraModifier = modifier;
+            manager.DefaultFlatScreenCameraSettings = ScriptableObject.CreateInstance<FlatScreenCameraSettings>();
+            rig.SetActive(true);
+            new GameObject("Lod").AddComponent<GlobalLod>();
+
+            var floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>().size = new Vector3(1000f, 1000f, 1000f);
+            floor.transform.position = new Vector3(0f, -500f, 0f);
+
+            var go = Object("Player", Vector3.zero);
+            go.tag = "Player";
+            var visual = go.AddComponent<PlayerVisualController>();
+            var anchor = new GameObject("Rig");
+            anchor.transform.SetParent(go.transform, false);
+            anchor.AddComponent<Animator>();
+            visual.VisualAnchor = anchor;
+            var health = go.AddComponent<CharacterHealth>();
+            health.MaxHealth = health.CurrentHealth = 3;
+            var player = go.AddComponent<PlayerController>();
+            player.Collider = go.AddComponent<CharacterController>();
+            player.Collider.center = new Vector3(0f, 1f, 0f);
+            player.BodyCollider = go.AddComponent<CapsuleCollider>();
+            player.Pusher = go.AddComponent<Rigidbody>();
+            player.Pusher.isKinematic = true;
+            player.TailSwipeEnabled = true;
+            var walk = go.AddComponent<PlayerDefaultMotor>();
+            Set(walk, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            Set(walk, "_inputVolatilityIntoSpeedReduction", Curve());
+            Set(walk, "_inputMagnitudeIntoTargetSpeedReduction", Curve());
+            Set(walk, "_defaultTargetingSensor", Sensor(go));
+            var dive = go.AddComponent<PlayerDiveMotor>();
+            Set(dive, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Diving });
+            Set(dive, "_inputVolatilityIntoSpeedReduction", Curve());
+            Set(dive, "_diveTargetingSensor", Sensor(go));
+            go.AddComponent<PlayerAttackController>();
+            Player = player;
+            _extra?.Invoke(this);
+            go.SetActive(true);
+        }
+
+        public void Dispose()
+        {
+            SceneManager.sceneLoaded -= Build;
+            InputManager.DetachDevice(Pad);
+            GameHook.Instance.LoadScene("TitleScreen");
+            GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == "TitleScreen" && !GameHook.ReloadingLevel && !Game.IsLoadingLevel, 2000);
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.StatTracking;
+using Playful.SuperLucky.UnlockTracking;
+using Playful.Unity.Config;
+using Steamworks;
+using Xunit;
+using Collectible = Playful.SuperLucky.StatTracking.CollectiblePickedUpStatEvent.CollectibleType;
+
+namespace Tests.Save
+{
+    // The game's StatTracker with the processors GameConfiguration registers; achievements through its Steam service.
+    [Collection("Game Save")]
+    public class StatsTests
+    {
+        const string Level = Play.Level, Region = "Region_1";
+        readonly SuperLuckyRecordManager _records;
+        readonly IStatTracker _tracker;
+
+        public StatsTests()
+        {
+            _records = Play.FreshSave();
+            Play.Load(Level, GameHook.LoadType.Start);
+            _tracker = TypeRegistry.Resolve<IStatTracker>();
+            SteamUserStats.ClearAchievement("ACH_BURROWDISTANCE");
+        }
+
+        [Fact]
+        public void EventsOfALevelAreMergedAndCountedWhenItIsLeft()
+        {
+            float coinsBefore = _tracker.GetStatValue("CollectiblePickedUp.Coin");
+            _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 5));
+            _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 7));
+            _tracker.PostStatEvent(new EnemyDefeatedStatEvent("Gopher", Level, Region, 1));
+            _tracker.PostStatEvent(new EnemyDefeatedStatEvent("Gopher", Level, Region, 1));
+            _tracker.PostStatEvent(new ScoreStatEvent(300, Level, Region));
+            _tracker.PostStatEvent(new ScoreStatEvent(200, Level, Region));
+            _tracker.PostStatEvent(new LevelCompleteStatEvent(95f, Level, Region));
+            _tracker.PostStatEvent(new LevelCompleteStatEvent(80f, Level, Region));
+            _tracker.PostStatEvent(new DistanceBurrowedStatEvent(8000, Level, Region));
+            Assert.Equal(coinsBefore, _tracker.GetStatValue("CollectiblePickedUp.Coin"));
+
+            Play.LeaveToHub();
+            Assert.Equal(12f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Coin"));
+            Assert.Equal(12f, _tracker.GetStatValue("CollectiblePickedUp." + Region + ".Coin"));
+            Assert.Equal(coinsBefore + 12f, _tracker.GetStatValue("CollectiblePickedUp.Coin"));
+            Assert.Equal(12, _records.ProfileStats.LifetimeCoins.GetIntValue());
+            Assert.Equal(2f, _tracker.GetStatValue("EnemyDefeated." + Level + ".Gopher"));
+            Assert.Equal(500f, _tracker.GetStatValueAnywhere("Score." + Level + ".HighScore"));
+            Assert.Equal(80f, _tracker.GetStatValueAnywhere("LevelComplete." + Level + ".BestTime"));
+            Assert.Equal(8000, _records.ProfileStats.DistanceBurrowed.GetIntValue());
+            SteamUserStats.GetAchievement("ACH_BURROWDISTANCE", out bool burrowed);
+            Assert.True(burrowed);
+        }
+
+        [Fact]
+        public void ALostLifeDropsTheEventsSinceTheCheckpoint()
+        {
+            _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 5));
+            _records.UpgradeCheckpointPermanence(); // a checkpoint is reached
+            _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 3));
+            _tracker.PostStatEvent(new DistanceBurrowedStatEvent(2000, Level, Region));
+            Play.Load(Level, GameHook.LoadType.LifeLost);
+
+            Play.LeaveToHub();
+            Assert.Equal(5f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Coin"));
+            Assert.Equal(0, _records.ProfileStats.DistanceBurrowed.GetIntValue());
+            SteamUserStats.GetAchievement("ACH_BURROWDISTANCE", out bool burrowed);
+            Assert.False(burrowed);
+        }
+
+        [Fact]
+        public void SeenUnlocksAreKeptInTheProfile()
+        {
+            UnlockableContentManager.Instance.AddElementSeenUnlock("costume_hat");
+            _records.Save();
+            Play.NextSession();
+            Assert.True(UnlockableContentManager.Instance.HasElementSeenUnlock("costume_hat"));
+            Assert.False(UnlockableContentManager.Instance.HasElementSeenUnlock("costume_cape"));
+        }
+    }
+}
