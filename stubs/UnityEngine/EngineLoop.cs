@@ -39,7 +39,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and scene and sets time back to zero.</summary>
         public static void Reset()
         {
-            foreach (var go in _gameObjects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+            foreach (var go in _gameObjects.ToArray()) if (!go._destroyed && go.transform.parent == null) go.DestroyNow();
             _gameObjects.Clear();
             _registered.Clear();
             _behaviours.Clear();

@@ -30,42 +30,13 @@ namespace Tests.CameraAudioFx
             return engine;
         }
 
-        static uint[] Playing(GameObject go)
+        internal static uint[] Playing(GameObject go)
         {
             uint n = 0;
             AkSoundEngine.GetPlayingIDsFromGameObject(go, ref n, null);
             var ids = new uint[n];
             AkSoundEngine.GetPlayingIDsFromGameObject(go, ref n, ids);
             return ids;
-        }
-
-        [Fact]
-        public void EventsPostedAtPointsAndOnObjectsPlayOnPooledObjectsThatReturnWhenTheEventEnds()
-        {
-            var engine = BootAudio();
-            Assert.True(PlayfulAudio.IsReady());
-            int initialised = 0;
-            PlayfulAudio.OnAudioInit += () => initialised++;
-
-            int finished = 0;
-            uint id = PlayfulAudio.PostEventAt("Explosion", new Vector3(1f, 2f, 3f), out PlayfulAudioObject atPoint, () => finished++);
-            Assert.NotEqual(0u, id);
-            Assert.Equal(new Vector3(1f, 2f, 3f), atPoint.transform.position);
-            Assert.Equal(AkSoundEngine.GetIDFromString("Explosion"), AkSoundEngine.GetEventIDFromPlayingID(Assert.Single(Playing(atPoint.gameObject))));
-
-            var crate = new GameObject("Crate");
-            crate.transform.position = new Vector3(5f, 0f, 0f);
-            PlayfulAudio.PostEventAttached("Crate_Hit", crate.transform, out PlayfulAudioObject attached);
-            Assert.Same(crate.transform, attached.transform.parent);
-            Assert.Equal(crate.transform.position, attached.transform.position);
-            Assert.NotNull(crate.GetComponent<PlayfulAudioObjectMonitor>());
-
-            // The sound engine renders the frame: the events end and their objects go back to the engine's pools.
-            EngineLoop.RunFrames(1);
-            Assert.Equal(1, finished);
-            Assert.False(atPoint.IsActive());
-            Assert.False(atPoint.gameObject.activeSelf);
-            Assert.Same(engine.transform, attached.transform.parent);
         }
 
         [Fact]
@@ -141,6 +112,45 @@ namespace Tests.CameraAudioFx
             // The sound engine's music callbacks reach the game as these global events.
             for (int i = 0; i < 6; i++) GlobalEvents.Node.SendStringEvent("ON_MUSIC_BEAT");
             Assert.Equal(3, hits);
+        }
+    }
+
+    // The audio engine the game's setup prefab made at the start.
+    [Collection("Game CameraAudioFx")]
+    public class AudioGameTests
+    {
+        public AudioGameTests()
+        {
+            GameBoot.Ensure();
+        }
+
+        [Fact]
+        public void EventsPostedAtPointsAndOnObjectsPlayOnPooledObjectsThatReturnWhenTheEventEnds()
+        {
+            var engine = PlayfulAudioEngine.Instance;
+            Assert.IsType<PlayfulAudioEngineWwise>(engine);
+            Assert.True(PlayfulAudio.IsReady());
+
+            int finished = 0;
+            uint id = PlayfulAudio.PostEventAt("Explosion", new Vector3(1f, 2f, 3f), out PlayfulAudioObject atPoint, () => finished++);
+            Assert.NotEqual(0u, id);
+            Assert.Equal(new Vector3(1f, 2f, 3f), atPoint.transform.position);
+            Assert.Equal(AkSoundEngine.GetIDFromString("Explosion"), AkSoundEngine.GetEventIDFromPlayingID(Assert.Single(AudioJobTests.Playing(atPoint.gameObject))));
+
+            var crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(5f, 0f, 0f);
+            PlayfulAudio.PostEventAttached("Crate_Hit", crate.transform, out PlayfulAudioObject attached);
+            Assert.Same(crate.transform, attached.transform.parent);
+            Assert.Equal(crate.transform.position, attached.transform.position);
+            Assert.NotNull(crate.GetComponent<PlayfulAudioObjectMonitor>());
+
+            // The sound engine renders the frame: the events end and their objects go back to the engine's pools.
+            EngineLoop.RunFrames(1);
+            Assert.Equal(1, finished);
+            Assert.False(atPoint.IsActive());
+            Assert.False(atPoint.gameObject.activeSelf);
+            Assert.Same(engine.transform, attached.transform.parent);
+            Object.Destroy(crate);
         }
     }
 }

@@ -3,21 +3,20 @@ using System.IO;
 using I2.Loc;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.Storage;
 using Playful.SuperLucky.Ui;
 using Playful.Unity.Bink;
-using Playful.Unity.Config;
 using TMPro;
 using UnityEngine;
 using Xunit;
 
 namespace Tests.CameraAudioFx
 {
+    [Collection("Game CameraAudioFx")]
     public class VideoJobTests
     {
         public VideoJobTests()
         {
-            EngineLoop.Reset();
+            GameBoot.Ensure();
         }
 
         // A blank Bink 2 movie: only the header (frames, size, frame rate); there is no art in this tree.
@@ -35,12 +34,7 @@ namespace Tests.CameraAudioFx
         [Fact]
         public void TheIntroCinematicPlaysItsClipShowsTheSubtitleOnItsFramesAndRecordsTheEnd()
         {
-            new GameObject("GameConfiguration").AddComponent<GameConfiguration>();
-            var records = new GameObject("Records").AddComponent<SuperLuckyRecordManager>();
-            TypeRegistry.Resolve<IStorageManager>().DeleteSave();
-            GameConfiguration.Instance.LoadStorage();
-            for (int i = 0; i < 20 && GameConfiguration.Instance.IsLoadStorageInProgress(); i++) EngineLoop.RunFrames(1);
-
+            var records = SuperLuckyRecordManager.Instance;
             var screen = Scene.Object("CinematicScreen");
             var canvas = screen.AddComponent<Canvas>();
             var subtitle = Scene.Object("Subtitle", screen.transform);
@@ -53,6 +47,7 @@ namespace Tests.CameraAudioFx
             Scene.Set(cinematic, "_subtitleText", text);
             Scene.Set(cinematic, "_subtitleTextLoc", term);
             Scene.Set(cinematic, "_loadNextLevelAfterSequence", true);
+            Scene.Set(cinematic, "_nextLevelToLoad", "HubLuckysHouse");
             var clip = new BinkUnityCinematic.VideoClipDefinition
             {
                 VideoToShow1080p = Movie(60, 30),
@@ -72,6 +67,9 @@ namespace Tests.CameraAudioFx
             Assert.False(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
             EngineLoop.RunFrames(45);
             Assert.True(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
+            // The first intro seen leads on to the level that follows it.
+            GameBoot.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "HubLuckysHouse" && !GameHook.ReloadingLevel
+                && !Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
         }
     }
 }

@@ -33,8 +33,8 @@ namespace Tests.Npc
             EngineLoop.RunFrames(1);
         }
 
-        // A chasing enemy facing the player, with its aggro and its drop of three stars.
-        static NPCElement Chaser(Vector3 position, int health)
+        // An enemy of the given controller facing the player, with its aggro and its drop of three stars.
+        static NPCElement Aggro<T>(Vector3 position, int health) where T : NPCControllerElement
         {
             var npc = Scene.Enemy("Steggie", position, health);
             npc.transform.rotation = Quaternion.LookRotation(-position);
@@ -42,7 +42,7 @@ namespace Tests.Npc
             npc.BounceOnSwipe = false;
             npc.gameObject.AddComponent<GroundWaypointMotor>();
             npc.gameObject.AddComponent<NPCTargetPlayerElement>();
-            npc.ActiveController = npc.gameObject.AddComponent<NPCChasingController>();
+            npc.ActiveController = npc.gameObject.AddComponent<T>();
             var drop = ScriptableObject.CreateInstance<PickupSpawnData>();
             Scene.Set(drop, "_spawnType", PickupSpawnData.SpawnType.Prefab);
             Scene.Set(drop, "_prefab", Resources.Load<GameObject>("Prefabs/Pickups/CollectableStar"));
@@ -61,7 +61,7 @@ namespace Tests.Npc
             var tracker = TypeRegistry.Resolve<IStatTracker>();
             tracker.TriggerFlush();
             float defeatedBefore = tracker.GetStatValue("EnemyDefeated");
-            var npc = Chaser(new Vector3(0, 0, 6), 2);
+            var npc = Aggro<NPCChasingController>(new Vector3(0, 0, 6), 2);
             var body = npc.GetComponent<Rigidbody>();
 
             GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
@@ -82,6 +82,37 @@ namespace Tests.Npc
             Assert.Equal(3, Object.FindObjectsOfType<Trinket>().Length);
             tracker.TriggerFlush();
             Assert.Equal(defeatedBefore + 1, tracker.GetStatValue("EnemyDefeated"));
+        }
+
+        [Fact]
+        public void FleeingEnemyHeadsAwayFromThePlayerItNotices()
+        {
+            var npc = Aggro<NPCFleeingController>(new Vector3(0, 0, 6), 1);
+            GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
+            GameBoot.RunUntil(() => npc.Waypoint != Vector3.zero, 100);
+            Assert.Equal(npc.transform.position + new Vector3(0, 0, 2), npc.Waypoint);
+        }
+
+        // Only a hit type its damage responses take changes its health: a swipe does nothing, a kick hurts and stuns.
+        [Fact]
+        public void EnemyShrugsOffHitsItsResponsesDoNotTake()
+        {
+            var npc = Scene.Enemy("Kickable", new Vector3(0, 0, 1), 3);
+            npc.BounceOnSwipe = false;
+            foreach (var response in npc.GetComponents<Playful.SuperLucky.Gameplay.Npc.Modifiers.NpcDamageResponse>())
+                response.DamageMask = (int)Playful.SuperLucky.Interactions.DamageType.Kicked;
+            Scene.Activate(npc.gameObject);
+            EngineLoop.RunFrames(2);
+
+            _player.TailSwipe();
+            EngineLoop.RunFrames(5);
+            Assert.Equal(3, npc.Health.CurrentHealth);
+            Assert.Equal(NPCState.Idle, npc.State);
+
+            _player.AttackController.KickEnabled = true;
+            Assert.True(_player.AttackController.Kick(npc, Vector3.forward));
+            Assert.Equal(2, npc.Health.CurrentHealth);
+            Assert.Equal(NPCState.Stunned, npc.State);
         }
     }
 }

@@ -31,6 +31,8 @@ namespace Tests.Npc
         {
             foreach (var o in new Object[] { _player.gameObject, _level }) Object.Destroy(o);
             foreach (var n in Object.FindObjectsOfType<NPCElement>(true)) Object.Destroy(n.gameObject);
+            foreach (var p in Object.FindObjectsOfType<Projectile>(true)) Object.Destroy(p.gameObject);
+            foreach (var go in Object.FindObjectsOfType<GameObject>(true).Where(g => g.name.StartsWith("Marker"))) Object.Destroy(go);
             EngineLoop.RunFrames(1);
         }
 
@@ -39,7 +41,7 @@ namespace Tests.Npc
         {
             var go = Scene.Object("Fireball");
             go.AddComponent<SphereCollider>();
-            go.AddComponent<ProjectileMover>().ForwardEffect = Scene.Object("FireballTrail");
+            go.AddComponent<ProjectileMover>().ForwardEffect = Scene.Object("MarkerTrail");
             var p = go.AddComponent<Projectile>();
             Scene.Activate(go);
             go.SetActive(false);
@@ -81,8 +83,11 @@ namespace Tests.Npc
             Object.Destroy(go);
         }
 
-        [Fact]
-        public void ProjectileHittingThePlayerHurtsItAndIsReturned()
+        // A shot for the player hurts it and is put back in the pool; one for enemies only passes through it.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ProjectileHittingThePlayerHurtsItAndIsReturned(bool forThePlayer)
         {
             // The player moves (and so touches what it meets) once the spawn lock that the level's fade-in releases is off;
             // it is let go when the shot is on its way, so that it has not fallen far by then.
@@ -95,13 +100,15 @@ namespace Tests.Npc
             spawner.Speed = 10f;
             spawner.UseGravity = false;
             spawner.Cooldown = 100f;
+            spawner.DamagePlayer = spawner.DestroyOnContactPlayer = forThePlayer;
             Scene.Activate(go);
             EngineLoop.RunFrames(25);
             _player.Frozen = true;
             _player.Frozen = false;
             GameBoot.RunUntil(() => Flying().Length == 1, 10);
-            GameBoot.RunUntil(() => Flying().Length == 0, 30);
-            Assert.Equal(2, _player.Health.CurrentHealth);
+            GameBoot.RunUntil(() => Flying().Length == 0 || Flying()[0].transform.position.z < -1f, 30);
+            Assert.Equal(forThePlayer ? 2 : 3, _player.Health.CurrentHealth);
+            Assert.Equal(forThePlayer ? 0 : 1, Flying().Length);
             Object.Destroy(go);
         }
 
@@ -157,6 +164,42 @@ namespace Tests.Npc
             EngineLoop.RunFrames(2);
             Assert.Equal(2, _player.Health.CurrentHealth);
             Object.Destroy(go);
+        }
+
+        // A crusher coming down on the grounded player hurts it and holds it squished until it has lifted for a while.
+        [Fact]
+        public void CrusherComingDownHurtsAndHoldsThePlayer()
+        {
+            var floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>().size = new Vector3(100, 100, 100);
+            floor.transform.position = new Vector3(0, -50, 0);
+            _player.transform.position = new Vector3(0, 1, 0);
+            _player.Health.MaxHealth = _player.Health.CurrentHealth = 3;
+            var go = Scene.Object("Crusher", null, new Vector3(0, 2.5f, 0));
+            var box = go.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(2, 1, 2);
+            go.AddComponent<CrushOnTrigger>();
+            Scene.Activate(go);
+            _player.Frozen = true;
+            _player.Frozen = false;
+            EngineLoop.RunFrames(2);
+            for (int i = 0; i < 10 && _player.Health.CurrentHealth == 3; i++)
+            {
+                go.transform.position += Vector3.down * 0.1f;
+                EngineLoop.RunFrames(1);
+            }
+            Assert.Equal(2, _player.Health.CurrentHealth);
+            Assert.False(_player.MovementEnabled);
+
+            go.transform.position = new Vector3(0, 10, 0);
+            EngineLoop.RunFrames(10);
+            Assert.False(_player.MovementEnabled);
+            EngineLoop.RunFrames(30);
+            Assert.True(_player.MovementEnabled);
+            Assert.Equal(2, _player.Health.CurrentHealth);
+            Object.Destroy(go);
+            Object.Destroy(floor);
         }
     }
 }

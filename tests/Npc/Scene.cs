@@ -36,6 +36,14 @@ namespace Tests.Npc
         // null: empty strings, arrays and lists.
         public static GameObject Activate(GameObject go)
         {
+            Fill(go);
+            go.SetActive(true);
+            return go;
+        }
+
+        // Gives the serialized fields of a prefab kept inactive what its asset holds in place of null.
+        public static GameObject Fill(GameObject go)
+        {
             foreach (var c in go.GetComponentsInChildren<Component>(true))
             {
                 for (var t = c.GetType(); t != null && t.Assembly == c.GetType().Assembly; t = t.BaseType)
@@ -50,7 +58,6 @@ namespace Tests.Npc
                     }
                 }
             }
-            go.SetActive(true);
             return go;
         }
 
@@ -65,7 +72,7 @@ namespace Tests.Npc
         }
     
         // The player as a level holds it: body, controller with its default motor, tail swipe and visual rig.
-        public static PlayerController Player(Vector3 position = default(Vector3))
+        public static PlayerController Player(Vector3 position = default(Vector3), System.Action<GameObject> fit = null)
         {
             var go = Object("Player", null, position);
             go.tag = "Player";
@@ -82,6 +89,7 @@ namespace Tests.Npc
             player.TailSwipeEnabled = true;
             Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
             go.AddComponent<PlayerAttackController>();
+            if (fit != null) fit(go);
             Activate(go);
             return player;
         }

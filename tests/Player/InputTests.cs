@@ -6,18 +6,23 @@ using Xunit;
 
 namespace Tests.Player
 {
-    public class InputTests
+    // The game's setup prefab holds the global and UI input managers: the running game's are used.
+    [Collection("Game Player")]
+    public class InputTests : System.IDisposable
     {
         readonly InputDevice _pad = new InputDevice("Pad");
 
         public InputTests()
         {
-            EngineLoop.Reset();
-            foreach (var device in InputManager.Devices.ToArray()) InputManager.DetachDevice(device);
+            GameBoot.Ensure();
             InputManager.AttachDevice(_pad);
-            // The game's setup prefab holds the global and UI input managers.
-            Game.EnsureSetup();
             EngineLoop.RunFrames(2);
+        }
+
+        public void Dispose()
+        {
+            InputManager.DetachDevice(_pad);
+            EngineLoop.RunFrames(1);
         }
 
         [Fact]

@@ -28,6 +28,7 @@ namespace Tests.Player
         public readonly InputDevice Pad = new InputDevice("Pad");
         public PlayerController Player { get; private set; }
         public int Builds { get; private set; }
+        public GameObject Floor { get; private set; }
         readonly Action<PlayerScene> _extra;
 
         public PlayerScene(Action<PlayerScene> extra = null)
@@ -105,6 +106,7 @@ namespace Tests.Player
             Set(manager, "_flatScreenCameraMotor", motor);
             manager.CinemachineBrain = flat.AddComponent<CinemachineBrain>();
             manager.TrackingTarget = Child("TrackingTarget").AddComponent<CameraTrackingTargetPositioner>();
+            manager.TrackingTarget.GetComponent<SphereCollider>().isTrigger = true;
             var freeLook = Child("FreeLook");
             freeLook.AddComponent<CinemachineCollider>();
             var modifier = freeLook.AddComponent<DefaultFreeLookCameraModifier>();
@@ -117,9 +119,9 @@ namespace Tests.Player
             rig.SetActive(true);
             new GameObject("Lod").AddComponent<GlobalLod>();
 
-            var floor = new GameObject("Floor");
-            floor.AddComponent<BoxCollider>().size = new Vector3(1000f, 1000f, 1000f);
-            floor.transform.position = new Vector3(0f, -500f, 0f);
+            Floor = new GameObject("Floor");
+            Floor.AddComponent<BoxCollider>().size = new Vector3(1000f, 1000f, 1000f);
+            Floor.transform.position = new Vector3(0f, -500f, 0f);
 
             var go = Object("Player", Vector3.zero);
             go.tag = "Player";
@@ -146,6 +148,9 @@ namespace Tests.Player
             Set(dive, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Diving });
             Set(dive, "_inputVolatilityIntoSpeedReduction", Curve());
             Set(dive, "_diveTargetingSensor", Sensor(go));
+            Set(go.AddComponent<PlayerPoleClimbingMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Climbing });
+            Set(go.AddComponent<PlayerGlideMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Gliding });
+            player.ClimbAnchor = Object("ClimbAnchor", new Vector3(0f, 1.5f, 0f), go.transform).transform;
             go.AddComponent<PlayerAttackController>();
             Player = player;
             _extra?.Invoke(this);
@@ -158,6 +163,7 @@ namespace Tests.Player
             InputManager.DetachDevice(Pad);
             GameHook.Instance.LoadScene("TitleScreen");
             GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == "TitleScreen" && !GameHook.ReloadingLevel && !Game.IsLoadingLevel, 2000);
+            CheckpointManager.Clear(); // the next visit starts fresh: no checkpoint, no kept health
         }
     }
 }

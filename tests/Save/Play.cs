@@ -57,9 +57,13 @@ namespace Tests.Save
         }
 
         // Leaves the level for the hub, which saves the level's progress; the hub scene holds its door manager.
-        public static void LeaveToHub()
+        public static void LeaveToHub(System.Action build = null)
         {
-            Load(Hub, GameHook.LoadType.HubTransition, () => Set(Add<HubDoorsManager>("HubDoors"), "Doors", new GameObject[0]));
+            Load(Hub, GameHook.LoadType.HubTransition, () =>
+            {
+                Set(Add<HubDoorsManager>("HubDoors"), "Doors", new GameObject[0]);
+                build?.Invoke();
+            });
         }
 
         public static T Add<T>(string name, Vector3 position = default(Vector3)) where T : Component

@@ -141,3 +141,60 @@ namespace Tests.Save
         }
     }
 }
+
+namespace Tests.Save
+{
+    // A receptacle in a level with the player: the quest item brought to it counts for its quest and stays placed.
+    [Collection("Game Save")]
+    public class ReceptacleTests : System.IDisposable
+    {
+        public void Dispose()
+        {
+            QuestManager.Instance._questInfoList = new List<QuestInfo>();
+            QuestManager.Instance.OnAfterDeserialize();
+        }
+
+        [Fact]
+        public void AnItemBroughtToItsReceptacleCountsOnceForTheQuestAndStaysPlacedAfterALostLife()
+        {
+            Play.FreshSave();
+            var item = ScriptableObject.CreateInstance<QuestItem>();
+            item.name = "Ball";
+            var quest = ScriptableObject.CreateInstance<Quest>();
+            quest.name = "BringBall";
+            quest.QuestItem = item;
+            quest.QuestPrerequisites = new List<GameProgressRequirement>();
+            QuestManager.Instance._questInfoList = new List<QuestInfo> { new QuestInfo(quest.name, quest) };
+            QuestManager.Instance.OnAfterDeserialize();
+            var info = QuestManager.GetQuestInfo("BringBall");
+
+            Receptacle receptacle = null;
+            GameObject ball = null;
+            using (var scene = new Tests.Player.PlayerScene(s =>
+            {
+                var pedestal = Tests.Player.PlayerScene.Object("Pedestal", new Vector3(5, 0, 0));
+                receptacle = pedestal.AddComponent<Receptacle>();
+                receptacle.QuestItem = item;
+                receptacle.AttachTransform = receptacle.ActivateTransform = pedestal.transform;
+                pedestal.SetActive(true);
+                ball = Tests.Player.PlayerScene.Object("Ball", new Vector3(5.5f, 0, 0));
+                Play.Set(ball.AddComponent<QuestItemAttachment>(), "_questItem", item);
+                ball.AddComponent<RecordRootComponent>();
+                ball.SetActive(true);
+            }))
+            {
+                GameBoot.RunUntil(() => !receptacle.enabled, 300);
+                Assert.False(ball.activeSelf);
+                Assert.Equal(1, info.CurrentItemsActivated);
+                Assert.Equal(Progress.Satisfied, info.QuestProgress);
+
+                GameHook.Instance.LoadScene(Tests.Player.PlayerScene.Level, GameHook.LoadType.LifeLost);
+                GameBoot.RunUntil(() => scene.Builds == 2, 2000);
+                scene.WaitForPlayer();
+                Assert.False(receptacle.enabled, "the receptacle is restored as filled");
+                Assert.True(ball.activeSelf, "and the scene's ball is not taken again");
+                Assert.Equal(1, info.CurrentItemsActivated);
+            }
+        }
+    }
+}

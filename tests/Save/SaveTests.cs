@@ -25,9 +25,11 @@ namespace Tests.Save
             {
                 RememberDestruction crate = null;
                 RememberActivation door = null;
-                Play.LeaveToHub();
-                crate = Play.Add<RememberDestruction>("Crate");
-                door = Play.Add<RememberActivation>("Door");
+                Play.LeaveToHub(() =>
+                {
+                    crate = Play.Add<RememberDestruction>("Crate");
+                    door = Play.Add<RememberActivation>("Door");
+                });
                 EngineLoop.RunFrames(2);
                 if (session == 0)
                 {

@@ -1,4 +1,5 @@
 using System.Linq;
+using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gsfu;
 using Playful.SuperLucky.StatTracking;
 using Playful.Unity.Config;
@@ -14,16 +15,21 @@ namespace Tests.Save
     public class TelemetryGameTests
     {
         [Fact]
-        public void StartupAndPickupEventsReachTheEndpointAsJson()
+        public void StartupLevelAndPickupEventsReachTheEndpointAsJson()
         {
             GameBoot.Ensure();
             Assert.Contains(TelemetryEndpoint.Received, json => json.Contains("\"_ram\"") && json.Contains("\"_cpuCores\""));
             int before = TelemetryEndpoint.Received.Count;
+            Play.Load(Play.Level, GameHook.LoadType.Start);
+            EngineLoop.RunFrames(1);
             TypeRegistry.Resolve<IStatTracker>().ForcePostStatEvent(
                 new CollectiblePickedUpStatEvent(CollectiblePickedUpStatEvent.CollectibleType.Heart, Play.Level, "Region_1", 1), "heart_03");
+            GameConfiguration.Instance.SendLevelEnd("Victory"); // as the level's exit trigger does
 
             var posted = TelemetryEndpoint.Received.Skip(before).ToList();
+            Assert.Contains(posted, json => json.Contains("\"_activeLevel\":\"" + Play.Level + "\""));
             Assert.Contains(posted, json => json.Contains("\"_itemType\":\"Heart\"") && json.Contains("\"_itemId\":\"heart_03\""));
+            Assert.Contains(posted, json => json.Contains("\"_exitStatus\":\"Victory\"") && json.Contains("\"_totalCoinsInLevel\":0"));
         }
     }
 

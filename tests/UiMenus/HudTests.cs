@@ -1,4 +1,15 @@
+using System.Collections.Generic;
 using I2.Loc;
+using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Gameplay.Character;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Gameplay.Player;
+using InControl;
+using PLayful.SuperLucky.Ui;
+using Playful.SuperLucky.Sequences;
+using Playful.SuperLucky.Timeline;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Ui;
@@ -177,6 +188,147 @@ namespace Tests.UiMenus
             Assert.False(animator.GetBool("BeVisible"));
             EngineLoop.RunFrames(10);
             Assert.False(animator.GetBool("BeVisible"));
+        }
+
+        [Fact]
+        public void TallyScreenLetsThePlayerSkipAfterTwoSecondsThenContinueOrReplay()
+        {
+            Ui.Load("SC_GatheringGolems_01");
+            var tally = Ui.Object("Tally", null, typeof(UiTallyScreen));
+            var title = Ui.Object("Title", tally.transform, typeof(TextMeshPro), typeof(Localize));
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            var track = timeline.CreateTrack<SetLocalizedTextTrack>("title");
+            TimelineClip clip = track.CreateClip<SetLocalizedTextClip>();
+            clip.duration = 4.0;
+            Ui.Set(clip.asset, "_term", "tally_title");
+            var step = Ui.Object("Step", tally.transform, typeof(TimelineHelper)).GetComponent<TimelineHelper>();
+            Ui.Set(step, "_startOnSceneActivationMode", "Manual");
+            Ui.Set(step, "_disableHUDOnStart", false);
+            Ui.Set(step, "_animEventsToPlayOnEnd", new List<TimelineHelper.TimelineAnimEvents>());
+            var director = Ui.Object("Director", step.transform, typeof(PlayableDirector)).GetComponent<PlayableDirector>();
+            director.playOnAwake = false;
+            director.timeUpdateMode = DirectorUpdateMode.Manual;
+            director.playableAsset = timeline;
+            director.SetGenericBinding(track, title.GetComponent<Localize>());
+            var sequence = Ui.Object("Sequence", tally.transform, typeof(TimelineSequence)).GetComponent<TimelineSequence>();
+            Ui.Set(sequence, "_startSequenceTrigger", "");
+            Ui.Set(sequence, "_sequenceCompleteTrigger", "");
+            Ui.Set(sequence, "_steps", new List<TimelineSequence.Step> { new TimelineSequence.Step { TimelineHelper = step, Requirements = new List<Playful.SuperLucky.Gameplay.GameProgress.GameProgressRequirement>() } });
+            var bar = Ui.ActionBar(tally.transform);
+            var screen = tally.GetComponent<UiTallyScreen>();
+            Ui.Set(screen, "_timelineSequence", sequence);
+            Ui.Set(screen, "_actionBar", bar);
+            foreach (var t in tally.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            Assert.False(tally.activeSelf);
+            Assert.True(UiTallyScreen.ShouldShow(), "A level with four clovers has a tally");
+
+            UiTallyScreen.Show();
+            EngineLoop.RunFrames(10);
+            Assert.True(tally.activeSelf);
+            Assert.Equal(1, bar.transform.childCount); // only the hidden cell: no hint yet
+            Ui.Press(Key.Return);
+            Assert.Equal(UiTallyScreen.State.PreShowSkip, screen.CurrentState);
+            EngineLoop.RunFrames(80);
+            Assert.Equal(UiTallyScreen.State.PostShowSkip, screen.CurrentState);
+            Assert.Equal(2, bar.transform.childCount); // skip
+
+            // Skipping plays the rest five times as fast: about 20 frames instead of 90.
+            Ui.Press(Key.Return);
+            Assert.Equal(UiTallyScreen.State.Skipping, screen.CurrentState);
+            EngineLoop.RunFrames(10);
+            Assert.Equal(UiTallyScreen.State.Done, screen.CurrentState);
+            Assert.Equal(3, bar.transform.childCount); // continue, replay
+            Ui.Press(Key.R);
+            Assert.Equal(UiTallyScreen.State.None, screen.CurrentState);
+            Assert.False(tally.activeSelf);
+            Assert.True(UiTallyScreen.ShouldReloadCurrentLevel());
+        }
+
+        [Fact]
+        public void HeartBoardShowsAHeartAPointOfMaxHealthAndHidesAfterItsTimeUnlessPaused()
+        {
+            Ui.Load("SC_GatheringGolems_01");
+            // The level's settings and a player with three points of health, as a level holds them.
+            var levelSettings = new GameObject("LevelSettings");
+            levelSettings.AddComponent<LevelSettings>();
+            var player = Ui.Object("Player");
+            player.tag = "Player";
+            var rig = new GameObject("Rig");
+            rig.transform.SetParent(player.transform, false);
+            rig.AddComponent<Animator>();
+            player.AddComponent<PlayerVisualController>().VisualAnchor = rig;
+            var controller = player.AddComponent<PlayerController>();
+            controller.Collider = player.AddComponent<CharacterController>();
+            controller.BodyCollider = player.AddComponent<CapsuleCollider>();
+            controller.Pusher = player.AddComponent<Rigidbody>();
+            controller.Pusher.isKinematic = true;
+            Ui.Set(player.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            var health = player.AddComponent<CharacterHealth>();
+            health.MaxHealth = health.CurrentHealth = 3;
+
+            // The heart prefab: a container whose visuals hold the full and the empty heart.
+            var prefabs = Ui.Object("Prefabs");
+            var heart = new GameObject("Heart");
+            heart.transform.SetParent(prefabs.transform, false);
+            var visuals = new GameObject("Visuals");
+            visuals.transform.SetParent(heart.transform, false);
+            var container = heart.AddComponent<UIHeartContainer>();
+            container.FullHeart = new GameObject("Full");
+            container.FullHeart.transform.SetParent(visuals.transform, false);
+            container.EmptyHeart = new GameObject("Empty");
+            container.EmptyHeart.transform.SetParent(visuals.transform, false);
+            container.SetVisibleOnStart = true;
+            Ui.Set(container, "_toShow", visuals);
+            heart.AddComponent<Animator>();
+
+            // The board lives with the HUD, across levels.
+            var board = Ui.Object("Hearts", null, typeof(UIHeartDisplay), typeof(Animator));
+            Object.DontDestroyOnLoad(board);
+            var anchor = Ui.Object("Anchor", board.transform);
+            var display = board.GetComponent<UIHeartDisplay>();
+            Ui.Set(display, "_heartPrefab", heart);
+            Ui.Set(display, "_anchorToMoveHeartContainer", anchor.transform);
+            Ui.Set(display, "_animator", board.GetComponent<Animator>());
+            Ui.Set(display, "_rotateFaceCamera", false);
+            var animator = board.GetComponent<Animator>();
+            player.SetActive(true);
+            anchor.SetActive(true);
+            board.SetActive(true);
+            EngineLoop.RunFrames(60);
+            Assert.True(display.Setup, "The board sets up a second after the level loads");
+            var hearts = new List<Transform>();
+            foreach (Transform t in board.transform) if (t != anchor.transform) hearts.Add(t);
+            Assert.Equal(3, hearts.Count); // one a point of the player's max health
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.Equal(new Vector3(0.25f * i, 0f, 0f), hearts[i].localPosition);
+                Assert.True(hearts[i].Find("Visuals/Full").gameObject.activeSelf && !hearts[i].Find("Visuals/Empty").gameObject.activeSelf);
+            }
+
+            // Shown, it hides again after two seconds; the pause menu keeps it up until it closes.
+            UIHeartDisplay.Show();
+            Assert.False(animator.GetBool("ScaleOut"));
+            EngineLoop.RunFrames(90);
+            Assert.False(animator.GetBool("ScaleOut"));
+            EngineLoop.RunFrames(15);
+            Assert.True(animator.GetBool("ScaleOut"));
+            UIHeartDisplay.ShowPause();
+            EngineLoop.RunFrames(150);
+            Assert.False(animator.GetBool("ScaleOut"));
+            UIHeartDisplay.ShowPause(false);
+            EngineLoop.RunFrames(2);
+            Assert.True(animator.GetBool("ScaleOut"));
+
+            // A second board leaves the first in charge and turns itself off.
+            var second = Ui.Object("Hearts2", null, typeof(UIHeartDisplay));
+            second.SetActive(true);
+            EngineLoop.RunFrames(2);
+            Assert.False(second.activeSelf);
+            Assert.True(UIHeartDisplay.Instance == display);
+            board.SetActive(false);
+            Object.Destroy(player);
+            Object.Destroy(levelSettings);
         }
     }
 }

@@ -1,4 +1,8 @@
+using I2.Loc;
 using InControl;
+using Playful.SuperLucky.UI;
+using TMPro;
+using UnityEngine.UI;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Ui;
 using UnityEngine;
@@ -24,7 +28,7 @@ namespace Tests.UiMenus
             for (var t = target.GetType(); t != null; t = t.BaseType)
             {
                 var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
+                if (f != null) { f.SetValue(target, value is string name && f.FieldType.IsEnum ? System.Enum.Parse(f.FieldType, name) : value); return target; }
             }
             throw new System.MissingFieldException(target.GetType().Name, field);
         }
@@ -53,6 +57,19 @@ namespace Tests.UiMenus
         {
             Settle();
             if (SceneManager.GetActiveScene().name != "TitleScreen") Load("TitleScreen");
+        }
+
+        // A hint bar as the menus hold it: a hidden cell (label and key icon) that each hint copies.
+        public static UIActionBar ActionBar(Transform parent)
+        {
+            var bar = Object("ActionBar", parent, typeof(RectTransform), typeof(UIActionBar)).GetComponent<UIActionBar>();
+            var cell = Object("Cell", bar.transform, typeof(RectTransform), typeof(UIActionBarCell)).GetComponent<UIActionBarCell>();
+            var icon = Object("Icon", cell.transform, typeof(RectTransform), typeof(RawImage));
+            Object("Key", icon.transform, typeof(RectTransform), typeof(TextMeshProUGUI));
+            var label = Object("Label", cell.transform, typeof(RectTransform), typeof(TextMeshProUGUI), typeof(Localize));
+            Set(cell, "_actionText", label.GetComponent<Localize>());
+            Set(cell, "_actionIcon", icon.GetComponent<RawImage>());
+            return Set(bar, "_actionBarCell", cell);
         }
 
         // A key press as the player makes it: down for a few frames, then up, and a pause before the next.

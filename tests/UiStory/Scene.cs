@@ -55,9 +55,11 @@ namespace Tests.UiStory
             go.AddComponent<PlayerVisualController>().VisualAnchor = rig;
             var controller = go.AddComponent<PlayerController>();
             controller.Collider = go.AddComponent<CharacterController>();
+            controller.Collider.center = new Vector3(0f, 1f, 0f);
             controller.BodyCollider = go.AddComponent<CapsuleCollider>();
             controller.Pusher = go.AddComponent<Rigidbody>();
             controller.Pusher.isKinematic = true;
+            go.AddComponent<PlayerAttackController>();
             Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
             go.SetActive(true);
             return go;

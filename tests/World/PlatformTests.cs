@@ -62,9 +62,14 @@ namespace Tests.World
             EngineLoop.RunFrames(51); // fifty physics steps after Start: a quarter turn
             Assert.Equal(90f, spinner.transform.eulerAngles.y, 1);
 
-            var pause = TimeController.AddModifier(spinner, 0f, 0);
+            var pauseMenu = new GameObject("PauseMenu");
+            TimeController.AddModifier(pauseMenu, 0f, 0);
             EngineLoop.RunFrames(50);
             Assert.Equal(90f, spinner.transform.eulerAngles.y, 1);
+
+            Object.Destroy(pauseMenu); // the pause ends with its menu, time runs again from the next frame on
+            EngineLoop.RunFrames(52);
+            Assert.Equal(180f, spinner.transform.eulerAngles.y, 1);
         }
     }
 }

@@ -1,11 +1,111 @@
+using System.Collections.Generic;
 using System.Reflection;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.Events;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Records;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Tests.World
 {
     // Plays the scene's part: objects with the serialized fields a scene or asset would hold.
     static class Scene
     {
+        public const string Level = "SC_GatheringGolems_01";
+        public const string Hub = "Chapter01_Hub_Skyworld";
+
+        // The player enters a scene through the game's own load; the scene's objects are built as it loads
+        // (a level holds things that reset at checkpoints, a hub its region's door manager).
+        public static void Enter(string name, GameHook.LoadType type = GameHook.LoadType.Start)
+        {
+            if (type == GameHook.LoadType.Start && SceneManager.GetActiveScene().name == name)
+            {
+                Enter(Hub); // the game never starts the scene it is in again: the player goes by the hub
+            }
+            System.Action<UnityEngine.SceneManagement.Scene, LoadSceneMode> build = (scene, mode) =>
+            {
+                if (scene.name != name) return;
+                if (name.Contains("_Hub_"))
+                {
+                    var doors = Object("HubDoors").AddComponent<Playful.SuperLucky.Ui.HubDoorsManager>();
+                    Set(doors, "_regionName", "Skyworld");
+                    Set(doors, "Doors", new GameObject[0]);
+                    doors.gameObject.SetActive(true);
+                }
+                else
+                {
+                    Object("Crate").AddComponent<Playful.SuperLucky._Old.Checkpoint.Resettable>().gameObject.SetActive(true);
+                }
+            };
+            SceneManager.sceneLoaded += build;
+            if (type != GameHook.LoadType.HubTransition) GameHook.Instance.LoadScene(name, type);
+            GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == name && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
+                && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+            SceneManager.sceneLoaded -= build;
+        }
+
+        // A trinket as the level holds it, with its reward asset; active unless under an inactive parent.
+        public static Trinket Trinket(string name, TrinketType type, int value, RecordPermanence permanence = RecordPermanence.Level, Transform parent = null, Vector3 position = default(Vector3))
+        {
+            var go = Object(name, parent, position);
+            var reward = ScriptableObject.CreateInstance<TrinketRewardData>();
+            reward.Init(type, value);
+            go.AddComponent<Playful.Unity.Events.LocalEvents>(); // its own events, as a pickup prefab holds them
+            var trinket = go.AddComponent<Trinket>();
+            trinket.SetRewardData(reward);
+            Set(trinket, "_destroyOnTrigger", true);
+            Set(trinket, "_initialPermanence", permanence);
+            go.SetActive(true);
+            return trinket;
+        }
+
+        // The player's tail swipe reaching a trinket.
+        public static void Swipe(Component trinket)
+        {
+            trinket.SendEvent(new SwipeInteractionEvent(trinket, null, 1, 0, Vector3.forward, 1f, 1f, null, null, false));
+        }
+
+        // The player as a level holds it: body, controller with its default motor, tail swipe and visual rig. Its
+        // unset serialized strings, arrays and lists get what a scene holds in place of null.
+        public static PlayerController Player(Vector3 position = default(Vector3))
+        {
+            var go = Object("Player", null, position);
+            go.tag = "Player";
+            var visual = go.AddComponent<PlayerVisualController>();
+            var rig = new GameObject("Rig");
+            rig.transform.SetParent(go.transform, false);
+            rig.AddComponent<Animator>();
+            visual.VisualAnchor = rig;
+            var player = go.AddComponent<PlayerController>();
+            player.Collider = go.AddComponent<CharacterController>();
+            player.BodyCollider = go.AddComponent<CapsuleCollider>();
+            player.Pusher = go.AddComponent<Rigidbody>();
+            player.Pusher.isKinematic = true;
+            player.TailSwipeEnabled = true;
+            Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            go.AddComponent<PlayerAttackController>();
+            foreach (var c in go.GetComponentsInChildren<Component>(true))
+            {
+                for (var t = c.GetType(); t != null && t.Assembly == c.GetType().Assembly; t = t.BaseType)
+                {
+                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (f.GetValue(c) != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                        var ft = f.FieldType;
+                        if (ft == typeof(string)) f.SetValue(c, "");
+                        else if (ft.IsArray) f.SetValue(c, System.Array.CreateInstance(ft.GetElementType(), 0));
+                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, System.Activator.CreateInstance(ft));
+                    }
+                }
+            }
+            go.SetActive(true);
+            return player;
+        }
+
         public static T Set<T>(T target, string field, object value)
         {
             for (var t = target.GetType(); t != null; t = t.BaseType)

@@ -648,6 +648,8 @@ public class MaterialInstanceController : MonoBehaviour
 		}
 		// Re-enabled first because a finished whole-object fade to 0 disables the renderer.
 		_renderer.enabled = true;
+		// Waits a frame first, so the caller has stored this routine's handle before the routine can clear it.
+		yield return null;
 
 		float duration;
 		int fadeParameterId;

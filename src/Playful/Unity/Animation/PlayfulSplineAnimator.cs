@@ -7,9 +7,8 @@ namespace Playful.Unity.Animation
 {
     /// <summary>
     /// Moves its object along a Spline at Speed units per second until it reaches EndParam, facing
-    /// along the spline (against it when GoBackwards). A looping spline is treated as closed, so
-    /// the way through the seam between 1 and 0 is taken when it is shorter. Shared triggers
-    /// StartTrigger and StopTrigger start and stop the movement.
+    /// along the spline (against it when GoBackwards). Shared triggers StartTrigger and StopTrigger
+    /// start and stop the movement.
     /// </summary>
     public class PlayfulSplineAnimator : MonoBehaviour
     {
@@ -105,11 +104,6 @@ namespace Playful.Unity.Animation
             float length = FollowSpline.Length;
             float step = length > 0f ? Speed * Time.deltaTime / length : 1f;
             float delta = EndParam - _param;
-            if (LoopSpline && Mathf.Abs(delta) > 0.5f)
-            {
-                // Through the seam is the shorter way round a closed spline.
-                delta -= Mathf.Sign(delta);
-            }
             if (Mathf.Abs(delta) <= step)
             {
                 _param = EndParam;

@@ -1,0 +1,214 @@
+using InControl;
+using Playful.Events;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Motors.Player;
+using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Player
+{
+    [Collection("Game Player")]
+    public class PlayerTests
+    {
+        static void Frames(int n) { EngineLoop.RunFrames(n); }
+
+        static void Hurt(PlayerController player, DamageType type = DamageType.Default)
+        {
+            player.SendEvent(new DamageInteractionEvent(player.transform, type, 1));
+        }
+
+        [Fact]
+        public void TheStickWalksThePlayerAndJumpAndBurrowSwitchItsStateAndMotor()
+        {
+            using (var s = new PlayerScene())
+            {
+                var start = s.P.position;
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                Frames(30);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+                Assert.True(s.P.position.x - start.x > 2f, "walked right: " + s.P.position);
+                Assert.Equal(0f, s.P.position.z, 2);
+                Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                Assert.Equal(PlayerMoveState.InAir, s.Player.MoveState);
+                Assert.Equal(PlayerJumpType.Normal, s.Player.JumpType);
+                float y = s.P.position.y;
+                Frames(5);
+                Assert.True(s.P.position.y > y, "rising");
+
+                // Over a pit (the player has sunk into the floor: no collision solver), burrow dives: the controller's
+                // state change hands the player to the dive motor; landing hands it back.
+                s.Floor.SetActive(false);
+                GameBoot.RunUntil(() => s.Player.Velocity.y < 0f, 100);
+                s.Pad.GetControl(InputControlType.RightTrigger).SetValue(1f);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Diving, 30);
+                s.Pad.GetControl(InputControlType.RightTrigger).SetValue(0f);
+                Assert.IsType<PlayerDiveMotor>(s.Player.ActiveMotor);
+                Frames(30);
+                Assert.Equal(PlayerControllerState.Diving, s.Player.ControllerState);
+                s.Floor.SetActive(true);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 300);
+                Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+            }
+        }
+
+        [Fact]
+        public void WalkingIntoAPoleGrabsItTheStickClimbsItAndJumpLeavesIt()
+        {
+            ClimbingPole pole = null;
+            using (var s = new PlayerScene(scene =>
+            {
+                var go = PlayerScene.Object("Pole", new Vector3(1.5f, 0f, 0f));
+                var box = go.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(1f, 200f, 1f);
+                pole = go.AddComponent<ClimbingPole>();
+                pole.StartAnchor = PlayerScene.Object("Bottom", new Vector3(1.5f, -100f, 0f), go.transform).transform;
+                pole.EndAnchor = PlayerScene.Object("Top", new Vector3(1.5f, 100f, 0f), go.transform).transform;
+                go.SetActive(true);
+            }))
+            {
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Climbing, 60);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+                Assert.Same(pole, s.Player.ActivePole);
+                Assert.IsType<PlayerPoleClimbingMotor>(s.Player.ActiveMotor);
+                Frames(5);
+                float y = s.P.position.y;
+                s.Pad.GetControl(InputControlType.LeftStickUp).SetValue(1f);
+                Frames(20);
+                s.Pad.GetControl(InputControlType.LeftStickUp).SetValue(0f);
+                Assert.True(s.P.position.y > y + 1f, "climbed: " + s.P.position);
+                Assert.Equal(1.5f, s.P.position.x, 2);
+
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                Assert.Equal(PlayerControllerState.Default, s.Player.ControllerState);
+                Assert.Null(s.Player.ActivePole);
+                Assert.Equal(PlayerJumpType.ClimbUp, s.Player.JumpType);
+                Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+            }
+        }
+
+        [Fact]
+        public void ALockedPlayerIgnoresTheStick()
+        {
+            using (var s = new PlayerScene())
+            {
+                var lockOwner = new GameObject("Lock");
+                s.Player.AddInputLock(lockOwner);
+                var start = s.P.position;
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                Frames(20);
+                Assert.Equal(start.x, s.P.position.x, 3);
+                s.Player.RemoveInputLock(lockOwner);
+                Frames(20);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+                Assert.True(s.P.position.x > start.x + 1f);
+            }
+        }
+
+        // A level with a checkpoint flag at x = 3 that the player walks through.
+        static PlayerScene CheckpointLevel()
+        {
+            CheckpointTrigger checkpoint = null;
+            var s = new PlayerScene(scene =>
+            {
+                var flag = PlayerScene.Object("Checkpoint01", new Vector3(3f, 0f, 0f), new GameObject("Checkpoints").transform);
+                var box = flag.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(1f, 100f, 1f);
+                checkpoint = flag.AddComponent<CheckpointTrigger>();
+                flag.SetActive(true);
+            });
+            s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+            GameBoot.RunUntil(() => checkpoint.Triggered, 100);
+            s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+            Assert.Equal(new Vector3(3f, 0f, 0f), CheckpointManager.CheckpointPosition);
+            Assert.Equal(PlayerScene.Level, CheckpointManager.CheckpointScene);
+            Frames(20);
+            return s;
+        }
+
+        static void ReloadedAtTheCheckpoint(PlayerScene s)
+        {
+            GameBoot.RunUntil(() => s.Builds == 2, 1000);
+            s.WaitForPlayer();
+            Assert.Equal(3f, s.P.position.x, 3);
+            Assert.Equal(0f, s.P.position.z, 3);
+            Assert.Equal(3, s.Player.Health.CurrentHealth);
+        }
+
+        [Fact]
+        public void DamageTakesHeartsAndTheLastOneKillsAndRespawnsAtTheLastCheckpoint()
+        {
+            using (var s = CheckpointLevel())
+            {
+
+                Hurt(s.Player);
+                Assert.Equal(2, s.Player.Health.CurrentHealth);
+                Frames(60);
+                Hurt(s.Player);
+                Frames(60);
+                Assert.Equal(1, s.Player.Health.CurrentHealth);
+                var dying = s.Player;
+                Hurt(dying);
+                Assert.Equal(PlayerControllerState.Dead, dying.ControllerState);
+                Assert.True(dying.IsDead);
+                Assert.False(dying.SetDesiredControllerState(PlayerControllerState.Diving));
+
+                // The death reloads the level; the new player starts at the checkpoint with full health.
+                ReloadedAtTheCheckpoint(s);
+                Assert.NotSame(dying, s.Player);
+            }
+        }
+
+        [Fact]
+        public void AHitFreezesThePlayerAndHitsDuringTheFreezeAreRefusedButAPitStillHurts()
+        {
+            using (var s = new PlayerScene())
+            {
+                Hurt(s.Player);
+                Assert.Equal(2, s.Player.Health.CurrentHealth);
+                Assert.False(s.Player.MovementEnabled);
+                Hurt(s.Player);
+                Assert.Equal(2, s.Player.Health.CurrentHealth);
+                Hurt(s.Player, DamageType.BottomlessPit);
+                Assert.Equal(1, s.Player.Health.CurrentHealth);
+                GameBoot.RunUntil(() => s.Player.MovementEnabled, 100);
+            }
+        }
+
+        [Fact]
+        public void FallingBelowTheLevelCostsAHeartAndWarpsBackToTheCheckpointButKillsOnTheLastHeart()
+        {
+            using (var s = CheckpointLevel())
+            {
+                var settings = GameConfiguration.Instance.ActiveLevelSettings;
+                settings.DeathY = s.P.position.y - 3f;
+                s.Floor.SetActive(false);
+                GameBoot.RunUntil(() => s.Player.IsDoingFallRespawnSequence, 200);
+                s.Floor.SetActive(true);
+                GameBoot.RunUntil(() => !s.Player.IsDoingFallRespawnSequence, 200);
+                Assert.Equal(new Vector3(3f, 0f, 0f), s.P.position);
+                Assert.Equal(2, s.Player.Health.CurrentHealth);
+                s.WaitForPlayer();
+
+                Hurt(s.Player);
+                Assert.Equal(1, s.Player.Health.CurrentHealth);
+                settings.DeathY = s.P.position.y - 3f;
+                s.Floor.SetActive(false);
+                GameBoot.RunUntil(() => s.Player.IsDead, 200);
+                Assert.False(s.Player.IsDoingFallRespawnSequence);
+                ReloadedAtTheCheckpoint(s);
+            }
+        }
+    }
+}
