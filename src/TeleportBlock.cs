@@ -125,7 +125,7 @@ public class TeleportBlock : MonoBehaviour
         // Make the player jump in a specified direction.
         player.ForceJump(_launchPlayerForward ? transform.forward : Vector3.up);
 
-        GlobalFadeController.ReleaseFadeOut(this);
+        GlobalFadeController.ReleaseFadeOutFireAndForget(this);
 
         if (!_instantlyWarp)
         {

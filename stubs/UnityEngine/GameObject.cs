@@ -305,12 +305,14 @@ namespace UnityEngine
             bool wasActive = activeInHierarchy;
             Transform t = transform; // held: the transform leaves the component list below
             for (int i = t.childCount - 1; i >= 0; i--) t.GetChild(i).gameObject.DestroyNow();
+            // The transform goes last, so the others' OnDisable and OnDestroy still reach it.
             foreach (var c in _components.ToArray())
             {
-                if (c._destroyed) continue;
+                if (c._destroyed || c == t) continue;
                 if (wasActive) c.OnBecameInactive();
                 c.DestroyComponent();
             }
+            t.DestroyComponent();
             t.DetachFromParent();
             _destroyed = true;
             EngineLoop.Unregister(this);

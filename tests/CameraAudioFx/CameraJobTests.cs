@@ -138,6 +138,7 @@ namespace Tests.CameraAudioFx
         // The game loads the level; the scene's objects are there when it reports the load.
         void LoadLevel(Action alsoInScene = null)
         {
+            bool built = false;
             Action<UnityEngine.SceneManagement.Scene, LoadSceneMode> build = null;
             build = (scene, mode) =>
             {
@@ -145,10 +146,11 @@ namespace Tests.CameraAudioFx
                 SceneManager.sceneLoaded -= build;
                 BuildLevel();
                 alsoInScene?.Invoke();
+                built = true;
             };
             SceneManager.sceneLoaded += build;
             GameHook.Instance.LoadScene(LevelName);
-            GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == LevelName && !Game.IsLoadingLevel
+            GameBoot.RunUntil(() => built && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
                 && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
             EngineLoop.RunFrames(10);
             // The stand-in's casts find no ground, so the player's own motion (falling, carrying on) is switched off;

@@ -7,20 +7,12 @@ using Xunit;
 
 namespace Tests.CameraAudioFx
 {
+    [Collection("Game CameraAudioFx")]
     public class EffectsJobTests
     {
         public EffectsJobTests()
         {
-            EngineLoop.Reset();
-        }
-
-        // The boot scene: the game's configuration and its audio.
-        static void Boot()
-        {
-            new GameObject("GameConfiguration").AddComponent<GameConfiguration>();
-            Scene.SoundEngine();
-            new GameObject("PlayfulAudioEngine").AddComponent<PlayfulAudioEngineWwise>();
-            EngineLoop.RunFrames(2);
+            GameBoot.Ensure();
         }
 
         // An effect prefab: the asset the game instantiates, kept out of the way.
@@ -36,7 +28,6 @@ namespace Tests.CameraAudioFx
         [Fact]
         public void EffectsSpawnWhereTheGameAsksFollowingTheirSourceWhenAttachedAndPostTheirSound()
         {
-            Boot();
             Effect.RegisterEffect("Sparkle", "Sfx_Sparkle", Prefab("SparkleFx", true));
             Effect.RegisterEffect("Puff", null, Prefab("PuffFx", false));
             var chest = new GameObject("Chest") { layer = 9 };
@@ -54,11 +45,19 @@ namespace Tests.CameraAudioFx
             Assert.Equal(new Vector3(0f, 1f, 0f), puff.transform.position);
 
             // A game listener can swap the effect each time it plays.
-            GlobalEvents.Node.RegisterEventHandler<EffectReplacementEvent>(e =>
+            System.Action<EffectReplacementEvent> swap = e =>
             {
                 if (e.EffectString == "Sparkle") e.ReplacementEffectSetup = new Effect.EffectSetup { Name = "Puff", Prefab = puff };
-            });
-            Assert.Null(chest.transform.PlayEffect("Sparkle").transform.parent);
+            };
+            GlobalEvents.Node.RegisterEventHandler(swap);
+            try
+            {
+                Assert.Null(chest.transform.PlayEffect("Sparkle").transform.parent);
+            }
+            finally
+            {
+                GlobalEvents.Node.RemoveEventHandler(swap);
+            }
 
             // A name without a setup plays as a sound at the spot, and is remembered.
             Assert.Null(Effect.Play("Vox_Cheer", null, Vector3.zero));
@@ -70,7 +69,6 @@ namespace Tests.CameraAudioFx
         [Fact]
         public void FlashColorFlashesInstancedCopiesOfTheChildMaterialsAndHandsThemBack()
         {
-            Boot();
             var shared = new Material(Shader.Find("SuperLucky/Character"));
             shared.SetColor("_FlashColor", new Color(0f, 0f, 0f, 0f));
             var unflashable = new Material(Shader.Find("SuperLucky/Rock"));

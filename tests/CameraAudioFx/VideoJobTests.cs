@@ -68,8 +68,18 @@ namespace Tests.CameraAudioFx
             EngineLoop.RunFrames(45);
             Assert.True(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
             // The first intro seen leads on to the level that follows it.
-            GameBoot.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "HubLuckysHouse" && !GameHook.ReloadingLevel
-                && !Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+            bool loaded = false;
+            System.Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> onLoad = (loadedScene, mode) => loaded |= loadedScene.name == "HubLuckysHouse";
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += onLoad;
+            try
+            {
+                GameBoot.RunUntil(() => loaded && !GameHook.ReloadingLevel && !Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady
+                    && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+            }
+            finally
+            {
+                UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoad;
+            }
         }
     }
 }

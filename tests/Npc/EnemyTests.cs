@@ -39,7 +39,7 @@ namespace Tests.Npc
             var npc = Scene.Enemy("Steggie", position, health);
             npc.transform.rotation = Quaternion.LookRotation(-position);
             npc.CaresAboutFallingWithTarget = false;
-            npc.BounceOnSwipe = false;
+            npc.BounceOnSwipe = false; // one that flies off a swipe also takes the bounce's hit
             npc.gameObject.AddComponent<GroundWaypointMotor>();
             npc.gameObject.AddComponent<NPCTargetPlayerElement>();
             npc.ActiveController = npc.gameObject.AddComponent<T>();
@@ -91,6 +91,23 @@ namespace Tests.Npc
             GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
             GameBoot.RunUntil(() => npc.Waypoint != Vector3.zero, 100);
             Assert.Equal(npc.transform.position + new Vector3(0, 0, 2), npc.Waypoint);
+        }
+
+        [Fact]
+        public void AmbusherStaysBuriedUntilThePlayerComesThenJumpsOut()
+        {
+            var npc = Aggro<NPCAmbushController>(new Vector3(0, 0, 6), 1);
+            npc.GetComponent<NPCTargetPlayerElement>().ChecksForTargetWhileStunned = true;
+            var body = npc.GetComponent<Rigidbody>();
+            EngineLoop.RunFrames(1);
+            Assert.Equal(NPCState.Stunned, npc.State);
+            Assert.True(body.isKinematic);
+
+            GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
+            Assert.Equal(NPCState.Idle, npc.State);
+            Assert.False(body.isKinematic);
+            Assert.Equal(Mathf.Sqrt(2f * 2f * 9.81f), body.velocity.y, 2);
+            Assert.True(npc.WaitRemaining > 0f);
         }
 
         // Only a hit type its damage responses take changes its health: a swipe does nothing, a kick hurts and stuns.

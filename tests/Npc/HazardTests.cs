@@ -43,8 +43,7 @@ namespace Tests.Npc
             go.AddComponent<SphereCollider>();
             go.AddComponent<ProjectileMover>().ForwardEffect = Scene.Object("MarkerTrail");
             var p = go.AddComponent<Projectile>();
-            Scene.Activate(go);
-            go.SetActive(false);
+            Scene.Fill(go);
             return p;
         }
 

@@ -21,6 +21,8 @@ namespace Tests.Player
 
         public void Dispose()
         {
+            Keyboard.Release(Key.Escape);
+            Keyboard.Release(Key.K);
             InputManager.DetachDevice(_pad);
             EngineLoop.RunFrames(1);
         }

@@ -150,6 +150,7 @@ namespace Tests.Player
             Set(dive, "_diveTargetingSensor", Sensor(go));
             Set(go.AddComponent<PlayerPoleClimbingMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Climbing });
             Set(go.AddComponent<PlayerGlideMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Gliding });
+            Set(go.AddComponent<PlayerPerchingMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Perching });
             player.ClimbAnchor = Object("ClimbAnchor", new Vector3(0f, 1.5f, 0f), go.transform).transform;
             go.AddComponent<PlayerAttackController>();
             Player = player;

@@ -98,6 +98,32 @@ namespace Tests.Player
         }
 
         [Fact]
+        public void APerchPointPullsThePlayerOntoItAndJumpLeavesIt()
+        {
+            using (var s = new PlayerScene())
+            {
+                var perch = PlayerScene.Object("Perch", s.P.position + new Vector3(2f, 0f, 0f));
+                var box = perch.AddComponent<BoxCollider>();
+                box.isTrigger = true;
+                box.size = new Vector3(1f, 100f, 1f);
+                perch.AddComponent<PlayerPerchPoint>();
+                perch.SetActive(true);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Perching, 60);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+                Assert.IsType<PlayerPerchingMotor>(s.Player.ActiveMotor);
+                GameBoot.RunUntil(() => Vector3.Distance(s.P.position, perch.transform.position) < 0.1f, 100);
+
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                Assert.Equal(PlayerControllerState.Default, s.Player.ControllerState);
+                Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+                Assert.True(s.Player.Velocity.y > 0f);
+            }
+        }
+
+        [Fact]
         public void ALockedPlayerIgnoresTheStick()
         {
             using (var s = new PlayerScene())

@@ -61,11 +61,15 @@ namespace Tests.Save
         public void ALostLifeGoesBackToTheLastCheckpointAndANewStartForgetsTheLevel()
         {
             var records = Play.FreshSave();
-            Play.Load(Play.Level, GameHook.LoadType.Start);
-            var crate = Play.Add<RememberDestruction>("Crate");
-            var late = Play.Add<RememberDestruction>("LateCrate");
-            var ball = Play.Add<RememberPosition>("Ball", new Vector3(1, 0, 0));
-            EngineLoop.RunFrames(2);
+            RememberDestruction crate = null, late = null;
+            RememberPosition ball = null;
+            System.Action level = () =>
+            {
+                crate = Play.Add<RememberDestruction>("Crate");
+                late = Play.Add<RememberDestruction>("LateCrate");
+                ball = Play.Add<RememberPosition>("Ball", new Vector3(1, 0, 0));
+            };
+            Play.Load(Play.Level, GameHook.LoadType.Start, level);
 
             records.LevelStats.TotalCoins.Increment(5);
             Object.Destroy(crate.gameObject);
@@ -77,20 +81,15 @@ namespace Tests.Save
             Object.Destroy(late.gameObject);
             ball.transform.position = new Vector3(9, 0, 9);
             EngineLoop.RunFrames(1);
-            Play.Load(Play.Level, GameHook.LoadType.LifeLost);
-
-            crate = Play.Add<RememberDestruction>("Crate");
-            late = Play.Add<RememberDestruction>("LateCrate");
-            ball = Play.Add<RememberPosition>("Ball", new Vector3(1, 0, 0));
-            EngineLoop.RunFrames(2);
+            Play.Load(Play.Level, GameHook.LoadType.LifeLost, level);
             Assert.Equal(5, records.LevelStats.TotalCoins.GetIntValue());
             Assert.True(crate == null);
             Assert.True(late != null);
             Assert.Equal(new Vector3(4, 0, 2), ball.transform.position);
 
-            Play.Load(Play.Level, GameHook.LoadType.Start); // started over
+            Play.Load(Play.Level, GameHook.LoadType.Start, level); // started over
             Assert.Equal(0, records.LevelStats.TotalCoins.GetIntValue());
-            Assert.True(Play.Add<RememberDestruction>("Crate") != null);
+            Assert.True(crate != null);
         }
 
         [Fact]

@@ -53,12 +53,13 @@ namespace Tests.Save
         }
 
         [Fact]
-        public void ALostLifeDropsTheEventsSinceTheCheckpoint()
+        public void ALostLifeDropsTheEventsSinceTheCheckpointButTheSequencedLetters()
         {
             _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 5));
             _records.UpgradeCheckpointPermanence(); // a checkpoint is reached
             _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 3));
             _tracker.PostStatEvent(new DistanceBurrowedStatEvent(2000, Level, Region));
+            _tracker.PostStatEvent(new SequencedCollectibleStatEvent(SequencedCollectibleStatEvent.SequencedType.Lucky, 2, 1, Level, Region));
             Play.Load(Level, GameHook.LoadType.LifeLost);
 
             Play.LeaveToHub();
@@ -66,6 +67,7 @@ namespace Tests.Save
             Assert.Equal(0, _records.ProfileStats.DistanceBurrowed.GetIntValue());
             SteamUserStats.GetAchievement("ACH_BURROWDISTANCE", out bool burrowed);
             Assert.False(burrowed);
+            Assert.Equal(1f, _tracker.GetStatValue("SequencedCollectible." + Level + ".Lucky.2")); // letters are kept after a death
         }
 
         [Fact]

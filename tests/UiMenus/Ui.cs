@@ -36,8 +36,10 @@ namespace Tests.UiMenus
         // Frames until no load runs, the level is ready and the loading screen and the fade are gone.
         public static void Settle()
         {
+            try {
             GameBoot.RunUntil(() => !GameHook.ReloadingLevel && !global::Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady
                 && !UiLoadingScreen.Instance.gameObject.activeSelf && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+            } catch (System.Exception) { throw new System.Exception("DBG " + SceneManager.GetActiveScene().name + GameHook.ReloadingLevel + global::Game.IsLoadingLevel + GameConfiguration.Instance.IsSceneActiveAndReady + UiLoadingScreen.Instance.gameObject.activeSelf + GlobalFadeController.IsPartiallyFadedOut); }
         }
 
         // Loads a scene through GameHook, as the game's menus do, and waits until it is loaded and ready.

@@ -13,6 +13,7 @@ using Xunit;
 
 namespace Tests.UiStory
 {
+    // Timeline clips, AnimationAction sequences, Transforminator and animatic subtitles on the objects a scene holds.
     public class CutsceneTests
     {
         public CutsceneTests()
@@ -20,7 +21,7 @@ namespace Tests.UiStory
             EngineLoop.Reset();
         }
 
-        // A director playing a timeline whose track is bound to a label's Localize.
+        // A director playing a timeline of one track, bound to the given scene object.
         static PlayableDirector Director<TTrack>(out TTrack track, Object binding) where TTrack : TrackAsset
         {
             var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
@@ -247,6 +248,7 @@ namespace Tests.UiStory
             canvas.gameObject.SetActive(true);
             Assert.False(canvas.enabled);
 
+            bool enabled = PersistentSettings.Instance.SubtitlesEnabled;
             PersistentSettings.Instance.SubtitlesEnabled = false;
             SharedTrigger.Send("HubIntro_CinematicStarted", null);
             PersistentSettings.Instance.SubtitlesEnabled = true;
@@ -265,6 +267,7 @@ namespace Tests.UiStory
             EngineLoop.RunFrames(60);
             Assert.Equal(string.Empty, text.text);
             Assert.False(canvas.enabled);
+            PersistentSettings.Instance.SubtitlesEnabled = enabled;
         }
     }
 }

@@ -41,7 +41,8 @@ namespace Tests.UiStory
                 new[] { "npc_secret", "A secret.", "Un secret.", "" },
                 new[] { "npc_slow", "<speed=0.5>Slow down.</speed>", "<speed=0.5>Lentement.</speed>", "" },
                 new[] { "intro_sub", "Long ago...", "Il y a longtemps...", "" },
-                new[] { "name_fox", "Fox", "Renard", "" });
+                new[] { "name_fox", "Fox", "Renard", "" },
+                new[] { "npc_wave", "<animation=wave>Hi</animation> you", "<animation=wave>Oh</animation> toi", "" });
             LocalizationManager.CurrentLanguage = "English";
             SharedTrigger.RegisterOnMessageSentCb(_onSent = (name, context, signal) => _sent.Add(name));
             EngineLoop.RunFrames(2);
@@ -120,8 +121,11 @@ namespace Tests.UiStory
 
             _restore = () => actors.RemoveAt(actors.Count - 1);
 
+            var box = (GameObject)Scene.Get(dialogue, "_dialogueBox");
+            Assert.False(box.activeSelf);
             speaker.DoDialogueStack();
             Assert.True(dialogue.DialogueShown);
+            Assert.True(box.activeSelf);
             Assert.Equal("Hello there!", text.text);
             Assert.Equal(0, text.maxVisibleCharacters);
             Assert.True(animator.GetBool("Talking Happy"));
@@ -155,6 +159,7 @@ namespace Tests.UiStory
             Assert.DoesNotContain("npc_done", _sent);
             Press();
             Assert.False(dialogue.DialogueShown);
+            Assert.False(box.activeSelf);
             Assert.False(InputLocks.HasLock(speaker));
             Assert.Contains("npc_done", _sent);
         }
@@ -185,6 +190,28 @@ namespace Tests.UiStory
             Assert.Equal(new[] { "npc_done", "npc_done" }, _sent);
         }
     
+        [Fact]
+        public void ATextAnimationOfTheSpeakerRegistryMovesOnlyTheLettersOfItsTag()
+        {
+            var wave = ScriptableObject.CreateInstance<TextAnimation>();
+            wave.AnimationComponents = new[] { new TextAnimation.TextAnimationComponent { Axis = TextAnimation.AnimationAxis.Y, DisplacementOverTime = AnimationCurve.Linear(0f, 0.5f, 1000f, 0.5f) } };
+            var registry = (List<NpcSpeakerRegistry.AnimationTagAssociation>)Scene.Get(DialogueManager.Instance.SpeakerRegistry, "_textAnimationAssociations");
+            registry.Add(new NpcSpeakerRegistry.AnimationTagAssociation { Name = "wave", Animation = wave });
+            _restore = () => registry.RemoveAt(registry.Count - 1);
+            TMP_Text text = DialogueManager.Instance.DialogueText;
+
+            Speaker(NpcSpeaker.PlayMode.TopValid, Line("npc_wave")).DoDialogueStack();
+            EngineLoop.RunFrames(30);
+            Assert.Equal("Hi you", text.text);
+            Vector3[] vertices = text.mesh.vertices;
+            float Top(int character) => vertices[text.textInfo.characterInfo[character].vertexIndex + 1].y;
+            Assert.Equal(0.5f, Top(0), 3);
+            Assert.Equal(0.5f, Top(1), 3);
+            Assert.Equal(0f, Top(3), 3);
+            Press();
+            Assert.False(DialogueManager.Instance.DialogueShown);
+        }
+
         // A cutscene step: a helper started by hand, with its director (and timeline) below it.
         static TimelineHelper Step(string name, TimelineAsset timeline, string endTrigger, out PlayableDirector director)
         {

@@ -13,10 +13,15 @@ using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Utilities;
+using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Timeline;
 using Playful.Unity.Events;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
+using UnityEngine.Timeline;
 using Xunit;
 
 namespace Tests.UiStory
@@ -34,6 +39,7 @@ namespace Tests.UiStory
         Camera[] _shots;
 
         readonly Vector3 _gravity = Physics.gravity;
+        Action _restore;
 
         public LevelTests()
         {
@@ -46,6 +52,7 @@ namespace Tests.UiStory
         public void Dispose()
         {
             SharedTrigger.RemoveOnMessageSentCb(_onSent);
+            _restore?.Invoke();
             foreach (var go in _built) if (go != null) UnityEngine.Object.Destroy(go);
             EngineLoop.RunFrames(1);
             Physics.gravity = _gravity;
@@ -318,6 +325,70 @@ namespace Tests.UiStory
             {
                 InputManager.DetachDevice(pad);
             }
+        }
+    
+        [Fact]
+        public void AMandatorySpeakerStartsTalkingByItselfWhenThePlayerComesNearButOnlyOnce()
+        {
+            NpcSpeaker speaker = null;
+            LoadLevel(() =>
+            {
+                var npc = Add("Guard");
+                npc.transform.position = new Vector3(12f, 0f, 0f);
+                speaker = npc.AddComponent<NpcSpeaker>();
+                speaker.Type = NpcSpeaker.DialogueType.LegacyMandatory;
+                speaker.DialogueStack = new DialogueStackV2(new[] { "pop_2" });
+                npc.SetActive(true);
+            });
+            GameBoot.RunUntil(() => !PlayerController.Instance.HasInputLock, 300);
+            Assert.False(DialogueManager.Instance.DialogueShown);
+
+            speaker.transform.position = new Vector3(2f, 0f, 0f);
+            EngineLoop.RunFrames(2);
+            Assert.True(DialogueManager.Instance.DialogueShown);
+            Assert.Equal("Bye now.", DialogueManager.Instance.DialogueText.text);
+            EngineLoop.RunFrames(30);
+            Press();
+            Assert.False(DialogueManager.Instance.DialogueShown);
+            EngineLoop.RunFrames(100);
+            Assert.False(DialogueManager.Instance.DialogueShown);
+        }
+
+        [Fact]
+        public void ATallyTimelineCountsTheCoinsOfTheLevelUpOverItsTimedClip()
+        {
+            LoadLevel(() => { });
+            // The player has picked up coins in this run.
+            var coins = SuperLuckyRecordManager.Instance.LevelStats.TotalCoins;
+            float before = coins.GetValue();
+            _restore = () => coins.SetValue(before);
+            TrinketRewardManager.CollectPendingCoins(120 - (int)before);
+            var label = Add("CoinCount");
+            var text = label.AddComponent<TextMeshPro>();
+            label.SetActive(true);
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            var track = timeline.CreateTrack<PlayableTrack>("coins");
+            foreach (var (state, length) in new[] { ("PreCount", 0.5), ("TimedCount", 1.0), ("PostCount", 0.5) })
+            {
+                TimelineClip clip = track.CreateClip<CoinCounterStateClip>();
+                clip.duration = length;
+                Scene.Set(clip.asset, "_showState", state);
+                Scene.Set(clip.asset, "_coinText", new ExposedReference<TMP_Text> { exposedName = "coinText" });
+            }
+            var directorObject = Add("Tally");
+            var director = directorObject.AddComponent<PlayableDirector>();
+            director.playOnAwake = false;
+            director.playableAsset = timeline;
+            director.SetReferenceValue("coinText", text);
+            directorObject.SetActive(true);
+            director.Play();
+
+            EngineLoop.RunFrames(12);
+            Assert.Equal("0/300", text.text);
+            EngineLoop.RunFrames(38);
+            Assert.InRange(int.Parse(text.text.Split('/')[0]), 55, 65);
+            EngineLoop.RunFrames(40);
+            Assert.Equal("120/300", text.text);
         }
     }
 }

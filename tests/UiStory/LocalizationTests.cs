@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using I2.Loc;
 using Playful.Events;
 using Playful.SuperLucky.UI;
@@ -9,6 +8,7 @@ using Xunit;
 
 namespace Tests.UiStory
 {
+    // Localized labels through I2, the fonts of the game's font store and the style sheets of those fonts.
     public class LocalizationTests
     {
         public LocalizationTests()
@@ -76,9 +76,10 @@ namespace Tests.UiStory
             Assert.Equal("menu_credits", untranslated.text);
 
             // The saved language applies at once: texts, fonts, and the style of the new font.
+            string saved = PersistentSettings.Instance.LanguageCodeSetting;
             PersistentSettings.Instance.LanguageCodeSetting = "ja";
             PersistentSettings.Instance.ApplySettings();
-            PersistentSettings.Instance.LanguageCodeSetting = string.Empty;
+            PersistentSettings.Instance.LanguageCodeSetting = saved;
             Assert.Equal("Japanese", LocalizationManager.CurrentLanguage);
             Assert.Equal("プレイ", label.text);
             Assert.Same(japanese, label.font);

@@ -1,11 +1,19 @@
 using System.Collections.Generic;
 using Playful.Events;
+using Playful.SuperLucky.Gameplay;
+using Playful.SuperLucky.Gameplay.Minigames;
+using Playful.SuperLucky.Gameplay.Minigames.BalloonDash;
 using Playful.SuperLucky.Gameplay.Minigames.Tesla;
+using Playful.SuperLucky.Gameplay.Motors;
+using Playful.SuperLucky.Gameplay.Pickups;
+using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Records;
 using Playful.Unity.Animation;
 using Playful.Unity.Events;
+using SuperLucky.Gameplay.Pickups;
 using UnityEngine;
 using Xunit;
 
@@ -160,6 +168,155 @@ namespace Tests.World
             EngineLoop.RunFrames(30);
             Assert.Equal(-15f, pawn.transform.position.x, 1);
             Assert.Equal(1, solved);
+        }
+
+        [Fact]
+        public void BalloonDashTakesThePlayerAboardAndAHitInTheLastTenSecondsStillWins()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player();
+            var minigame = Scene.Object("Minigame").AddComponent<MinigameManager>();
+            Scene.Set(minigame, "_minigameDuration", 10.5f);
+            Scene.Set(minigame, "_endMinigameTriggerToSend", "");
+            minigame.gameObject.SetActive(true);
+            var balloon = Scene.Object("Balloon", null, new Vector3(0f, 20f, 0f));
+            var basket = Scene.Object("Basket", balloon.transform);
+            basket.SetActive(true);
+            balloon.AddComponent<BalloonDashMotor>();
+            var dash = balloon.AddComponent<BalloonDashController>();
+            Scene.Set(dash, "_basketLuckyTransform", basket.transform);
+            MinigameManager.MinigameEndResult? result = null;
+            GlobalEvents.Node.RegisterEventHandler<MinigameManager.MinigameOverEvent>(e => result = e.Result);
+            balloon.SetActive(true);
+            EngineLoop.RunFrames(5);
+            Assert.Same(basket.transform, player.transform.parent); // the player rides in the basket
+
+            EngineLoop.RunFrames(50); // 9.4 s left
+            dash.SendEvent(new DamageInteractionEvent(minigame));
+            Assert.Equal(MinigameManager.MinigameEndResult.Win, result);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
+        public void ABrokenCrateSpillsItsRingOfShimmersWhichCountAsCoinsWhenTaken()
+        {
+            Scene.Enter(Scene.Level);
+            var spill = ScriptableObject.CreateInstance<PickupSpawnData>();
+            Scene.Set(spill, "_spawnType", PickupSpawnData.SpawnType.Prefab);
+            Scene.Set(spill, "_prefab", Resources.Load<GameObject>("Prefabs/Pickups/CollectableStar"));
+            Scene.Set(spill, "_pattern", PickupSpawnData.SpawnPattern.Ring);
+            Scene.Set(spill, "_spawnCount", 4);
+            Scene.Set(spill, "_deliveryDuration", 0.2f);
+            var crate = Scene.Object("Crate", null, new Vector3(0f, 0f, 10f)).AddComponent<SpawnPickupOnDestroy>();
+            Scene.Set(crate, "_pickupSpawnData", spill);
+            Scene.Set(crate, "_randomizeRotation", false);
+            crate.gameObject.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Assert.Empty(Object.FindObjectsOfType<Trinket>());
+
+            Object.Destroy(crate.gameObject); // smashed
+            EngineLoop.RunFrames(15); // the shimmers bloop in one after another
+            var shimmers = Object.FindObjectsOfType<Trinket>();
+            Assert.Equal(4, shimmers.Length);
+            Assert.All(shimmers, s => Assert.Equal(2f, Vector3.Distance(s.transform.position, new Vector3(0f, 0f, 10f)), 3));
+            Assert.All(shimmers, s => Assert.True(s.IgnorePermanence));
+
+            var coins = SuperLuckyRecordManager.Instance.LevelStats.TotalCoins;
+            int before = coins.GetIntValue();
+            foreach (var shimmer in shimmers) Scene.Swipe(shimmer);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(before + 4, coins.GetIntValue());
+            Assert.Empty(Object.FindObjectsOfType<Trinket>());
+        }
+
+        [Fact]
+        public void TeleportBlockPullsThePlayerInThenWarpsItToTheTargetWithItsCollidersOffMeanwhile()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player(new Vector3(1f, 0f, 0f));
+            var target = Scene.Object("Target", null, new Vector3(30f, 5f, 0f));
+            target.AddComponent<BoxCollider>();
+            var block = Scene.Object("Block", null, new Vector3(0f, 0f, 0f));
+            var blockCollider = block.AddComponent<BoxCollider>();
+            block.AddComponent<LocalEvents>();
+            var teleport = block.AddComponent<TeleportBlock>();
+            Scene.Set(teleport, "_target", target.transform);
+            foreach (var go in new[] { target, block }) go.SetActive(true);
+            EngineLoop.RunFrames(2);
+
+            teleport.SendEvent(new PlayerCollisionEvent(player, blockCollider, Vector3.up)); // the player lands on it
+            EngineLoop.RunFrames(30); // pulled onto the block while the screen goes dark
+            Assert.False(blockCollider.enabled || target.GetComponent<BoxCollider>().enabled);
+            Assert.Equal(0f, player.transform.position.x, 1);
+            EngineLoop.RunFrames(50);
+            Assert.InRange(player.transform.position.x, 29f, 31f);
+            Assert.InRange(player.transform.position.y, 4f, 8f);
+            EngineLoop.RunFrames(60); // a short while after landing the blocks take the player again, in full light
+            Assert.True(blockCollider.enabled && target.GetComponent<BoxCollider>().enabled);
+            Assert.False(GlobalFadeController.IsPartiallyFadedOut);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
+        public void APlayerFallingOffTheLevelComesBackAtTheWaypointNearestWhereItLastStood()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player();
+            foreach (var x in new[] { 45f, 60f })
+            {
+                var waypoint = Scene.Object("Waypoint", null, new Vector3(x, 0f, 0f));
+                waypoint.AddComponent<RespawnWaypoint>();
+                waypoint.SetActive(true);
+            }
+            EngineLoop.RunFrames(2);
+            player.Warp(new Vector3(40f, 0f, 0f), true, false); // last stood here
+            EngineLoop.RunFrames(2);
+            player.Health.MaxHealth = player.Health.CurrentHealth = 3;
+
+            player.transform.position = new Vector3(40f, GameConfiguration.Instance.ActiveLevelSettings.DeathY - 5f, 0f);
+            EngineLoop.RunFrames(120);
+            Assert.Equal(new Vector3(45f, 0f, 0f), player.transform.position);
+            Assert.Equal(2, player.Health.CurrentHealth); // the fall costs a heart
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
+        public void AllFiveLuckyLettersAndThreeHundredCoinsEachEarnTheLevelsCloverOnce()
+        {
+            Scene.Enter(Scene.Level);
+            var listener = Scene.Object("Listener").AddComponent<MonoBehaviourProbe>();
+            listener.gameObject.SetActive(true);
+            int letterClovers = 0, coinClovers = 0;
+            SharedTrigger.Listen(listener, () => letterClovers++, TrinketRewardManager.LuckyLettersCloverCollectTrigger);
+            SharedTrigger.Listen(listener, () => coinClovers++, TrinketRewardManager.CoinCloverCollectTrigger);
+            bool hadLetters = TrinketRewardManager.HasCollected(CollectionStatusType.AllLettersClover);
+            bool hadCoins = TrinketRewardManager.HasCollected(CollectionStatusType.CoinCountClover);
+            var letters = new Trinket[5];
+            for (int i = 0; i < 5; i++) letters[i] = Scene.Trinket("Letter" + i, TrinketType.LuckLetter, i);
+            var purse = Scene.Trinket("Purse", TrinketType.Coin, 299 - SuperLuckyRecordManager.Instance.LevelStats.TotalCoins.GetIntValue());
+            var coin = Scene.Trinket("Coin", TrinketType.Coin, 1);
+            EngineLoop.RunFrames(1);
+
+            for (int i = 0; i < 4; i++) Scene.Swipe(letters[i]);
+            Assert.True(TrinketRewardManager.HasCollected(CollectionStatusType.LuckyLetterK));
+            Assert.Equal(hadLetters, TrinketRewardManager.HasCollected(CollectionStatusType.AllLettersClover));
+            Scene.Swipe(letters[4]);
+            Assert.True(TrinketRewardManager.HasCollected(CollectionStatusType.AllLettersClover));
+            Assert.Equal(hadLetters ? 0 : 1, letterClovers);
+
+            Scene.Swipe(purse);
+            Assert.Equal(hadCoins, TrinketRewardManager.HasCollected(CollectionStatusType.CoinCountClover));
+            Scene.Swipe(coin);
+            Assert.True(TrinketRewardManager.HasCollected(CollectionStatusType.CoinCountClover));
+            Assert.Equal(hadCoins ? 0 : 1, coinClovers);
+            var more = Scene.Trinket("Coin2", TrinketType.Coin, 1);
+            EngineLoop.RunFrames(1);
+            Scene.Swipe(more); // past the mark the clover is not given again
+            Assert.Equal(hadCoins ? 0 : 1, coinClovers);
+            EngineLoop.RunFrames(1);
         }
     }
 }

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Playful.SuperLucky.Gameplay.Minigames;
+using Playful.SuperLucky.Gameplay.Minigames.CarnivalRace;
+using Playful.SuperLucky.Gameplay.Minigames.Marble;
+using SuperLucky.Gameplay.Minigames.Marble;
 using Playful.SuperLucky.Gameplay.Minigames.ShootingGallery;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Utilities;
@@ -100,6 +103,111 @@ namespace Tests.World
 
             Assert.Equal(20, gallery.GetPointTotal());
             Assert.Equal(MinigameManager.MinigameEndResult.Win, result);
+        }
+    
+        // A racer crossing a waypoint's trigger volume.
+        static void Cross(CarnivalRaceWaypoint waypoint, Component racer)
+        {
+            waypoint.SendMessage("OnTriggerEnter", racer.GetComponent<Collider>());
+        }
+
+        [Fact]
+        public void CarnivalRaceCountsLapsOnlyThroughTheWaypointsInOrderAndNamesTheWinner()
+        {
+            var player = Scene.Player();
+            var race = Scene.Object("Race").AddComponent<CarnivalRaceManager>();
+            race.NumberOfLaps = 1;
+            var waypoints = new CarnivalRaceWaypoint[3];
+            for (int i = 0; i < 3; i++) waypoints[i] = Scene.Object("Waypoint" + i, race.transform, new Vector3(10f * i, 0f, 0f)).AddComponent<CarnivalRaceWaypoint>();
+            for (int i = 0; i < 3; i++)
+            {
+                Scene.Set(waypoints[i], "_raceManager", race);
+                Scene.Set(waypoints[i], "_acceptablePreviousWaypoints", new[] { waypoints[(i + 2) % 3] });
+            }
+            Scene.Set(waypoints[0], "_finishLine", true);
+            var rivalGo = Scene.Object("Rival");
+            rivalGo.AddComponent<SphereCollider>();
+            var rival = rivalGo.AddComponent<CarnivalRacer>();
+            rival.MyManager = race;
+            Scene.Set(race, "_waypoints", waypoints);
+            Scene.Set(race, "_racers", new List<CarnivalRacer> { rival });
+            Scene.Set(race, "_startTrigger", "race_start");
+            Scene.Set(race, "_triggerToSendPlayer", "race_won");
+            Scene.Set(race, "_triggerToSendOpponent", "race_lost");
+            Scene.Set(race, "_lapEvents", new[] { new CarnivalRaceLapEvent { LapCount = 1, TriggerToSend = "final_lap" } });
+            var sent = new List<string>();
+            var listener = new GameObject("Listener").AddComponent<MonoBehaviourProbe>();
+            foreach (var name in new[] { "race_won", "race_lost", "final_lap" }) SharedTrigger.Listen(listener, () => sent.Add(name), name);
+            foreach (var go in new[] { race.gameObject, rivalGo }) go.SetActive(true);
+            foreach (var w in waypoints) w.gameObject.SetActive(true);
+            EngineLoop.RunFrames(1);
+            var racer = player.GetComponent<CarnivalRacer>();
+            Assert.Equal(2, racer.CurrentWaypointIndex); // parked on the last waypoint: the finish is next
+
+            Cross(waypoints[0], player); // before the start nothing counts
+            Assert.Equal(0, racer.CurrentLap);
+            SharedTrigger.Send(race, "race_start");
+            Cross(waypoints[0], player);
+            Assert.Equal(1, racer.CurrentLap);
+            Cross(waypoints[2], player); // a shortcut back to the line is not taken
+            Cross(waypoints[0], player);
+            Assert.Equal(1, racer.CurrentLap);
+            Cross(waypoints[0], rival);
+            Cross(waypoints[1], player);
+            Cross(waypoints[2], player);
+            Cross(waypoints[0], player);
+            Assert.Equal(new[] { "final_lap", "race_won" }, sent);
+            Assert.Same(racer, race.Winner);
+            Assert.False(race.RaceStarted);
+            Assert.Equal(0, rival.CurrentLap); // everyone is back on the grid
+
+            SharedTrigger.Send(race, "race_start");
+            foreach (var i in new[] { 0, 1, 2, 0 }) Cross(waypoints[i], rival);
+            Assert.Same(rival, race.Winner);
+            Assert.Equal("race_lost", sent[sent.Count - 1]);
+        }
+    
+        [Fact]
+        public void MarbleSocketDrawsTheMarbleInHoldsItThenFiresItOutAndAOneUseSocketStaysSpent()
+        {
+            var player = Scene.Player(new Vector3(0.3f, 0f, 5.6f)); // the player rolls as the marble
+            player.gameObject.AddComponent<SphereCollider>();
+            var marble = player.gameObject.AddComponent<MarbleController>();
+            var socket = Scene.Object("Socket").AddComponent<MarbleSocket>();
+            var cup = Scene.Object("Cup", socket.transform, new Vector3(0f, 0f, 5f));
+            var unused = Scene.Object("Unused", socket.transform);
+            var used = Scene.Object("Used", socket.transform);
+            unused.SetActive(true);
+            Scene.Set(socket, "_socketPosition", cup.transform);
+            Scene.Set(socket, "_onlyOneUse", true);
+            Scene.Set(socket, "_unusedVisual", unused);
+            Scene.Set(socket, "_usedVisual", used);
+            Scene.Set(socket, "_marbleEnterTrigger", "marble_in");
+            Scene.Set(socket, "_marbleExitTrigger", "marble_out");
+            Scene.Set(socket, "_activationTrigger", "socket_fired");
+            var sent = new List<string>();
+            var listener = new GameObject("Listener").AddComponent<MonoBehaviourProbe>();
+            foreach (var name in new[] { "marble_in", "marble_out", "socket_fired" }) SharedTrigger.Listen(listener, () => sent.Add(name), name);
+            socket.gameObject.SetActive(true);
+            EngineLoop.RunFrames(1);
+
+            socket.SendMessage("OnTriggerEnter", (Collider)player.GetComponent<SphereCollider>());
+            EngineLoop.RunFrames(10); // drawn in at ten units a second to one radius in front of the cup, and held
+            Assert.Equal(new Vector3(0f, 0f, 5.5f), player.transform.position);
+            Assert.Equal(new[] { "marble_in" }, sent);
+            Assert.True(marble.Body.isKinematic);
+
+            GameBoot.RunUntil(() => sent.Count > 1, 30); // held for half a second, then fired along the cup's facing
+            Assert.Equal(new[] { "marble_in", "marble_out", "socket_fired" }, sent);
+            Assert.False(marble.Body.isKinematic);
+            Assert.Equal(10f, marble.Body.velocity.z, 3);
+            Assert.True(used.activeSelf && !unused.activeSelf);
+
+            player.transform.position = new Vector3(0f, 0f, 5.5f);
+            EngineLoop.RunFrames(20);
+            socket.SendMessage("OnTriggerEnter", (Collider)player.GetComponent<SphereCollider>());
+            EngineLoop.RunFrames(20);
+            Assert.Equal(3, sent.Count); // a spent one-use socket takes no marble
         }
     }
 }

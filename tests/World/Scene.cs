@@ -18,8 +18,8 @@ namespace Tests.World
         public const string Level = "SC_GatheringGolems_01";
         public const string Hub = "Chapter01_Hub_Skyworld";
 
-        // The player enters a scene through the game's own load; the scene's objects are built as it loads
-        // (a level holds things that reset at checkpoints, a hub its region's door manager).
+        // The player enters a scene through the game's own load; the scene's objects are built as it loads (its level
+        // settings; a level holds things that reset at checkpoints, a hub its region's door manager).
         public static void Enter(string name, GameHook.LoadType type = GameHook.LoadType.Start)
         {
             if (type == GameHook.LoadType.Start && SceneManager.GetActiveScene().name == name)
@@ -29,6 +29,7 @@ namespace Tests.World
             System.Action<UnityEngine.SceneManagement.Scene, LoadSceneMode> build = (scene, mode) =>
             {
                 if (scene.name != name) return;
+                Activate(Object("LevelSettings").AddComponent<Playful.SuperLucky.Config.LevelSettings>().gameObject);
                 if (name.Contains("_Hub_"))
                 {
                     var doors = Object("HubDoors").AddComponent<Playful.SuperLucky.Ui.HubDoorsManager>();
@@ -69,8 +70,7 @@ namespace Tests.World
             trinket.SendEvent(new SwipeInteractionEvent(trinket, null, 1, 0, Vector3.forward, 1f, 1f, null, null, false));
         }
 
-        // The player as a level holds it: body, controller with its default motor, tail swipe and visual rig. Its
-        // unset serialized strings, arrays and lists get what a scene holds in place of null.
+        // The player as a level holds it: body, controller with its default motor, tail swipe and visual rig.
         public static PlayerController Player(Vector3 position = default(Vector3))
         {
             var go = Object("Player", null, position);
@@ -88,6 +88,14 @@ namespace Tests.World
             player.TailSwipeEnabled = true;
             Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
             go.AddComponent<PlayerAttackController>();
+            Activate(go);
+            return player;
+        }
+
+        // Activates an object built with Object, its unset serialized strings, arrays and lists first given what a
+        // scene holds in place of null.
+        public static GameObject Activate(GameObject go)
+        {
             foreach (var c in go.GetComponentsInChildren<Component>(true))
             {
                 for (var t = c.GetType(); t != null && t.Assembly == c.GetType().Assembly; t = t.BaseType)
@@ -103,7 +111,7 @@ namespace Tests.World
                 }
             }
             go.SetActive(true);
-            return player;
+            return go;
         }
 
         public static T Set<T>(T target, string field, object value)

@@ -41,6 +41,7 @@ namespace Tests.World
             var stats = SuperLuckyRecordManager.Instance.LevelStats;
             Assert.Same(SuperLuckyRecordManager.Instance.GetLevelStats(Level), stats);
             int coins = stats.TotalCoins.GetIntValue();
+            int collected = map.GetRegionCollectedShamrockCount("Skyworld"); // the other clovers of the run so far
             var coinA = Scene.Trinket("CoinA", TrinketType.Coin, 1);
             var coinB = Scene.Trinket("CoinB", TrinketType.Coin, 1);
             var clover = Scene.Trinket("HiddenClover", TrinketType.Shamrock, 2, RecordPermanence.Disk);
@@ -60,8 +61,8 @@ namespace Tests.World
             Assert.True(TrinketRewardManager.HasCollected(CollectionStatusType.HiddenClover));
             Assert.False(TrinketRewardManager.HasCollected(CollectionStatusType.LevelCompletion));
             Assert.Equal(new[] { 1 }, Playful.SuperLucky.Ui.ShamrockCollectionManager.Instance.GetNewShamrockCollections());
-            Assert.Equal(1, map.GetRegionCollectedShamrockCount("Skyworld"));
-            Assert.Equal(25, map.GetRegionShamrockCompletedProgress("Skyworld"));
+            Assert.Equal(collected + 1, map.GetRegionCollectedShamrockCount("Skyworld"));
+            Assert.Equal(100 * (collected + 1) / 4, map.GetRegionShamrockCompletedProgress("Skyworld"));
 
             // The level's exit takes the player to the region's hub, where the clover stays counted.
             SharedTrigger.Send(exit, "exit_to_map");
@@ -69,7 +70,7 @@ namespace Tests.World
             Assert.Equal(GameHook.LoadType.HubTransition, GameHook.Instance.LastLoadType);
             Assert.Equal("Skyworld", map.GetCurrentRegionId());
             Assert.True(map.IsCurrentLevelRegionHub());
-            Assert.Equal(1, map.GetRegionCollectedShamrockCount("Skyworld"));
+            Assert.Equal(collected + 1, map.GetRegionCollectedShamrockCount("Skyworld"));
             Assert.Same(map.GetLevelInfo(Level), map.GetCachedMetaData(Level).LevelInfo);
 
             // Back in the level, the clover's trinket is gone for good.
@@ -78,7 +79,7 @@ namespace Tests.World
             EngineLoop.RunFrames(2);
             Assert.True(again == null);
             Assert.Equal(1, SuperLuckyRecordManager.Instance.LevelStats.GetPermanentIntStat(TrinketRewardManager.HiddenCloverId));
-            Assert.Equal(1, map.GetRegionCollectedShamrockCount("Skyworld"));
+            Assert.Equal(collected + 1, map.GetRegionCollectedShamrockCount("Skyworld"));
         }
     }
 }
