@@ -25,12 +25,14 @@ namespace Tests.UiMenus
         public HudTests()
         {
             GameBoot.Ensure();
+            Ui.BuildScenes(true);
             Ui.BackToTitle();
         }
 
         public void Dispose()
         {
             Ui.BackToTitle();
+            Ui.BuildScenes(false);
         }
 
         [Fact]

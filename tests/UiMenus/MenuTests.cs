@@ -25,12 +25,14 @@ namespace Tests.UiMenus
         public MenuTests()
         {
             GameBoot.Ensure();
+            Ui.BuildScenes(true);
             Ui.BackToTitle();
         }
 
         public void Dispose()
         {
             Ui.BackToTitle();
+            Ui.BuildScenes(false);
         }
 
         // The pause menu as GameHook opens it when the player presses the menu button.

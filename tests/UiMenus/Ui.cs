@@ -36,10 +36,8 @@ namespace Tests.UiMenus
         // Frames until no load runs, the level is ready and the loading screen and the fade are gone.
         public static void Settle()
         {
-            try {
             GameBoot.RunUntil(() => !GameHook.ReloadingLevel && !global::Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady
                 && !UiLoadingScreen.Instance.gameObject.activeSelf && !GlobalFadeController.IsPartiallyFadedOut, 2000);
-            } catch (System.Exception) { throw new System.Exception("DBG " + SceneManager.GetActiveScene().name + GameHook.ReloadingLevel + global::Game.IsLoadingLevel + GameConfiguration.Instance.IsSceneActiveAndReady + UiLoadingScreen.Instance.gameObject.activeSelf + GlobalFadeController.IsPartiallyFadedOut); }
         }
 
         // Loads a scene through GameHook, as the game's menus do, and waits until it is loaded and ready.
@@ -52,6 +50,23 @@ namespace Tests.UiMenus
             GameBoot.RunUntil(() => loaded, 2000);
             SceneManager.sceneLoaded -= onLoaded;
             Settle();
+        }
+
+        // Builds what a loaded scene holds (scenes are not written): a hub, its region's door manager.
+        static void BuildScene(Scene scene, LoadSceneMode mode)
+        {
+            if (!GameConfiguration.IsHubScene(scene.name)) return;
+            var doors = Object("HubDoors", null, typeof(HubDoorsManager)).GetComponent<HubDoorsManager>();
+            Set(doors, "_regionName", "Skyworld");
+            Set(doors, "Doors", new GameObject[0]);
+            doors.gameObject.SetActive(true);
+        }
+
+        // While a test runs, each scene the game loads gets its objects.
+        public static void BuildScenes(bool on)
+        {
+            SceneManager.sceneLoaded -= BuildScene;
+            if (on) SceneManager.sceneLoaded += BuildScene;
         }
 
         // Leaves the shared game as the boot left it: settled on the title screen.

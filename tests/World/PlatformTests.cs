@@ -1,5 +1,9 @@
 using System.Collections.Generic;
+using Playful.Events;
 using Playful.SuperLucky.Gameplay.Platforms;
+using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Interactions;
+using Playful.Unity.Events;
 using UnityEngine;
 using Xunit;
 
@@ -70,6 +74,56 @@ namespace Tests.World
             Object.Destroy(pauseMenu); // the pause ends with its menu, time runs again from the next frame on
             EngineLoop.RunFrames(52);
             Assert.Equal(180f, spinner.transform.eulerAngles.y, 1);
+        }
+    
+        [Fact]
+        public void SinkingPlatformWaitsSinksRisesAgainAndHoldsStillWhileTheGameIsPaused()
+        {
+            var player = Scene.Player(new Vector3(0f, 1f, 0f));
+            var platform = Platform<PlatformSinking>("Sinking", Vector3.zero);
+            platform.gameObject.AddComponent<LocalEvents>();
+            platform.gameObject.AddComponent<Rigidbody>();
+            Scene.Set(platform, "_sinkDuration", 1f);
+            platform.gameObject.SetActive(true);
+            EngineLoop.RunFrames(1);
+
+            platform.SendEvent(new PlayerCollisionEvent(player, null, Vector3.up)); // the player lands on it
+            platform.SendEvent(new PlayerCollisionEvent(player, null, Vector3.up));
+            EngineLoop.RunFrames(95); // two seconds' grace
+            Assert.Equal(0f, platform.transform.position.y, 3);
+            EngineLoop.RunFrames(55); // down it goes, five units in a second
+            Assert.Equal(-5f, platform.transform.position.y, 2);
+
+            var pauseMenu = new GameObject("PauseMenu");
+            TimeController.AddModifier(pauseMenu, 0f, 0);
+            EngineLoop.RunFrames(400);
+            Assert.Equal(-5f, platform.transform.position.y, 2);
+            Object.Destroy(pauseMenu);
+            EngineLoop.RunFrames(310); // five seconds down, then a second to rise
+            Assert.Equal(0f, platform.transform.position.y, 2);
+        }
+
+        [Fact]
+        public void FallingPlankTipsOverOnceIntoItsRestPose()
+        {
+            var plank = Scene.Object("Plank", null, new Vector3(0f, 4f, 0f));
+            plank.AddComponent<LocalEvents>();
+            var rest = Scene.Object("Rest", null, new Vector3(2f, 0f, 0f));
+            rest.transform.rotation = Quaternion.Euler(0f, 0f, -90f);
+            var falling = plank.AddComponent<FallingPlank>();
+            falling.RestAnchor = rest.transform;
+            falling.TransformToMove = plank.transform;
+            falling.FallDuration = 1f;
+            plank.SetActive(true);
+            EngineLoop.RunFrames(1);
+
+            falling.SendEvent(new DamageInteractionEvent(falling)); // knocked
+            EngineLoop.RunFrames(25); // half way by half time
+            Assert.Equal(1f, plank.transform.position.x, 2);
+            Assert.Equal(2f, plank.transform.position.y, 2);
+            EngineLoop.RunFrames(30);
+            Assert.Equal(new Vector3(2f, 0f, 0f), plank.transform.position);
+            Assert.Equal(270f, plank.transform.eulerAngles.z, 1);
         }
     }
 }

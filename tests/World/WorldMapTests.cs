@@ -81,5 +81,21 @@ namespace Tests.World
             Assert.Equal(1, SuperLuckyRecordManager.Instance.LevelStats.GetPermanentIntStat(TrinketRewardManager.HiddenCloverId));
             Assert.Equal(collected + 1, map.GetRegionCollectedShamrockCount("Skyworld"));
         }
+
+        [Fact]
+        public void TheMetamapKnowsItsOwnLevelSoAWorldChosenThereIsReachedByAHubTransition()
+        {
+            var map = TypeRegistry.Resolve<IWorldMapManager>();
+            Scene.Enter(Level);
+            GameHook.Instance.LoadMetamap(); // back to Lucky's house from the level
+            Scene.Enter(GameHook.MetaMapLevel, GameHook.LoadType.HubTransition);
+            Assert.Equal("HubLuckysHouse", map.GetCurrentLevelInfo().Scene);
+            Assert.False(map.GetCurrentLevelInfo().IsMain);
+
+            GameHook.Instance.LoadScene(map.GetRegionHubLevel("Skyworld").Scene, GameHook.LoadType.HubTransition); // the world picked from the metamap
+            Scene.Enter(Scene.Hub, GameHook.LoadType.HubTransition);
+            Assert.Equal("Skyworld", map.GetCurrentRegionId());
+            Assert.Equal(Scene.Hub, SuperLuckyRecordManager.Instance.ProfileStats.LastVisitedHub.GetValue());
+        }
     }
 }

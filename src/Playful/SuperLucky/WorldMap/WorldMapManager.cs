@@ -166,6 +166,10 @@ namespace Playful.SuperLucky.WorldMap
             return GetRegionHubLevel(GetCurrentRegionId());
         }
 
+        /// <summary>
+        /// A level's info from its region, or from its own meta when it belongs to no region (the
+        /// metamap).
+        /// </summary>
         public LevelInfo GetLevelInfo(string levelName)
         {
             EnsureLoaded();
@@ -177,7 +181,8 @@ namespace Playful.SuperLucky.WorldMap
                     return info;
                 }
             }
-            return null;
+            LevelMeta meta = GetCachedMetaData(levelName);
+            return meta != null ? meta.LevelInfo : null;
         }
 
         public bool IsCurrentLevelRegionHub()
