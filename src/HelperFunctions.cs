@@ -89,7 +89,8 @@ public static partial class HelperFunctions
     {
         Type type = original.GetType();
         Component copy = destination.AddComponent(type);
-        for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
+        // The engine's own state (started, enabled) is not a script field and is not copied.
+        for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 field.SetValue(copy, field.GetValue(original));
         return (T)copy;

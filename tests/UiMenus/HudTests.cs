@@ -1,19 +1,19 @@
 using System.Collections.Generic;
 using I2.Loc;
+using InControl;
 using Playful.SuperLucky.Config;
 using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
-using InControl;
-using PLayful.SuperLucky.Ui;
-using Playful.SuperLucky.Sequences;
-using Playful.SuperLucky.Timeline;
-using UnityEngine.Playables;
-using UnityEngine.Timeline;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Records;
+using Playful.SuperLucky.Sequences;
+using Playful.SuperLucky.Timeline;
 using Playful.SuperLucky.Ui;
+using PLayful.SuperLucky.Ui;
 using TMPro;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 using UnityEngine;
 using Xunit;
 

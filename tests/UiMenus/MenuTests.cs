@@ -1,20 +1,20 @@
 using System.Collections.Generic;
 using Cinemachine;
 using InControl;
-using Playful.SuperLucky.Player;
-using Playful.SuperLucky.Ui.Costume;
 using Playful.SuperLucky.Gameplay.GameProgress;
-using Playful.SuperLucky.Ui.MapScreen;
-using Playful.Unity.Animation;
+using Playful.SuperLucky.Player;
 using Playful.SuperLucky.Records;
-using Playful.SuperLucky.UI;
+using Playful.SuperLucky.Ui.Costume;
+using Playful.SuperLucky.Ui.MapScreen;
 using Playful.SuperLucky.UI.PauseScreen;
+using Playful.SuperLucky.Ui;
+using Playful.SuperLucky.UI;
+using Playful.Unity.Animation;
 using Playful.Unity.Events;
 using TMPro;
 using UnityEngine.Playables;
-using Playful.SuperLucky.Ui;
-using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine;
 using Xunit;
 
 namespace Tests.UiMenus

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using I2.Loc;
 using InControl;
-using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Input;
+using Playful.SuperLucky.Ui;
 using Playful.Unity.Utility;
 using TMPro;
 using UnityEngine;

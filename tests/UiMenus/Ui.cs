@@ -1,12 +1,12 @@
 using I2.Loc;
 using InControl;
-using Playful.SuperLucky.UI;
-using TMPro;
-using UnityEngine.UI;
 using Playful.SuperLucky.Global;
+using Playful.SuperLucky.UI;
 using Playful.SuperLucky.Ui;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace Tests.UiMenus
 {
@@ -36,8 +36,14 @@ namespace Tests.UiMenus
         // Frames until no load runs, the level is ready and the loading screen and the fade are gone.
         public static void Settle()
         {
-            GameBoot.RunUntil(() => !GameHook.ReloadingLevel && !global::Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady
-                && !UiLoadingScreen.Instance.gameObject.activeSelf && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+            for (int i = 0; i < 2000; i++)
+            {
+                if (!GameHook.ReloadingLevel && !global::Game.IsLoadingLevel && GameConfiguration.Instance.IsSceneActiveAndReady
+                    && !UiLoadingScreen.Instance.gameObject.activeSelf && !GlobalFadeController.IsPartiallyFadedOut) return;
+                EngineLoop.RunFrames(1);
+            }
+            throw new System.TimeoutException(string.Format("{0} did not settle: loading {1}, ready {2}, loading screen {3}, faded {4}", SceneManager.GetActiveScene().name,
+                global::Game.IsLoadingLevel, GameConfiguration.Instance.IsSceneActiveAndReady, UiLoadingScreen.Instance.gameObject.activeSelf, GlobalFadeController.IsPartiallyFadedOut));
         }
 
         // Loads a scene through GameHook, as the game's menus do, and waits until it is loaded and ready.
@@ -52,10 +58,16 @@ namespace Tests.UiMenus
             Settle();
         }
 
-        // Builds what a loaded scene holds (scenes are not written): a hub, its region's door manager.
+        // Builds what a loaded scene holds (scenes are not written): a level, things that reset at its checkpoints;
+        // a hub, its region's door manager.
         static void BuildScene(Scene scene, LoadSceneMode mode)
         {
-            if (!GameConfiguration.IsHubScene(scene.name)) return;
+            if (scene.name == "TitleScreen") return;
+            if (!GameConfiguration.IsHubScene(scene.name))
+            {
+                Object("Crate", null, typeof(Playful.SuperLucky._Old.Checkpoint.Resettable)).SetActive(true);
+                return;
+            }
             var doors = Object("HubDoors", null, typeof(HubDoorsManager)).GetComponent<HubDoorsManager>();
             Set(doors, "_regionName", "Skyworld");
             Set(doors, "Doors", new GameObject[0]);

@@ -318,5 +318,78 @@ namespace Tests.World
             Assert.Equal(hadCoins ? 0 : 1, coinClovers);
             EngineLoop.RunFrames(1);
         }
+
+        [Fact]
+        public void OrbitingShimmersAppearOneByOneCircleTheirCentreAndTheRingGoesOutWhenAllAreTaken()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player(new Vector3(0f, 0f, 3f)); // close by
+            var ring = Scene.Object("Ring", null, new Vector3(0f, 1f, 0f)).AddComponent<OrbitingPickups>();
+            ring.SpawnPrefab = Resources.Load<GameObject>("Prefabs/Pickups/CollectableStar");
+            ring.Speed = 90f;
+            Assert.Equal(4, ring.ShimmerSpawnCount);
+            ring.gameObject.SetActive(true);
+            EngineLoop.RunFrames(2);
+            var shimmers = ring.GetComponentsInChildren<Trinket>(true);
+            Assert.Equal(4, shimmers.Length);
+            Assert.Equal(1, System.Array.FindAll(shimmers, s => s.gameObject.activeSelf).Length);
+            Assert.All(shimmers, s => Assert.Equal(2f, Vector3.Distance(s.transform.position, ring.transform.position), 3));
+            var first = shimmers[0].transform.position;
+            EngineLoop.RunFrames(80); // all four shown, each a quarter turn on
+            Assert.All(shimmers, s => Assert.True(s.gameObject.activeSelf));
+            Assert.All(shimmers, s => Assert.Equal(2f, Vector3.Distance(s.transform.position, ring.transform.position), 2));
+            Assert.True(Vector3.Distance(first, shimmers[0].transform.position) > 1f);
+
+            foreach (var shimmer in shimmers) Scene.Swipe(shimmer);
+            EngineLoop.RunFrames(3);
+            Assert.False(ring.gameObject.activeSelf);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
+        public void RespawnControllerBringsItsObjectBackHomeAfterItIsBrokenOrLeftAwayTooLong()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player(new Vector3(50f, 0f, 0f));
+            var egg = Scene.Object("Egg", null, new Vector3(5f, 0f, 0f));
+            egg.AddComponent<Rigidbody>();
+            var respawn = egg.AddComponent<Playful.SuperLucky.Gameplay.Interactables.RespawnController>();
+            Scene.Set(respawn, "_isPrefab", false);
+            Scene.Set(respawn, "_gameObjectReference", egg);
+            Scene.Set(respawn, "_respawnInterval", 1f);
+            Scene.Set(respawn, "_respawnDelay", 0.5f);
+            Scene.Set(respawn, "_lifetimeAwayFromHome", 2f);
+            Scene.Set(respawn, "_sendTriggerOnRespawn", "egg_respawned");
+            Scene.Activate(egg);
+            var listener = Scene.Object("Listener").AddComponent<MonoBehaviourProbe>();
+            listener.gameObject.SetActive(true);
+            int respawned = 0;
+            SharedTrigger.Listen(listener, () => respawned++, "egg_respawned");
+            EngineLoop.RunFrames(2);
+            var home = egg.transform.parent; // the egg now sits in a controller of its own
+            Assert.Equal("Egg Respawn Controller", home.name);
+
+            Object.Destroy(egg); // broken
+            EngineLoop.RunFrames(50);
+            Assert.Equal(0, home.childCount);
+            EngineLoop.RunFrames(30); // an interval and a delay later, a new egg scales in at home
+            Assert.Equal(1, home.childCount);
+            var second = home.GetChild(0);
+            Assert.Equal(new Vector3(5f, 0f, 0f), second.position);
+
+            second.position = new Vector3(15f, 0f, 0f); // knocked away and left there
+            EngineLoop.RunFrames(90);
+            Assert.True(second != null);
+            Assert.Equal(0, respawned);
+            EngineLoop.RunFrames(40); // two seconds away: it goes, and the next comes back home
+            Assert.True(respawned > 0);
+            EngineLoop.RunFrames(120);
+            Assert.True(second == null);
+            Assert.Equal(1, home.childCount);
+            Assert.Equal(new Vector3(5f, 0f, 0f), home.GetChild(0).position);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
     }
 }

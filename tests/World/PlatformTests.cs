@@ -125,5 +125,20 @@ namespace Tests.World
             Assert.Equal(new Vector3(2f, 0f, 0f), plank.transform.position);
             Assert.Equal(270f, plank.transform.eulerAngles.z, 1);
         }
+    
+        [Fact]
+        public void BobbingPlatformFollowsItsSineAboutWhereItWasPlaced()
+        {
+            var bobbing = Platform<PlatformSineBobbing>("Bobbing", new Vector3(0f, 3f, 0f));
+            bobbing.gameObject.AddComponent<Rigidbody>();
+            bobbing.BobHeight = 2f;
+            bobbing.Interval = Mathf.PI; // one bob every two seconds
+            bobbing.isAdditive = false;
+            bobbing.gameObject.SetActive(true);
+            EngineLoop.RunFrames(26); // a quarter bob: at the top
+            Assert.Equal(5f, bobbing.transform.position.y, 1);
+            EngineLoop.RunFrames(50); // the bottom
+            Assert.Equal(1f, bobbing.transform.position.y, 1);
+        }
     }
 }
