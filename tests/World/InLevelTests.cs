@@ -391,5 +391,73 @@ namespace Tests.World
             Object.Destroy(player.gameObject);
             EngineLoop.RunFrames(1);
         }
+
+        [Fact]
+        public void ASwitchThrownBeforeALostLifeIsThrownAgainOnTheRestartButAFreshStartForgetsIt()
+        {
+            int opened = 0;
+            System.Action<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> level = (scene, mode) =>
+            {
+                if (scene.name != Scene.Level) return;
+                var lever = Scene.Object("Lever");
+                lever.AddComponent<Playful.SuperLucky._Old.Checkpoint.Resettable>();
+                var sw = lever.AddComponent<ResettableTriggerSwitch>();
+                sw.TriggerNameSwitchOn = "lever_on";
+                sw.TriggerToSendSwitchOn = "door_open";
+                Scene.Activate(lever);
+                var door = Scene.Object("Door").AddComponent<MonoBehaviourProbe>();
+                door.gameObject.SetActive(true);
+                SharedTrigger.Listen(door, () => opened++, "door_open");
+            };
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += level;
+            try
+            {
+                Scene.Enter(Scene.Level);
+                EngineLoop.RunFrames(2);
+                Assert.Equal(0, opened);
+                SharedTrigger.Send(Object.FindObjectOfType<ResettableTriggerSwitch>(), "lever_on");
+                EngineLoop.RunFrames(1);
+                Assert.Equal(1, opened);
+
+                Scene.Enter(Scene.Level, GameHook.LoadType.LifeLost); // the player dies and the level restarts
+                EngineLoop.RunFrames(2);
+                Assert.Equal(2, opened); // the restarted switch is thrown again, opening the new door
+
+                Scene.Enter(Scene.Level); // a fresh start of the level
+                EngineLoop.RunFrames(2);
+                Assert.Equal(2, opened);
+            }
+            finally
+            {
+                UnityEngine.SceneManagement.SceneManager.sceneLoaded -= level;
+            }
+        }
+
+        [Fact]
+        public void ATreeDropsAShimmerOnTheFirstSwipeThenEveryThirdUntilItsTwoAreGiven()
+        {
+            Scene.Enter(Scene.Level);
+            var drop = ScriptableObject.CreateInstance<PickupSpawnData>();
+            Scene.Set(drop, "_spawnType", PickupSpawnData.SpawnType.Prefab);
+            Scene.Set(drop, "_prefab", Resources.Load<GameObject>("Prefabs/Pickups/CollectableStar"));
+            var tree = Scene.Object("Tree");
+            tree.AddComponent<Rigidbody>();
+            var shake = tree.AddComponent<SpawnPickupOnTailSwipe>();
+            Scene.Set(shake, "_pickupSpawnData", drop);
+            Scene.Set(shake, "_timesToSpawn", 2);
+            Scene.Set(shake, "_spawnEveryXSwipes", 3);
+            Scene.Set(shake, "_spawnFirstOverride", true);
+            Scene.Activate(tree);
+            EngineLoop.RunFrames(1);
+
+            var shimmers = new List<int>();
+            for (int i = 0; i < 8; i++)
+            {
+                Scene.Swipe(shake);
+                EngineLoop.RunFrames(2);
+                shimmers.Add(Object.FindObjectsOfType<Trinket>().Length);
+            }
+            Assert.Equal(new[] { 1, 1, 1, 2, 2, 2, 2, 2 }, shimmers);
+        }
     }
 }

@@ -22,13 +22,11 @@ namespace Tests.World
         // settings; a level holds things that reset at checkpoints, a hub its region's door manager).
         public static void Enter(string name, GameHook.LoadType type = GameHook.LoadType.Start)
         {
-            if (type == GameHook.LoadType.Start && SceneManager.GetActiveScene().name == name)
-            {
-                Enter(Hub); // the game never starts the scene it is in again: the player goes by the hub
-            }
+            bool loaded = false;
             System.Action<UnityEngine.SceneManagement.Scene, LoadSceneMode> build = (scene, mode) =>
             {
                 if (scene.name != name) return;
+                loaded = true;
                 Activate(Object("LevelSettings").AddComponent<Playful.SuperLucky.Config.LevelSettings>().gameObject);
                 if (name.Contains("_Hub_"))
                 {
@@ -44,7 +42,7 @@ namespace Tests.World
             };
             SceneManager.sceneLoaded += build;
             if (type != GameHook.LoadType.HubTransition) GameHook.Instance.LoadScene(name, type);
-            GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == name && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
+            GameBoot.RunUntil(() => loaded && SceneManager.GetActiveScene().name == name && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
                 && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
             SceneManager.sceneLoaded -= build;
         }
