@@ -20,7 +20,7 @@ namespace Tests.World
 
         // The player enters a scene through the game's own load; the scene's objects are built as it loads (its level
         // settings; a level holds things that reset at checkpoints, a hub its region's door manager).
-        public static void Enter(string name, GameHook.LoadType type = GameHook.LoadType.Start)
+        public static void Enter(string name, GameHook.LoadType type = GameHook.LoadType.Start, System.Action alsoInScene = null)
         {
             bool loaded = false;
             System.Action<UnityEngine.SceneManagement.Scene, LoadSceneMode> build = (scene, mode) =>
@@ -39,6 +39,7 @@ namespace Tests.World
                 {
                     Object("Crate").AddComponent<Playful.SuperLucky._Old.Checkpoint.Resettable>().gameObject.SetActive(true);
                 }
+                alsoInScene?.Invoke();
             };
             SceneManager.sceneLoaded += build;
             if (type != GameHook.LoadType.HubTransition) GameHook.Instance.LoadScene(name, type);
