@@ -35,8 +35,11 @@ namespace Tests.World
             public Transform P { get { return Player.transform; } }
             readonly List<GameObject> _built = new List<GameObject>();
 
-            public World()
+            readonly bool _cinemachine;
+
+            public World(bool cinemachine = true)
             {
+                _cinemachine = cinemachine;
                 GameBoot.Ensure();
                 InputManager.AttachDevice(Pad);
                 Scene.Enter(Scene.Level, GameHook.LoadType.Start, Build);
@@ -54,7 +57,7 @@ namespace Tests.World
 
             void Build()
             {
-                GameConfiguration.Instance.ActiveLevelSettings.UseCinemachineCamera = true;
+                GameConfiguration.Instance.ActiveLevelSettings.UseCinemachineCamera = _cinemachine;
                 Scene.Set(Add("UIScreenCostume").AddComponent<UIScreenCostume>(), "_costumeUnlock", new GameObject("Unlock").AddComponent<Animator>());
                 Add("GlobalLod").AddComponent<GlobalLod>();
                 var rig = Add("CameraRig");
@@ -74,6 +77,7 @@ namespace Tests.World
                 var idle = ScriptableObject.CreateInstance<CameraHint>();
                 Scene.Set(template, "_levelStartIdleCameraHint", idle);
                 Scene.Set(template, "_idleCameraHint", idle);
+                template.gameObject.SetActive(true); // awake before the manager copies it onto the rig
                 var freeLookObject = Add("FreeLook", rig.transform);
                 var freeLook = freeLookObject.AddComponent<CinemachineFreeLook>();
                 freeLookObject.AddComponent<CinemachineCollider>();
@@ -135,7 +139,8 @@ namespace Tests.World
             }
         }
 
-        // A burrow mound under the player sends it underground, as the mound's trigger does on contact.
+        // A burrow mound under the player sends it underground, as the mound's trigger does on contact (the burrow
+        // button's own entry casts for burrowable ground, and casts hit nothing in the stand-in).
         static void Burrow(World s)
         {
             var mound = Scene.Object("Mound", null, s.P.position).AddComponent<Playful.SuperLucky.Gameplay.Burrow.BurrowStateChanger>();
@@ -216,9 +221,29 @@ namespace Tests.World
                 Scene.Set(treasure, "_treasure", chest);
                 Scene.Set(treasure, "_rewards", rewards);
                 Scene.Set(treasure, "_rewardTrigger", "treasure_opened");
+                s.Pad.GetControl(InputControlType.Action4).SetValue(1f); // the player plays on the pad: rumble goes there
+                EngineLoop.RunFrames(1);
+                s.Pad.GetControl(InputControlType.Action4).SetValue(0f);
                 go.SetActive(true);
-                EngineLoop.RunFrames(30);
-                Assert.False(chest.activeSelf); // standing over it only hints
+                List<float> Pulses()
+                {
+                    var pulses = new List<float>();
+                    for (int i = 0; i < 40; i++)
+                    {
+                        float before = s.Pad.Vibration;
+                        EngineLoop.RunFrames(1);
+                        if (s.Pad.Vibration != before && s.Pad.Vibration > 0f) pulses.Add(s.Pad.Vibration);
+                    }
+                    return pulses;
+                }
+                // Standing near it only hints: three ever weaker rumbles, once each time the player comes near.
+                Assert.Equal(new[] { 0.25f, 0.125f, 0.0625f }, Pulses());
+                Assert.Empty(Pulses());
+                go.transform.position += new Vector3(10f, 0f, 0f);
+                EngineLoop.RunFrames(1);
+                go.transform.position -= new Vector3(10f, 0f, 0f);
+                Assert.Equal(new[] { 0.25f, 0.125f, 0.0625f }, Pulses());
+                Assert.False(chest.activeSelf);
 
                 Burrow(s);
                 EngineLoop.RunFrames(1);
@@ -236,7 +261,7 @@ namespace Tests.World
         }
 
         [Fact]
-        public void ABurrowBumpSwitchSendsItsTriggerWhenThePlayerComesIntoIt()
+        public void ABurrowBumpSwitchSendsItsTriggerWhenThePlayerComesUnderItAndNothingElseSetsItOff()
         {
             using (var s = new World())
             {
@@ -249,10 +274,15 @@ namespace Tests.World
                 go.SetActive(true);
                 int sent = 0;
                 SharedTrigger.Listen(bumpSwitch, () => sent++, "gate_open");
+                var critter = Scene.Object("Critter", null, go.transform.position + new Vector3(0f, 0f, -3f)).AddComponent<CharacterController>();
+                critter.gameObject.SetActive(true);
+                EngineLoop.RunFrames(2);
+                critter.Move(new Vector3(0f, 0f, 3f)); // anything else going through leaves it be
                 EngineLoop.RunFrames(2);
                 Assert.Equal(0, sent);
 
-                s.Player.Warp(go.transform.position, false);
+                Burrow(s);
+                s.Player.Warp(go.transform.position, false); // the player burrows in under it
                 s.Player.Collider.Move(Vector3.zero);
                 EngineLoop.RunFrames(2);
                 Assert.Equal(1, sent);
@@ -329,7 +359,6 @@ namespace Tests.World
                 var plain = Button("Plain", 0f, false);
                 var toggle = Button("Toggle", 4f, true);
                 EngineLoop.RunFrames(1);
-                var shared = plain.GetComponentInChildren<MeshRenderer>().sharedMaterial;
                 Color Light(BonkableButton b) { return b.GetComponentInChildren<MeshRenderer>().sharedMaterial.color; }
 
                 plain.SendExplicitEvent(new PlayerBonkEvent(s.Player)); // the player's head hits it from below
@@ -365,9 +394,8 @@ namespace Tests.World
         [Fact]
         public void TheWorldSelectBalloonCarriesThePlayerToTheWorldTheStickPointsAtAndEntersItOnAction()
         {
-            using (var s = new World())
+            using (var s = new World(false)) // the map's fixed camera (not the free look), facing the dioramas
             {
-                System.Console.WriteLine("DBG cam0 " + Camera.main.name + Camera.main.transform.position + " " + Camera.main.transform.forward + CameraManager.Instance.IsCinemachineActive + " " + CameraManager.Instance.CinemachineBrain.ActiveVirtualCamera + " " + s.P.position + CameraManager.Instance.TrackingTarget.transform.position);
                 var home = Diorama("Home", new Vector3(0f, 0f, 30f), GameHook.MetaMapLevel);
                 var east = Diorama("East", new Vector3(20f, 0f, 30f), Scene.Hub);
                 var west = Diorama("West", new Vector3(-20f, 0f, 30f), Scene.Level);
@@ -383,7 +411,6 @@ namespace Tests.World
                 balloon.FixedCameraLocation = view.transform;
                 go.SetActive(true);
                 EngineLoop.RunFrames(3);
-                System.Console.WriteLine("DBG cam " + Camera.main.transform.position + " " + Camera.main.transform.forward);
                 Assert.Same(go.transform, s.P.parent); // the player rides in the basket, its own control and moves off
                 Assert.NotNull(s.Player.GetControlOverride<WorldSelectBalloonController>());
                 Assert.False(s.Player.MovementEnabled);
@@ -406,6 +433,98 @@ namespace Tests.World
                 s.Pad.Action1.SetValue(0f);
                 Scene.Enter(Scene.Hub, GameHook.LoadType.HubTransition);
                 Assert.Equal(GameHook.LoadType.HubTransition, GameHook.Instance.LastLoadType);
+            }
+        }
+
+        [Fact]
+        public void AFreeFlyingWorldSelectBalloonFliesWithTheStickAndEntersTheWorldItFloatsOver()
+        {
+            using (var s = new World(false))
+            {
+                var north = Diorama("North", new Vector3(0f, 0f, 30f), Scene.Hub);
+                var volume = north.gameObject.AddComponent<BoxCollider>();
+                volume.isTrigger = true;
+                var go = Scene.Object("Balloon", null, new Vector3(0f, 8f, 0f));
+                var bob = go.AddComponent<PlatformSineBobbing>();
+                bob.BobHeight = 0.5f;
+                bob.Interval = Mathf.PI; // a bob every two seconds
+                var balloon = go.AddComponent<WorldSelectBalloonController>();
+                Scene.Set(balloon, "_moveType", WorldSelectBalloonController.BalloonMoveType.FreeMove);
+                var view = Scene.Object("FixedCamera", go.transform, new Vector3(0f, 30f, -20f));
+                view.AddComponent<CameraZone>();
+                view.SetActive(true);
+                balloon.FixedCameraLocation = view.transform;
+                go.SetActive(true);
+                EngineLoop.RunFrames(3);
+
+                var right = s.Pad.GetControl(InputControlType.LeftStickRight);
+                right.SetValue(0.5f); // any tilt flies at full speed
+                EngineLoop.RunFrames(25);
+                right.SetValue(0f);
+                Assert.Equal(5f, go.transform.position.x, 0);
+                float lowest = 9f, highest = 7f;
+                for (int i = 0; i < 100; i++)
+                {
+                    EngineLoop.RunFrames(1);
+                    lowest = Mathf.Min(lowest, go.transform.position.y);
+                    highest = Mathf.Max(highest, go.transform.position.y);
+                }
+                Assert.InRange(lowest, 7.45f, 7.55f); // bobbing half a unit about where it started, never drifting
+                Assert.InRange(highest, 8.45f, 8.55f);
+
+                s.Pad.Action1.SetValue(1f); // over no world: nothing happens
+                EngineLoop.RunFrames(2);
+                s.Pad.Action1.SetValue(0f);
+                EngineLoop.RunFrames(2);
+                Assert.False(GameHook.ReloadingLevel || Game.IsLoadingLevel);
+
+                // The engine's trigger messages as its physics sends them when the balloon's volume meets the diorama's
+                // (the stand-in reports trigger contacts for character controllers only).
+                balloon.SendMessage("OnTriggerEnter", volume);
+                Assert.True(north.Halo.activeSelf);
+                balloon.SendMessage("OnTriggerExit", volume);
+                Assert.False(north.Halo.activeSelf);
+                balloon.SendMessage("OnTriggerEnter", volume);
+                s.Pad.Action1.SetValue(1f);
+                EngineLoop.RunFrames(2);
+                s.Pad.Action1.SetValue(0f);
+                Scene.Enter(Scene.Hub, GameHook.LoadType.HubTransition);
+            }
+        }
+
+        [Fact]
+        public void TheMetamapBalloonSpeedsUpAwayFromTheCameraWhileTheStickIsUpTiltsIntoItsFlightAndSlowsToAStop()
+        {
+            using (var s = new World())
+            {
+                var go = Scene.Object("MetamapBalloon", null, new Vector3(0f, 5f, 20f));
+                var balloon = go.AddComponent<MetamapBalloonController>();
+                go.SetActive(true);
+                Vector3 away = go.transform.position - Camera.main.transform.position;
+                away.y = 0f;
+                away.Normalize();
+                var up = s.Pad.GetControl(InputControlType.LeftStickUp);
+                up.SetValue(0.25f); // within the dead zone: drift is ignored
+                EngineLoop.RunFrames(20);
+                Assert.Equal(new Vector3(0f, 5f, 20f), go.transform.position);
+
+                up.SetValue(1f);
+                EngineLoop.RunFrames(50); // two units a second, reached after a second at two a second squared
+                Vector3 moved = go.transform.position - new Vector3(0f, 5f, 20f);
+                Assert.Equal(1.02f, moved.magnitude, 2);
+                Assert.True(Vector3.Angle(away, moved) < 0.5f);
+                EngineLoop.RunFrames(100);
+                // Nose along the flight, leaning 2 degrees a unit of speed into it.
+                Assert.True(Vector3.Angle(away, Vector3.ProjectOnPlane(go.transform.forward, Vector3.up)) < 0.5f);
+                Assert.Equal(4f, Vector3.Angle(away, go.transform.forward), 1);
+
+                up.SetValue(0f);
+                Vector3 before = go.transform.position;
+                EngineLoop.RunFrames(60);
+                Assert.Equal(1f, Vector3.Distance(before, go.transform.position), 1);
+                before = go.transform.position;
+                EngineLoop.RunFrames(10);
+                Assert.Equal(before, go.transform.position);
             }
         }
     }
