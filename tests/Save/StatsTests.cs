@@ -71,6 +71,20 @@ namespace Tests.Save
         }
 
         [Fact]
+        public void LifetimeCoinsUnlockEachCoinAchievementOnlyAtItsOwnTarget()
+        {
+            string[] coinAchievements = { "ACH_1_500_COINS", "ACH_5_000_COINS", "ACH_12_000_COINS" };
+            System.Func<bool[]> unlocked = () => System.Array.ConvertAll(coinAchievements, a => { SteamUserStats.GetAchievement(a, out bool u); return u; });
+            foreach (var a in coinAchievements) SteamUserStats.ClearAchievement(a);
+            int lifetime = _records.ProfileStats.LifetimeCoins.GetIntValue(); // kept even by a deleted save
+            _tracker.ForcePostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 1499 - lifetime));
+            Assert.Equal(new[] { false, false, false }, unlocked());
+            _tracker.ForcePostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Coin, Level, Region, 1));
+            Assert.Equal(1500, _records.ProfileStats.LifetimeCoins.GetIntValue());
+            Assert.Equal(new[] { true, false, false }, unlocked());
+        }
+
+        [Fact]
         public void SeenUnlocksAreKeptInTheProfile()
         {
             UnlockableContentManager.Instance.AddElementSeenUnlock("costume_hat");

@@ -18,7 +18,7 @@ namespace Tests.Save
         [Fact]
         public void TheLastCloverUnlocksTheUnlockableWhichIsAnnouncedOverThePlayerShownAsNewAndKeptInTheProfile()
         {
-            var records = Play.FreshSave();
+            Play.FreshSave();
             var unlockable = Resources.Load<Unlockable>("UnlockableData/Unlockable");
             UnlockableAttachment stand = null;
             using (var scene = new PlayerScene(s => stand = Stand(unlockable)))
