@@ -293,6 +293,7 @@ namespace Tests.UiMenus
             Ui.Set(display, "_anchorToMoveHeartContainer", anchor.transform);
             Ui.Set(display, "_animator", board.GetComponent<Animator>());
             Ui.Set(display, "_rotateFaceCamera", false);
+            Ui.Set(display, "_overrideExistingInstance", true); // a board left by an earlier test gives way
             var animator = board.GetComponent<Animator>();
             player.SetActive(true);
             anchor.SetActive(true);
