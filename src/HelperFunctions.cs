@@ -89,10 +89,12 @@ public static partial class HelperFunctions
     {
         Type type = original.GetType();
         Component copy = destination.AddComponent(type);
-        // The engine's own state (started, enabled) is not a script field and is not copied.
+        // As the engine copies a component: its saved fields only, not the engine's own state (started, enabled)
+        // nor what the copy's Awake has just set up.
         for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
             foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                field.SetValue(copy, field.GetValue(original));
+                if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsDefined(typeof(NonSerializedAttribute), false))
+                    field.SetValue(copy, field.GetValue(original));
         return (T)copy;
     }
 
