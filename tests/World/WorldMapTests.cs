@@ -87,7 +87,7 @@ namespace Tests.World
         {
             var map = TypeRegistry.Resolve<IWorldMapManager>();
             Scene.Enter(Level);
-            GameHook.Instance.LoadMetamap(); // back to Lucky's house from the level
+            GameHook.Instance.LoadMetamap(); // back to the metamap hub from the level
             Scene.Enter(GameHook.MetaMapLevel, GameHook.LoadType.HubTransition);
             Assert.Equal("HubLuckysHouse", map.GetCurrentLevelInfo().Scene);
             Assert.False(map.GetCurrentLevelInfo().IsMain);
