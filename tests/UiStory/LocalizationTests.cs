@@ -11,6 +11,10 @@ namespace Tests.UiStory
     // Localized labels through I2, the fonts of the game's font store and the style sheets of those fonts.
     public class LocalizationTests
     {
+        // The first font the game loads at start (its gameplay body font).
+        static readonly string BodyFont = ((string[])typeof(FontManager).GetField("FontsToAutoLoad",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))[0];
+
         public LocalizationTests()
         {
             EngineLoop.Reset();
@@ -49,10 +53,10 @@ namespace Tests.UiStory
         {
             Scene.Languages(new[] { "English/en", "Japanese/ja" },
                 new[] { "menu_play", "Play", "プレイ" },
-                new[] { LocalizationManager.FontTerm, "LuckysTale-Body SDF", "JapaneseGameplayFontTMP" });
+                new[] { LocalizationManager.FontTerm, BodyFont, "JapaneseGameplayFontTMP" });
             LocalizationManager.CurrentLanguage = "English";
             FontManager.Initialize();
-            TMP_FontAsset body = FontManager.GetFont("LuckysTale-Body SDF"), japanese = FontManager.GetFont("JapaneseGameplayFontTMP");
+            TMP_FontAsset body = FontManager.GetFont(BodyFont), japanese = FontManager.GetFont("JapaneseGameplayFontTMP");
             Assert.NotNull(body);
             Assert.NotNull(japanese);
             Assert.Null(FontManager.GetFont("Comic SDF"));
