@@ -54,61 +54,17 @@ namespace Tests.CameraAudioFx
             Scene.Set(costume.AddComponent<UIScreenCostume>(), "_costumeUnlock", new GameObject("Unlock").AddComponent<Animator>());
             Add("GlobalLod").AddComponent<GlobalLod>();
 
-            var rig = Add("CameraRig");
-            _manager = rig.AddComponent<CameraManager>();
-            GameObject Child(string n) { var c = new GameObject(n); c.transform.SetParent(rig.transform, false); return c; }
-            var flat = Child("FlatScreenCamera");
-            flat.tag = "MainCamera";
-            _camera = flat.AddComponent<Camera>();
-            var brain = flat.AddComponent<CinemachineBrain>();
-            _listener = Child("FlatScreenListener");
-            _listener.AddComponent<AkAudioListener>();
-
-            var template = Add("FlatScreenMotor").AddComponent<FramingCamera>();
-            template.enabled = false;
-            template.CameraTransform = flat.transform;
-            Scene.Set(template, "_orbitBone", new GameObject("OrbitBone"));
-            var animation = template.gameObject.AddComponent<Animation>();
-            foreach (var clip in new[] { "PitchUp", "HeadLookVertical", "ScreenShake" }) animation.AddClip(new AnimationClip { length = 1f }, clip);
-            Scene.Set(template, "_cameraAnimation", animation);
-            var idle = ScriptableObject.CreateInstance<CameraHint>();
-            Scene.Set(template, "_levelStartIdleCameraHint", idle);
-            Scene.Set(template, "_idleCameraHint", idle);
-            template.gameObject.SetActive(true);
-
-            var freeLookObject = Child("FreeLook");
-            _freeLook = freeLookObject.AddComponent<CinemachineFreeLook>();
-            freeLookObject.AddComponent<CinemachineCollider>();
-            var hints = freeLookObject.AddComponent<CameraHintController>();
-            var look = freeLookObject.AddComponent<LookAroundController>();
-            var modifier = freeLookObject.AddComponent<DefaultFreeLookCameraModifier>();
-            Scene.Set(modifier, "_freeLook", _freeLook);
-            Scene.Set(modifier, "_cameraHintController", hints);
-            Scene.Set(modifier, "_lookAroundController", look);
-            Scene.Set(modifier, "_fovCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Scene.Set(modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            var targetObject = Child("TrackingTarget");
-            targetObject.AddComponent<SphereCollider>();
-            _target = targetObject.AddComponent<CameraTrackingTargetPositioner>();
-            var reset = ScriptableObject.CreateInstance<CameraHint>();
-            reset.YSplineValue = 0.5f;
-            Scene.Set(_target, "_positiveResetHint", reset);
-            Scene.Set(_target, "_cameraHintJumpViolatingTopScreenSpace", reset);
-            _freeLook.Follow = _freeLook.LookAt = _target.transform;
-
+            var rig = CameraRig.Build(n => Add(n));
+            _manager = rig.Manager;
+            _camera = rig.Camera;
+            _listener = rig.Listener;
+            _freeLook = rig.FreeLook;
+            _target = rig.Target;
+            rig.ResetHint.YSplineValue = 0.5f;
             _defaultShake = ScriptableObject.CreateInstance<NoiseSettings>();
             _defaultShake.PositionNoise = new[] { new NoiseSettings.NoiseParams { Frequency = 3f, Amplitude = 0.5f } };
-            Scene.Set(_manager, "_vrCamera", Child("VRCamera"));
-            Scene.Set(_manager, "_flatScreenCamera", flat);
-            Scene.Set(_manager, "_flatScreenListener", _listener);
-            Scene.Set(_manager, "_flatScreenCameraMotor", template);
             Scene.Set(_manager, "_defaultShake", _defaultShake);
             Scene.Set(_manager, "_defaultShakeDuration", 0.5f);
-            _manager.CinemachineBrain = brain;
-            _manager.TrackingTarget = _target;
-            _manager.CinemachineFreeLook = _freeLook;
-            _manager.FreeLookCameraModifier = modifier;
-            _manager.DefaultFlatScreenCameraSettings = ScriptableObject.CreateInstance<FlatScreenCameraSettings>();
 
             var floor = Add("Floor");
             floor.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 100f);
