@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using Cinemachine;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Camera.Cinemachine;
@@ -40,13 +39,13 @@ namespace Tests
             r.Template = add("FlatScreenMotor").AddComponent<FramingCamera>();
             r.Template.enabled = false;
             r.Template.CameraTransform = flat.transform;
-            Set(r.Template, "_orbitBone", new GameObject("OrbitBone"));
+            Fields.Set(r.Template, "_orbitBone", new GameObject("OrbitBone"));
             var animation = r.Template.gameObject.AddComponent<Animation>();
             foreach (var clip in new[] { "PitchUp", "HeadLookVertical", "ScreenShake" }) animation.AddClip(new AnimationClip { length = 1f }, clip);
-            Set(r.Template, "_cameraAnimation", animation);
+            Fields.Set(r.Template, "_cameraAnimation", animation);
             var idle = ScriptableObject.CreateInstance<CameraHint>();
-            Set(r.Template, "_levelStartIdleCameraHint", idle);
-            Set(r.Template, "_idleCameraHint", idle);
+            Fields.Set(r.Template, "_levelStartIdleCameraHint", idle);
+            Fields.Set(r.Template, "_idleCameraHint", idle);
             // Awake before the manager copies it onto the rig.
             r.Template.gameObject.SetActive(true);
 
@@ -54,23 +53,23 @@ namespace Tests
             r.FreeLook = freeLookObject.AddComponent<CinemachineFreeLook>();
             freeLookObject.AddComponent<CinemachineCollider>();
             r.Modifier = freeLookObject.AddComponent<DefaultFreeLookCameraModifier>();
-            Set(r.Modifier, "_freeLook", r.FreeLook);
-            Set(r.Modifier, "_cameraHintController", freeLookObject.AddComponent<CameraHintController>());
-            Set(r.Modifier, "_lookAroundController", freeLookObject.AddComponent<LookAroundController>());
-            Set(r.Modifier, "_fovCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Set(r.Modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Fields.Set(r.Modifier, "_freeLook", r.FreeLook);
+            Fields.Set(r.Modifier, "_cameraHintController", freeLookObject.AddComponent<CameraHintController>());
+            Fields.Set(r.Modifier, "_lookAroundController", freeLookObject.AddComponent<LookAroundController>());
+            Fields.Set(r.Modifier, "_fovCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Fields.Set(r.Modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             var targetObject = Child("TrackingTarget");
             targetObject.AddComponent<SphereCollider>();
             r.Target = targetObject.AddComponent<CameraTrackingTargetPositioner>();
             r.ResetHint = ScriptableObject.CreateInstance<CameraHint>();
-            Set(r.Target, "_positiveResetHint", r.ResetHint);
-            Set(r.Target, "_cameraHintJumpViolatingTopScreenSpace", r.ResetHint);
+            Fields.Set(r.Target, "_positiveResetHint", r.ResetHint);
+            Fields.Set(r.Target, "_cameraHintJumpViolatingTopScreenSpace", r.ResetHint);
             r.FreeLook.Follow = r.FreeLook.LookAt = r.Target.transform;
 
-            Set(r.Manager, "_vrCamera", Child("VRCamera"));
-            Set(r.Manager, "_flatScreenCamera", flat);
-            Set(r.Manager, "_flatScreenListener", r.Listener);
-            Set(r.Manager, "_flatScreenCameraMotor", r.Template);
+            Fields.Set(r.Manager, "_vrCamera", Child("VRCamera"));
+            Fields.Set(r.Manager, "_flatScreenCamera", flat);
+            Fields.Set(r.Manager, "_flatScreenListener", r.Listener);
+            Fields.Set(r.Manager, "_flatScreenCameraMotor", r.Template);
             r.Manager.CinemachineBrain = flat.AddComponent<CinemachineBrain>();
             r.Manager.TrackingTarget = r.Target;
             r.Manager.CinemachineFreeLook = r.FreeLook;
@@ -85,18 +84,8 @@ namespace Tests
             var hud = new GameObject("HudCamera");
             hud.transform.SetParent(Rig.transform, false);
             foreach (var type in components) hud.AddComponent(type);
-            Set(Manager, "_hudCamera", hud);
+            Fields.Set(Manager, "_hudCamera", hud);
             return hud;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
     }
 }

@@ -43,12 +43,7 @@ namespace Tests.Core
 
         static object Set(object target, string field, object value)
         {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
+            return Fields.Set(target, field, value);
         }
 
         static object Make(Type owner, string nested, params object[] fieldsAndValues)

@@ -12,25 +12,9 @@ namespace Tests.Npc
     // Plays the scene's part: objects with the serialized fields a scene or asset would hold.
     static class Scene
     {
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
-        public static object Get(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static object Get(object target, string field) { return Fields.Get(target, field); }
 
         // Activates an object built with Object, its serialized fields first given what a scene holds in place of
         // null: empty strings, arrays and lists.
@@ -44,20 +28,7 @@ namespace Tests.Npc
         // Gives the serialized fields of a prefab kept inactive what its asset holds in place of null.
         public static GameObject Fill(GameObject go)
         {
-            foreach (var c in go.GetComponentsInChildren<Component>(true))
-            {
-                for (var t = c.GetType(); t != null && t.Assembly == c.GetType().Assembly; t = t.BaseType)
-                {
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (f.GetValue(c) != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
-                        var ft = f.FieldType;
-                        if (ft == typeof(string)) f.SetValue(c, "");
-                        else if (ft.IsArray) f.SetValue(c, System.Array.CreateInstance(ft.GetElementType(), 0));
-                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, System.Activator.CreateInstance(ft));
-                    }
-                }
-            }
+            Fields.FillNulls(go);
             return go;
         }
 

@@ -49,15 +49,7 @@ namespace Tests.Player
             GameBoot.RunUntil(() => Player != null && Player.MoveState == PlayerMoveState.Grounded && !Player.HasInputLock && !GameHook.ReloadingLevel, 2000);
         }
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
         public static GameObject Object(string name, Vector3 position, Transform parent = null)
         {

@@ -73,14 +73,6 @@ namespace Tests.Save
             return go.AddComponent<T>();
         }
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
     }
 }

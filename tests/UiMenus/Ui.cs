@@ -23,15 +23,7 @@ namespace Tests.UiMenus
             return go;
         }
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value is string name && f.FieldType.IsEnum ? System.Enum.Parse(f.FieldType, name) : value); return target; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
         // Frames until no load runs, the level is ready and the loading screen and the fade are gone.
         public static void Settle()

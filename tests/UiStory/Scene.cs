@@ -11,27 +11,9 @@ namespace Tests.UiStory
     // Plays the scene's part: objects with the serialized fields a scene or asset would hold.
     static class Scene
     {
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value is string name && f.FieldType.IsEnum ? System.Enum.Parse(f.FieldType, name) : value);
-                return target;
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
-        public static object Get(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static object Get(object target, string field) { return Fields.Get(target, field); }
 
         // An inactive object, so that components get their fields before Awake and OnEnable, as in a loaded scene.
         public static GameObject Object(string name, Transform parent = null)

@@ -95,43 +95,14 @@ namespace Tests.World
         // scene holds in place of null.
         public static GameObject Activate(GameObject go)
         {
-            foreach (var c in go.GetComponentsInChildren<Component>(true))
-            {
-                for (var t = c.GetType(); t != null && t.Assembly == c.GetType().Assembly; t = t.BaseType)
-                {
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (f.GetValue(c) != null || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
-                        var ft = f.FieldType;
-                        if (ft == typeof(string)) f.SetValue(c, "");
-                        else if (ft.IsArray) f.SetValue(c, System.Array.CreateInstance(ft.GetElementType(), 0));
-                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, System.Activator.CreateInstance(ft));
-                    }
-                }
-            }
+            Fields.FillNulls(go);
             go.SetActive(true);
             return go;
         }
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) { f.SetValue(target, value); return target; }
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
-        public static object Get(object target, string field)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f.GetValue(target);
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
-        }
+        public static object Get(object target, string field) { return Fields.Get(target, field); }
 
         // An inactive object, so that components get their fields before Awake and OnEnable, as in a loaded scene.
         public static GameObject Object(string name, Transform parent = null, Vector3 position = default(Vector3))
