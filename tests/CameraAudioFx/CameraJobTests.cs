@@ -70,22 +70,9 @@ namespace Tests.CameraAudioFx
             floor.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 100f);
             floor.transform.position = new Vector3(0f, -50f, 0f);
             var player = Add("Player");
-            player.tag = "Player";
             player.layer = LayerMask.NameToLayer("Player");
-            var visual = player.AddComponent<PlayerVisualController>();
-            var model = new GameObject("Rig");
-            model.transform.SetParent(player.transform, false);
-            model.AddComponent<Animator>();
-            visual.VisualAnchor = model;
-            _player = player.AddComponent<CharacterController>();
+            _player = LevelPlayer.Build(player).Collider;
             _player.center = new Vector3(0f, 1f, 0f);
-            var controller = player.AddComponent<PlayerController>();
-            controller.Collider = _player;
-            controller.BodyCollider = player.AddComponent<CapsuleCollider>();
-            controller.Pusher = player.AddComponent<Rigidbody>();
-            controller.Pusher.isKinematic = true;
-            Scene.Set(player.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
-            player.AddComponent<PlayerAttackController>();
             player.transform.position = new Vector3(0f, 0.01f, 0f);
 
             foreach (var go in _built) go.SetActive(true);

@@ -66,24 +66,12 @@ namespace Tests.World
                 floor.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 100f);
                 floor.transform.position = new Vector3(0f, -50f, 0f);
                 var player = Add("Player");
-                player.tag = "Player";
                 player.layer = LayerMask.NameToLayer("Player");
-                var visual = player.AddComponent<PlayerVisualController>();
-                var model = new GameObject("Rig");
-                model.transform.SetParent(player.transform, false);
-                model.AddComponent<Animator>();
-                visual.VisualAnchor = model;
-                Player = player.AddComponent<PlayerController>();
-                Player.Collider = player.AddComponent<CharacterController>();
+                Player = LevelPlayer.Build(player);
                 Player.Collider.center = new Vector3(0f, 1f, 0f);
-                Player.BodyCollider = player.AddComponent<CapsuleCollider>();
-                Player.Pusher = player.AddComponent<Rigidbody>();
-                Player.Pusher.isKinematic = true;
-                Scene.Set(player.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
                 var burrow = player.AddComponent<PlayerBurrowMotor>();
                 Scene.Set(burrow, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Burrowing });
                 Scene.Set(burrow, "_activationMode", PlayerBurrowMotor.BurrowActivationMode.Environment);
-                player.AddComponent<PlayerAttackController>();
                 player.transform.position = new Vector3(0f, 0.01f, 0f);
                 foreach (var go in _built) go.SetActive(true);
             }

@@ -73,20 +73,8 @@ namespace Tests.World
         public static PlayerController Player(Vector3 position = default(Vector3))
         {
             var go = Object("Player", null, position);
-            go.tag = "Player";
-            var visual = go.AddComponent<PlayerVisualController>();
-            var rig = new GameObject("Rig");
-            rig.transform.SetParent(go.transform, false);
-            rig.AddComponent<Animator>();
-            visual.VisualAnchor = rig;
-            var player = go.AddComponent<PlayerController>();
-            player.Collider = go.AddComponent<CharacterController>();
-            player.BodyCollider = go.AddComponent<CapsuleCollider>();
-            player.Pusher = go.AddComponent<Rigidbody>();
-            player.Pusher.isKinematic = true;
+            var player = LevelPlayer.Build(go);
             player.TailSwipeEnabled = true;
-            Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
-            go.AddComponent<PlayerAttackController>();
             Activate(go);
             return player;
         }
