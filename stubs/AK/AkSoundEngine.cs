@@ -190,6 +190,13 @@ public static class AkSoundEngine
         return AKRESULT.AK_Success;
     }
 
+    // An event is found when a loaded bank holds it; the stand-in's banks list no audio objects.
+    public static AKRESULT QueryAudioObjectIDs(uint in_eventID, ref uint io_ruNumItems, AkObjectInfo[] out_aObjectInfos)
+    {
+        io_ruNumItems = 0;
+        return AkBankManager.HoldsEvent(in_eventID) ? AKRESULT.AK_Success : AKRESULT.AK_IDNotFound;
+    }
+
     public static uint GetEventIDFromPlayingID(uint in_playingID)
     {
         foreach (var p in _playing) if (p.PlayingId == in_playingID) return p.EventId;

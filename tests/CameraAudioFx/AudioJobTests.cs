@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Playful.SuperLucky.Audio;
+using Playful.SuperLucky.Config;
 using Playful.Unity.Audio;
 using Playful.Unity.Audio.Wwise;
 using Playful.Unity.Events;
@@ -151,6 +152,20 @@ namespace Tests.CameraAudioFx
             Assert.False(atPoint.gameObject.activeSelf);
             Assert.Same(engine.transform, attached.transform.parent);
             Object.Destroy(crate);
+
+            // With a bank holding its underwater variant, a sound plays that variant in a level whose settings say
+            // underwater, and plays itself in another level.
+            string bank = Scene.Bank("Splash", "Splash_underwater");
+            Scene.LoadLevel("SC_GatheringGolems_01", () =>
+            {
+                var settings = Scene.Object("LevelSettings").AddComponent<LevelSettings>();
+                Scene.Set(settings, "_levelType", LevelSettings.LevelType.Underwater);
+                settings.gameObject.SetActive(true);
+            });
+            Assert.Equal(AkSoundEngine.GetIDFromString("Splash_underwater"), AkSoundEngine.GetEventIDFromPlayingID(PlayfulAudio.PostEventAt("Splash", Vector3.zero)));
+            Scene.LoadLevel("HubLuckysHouse");
+            Assert.Equal(AkSoundEngine.GetIDFromString("Splash"), AkSoundEngine.GetEventIDFromPlayingID(PlayfulAudio.PostEventAt("Splash", Vector3.zero)));
+            AkBankManager.UnloadBank(bank);
         }
     }
 }

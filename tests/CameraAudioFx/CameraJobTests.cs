@@ -8,10 +8,10 @@ using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Utilities;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Tests.CameraAudioFx
@@ -81,20 +81,11 @@ namespace Tests.CameraAudioFx
         // The game loads the level; the scene's objects are there when it reports the load.
         void LoadLevel(Action alsoInScene = null)
         {
-            bool built = false;
-            Action<UnityEngine.SceneManagement.Scene, LoadSceneMode> build = null;
-            build = (scene, mode) =>
+            Scene.LoadLevel(LevelName, () =>
             {
-                if (scene.name != LevelName) return;
-                SceneManager.sceneLoaded -= build;
                 BuildLevel();
                 alsoInScene?.Invoke();
-                built = true;
-            };
-            SceneManager.sceneLoaded += build;
-            GameHook.Instance.LoadScene(LevelName);
-            GameBoot.RunUntil(() => built && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
-                && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
+            });
             EngineLoop.RunFrames(10);
             // The stand-in's casts find no ground, so the player's own motion (falling, carrying on) is switched off;
             // the test puts the player where it walks.
@@ -174,9 +165,36 @@ namespace Tests.CameraAudioFx
             return zone;
         }
 
+        // The ninja cat's treasure cutscene as a level holds it: the cat prefab, where the cat and the player stand, the
+        // cutscene camera and the trigger; it parks itself once it has spawned its cat.
+        NinjaCatTreasureSequence Treasure()
+        {
+            var spot = Add("NinjaCatTreasure");
+            spot.transform.position = new Vector3(0f, 0f, 30f);
+            GameObject Child(string n, float x) { var c = new GameObject(n); c.transform.SetParent(spot.transform, false); c.transform.localPosition = new Vector3(x, 0f, 0f); return c; }
+            var cat = new GameObject("NinjaCatPrefab");
+            cat.transform.position = new Vector3(0f, -1000f, 0f);
+            _built.Add(cat);
+            cat.AddComponent<Animator>();
+            cat.AddComponent<AnimationEffects>();
+            var go = Child("Sequence", 0f);
+            var sequence = go.AddComponent<NinjaCatTreasureSequence>();
+            Scene.Set(sequence, "_ninjaCatPrefab", cat);
+            Scene.Set(sequence, "_ninjaCatVisual", Child("NinjaCatVisual", 2f));
+            Scene.Set(sequence, "_ninjaCatCam", Child("NinjaCatCam", 0f).AddComponent<Camera>());
+            Scene.Set(sequence, "_luckyVisual", Child("LuckyVisual", -2f));
+            Scene.Set(sequence, "_luckyVisualMeshParent", Child("LuckyMesh", -2f));
+            Scene.Set(sequence, "_interactTrigger", go.AddComponent<BoxCollider>());
+            Scene.Set(sequence, "_catTotalAnimTime", 0.5f);
+            Scene.Set(sequence, "_chestViewTimeAfterOpen", 0.5f);
+            spot.SetActive(true);
+            return sequence;
+        }
+
         [Fact]
         public void CameraZonesRaiseTheirVirtualCameraOrSendTheirHintWhileThePlayerIsInside()
         {
+            NinjaCatTreasureSequence treasure = null;
             CinemachineVirtualCamera overlook = null;
             var hint = ScriptableObject.CreateInstance<CameraHint>();
             hint.name = "HighPitch";
@@ -194,6 +212,7 @@ namespace Tests.CameraAudioFx
                 overlook.transform.localPosition = new Vector3(0f, 10f, -10f);
                 Zone("PitchZone", new Vector3(-20f, 0f, 0f), null, hint, CinemachineCameraZone.ZoneEffectsCameraHint).gameObject.SetActive(true);
                 zone.gameObject.SetActive(true);
+                treasure = Treasure();
             });
             // The zone binds its camera to the tracking target once the camera manager exists.
             Assert.Same(_target.transform, overlook.Follow);
@@ -217,6 +236,14 @@ namespace Tests.CameraAudioFx
             Walk(new Vector3(10f, 0f, 0f));
             EngineLoop.RunFrames(2);
             Assert.False(_freeLook.GetComponent<CameraHintController>().IsCameraHintActive());
+
+            // The level turns the treasure cutscene on: it takes the player behind a fade and gives it back with the
+            // screen clear, no fade held.
+            treasure.gameObject.SetActive(true);
+            GameBoot.RunUntil(() => treasure.IsControllingPlayer, 100);
+            Assert.Equal(new Vector3(-2f, 0f, 30f), _player.transform.position);
+            GameBoot.RunUntil(() => !treasure.IsControllingPlayer, 300);
+            GameBoot.RunUntil(() => !GlobalFadeController.IsPartiallyFadedOut, 100);
         }
 
         [Fact]

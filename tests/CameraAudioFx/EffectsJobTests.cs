@@ -28,6 +28,7 @@ namespace Tests.CameraAudioFx
         [Fact]
         public void EffectsSpawnWhereTheGameAsksFollowingTheirSourceWhenAttachedAndPostTheirSound()
         {
+            string bank = Scene.Bank("Sfx_Sparkle", "Vox_Cheer");
             Effect.RegisterEffect("Sparkle", "Sfx_Sparkle", Prefab("SparkleFx", true));
             Effect.RegisterEffect("Puff", null, Prefab("PuffFx", false));
             var chest = new GameObject("Chest") { layer = 9 };
@@ -64,6 +65,16 @@ namespace Tests.CameraAudioFx
             uint n = 0;
             AkSoundEngine.GetPlayingIDsFromGameObject(null, ref n, null);
             Assert.True(n >= 2);
+            AkBankManager.UnloadBank(bank);
+
+            // The dive's effect, played on the player as its dive motor does: it plays, and is gone once played.
+            var player = new GameObject("Player");
+            var dive = player.transform.PlayEffectAt("DiveEffect", new Vector3(0f, 0.5f, 0f), true, false);
+            Assert.Same(player.transform, dive.transform.parent);
+            Assert.True(dive.GetComponent<ParticleSystem>().isPlaying);
+            EngineLoop.RunFrames(60);
+            Assert.True(dive == null);
+            Object.Destroy(player);
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace Tests.CameraAudioFx
         }
 
         [Fact]
-        public void TheIntroCinematicPlaysItsClipShowsTheSubtitleOnItsFramesAndRecordsTheEnd()
+        public void TheIntroCinematicPlaysItsClipsShowsEachSubtitleOnItsClipsFramesAndRecordsTheEnd()
         {
             var records = SuperLuckyRecordManager.Instance;
             var screen = Scene.Object("CinematicScreen");
@@ -53,7 +53,12 @@ namespace Tests.CameraAudioFx
                 VideoToShow1080p = Movie(60, 30),
                 Subtitles = new List<BinkUnityCinematic.SubtitleEntry> { new BinkUnityCinematic.SubtitleEntry { StringToDisplay = "INTRO_LINE_1", StartFrame = 10, EndFrame = 30 } },
             };
-            Scene.Set(cinematic, "_videosToShowWithSubtitles", new List<BinkUnityCinematic.VideoClipDefinition> { clip });
+            var second = new BinkUnityCinematic.VideoClipDefinition
+            {
+                VideoToShow1080p = Movie(30, 30),
+                Subtitles = new List<BinkUnityCinematic.SubtitleEntry> { new BinkUnityCinematic.SubtitleEntry { StringToDisplay = "INTRO_LINE_2", StartFrame = 5, EndFrame = 20 } },
+            };
+            Scene.Set(cinematic, "_videosToShowWithSubtitles", new List<BinkUnityCinematic.VideoClipDefinition> { clip, second });
             screen.SetActive(true);
             player.SetActive(true);
             EngineLoop.RunFrames(1);
@@ -64,8 +69,13 @@ namespace Tests.CameraAudioFx
             Assert.Equal("INTRO_LINE_1", text.text);
             EngineLoop.RunFrames(40);
             Assert.Equal(string.Empty, text.text);
+            // The second clip shows its own subtitle on its own frames.
+            EngineLoop.RunFrames(50);
+            Assert.Equal("INTRO_LINE_2", text.text);
             Assert.False(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
-            EngineLoop.RunFrames(45);
+            EngineLoop.RunFrames(30);
+            Assert.Equal(string.Empty, text.text);
+            EngineLoop.RunFrames(15);
             Assert.True(records.GlobalBlackboard.IsBoolTrue("Intro_Finished"));
             // The first intro seen leads on to the level that follows it.
             bool loaded = false;

@@ -260,7 +260,7 @@ namespace Playful.SuperLucky.Sequences {
             // The fade-out is awaited so EndSequence restores the player while the screen is
             // covered.
             yield return GlobalFadeController.RequestFadeOut(this);
-            GlobalFadeController.ReleaseFadeOut(this);
+            GlobalFadeController.ReleaseFadeOutFireAndForget(this);
             EndSequence();
         }
     }

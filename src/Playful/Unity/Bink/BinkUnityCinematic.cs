@@ -80,8 +80,8 @@ namespace Playful.Unity.Bink
 		// the index in _videosToShowWithSubtitles
 		private int _currentVideoIndex;
 		/// <summary>
-		/// Index into the current clip's Subtitles. It only moves forward and is not reset by Clear
-		/// or when the clip changes.
+		/// Index into the current clip's Subtitles. It only moves forward within a clip and starts
+		/// again at 0 when PlayBink starts a clip; Clear does not reset it.
 		/// </summary>
 		private uint _currentVideoSubtitleIndex;
 		private bool _subtitleOn;
@@ -581,6 +581,9 @@ namespace Playful.Unity.Bink
 
 			// reset the audioHandle to invalid
 			_audioHandle = 0;
+			// each clip shows its own subtitles from the first
+			_currentVideoSubtitleIndex = 0;
+			_subtitleOn = false;
 
 			// An empty name opens nothing. With no handle, Update never advances, so the sequence
 			// stalls.

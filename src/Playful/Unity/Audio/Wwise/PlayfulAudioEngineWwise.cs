@@ -129,8 +129,13 @@ namespace Playful.Unity.Audio.Wwise {
             return AkSoundEngine.IsInitialized() && _ready;
         }
 
+        /// <summary>
+        /// True when a loaded sound bank holds the event, so a variant (flatscreen, underwater)
+        /// replaces a sound only where the banks have it.
+        /// </summary>
         public override bool IsAudioEvent(string eventName) {
-            return true;
+            uint count = 0;
+            return AkSoundEngine.QueryAudioObjectIDs(GetIDFromString(eventName), ref count, null) == AKRESULT.AK_Success;
         }
 
         public override bool CheckEvent(uint eventID) {
@@ -619,6 +624,19 @@ namespace Playful.Unity.Audio.Wwise {
         {
             if (_isShuttingDown || TryPlayOverride(eventName)) {
                 return 0;
+            }
+            // Listeners may name a sound to play in its place. A sound posted while they run is
+            // not replaced, so the shared event is not reused mid-send.
+            if (!_blockRecursiveReplacement) {
+                _blockRecursiveReplacement = true;
+                if (_audioReplacementEvent == null) {
+                    _audioReplacementEvent = new AudioReplacementEvent(eventName);
+                } else {
+                    _audioReplacementEvent.Initialize(eventName);
+                }
+                GlobalEvents.Node.SendEvent(_audioReplacementEvent);
+                _blockRecursiveReplacement = false;
+                id = GetIDFromString(_audioReplacementEvent.Replacement);
             }
             AkCallbackManager.EventCallback callback = null;
             uint flags = 0;
