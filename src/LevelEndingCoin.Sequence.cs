@@ -2,6 +2,7 @@ using System.Collections;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
 using Playful.Unity.Audio;
+using PLayful.SuperLucky.Ui;
 using UnityEngine;
 
 namespace Playful.SuperLucky.Gameplay.Triggerable
@@ -11,8 +12,9 @@ namespace Playful.SuperLucky.Gameplay.Triggerable
         private const float CelebrationTime = 2f;
 
         /// <summary>
-        /// The coin rises above the player with the celebration, then the level is completed and the
-        /// game moves on: to the level this coin names, or to the score screen.
+        /// The coin rises above the player with the celebration, then the level is completed, the tally
+        /// screen shows where the level has one, and the game moves on: back into the level on a replay,
+        /// else to the level this coin names, or to the score screen.
         /// </summary>
         private IEnumerator RunEndOfLevelSequence()
         {
@@ -36,7 +38,15 @@ namespace Playful.SuperLucky.Gameplay.Triggerable
 
             Game.Instance.CompleteLevel();
             GameConfiguration.Instance.SendLevelEnd("Victory");
-            if (!string.IsNullOrEmpty(_levelToTransitionTo))
+            if (UiTallyScreen.ShouldShow())
+            {
+                yield return UiTallyScreen.Show();
+            }
+            if (UiTallyScreen.ShouldReloadCurrentLevel())
+            {
+                GameHook.Instance.LoadScene(GameScenesInterface.PersistentLevelName, GameHook.LoadType.Reload);
+            }
+            else if (!string.IsNullOrEmpty(_levelToTransitionTo))
             {
                 GameHook.Instance.LoadScene(_levelToTransitionTo);
             }

@@ -4,5 +4,8 @@ namespace UnityEngine
 {
     public class AudioSource : Behaviour
     {
+        public void Stop()
+        {
+        }
     }
 }

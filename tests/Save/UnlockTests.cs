@@ -11,7 +11,7 @@ using Unlock = Playful.SuperLucky.UnlockTracking.UnlockableContentManager.Unlock
 namespace Tests.Save
 {
     // The game's UnlockTracker (on the setup object) with the Unlockable under Resources/UnlockableData: it asks for
-    // all four clovers of Skyworld, which the clover pickups count in the profile's disk stats.
+    // all four clovers of the first chapter, which the clover pickups count in the profile's disk stats.
     [Collection("Game Save")]
     public class UnlockTests
     {
@@ -55,7 +55,7 @@ namespace Tests.Save
 
         static CollectiblePickedUpStatEvent Clover(int index)
         {
-            return new CollectiblePickedUpStatEvent(Collectible.Shamrock, PlayerScene.Level, "Skyworld", index);
+            return new CollectiblePickedUpStatEvent(Collectible.Shamrock, PlayerScene.Level, "chapter_a", index);
         }
 
         // An unlockable on display in the level, as a scene holds it.

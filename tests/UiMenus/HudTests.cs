@@ -5,14 +5,17 @@ using Playful.SuperLucky.Config;
 using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Triggerable;
 using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.Timeline;
 using Playful.SuperLucky.Ui;
+using Playful.SuperLucky.UI;
 using PLayful.SuperLucky.Ui;
 using TMPro;
 using UnityEngine.Playables;
+using UnityEngine.SceneManagement;
 using UnityEngine.Timeline;
 using UnityEngine;
 using Xunit;
@@ -98,7 +101,7 @@ namespace Tests.UiMenus
             Assert.Equal("Burrow under fences!", tipText.text);
             Ui.Settle();
             Assert.False(UiLoadingScreen.Instance.gameObject.activeSelf);
-            Assert.Equal("SC_GatheringGolems_01", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("SC_GatheringGolems_01", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
@@ -192,10 +195,9 @@ namespace Tests.UiMenus
             Assert.False(animator.GetBool("BeVisible"));
         }
 
-        [Fact]
-        public void TallyScreenLetsThePlayerSkipAfterTwoSecondsThenContinueOrReplay()
+        // The tally screen as the level holds it: a timeline sequence of one four-second step and its hint bar.
+        static UiTallyScreen Tally(out UIActionBar bar)
         {
-            Ui.Load("SC_GatheringGolems_01");
             var tally = Ui.Object("Tally", null, typeof(UiTallyScreen));
             var title = Ui.Object("Title", tally.transform, typeof(TextMeshPro), typeof(Localize));
             var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
@@ -216,18 +218,42 @@ namespace Tests.UiMenus
             Ui.Set(sequence, "_startSequenceTrigger", "");
             Ui.Set(sequence, "_sequenceCompleteTrigger", "");
             Ui.Set(sequence, "_steps", new List<TimelineSequence.Step> { new TimelineSequence.Step { TimelineHelper = step, Requirements = new List<Playful.SuperLucky.Gameplay.GameProgress.GameProgressRequirement>() } });
-            var bar = Ui.ActionBar(tally.transform);
+            bar = Ui.ActionBar(tally.transform);
             var screen = tally.GetComponent<UiTallyScreen>();
             Ui.Set(screen, "_timelineSequence", sequence);
             Ui.Set(screen, "_actionBar", bar);
             foreach (var t in tally.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+            return screen;
+        }
+
+        // The level's end coin, the player and the camera, as the level holds them; the player then touches the coin.
+        static void FinishLevel()
+        {
+            var camera = Ui.Object("Camera", null, typeof(Camera));
+            camera.tag = "MainCamera";
+            var player = LevelPlayer.Build(Ui.Object("Player"));
+            player.gameObject.AddComponent<PlayerHeadLookController>();
+            var coin = Ui.Object("EndCoin", null, typeof(LevelEndingCoin));
+            var coins = new[] { new LevelEndingCoin.MegaCoin { Coin = Ui.Object("Gold", coin.transform) }, new LevelEndingCoin.MegaCoin { Coin = Ui.Object("Silver", coin.transform) } };
+            Ui.Set(coin.GetComponent<LevelEndingCoin>(), "_coins", coins);
+            foreach (var go in new[] { camera, player.gameObject, coin }) go.SetActive(true);
+            EngineLoop.RunFrames(2);
+            coin.SendMessage("OnTriggerEnter", player.Collider);
+        }
+
+        [Fact]
+        public void FinishingALevelShowsItsTallyWhichSkipsAfterTwoSecondsThenContinuesOrReplaysTheLevel()
+        {
+            Ui.Load("SC_GatheringGolems_01");
+            var screen = Tally(out UIActionBar bar);
+            var tally = screen.gameObject;
             EngineLoop.RunFrames(2);
             Assert.False(tally.activeSelf);
             Assert.True(UiTallyScreen.ShouldShow(), "A level with four clovers has a tally");
 
-            UiTallyScreen.Show();
+            FinishLevel();
+            GameBoot.RunUntil(() => tally.activeSelf, 200);
             EngineLoop.RunFrames(10);
-            Assert.True(tally.activeSelf);
             Assert.Equal(1, bar.transform.childCount); // only the hidden cell: no hint yet
             Ui.Press(Key.Return);
             Assert.Equal(UiTallyScreen.State.PreShowSkip, screen.CurrentState);
@@ -241,10 +267,24 @@ namespace Tests.UiMenus
             EngineLoop.RunFrames(10);
             Assert.Equal(UiTallyScreen.State.Done, screen.CurrentState);
             Assert.Equal(3, bar.transform.childCount); // continue, replay
+            int loads = 0;
+            System.Action<Scene, LoadSceneMode> count = (scene, mode) => loads++;
+            SceneManager.sceneLoaded += count;
             Ui.Press(Key.R);
             Assert.Equal(UiTallyScreen.State.None, screen.CurrentState);
             Assert.False(tally.activeSelf);
-            Assert.True(UiTallyScreen.ShouldReloadCurrentLevel());
+            Ui.Settle();
+            SceneManager.sceneLoaded -= count;
+            Assert.Equal(1, loads); // Replay plays the level again
+            Assert.Equal("SC_GatheringGolems_01", SceneManager.GetActiveScene().name);
+
+            // Continue goes on to the score screen.
+            screen = Tally(out bar);
+            FinishLevel();
+            GameBoot.RunUntil(() => screen.CurrentState == UiTallyScreen.State.Done, 600);
+            Ui.Press(Key.Return);
+            Ui.Settle();
+            Assert.Equal(GameHook.ScoreScreenLevel, SceneManager.GetActiveScene().name);
         }
 
         [Fact]

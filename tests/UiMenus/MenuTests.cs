@@ -14,6 +14,7 @@ using Playful.Unity.Events;
 using TMPro;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
+using UnityEngine.Video;
 using UnityEngine;
 using Xunit;
 
@@ -251,6 +252,18 @@ namespace Tests.UiMenus
 
             Ui.Press(Key.Escape);
             Assert.True(root == null, "Back on the root list resumes the game");
+
+            // A chapter button naming no chapter stands for the level's own, unlocked: it stays and opens its hub.
+            var list = Ui.Object("Chapters", null, typeof(LocalEvents), typeof(UIList)).GetComponent<UIList>();
+            var current = Chapter("", list.transform, list.transform);
+            list.ListObjects = new List<GameObject> { current.gameObject };
+            foreach (var t in list.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+            EngineLoop.RunFrames(5);
+            Assert.True(current != null, "The level's chapter is unlocked");
+            Ui.Press(Key.Return);
+            Ui.Press(Key.Return);
+            Ui.Settle();
+            Assert.Equal("Chapter01_Hub_Skyworld", SceneManager.GetActiveScene().name);
         }
 
         // The title screen's menu: Continue (the saved hub) and a chapter button for a level of its own.
@@ -299,6 +312,18 @@ namespace Tests.UiMenus
             GameBoot.RunUntil(() => SceneManager.GetActiveScene().name == "LW_Intro_Cinematic", 300);
             Ui.Settle();
             Assert.Equal(1f, Time.timeScale);
+
+            // The intro scene's video plays with its sound; a press stops it and the level that follows loads.
+            var intro = Ui.Object("IntroVideo", null, typeof(VideoPlayer), typeof(AudioSource), typeof(SkipSequenceOnButtonPress));
+            var video = intro.GetComponent<VideoPlayer>();
+            video.clip = new VideoClip { length = 60.0 };
+            intro.SetActive(true);
+            EngineLoop.RunFrames(5);
+            Assert.True(video.isPlaying);
+            Ui.Press(Key.Space);
+            Assert.False(video.isPlaying);
+            Ui.Settle();
+            Assert.Equal("HubLuckysHouse", SceneManager.GetActiveScene().name);
         }
 
         // A chapter's stop on the table map, with its camera and the requirements that unlock it.
@@ -319,7 +344,7 @@ namespace Tests.UiMenus
         [Fact]
         public void MapCursorWalksAnOpenPathAndAChapterStopLeadsToItsHub()
         {
-            var skyworld = Node("Skyworld", Vector3.zero);
+            var skyworld = Node("chapter_a", Vector3.zero);
             var veggies = Node("VeggieVillage", new Vector3(10f, 0f, 0f), new GameProgressRequirement
             {
                 RequirementType = GameProgressRequirement.GameProgressRequirementType.UnlockedChapter,

@@ -61,7 +61,7 @@ namespace Tests.UiMenus
                 return;
             }
             var doors = Object("HubDoors", null, typeof(HubDoorsManager)).GetComponent<HubDoorsManager>();
-            Set(doors, "_regionName", "Skyworld");
+            Set(doors, "_regionName", "chapter_a");
             Set(doors, "Doors", new GameObject[0]);
             doors.gameObject.SetActive(true);
         }

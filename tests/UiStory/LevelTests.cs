@@ -267,6 +267,15 @@ namespace Tests.UiStory
                 speaker.transform.position = new Vector3(2f, 0f, 0f);
                 GameBoot.RunUntil(() => context.IsValid, 120);
                 Assert.NotNull(speaker.GetComponentInChildren<ContextButton>());
+                var prompt = speaker.GetComponentInChildren<ContextButtonSwitcher>();
+                pad.RightStickButton.SetValue(1f);
+                EngineLoop.RunFrames(2);
+                pad.RightStickButton.SetValue(0f);
+                Assert.True(prompt.GamepadContext.activeSelf && !prompt.KeyboardContext.activeSelf, "the pad's prompt while the pad is used");
+                Keyboard.Press(Key.LeftArrow);
+                EngineLoop.RunFrames(2);
+                Keyboard.Release(Key.LeftArrow);
+                Assert.True(prompt.KeyboardContext.activeSelf && !prompt.GamepadContext.activeSelf, "the keyboard's prompt once it is used");
                 pad.Action4.SetValue(1f);
                 EngineLoop.RunFrames(2);
                 pad.Action4.SetValue(0f);

@@ -31,7 +31,7 @@ namespace Tests.World
                 if (name.Contains("_Hub_"))
                 {
                     var doors = Object("HubDoors").AddComponent<Playful.SuperLucky.Ui.HubDoorsManager>();
-                    Set(doors, "_regionName", "Skyworld");
+                    Set(doors, "_regionName", "chapter_a");
                     Set(doors, "Doors", new GameObject[0]);
                     doors.gameObject.SetActive(true);
                 }

@@ -2,6 +2,7 @@ using Playful.SuperLucky.Gameplay.Player;
 using Playful.Unity.Debug;
 using Playful.Unity.Events;
 using Playful.SuperLucky.EditorHelpers;
+using Playful.SuperLucky.Input;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Video;
@@ -9,7 +10,8 @@ using UnityEngine.Video;
 namespace Playful.SuperLucky.Ui
 {
     /// <summary>
-    /// Caches the video player and audio source on Start; Update does no work, so no skip happens.
+    /// Skips the video on a button press: the video and its sound stop and the game goes on as the
+    /// video's end would, in the intro scene to the level that follows it.
     /// </summary>
     public class SkipSequenceOnButtonPress : MonoBehaviour
     {
@@ -26,6 +28,19 @@ namespace Playful.SuperLucky.Ui
         
         private void Update()
         {
+            if (_videoPlayer == null || !_videoPlayer.isPlaying || !GlobalInputManager.IsProgressKeyDown)
+            {
+                return;
+            }
+            _videoPlayer.Stop();
+            if (_audioSource != null)
+            {
+                _audioSource.Stop();
+            }
+            if (SceneManager.GetActiveScene().name == _introScene)
+            {
+                GameHook.Instance.LoadNextLevel(GameHook.LoadType.Start);
+            }
         }
     }
 }
