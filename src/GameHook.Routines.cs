@@ -21,10 +21,11 @@ public partial class GameHook
 
 	/// <summary>
 	/// Shows the score screen after a completed level. Every caller lets it lead on by the build order,
-	/// so the level to go on to is not used here.
+	/// so the level to go on to is not used here. The level is left as for a hub, which saves its
+	/// completion before the score screen's own records become the active ones.
 	/// </summary>
 	IEnumerator DoScoreScreenLoad(string nextLevel) {
-		yield return LoadNextScene(ScoreScreenLevel, LoadType.Progress);
+		yield return LoadNextScene(ScoreScreenLevel, LoadType.HubTransition);
 	}
 
 	/// <summary>

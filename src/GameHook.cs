@@ -308,7 +308,7 @@ public partial class GameHook : MonoBehaviour {
 	public void LoadNextLevel(LoadType loadType) {
 		int sceneIndex = GameScenesInterface.LoadedLevelIndex;
 		// The next level is the scene at the following build index.
-		string nextSceneName = GameScenesInterface.GetScenePathByBuildIndex(sceneIndex + 1);
+		string nextSceneName = GameScenesInterface.GetSceneNameFromScenePath(GameScenesInterface.GetScenePathByBuildIndex(sceneIndex + 1));
 		EventLog.Info( "Loading next level after index {0} ({1})", sceneIndex, nextSceneName );
 		LoadScene( nextSceneName, loadType );
 	}
@@ -429,6 +429,7 @@ public partial class GameHook : MonoBehaviour {
 			SuperLuckyRecordManager.Instance.SerializeModifiedElements();
 
 			CheckpointManager.StoreTemporaryStatesAndClearInstances();
+			CheckpointManager.LoadSaveData(newSceneName);
 		}
 
 		// Must be cleared after the record increment above

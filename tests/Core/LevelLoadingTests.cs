@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Playful.SuperLucky.Global;
+using Playful.SuperLucky.Records;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -31,27 +32,44 @@ namespace Tests.Core
         }
 
         [Fact]
-        public void LoadSceneNextLevelAndMetamapGoThroughTheFadeAndTheLoadEvents()
+        public void LoadSceneNextLevelScoreScreenAndMetamapGoThroughTheFadeAndTheLoadEvents()
         {
-            GameHook.Instance.LoadScene("Chapter01_Hub_Skyworld");
-            WaitForLoad("Chapter01_Hub_Skyworld");
-            Assert.Equal("Chapter01_Hub_Skyworld", GameScenesInterface.PersistentLevelName);
+            World.Scene.Enter(World.Scene.Hub, GameHook.LoadType.Progress);
             Assert.Equal(new[] { "before", "after" }, _events.GetRange(0, 2));
             Assert.Equal("after", _events[_events.Count - 1]);
 
-            int index = GameScenesInterface.LoadedLevelIndex;
+            // The build order leads on from the hub to its level, named by its scene name, with its records active.
             GameHook.Instance.LoadNextLevel(GameHook.LoadType.Progress);
-            WaitForLoad(System.IO.Path.GetFileNameWithoutExtension(GameScenesInterface.GetScenePathByBuildIndex(index + 1)));
+            WaitForLoad(World.Scene.Level);
+            Assert.Equal(World.Scene.Level, GameScenesInterface.PersistentLevelName);
+            Assert.Equal(World.Scene.Level, CheckpointManager.ActiveLevelName);
+            Assert.Equal(World.Scene.Level, SuperLuckyRecordManager.Instance.ActiveLevelContainer.ID);
 
+            // The finished level's score screen leads to the metamap, the level's completion saved.
+            int completions = SuperLuckyRecordManager.Instance.LevelStats.LevelCompletion.GetIntValue();
+            GameHook.Instance.LoadScoreScreen();
+            WaitForLoad(GameHook.ScoreScreenLevel);
             GameHook.Instance.LoadMetamap();
             WaitForLoad(GameHook.MetaMapLevel);
             Assert.Equal(GameHook.LoadType.HubTransition, GameHook.Instance.LastLoadType);
+            Assert.Equal(completions + 1, SuperLuckyRecordManager.Instance.GetLevelStats(World.Scene.Level).LevelCompletion.GetIntValue());
+
+            // The title leads to the metamap too.
+            GameHook.Instance.LoadScene("TitleScreen");
+            WaitForLoad("TitleScreen");
+            GameHook.Instance.LoadMetamap();
+            WaitForLoad(GameHook.MetaMapLevel);
         }
 
         [Fact]
-        public void ACancelledLoadStaysInTheSceneAndAcceptsTheNextRequest()
+        public void AnUnknownSceneOrACancelledLoadStaysInTheSceneAndTheNextRequestIsAccepted()
         {
             string before = SceneManager.GetActiveScene().name;
+            GameHook.LoadNextScene("NoSuchScene");
+            EngineLoop.RunFrames(2);
+            Assert.Equal(before, SceneManager.GetActiveScene().name);
+            Assert.Contains(GameBoot.Log, l => l.Contains("'NoSuchScene' couldn't be loaded"));
+
             GameHook.Instance.LoadScene("RewardSequence", GameHook.LoadType.Reload);
             EngineLoop.RunFrames(1);
             Assert.True(GameHook.ReloadingLevel);

@@ -17,12 +17,25 @@ namespace Tests.Core
 
             Assert.NotNull(GameConfiguration.Instance);
             Assert.Equal("TitleScreen", SceneManager.GetActiveScene().name);
+            Assert.Equal("TitleScreen", GameScenesInterface.PersistentLevelName);
             Assert.True(GameConfiguration.Instance.IsSceneActiveAndReady);
             Assert.False(Game.IsLoadingLevel);
             Assert.Equal("normal", Game.ActiveMode.ID);
             Assert.Equal(InitializationState.Initialized, SuperLuckyRecordManager.GetState());
             Assert.Contains("Game setup created", string.Join("\n", GameBoot.Log));
             Assert.Contains(GameBoot.Log, l => l.Contains("Game.AfterLoadLevel()"));
+
+            // The mode chosen on a book page becomes the active one; the normal mode is chosen last.
+            var button = new GameObject("ModeButton").AddComponent<UIGameModeButton>();
+            EngineLoop.RunFrames(1);
+            button.ModeState = UIGameModeButton.State.Unlocked;
+            foreach (var (id, mode) in new[] { ("redcoin", typeof(RedCoinModeController)), ("timetrial", typeof(TimeTrialModeController)), ("normal", typeof(NormalModeController)) })
+            {
+                button.ModeID = id;
+                button.OnClick();
+                Assert.IsType(mode, Game.ActiveMode);
+            }
+            Object.Destroy(button.gameObject);
         }
     }
 

@@ -113,6 +113,14 @@ namespace Tests.Core
             Assert.False(gate.activeSelf);
             Assert.Equal("closed", ActiveState(machine));
 
+            // Turned off and on again, the lever still counts once: the gate waits for the other lever.
+            Cooldown();
+            Swipe(a);
+            Cooldown();
+            Swipe(a);
+            Assert.True(a.On);
+            Assert.False(gate.activeSelf);
+
             Swipe(b);
             Assert.True(gate.activeSelf);
             Assert.Equal("open", ActiveState(machine));
@@ -122,14 +130,19 @@ namespace Tests.Core
             // but the machine does not go back to an earlier state.
             Swipe(a);
             Assert.True(a.On);
-            EngineLoop.RunFrames((int)(SignalSwitch.TriggerCooldown / 0.02f) + 2);
+            Cooldown();
             Swipe(a);
             Assert.False(a.On);
             Swipe(a);
-            EngineLoop.RunFrames((int)(SignalSwitch.TriggerCooldown / 0.02f) + 2);
+            Cooldown();
             Swipe(a);
             Assert.True(a.On);
             Assert.Equal("open", ActiveState(machine));
+        }
+
+        static void Cooldown()
+        {
+            EngineLoop.RunFrames((int)(SignalSwitch.TriggerCooldown / 0.02f) + 2);
         }
 
         static System.Collections.IList MakeStates(params object[] states)

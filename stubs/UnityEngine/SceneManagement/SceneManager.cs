@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SceneManagement.SceneManager: loading a scene makes an empty scene of that name.
+// Stand-in for UnityEngine.SceneManagement.SceneManager: loading a scene of the build settings makes an empty scene of that name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -128,6 +128,11 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             EnsureActive();
+            if (SceneUtility.GetBuildIndexByScenePath(sceneName) < 0)
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+                return null;
+            }
             var op = new AsyncOperation();
             int framesLeft = 1;
             Action step = null;

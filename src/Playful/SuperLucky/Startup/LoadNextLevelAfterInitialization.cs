@@ -20,7 +20,7 @@ namespace Playful.SuperLucky.Startup
                 yield return null;
             }
 
-            string sceneToLoad = GameScenesInterface.GetScenePathByBuildIndex(GameScenesInterface.LoadedLevelIndex + 1);
+            string sceneToLoad = GameScenesInterface.GetSceneNameFromScenePath(GameScenesInterface.GetScenePathByBuildIndex(GameScenesInterface.LoadedLevelIndex + 1));
 
             GameHook.Instance.LoadScene(sceneToLoad, GameHook.LoadType.Start);
         }

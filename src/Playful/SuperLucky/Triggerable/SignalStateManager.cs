@@ -36,8 +36,8 @@ namespace Playful.SuperLucky.Triggerable
 
         [SerializeField] private MultiStateTrigger[] _triggers;
 
-        // Record of states that are true
-        private int _statesTrue = 0;
+        // Indices of the entries whose states are true
+        private readonly HashSet<int> _statesTrue = new HashSet<int>();
 
 
         void Start()
@@ -63,24 +63,26 @@ namespace Playful.SuperLucky.Triggerable
             {
                 SharedTriggerable.SignalState signalState = this._states[i];
 
-                // An entry counts only when both its name and its expected State match. Duplicate
-                // names each add to the count.
-                if ( signalState.Name == signal && signalState.State == state ) {
-                    IncrementCounter();
+                // An entry counts while its signal has its expected State: up as it turns so, down as
+                // it turns back. Duplicate names each add to the count.
+                if ( signalState.Name == signal ) {
+                    if ( signalState.State != state ) {
+                        this._statesTrue.Remove(i);
+                    } else if ( this._statesTrue.Add(i) ) {
+                        IncrementCounter();
+                    }
                 }
             }
         }
 
         void IncrementCounter()
         {
-            this._statesTrue++;
-
             // Compare triggers
             for( int i = 0; i < this._triggers.Length; i++ )
             {
                 MultiStateTrigger stateTrigger = this._triggers[i];
 
-                if( this._statesTrue == stateTrigger.NumberOfStatesRequired )
+                if( this._statesTrue.Count == stateTrigger.NumberOfStatesRequired )
                 {
                     SharedTrigger.Send(this, stateTrigger.SendTrigger, this.gameObject);
                 }
