@@ -16,6 +16,8 @@ namespace Tests.Save
     [Collection("Game Save")]
     public class SaveTests
     {
+        static readonly string[] LevelItems = { "shamrock1", "shamrock3", "heart_02", "lucky_letter_l", "lucky_letter_u" };
+
         [Fact]
         public void HubProgressAndObjectsComeBackInTheNextSession()
         {
@@ -25,12 +27,14 @@ namespace Tests.Save
             {
                 RememberDestruction crate = null;
                 RememberActivation door = null;
+                if (session == 0) foreach (var item in LevelItems) records.LevelStats.CollectItem(item); // picked up in the level
                 Play.LeaveToHub(() =>
                 {
                     crate = Play.Add<RememberDestruction>("Crate");
                     door = Play.Add<RememberActivation>("Door");
                 });
                 EngineLoop.RunFrames(2);
+                Assert.All(LevelItems, item => Assert.True(records.GetLevelStats(Play.Level).HasCollectedItem(item), item));
                 if (session == 0)
                 {
                     Assert.True(crate != null && door.gameObject.activeSelf);

@@ -1012,15 +1012,11 @@ namespace Playful.SuperLucky.Records
 		}
 
 		/// <summary>
-		/// Erases each table's contents but keeps the table entries, so later lookups by ID still
-		/// find them.
+		/// Drops every table, so later lookups by ID fall through to the more permanent buckets.
 		/// </summary>
 		public void Clear()
 		{
-			foreach (KeyValuePair<string, ObjectTable> kvp in _tables)
-			{
-				kvp.Value.Erase();
-			}
+			_tables.Clear();
 		}
 
 		public void ReplaceWith(TableBucket bucket)
