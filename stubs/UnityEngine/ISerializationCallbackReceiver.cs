@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.ISerializationCallbackReceiver: the stand-in engine serializes nothing, so it never calls these.
+// Stand-in for UnityEngine.ISerializationCallbackReceiver: the asset reader calls OnAfterDeserialize once it has set an asset's fields; nothing else serializes.
 namespace UnityEngine
 {
     public interface ISerializationCallbackReceiver

@@ -12,6 +12,14 @@ namespace UnityEngine
 
         public static ScriptableObject CreateInstance(Type type)
         {
+            ScriptableObject so = Make(type);
+            so.Created();
+            return so;
+        }
+
+        // Makes the object before its messages, so that the asset reader sets its fields first.
+        internal static ScriptableObject Make(Type type)
+        {
             // A type without a parameterless constructor is made without running its own constructor, as Unity does.
             var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
             ScriptableObject so;
@@ -21,7 +29,6 @@ namespace UnityEngine
                 so = (ScriptableObject)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 typeof(ScriptableObject).GetConstructor(flags, null, Type.EmptyTypes, null).Invoke(so, null);
             }
-            so.Created();
             return so;
         }
 

@@ -45,11 +45,13 @@ namespace Tests.Save
             return quest;
         }
 
-        // The quest manager's serialized list holds the quests' infos; the engine hands them over as it deserializes it.
-        static QuestManager Manager(params Quest[] quests)
+        // The quest manager's serialized list holds the quests' infos, the setup prefab's and those given; the engine hands
+        // them over as it deserializes it.
+        internal static QuestManager Manager(params Quest[] quests)
         {
             var manager = QuestManager.Instance;
-            manager._questInfoList = quests.Select(q => new QuestInfo(q.name, q)).ToList();
+            var shipped = Resources.Load<GameObject>("Setup").GetComponent<QuestManager>()._questInfoList;
+            manager._questInfoList = shipped.Concat(quests.Select(q => new QuestInfo(q.name, q))).ToList();
             manager.OnAfterDeserialize();
             return manager;
         }
@@ -57,8 +59,7 @@ namespace Tests.Save
         [Fact]
         public void DestroyingEveryTrackedObjectSatisfiesTheQuestAndItsRequirement()
         {
-            var quest = NewQuest("SmashPots", 1);
-            Manager(quest);
+            var quest = Resources.Load<Quest>("Quests/SmashPots"); // the game's own quest, which the scene's tracker holds
             var pots = new List<GameObject> { new GameObject("Pot1"), new GameObject("Pot2") };
             var trackerObject = new GameObject("PotTracker");
             trackerObject.SetActive(false);
@@ -148,11 +149,7 @@ namespace Tests.Save
     [Collection("Game Save")]
     public class ReceptacleTests : System.IDisposable
     {
-        public void Dispose()
-        {
-            QuestManager.Instance._questInfoList = new List<QuestInfo>();
-            QuestManager.Instance.OnAfterDeserialize();
-        }
+        public void Dispose() { QuestTests.Manager(); }
 
         [Fact]
         public void AnItemBroughtToItsReceptacleCountsOnceForTheQuestAndStaysPlacedAfterALostLife()
@@ -164,8 +161,7 @@ namespace Tests.Save
             quest.name = "BringBall";
             quest.QuestItem = item;
             quest.QuestPrerequisites = new List<GameProgressRequirement>();
-            QuestManager.Instance._questInfoList = new List<QuestInfo> { new QuestInfo(quest.name, quest) };
-            QuestManager.Instance.OnAfterDeserialize();
+            QuestTests.Manager(quest);
             var info = QuestManager.GetQuestInfo("BringBall");
 
             Receptacle receptacle = null;
