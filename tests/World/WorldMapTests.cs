@@ -33,6 +33,7 @@ namespace Tests.World
             Assert.Equal("Chapter01_Hub_Skyworld", map.GetRegionHubLevel("Skyworld").Scene);
             Assert.Equal(4, map.GetRegionTotalShamrockCount("Skyworld"));
             Assert.Equal(1, map.GetMaximumCollectibleCount(CollectibleType.Key));
+            Assert.Equal(300, map.GetLevelInfo(Level).MaximumShimmers); // the level's coins, as the coin tally holds them
             Assert.Equal(1, map.GetMaximumCollectibleCount(CollectibleType.Present));
 
             Scene.Enter(Level);
