@@ -11,7 +11,9 @@ using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Records;
+using Playful.SuperLucky.StatTracking;
 using Playful.Unity.Animation;
+using Playful.Unity.Config;
 using Playful.Unity.Events;
 using SuperLucky.Gameplay.Pickups;
 using UnityEngine;
@@ -32,15 +34,34 @@ namespace Tests.World
             return (List<GameObject>)Scene.Get(challenge, "SequenceItems");
         }
 
+        // A fairy as the challenge holds it: its own events, and the stat its collection posts.
+        static void Fairy(string name, Transform parent, Vector3 position, StatEventScriptableObject stat)
+        {
+            var go = Scene.Object(name, parent, position);
+            go.AddComponent<LocalEvents>();
+            go.AddComponent<FairyCollectable>();
+            var trigger = go.AddComponent<TriggerStatEvent>();
+            Scene.Set(trigger, "_triggerType", TriggerStatEvent.TriggerType.CollectableCollected);
+            Scene.Set(trigger, "_statEventScriptableObject", stat);
+            go.SetActive(true);
+        }
+
         [Fact]
         public void TimedSequenceStartsWhenItsBerryIsTakenFailsWhenTimeRunsOutAndRewardsACompleteRun()
         {
             Scene.Enter(Scene.Level);
+            var player = Scene.Player(new Vector3(0f, 0f, -3f));
+            System.Action<GameObject> touch = fairy => fairy.SendMessage("OnTriggerEnter", player.BodyCollider);
+            var tracker = TypeRegistry.Resolve<IStatTracker>();
+            tracker.TriggerFlush();
+            float taken = tracker.GetStatValue("SequencedCollectible.Lucky.0");
+            var stat = ScriptableObject.CreateInstance<SequencedCollectibleStatEventAsset>();
+            stat.SequencedStatEvent = new SequencedCollectibleStatEvent(SequencedCollectibleStatEvent.SequencedType.Lucky, 0, 1, "", "");
             var start = Scene.Trinket("Foxberry", TrinketType.Coin, 1);
             start.IgnorePermanence = true; // the berry that starts the run is put back after a failed run, never remembered
             var reward = Scene.Object("Reward");
             var challenge = Scene.Object("Challenge").AddComponent<TimedSequenceChallenge>();
-            for (int i = 1; i <= 3; i++) Scene.Trinket("Berry" + i, TrinketType.Coin, 1, RecordPermanence.Level, challenge.transform, new Vector3(0f, 0f, 2f * i));
+            for (int i = 1; i <= 3; i++) Fairy("Fairy" + i, challenge.transform, new Vector3(0f, 0f, 2f * i), stat);
             challenge.TriggeringObject = start.gameObject;
             challenge.Reward = reward;
             Scene.Set(challenge, "SequenceItems", new List<GameObject>());
@@ -66,7 +87,9 @@ namespace Tests.World
             Assert.False(Items(challenge)[2].activeSelf);
             EngineLoop.RunFrames(30);
             Assert.All(Items(challenge), b => Assert.True(b.activeSelf));
-            Scene.Swipe(Items(challenge)[0].GetComponent<Trinket>());
+            touch(Items(challenge)[0]);
+            EngineLoop.RunFrames(1);
+            Assert.True(Items(challenge)[0] == null, "a touched fairy is collected");
 
             EngineLoop.RunFrames(60); // time runs out: the berries are put back hidden and a new foxberry waits
             Assert.Equal(1, ended);
@@ -78,11 +101,15 @@ namespace Tests.World
             Scene.Swipe(challenge.TriggeringObject.GetComponent<Trinket>());
             EngineLoop.RunFrames(45);
             Assert.Equal(2, started);
-            foreach (var berry in Items(challenge)) Scene.Swipe(berry.GetComponent<Trinket>());
+            Items(challenge).ForEach(touch);
             EngineLoop.RunFrames(10);
             Assert.Equal(2, ended);
             Assert.True(reward.activeSelf);
             Assert.True(challenge == null);
+            tracker.TriggerFlush();
+            Assert.Equal(taken + 4, tracker.GetStatValue("SequencedCollectible.Lucky.0")); // each fairy taken posts its stat
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
         }
 
         // A Tesla grid as its scene holds it: a row of nodes running north (grid -X), each with its tile, the goal at
