@@ -120,7 +120,9 @@ namespace Tests.CameraAudioFx
             Assert.NotNull(_listener.GetComponent<AkGameObj>());
             Assert.True(_manager.VRCamera == null);
             Assert.Same(_freeLook, _manager.CinemachineBrain.ActiveVirtualCamera);
-            // The free look orbits the tracking target: behind it and above it, facing along +z.
+            // The free look orbits the tracking target: behind it and above it, facing along +z, once it has eased up to
+            // the target at the standing player's head height.
+            EngineLoop.RunFrames(30);
             Vector3 offset = _camera.transform.position - _target.transform.position;
             Assert.Equal(0f, offset.x, 3);
             Assert.True(offset.y > 0f && offset.z < 0f);

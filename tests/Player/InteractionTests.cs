@@ -84,7 +84,7 @@ namespace Tests.Player
         }
 
         [Fact]
-        public void TheContextButtonShowsNearACarryableAndInteractPicksItUp()
+        public void TheContextButtonShowsNearACarryableAndInteractPicksItUpAndSetsItDown()
         {
             using (var s = Scene())
             {
@@ -109,6 +109,15 @@ namespace Tests.Player
                 s.Pad.Action4.SetValue(0f);
                 Assert.Same(crate.transform, s.Player.PickedUpObject);
                 Assert.False(context.IsValid);
+
+                // Interact again, on the ground, sets it down in front of the player.
+                EngineLoop.RunFrames(30);
+                s.Pad.Action4.SetValue(1f);
+                EngineLoop.RunFrames(2);
+                s.Pad.Action4.SetValue(0f);
+                GameBoot.RunUntil(() => s.Player.PickedUpObject == null, 30);
+                Assert.Null(crate.transform.parent);
+                Assert.True(Vector3.Dot(crate.transform.position - s.P.position, s.P.forward) > 0.4f, "in front: " + crate.transform.position);
             }
         }
 

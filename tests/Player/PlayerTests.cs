@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using InControl;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay;
@@ -21,14 +22,19 @@ namespace Tests.Player
         }
 
         [Fact]
-        public void TheStickWalksThePlayerAndJumpAndBurrowSwitchItsStateAndMotor()
+        public void TheStickWalksThePlayerAndJumpAndBurrowSwitchItsStateAndMotorAndARunningDiveLandsInASlide()
         {
-            using (var s = new PlayerScene())
+            using (var s = new PlayerScene(scene =>
+            {
+                var slide = scene.Player.gameObject.AddComponent<PlayerSlideMotor>();
+                PlayerScene.Set(slide, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Sliding });
+                PlayerScene.Set(slide, "_slideParticleSystems", new List<ParticleSystem>());
+                PlayerScene.Object("SmokeTrailAttach", Vector3.zero, scene.P).AddComponent<ParticleSystem>();
+            }))
             {
                 var start = s.P.position;
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
                 Frames(30);
-                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
                 Assert.True(s.P.position.x - start.x > 2f, "walked right: " + s.P.position);
                 Assert.Equal(0f, s.P.position.z, 2);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
@@ -43,7 +49,7 @@ namespace Tests.Player
                 Assert.True(s.P.position.y > y, "rising");
 
                 // Over a pit (the player has sunk into the floor: no collision solver), burrow dives: the controller's
-                // state change hands the player to the dive motor; landing hands it back.
+                // state change hands the player to the dive motor; landing, still running, slides, and the slide ends.
                 s.Floor.SetActive(false);
                 GameBoot.RunUntil(() => s.Player.Velocity.y < 0f, 100);
                 s.Pad.GetControl(InputControlType.RightTrigger).SetValue(1f);
@@ -53,6 +59,10 @@ namespace Tests.Player
                 Frames(30);
                 Assert.Equal(PlayerControllerState.Diving, s.Player.ControllerState);
                 s.Floor.SetActive(true);
+                GameBoot.RunUntil(() => s.Player.ControllerState != PlayerControllerState.Diving, 300);
+                Assert.Equal(PlayerControllerState.Sliding, s.Player.ControllerState);
+                Assert.IsType<PlayerSlideMotor>(s.Player.ActiveMotor);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 300);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
             }

@@ -287,11 +287,11 @@ namespace Playful.SuperLucky.Camera.Cinemachine
                 = Playful.SuperLucky.Gameplay.Player.PlayerController.Instance.ControllerState == PlayerControllerState.Climbing;
             _movementStateShouldTrackActualPlayerPosition = stateExemptFromBulletTimeElevationGainDamp;
 
-            // Only plain jumps on non-bouncy ground count as landed, and only after the dead time
-            // following the jump.
+            // Only a player out of its jump, on non-bouncy ground, counts as landed, and only after
+            // the dead time following the jump.
             bool playerHadJustBeenGrounded = _playerController.GroundTracker.OnAnyGround
                                              && Time.time - _playerController.LastJump > _verticalDeadTimeAfterJump
-                                             && _playerController.JumpType == PlayerJumpType.Normal
+                                             && _playerController.JumpType == PlayerJumpType.None
                                              && !_playerController.GroundTracker.IsLastContactBouncy();
 
             // i.e. if falling, track down to where player's actual position is
@@ -324,9 +324,9 @@ namespace Playful.SuperLucky.Camera.Cinemachine
                 {
                     _midViolationJump = true;
                 }
-                if (_playerController.JumpType != PlayerJumpType.Normal)
+                if (_playerController.JumpType != PlayerJumpType.None)
                 {
-                    // Non-plain jumps hold the target at the jump origin while above it, unless
+                    // Jumps hold the target at the jump origin while above it, unless
                     // mid violation or burrow diving. In that case they request the pitch hint
                     // instead. Nothing sets the already-sent flag to true, so the request repeats
                     // every frame.

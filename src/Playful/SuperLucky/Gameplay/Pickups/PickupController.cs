@@ -207,7 +207,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
             
             var conditionsMet = carryableHasRealtimePickupRequirements
                                 && PlayerController.Instance.VisualController.CurrentMovementType == PlayerVisualController.MovementType.HasPickup 
-                                && PlayerController.Instance.JumpType == PlayerJumpType.Normal
+                                && PlayerController.Instance.JumpType == PlayerJumpType.None
                                 && PlayerController.Instance.MoveState == PlayerMoveState.Grounded
                                 && PlayerController.Instance.ControllerState == PlayerControllerState.Default
                                 && PlayerController.Instance.ActionState == PlayerActionState.None

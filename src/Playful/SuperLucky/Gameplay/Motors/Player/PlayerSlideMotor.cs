@@ -206,9 +206,9 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             bool notMovingIntoWall = !Controller.IsMovingIntoWall();
 
             // Prevent from sliding after a jump
-            bool jumpConditions = (Controller.JumpType == PlayerJumpType.Normal && Controller.Velocity.y < 0.001f);
-            // Sliding is blocked for 0.1 s after a jump, and also while a normal jump is still
-            // rising (Velocity.y of 0.001 or more).
+            bool jumpConditions = (Controller.JumpType == PlayerJumpType.None && Controller.Velocity.y < 0.001f);
+            // Sliding is blocked during a jump, for 0.1 s after one, and also while still rising
+            // (Velocity.y of 0.001 or more).
             jumpConditions &= Time.time - Controller.LastJump > 0.1f;
 
             bool notBurrowableSurface = !GroundIsBurrowable();
@@ -278,7 +278,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 
                 Controller.Jump();
             }
-            else if (Controller.JumpType != PlayerJumpType.Normal || (!Controller.Input.BurrowPressed && Time.time > _timeMotorEnabled + _minTimeBeforeExitingSlide))
+            else if (Controller.JumpType != PlayerJumpType.None || (!Controller.Input.BurrowPressed && Time.time > _timeMotorEnabled + _minTimeBeforeExitingSlide))
             {
                 Controller.SetDesiredControllerState(PlayerControllerState.Default);
             }
