@@ -55,14 +55,16 @@ namespace Tests.Player
 
         // Walking into a mine cart boards it: the cart's trigger asks the controller for the MineCart state, whose
         // motor seats the player, takes the cart under it and lends the player the cart's collider and ground tracker.
-        // (The ride itself cannot run: the motor's own position lock sends the controller back to Default.)
+        // The cart runs the motor: it falls onto its track, rides it to the end and lets the player off.
         [Fact]
-        public void WalkingIntoAMineCartSeatsThePlayerWithTheCartUnderIt()
+        public void WalkingIntoAMineCartSeatsThePlayerRidesTheTrackToItsEndAndLetsItOff()
         {
             MineCart cart = null;
+            MineCartTrack track = null;
             using (var s = new PlayerScene(scene =>
             {
                 var motor = scene.Player.gameObject.AddComponent<PlayerMineCartMotor>();
+                motor.Speed = 10f;
                 PlayerScene.Set(motor, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.MineCart });
                 var go = PlayerScene.Object("Cart", new Vector3(2f, 0f, 0f));
                 var box = go.AddComponent<BoxCollider>();
@@ -75,18 +77,50 @@ namespace Tests.Player
                 cart.GroundCollider = ground.AddComponent<CapsuleCollider>();
                 cart.GroundTracker = ground.AddComponent<GroundCollisionTracker>();
                 go.SetActive(true);
+
+                track = PlayerScene.Object("Track", new Vector3(6f, 0f, 0f)).AddComponent<MineCartTrack>();
+                track.ExitCartWhenTrackEnds = true;
+                var spline = track.gameObject.AddComponent<Spline>();
+                foreach (var x in new[] { 2f, 6f, 10f })
+                {
+                    spline.AddSplineNode(PlayerScene.Object("Node", new Vector3(x, 0f, 0f), track.transform));
+                }
+                track.gameObject.SetActive(true);
             }))
             {
                 var tracker = s.Player.GroundTracker;
+                var body = s.Player.BodyCollider;
                 Stick(s, InputControlType.LeftStickRight, 1f);
                 GameBoot.RunUntil(() => cart.transform.parent == s.P, 100);
                 Stick(s, InputControlType.LeftStickRight, 0f);
-                Assert.Equal(new Vector3(2f, 0.5f, 0f), s.P.position);
+                Assert.Equal(PlayerControllerState.MineCart, s.Player.ControllerState);
+                Assert.IsType<PlayerMineCartMotor>(s.Player.ActiveMotor);
+                Assert.Equal(2f, s.P.position.x, 3);
                 Assert.Equal(Vector3.zero, cart.transform.localPosition);
                 Assert.True(cart.GroundCollider.gameObject.activeSelf);
                 Assert.Same(cart.GroundCollider, s.Player.BodyCollider);
                 Assert.Same(cart.GroundTracker, s.Player.GroundTracker);
                 Assert.NotSame(tracker, s.Player.GroundTracker);
+
+                // The cart falls onto the rail (the engine's trigger contact: the stand-in moves no body here) and rides it.
+                Frames(2);
+                Assert.True(s.P.position.y < 0.5f, "falling: " + s.P.position);
+                track.SendMessage("OnTriggerEnter", cart.GroundCollider);
+                Frames(20);
+                Assert.Equal(PlayerControllerState.MineCart, s.Player.ControllerState);
+                Assert.InRange(s.P.position.x, 4f, 9f);
+                Assert.Equal(0f, s.P.position.y, 3);
+
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 100);
+                Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+                Assert.True(s.P.position.x > 9.5f, "at the end: " + s.P.position);
+                Assert.True(s.Player.Velocity.y > 0f);
+                Assert.Null(cart.transform.parent);
+                Assert.False(cart.GroundCollider.gameObject.activeSelf);
+                Assert.Same(tracker, s.Player.GroundTracker);
+                Assert.Same(body, s.Player.BodyCollider);
+                s.WaitForPlayer();
+                Assert.True(s.Player.MovementEnabled && s.Player.Input.InputEnabled);
             }
         }
     }

@@ -6,7 +6,9 @@ namespace Playful.SuperLucky.Gameplay.MineCartSystem
 {
 	/// <summary>
 	/// A cart the player boards by touching it. While ridden, its ground collider and tracker
-	/// stand in for the player's; once the rider has jumped off it cannot be boarded again.
+	/// stand in for the player's, and the cart runs the rider's motor, whose position lock keeps
+	/// the controller from moving the player; once the rider has jumped off it cannot be boarded
+	/// again.
 	/// </summary>
 	public class MineCart : MonoBehaviour
 	{
@@ -19,6 +21,8 @@ namespace Playful.SuperLucky.Gameplay.MineCartSystem
 		public string GroundedAnimBool = "Grounded";
 
 		public bool PlayerJumped { get; set; }
+
+		private PlayerMineCartMotor _rider;
 
 		public void SetAnimSpeed(float speed)
 		{
@@ -52,6 +56,15 @@ namespace Playful.SuperLucky.Gameplay.MineCartSystem
 			}
 		}
 
+		private void Update()
+		{
+			if (_rider != null && PlayerController.Instance.ActiveMotor == _rider)
+			{
+				_rider.EvaluateInput();
+				_rider.ApplyMotor();
+			}
+		}
+
 		private void OnTriggerEnter(Collider other)
 		{
 			if (PlayerJumped)
@@ -67,7 +80,13 @@ namespace Playful.SuperLucky.Gameplay.MineCartSystem
 			}
 
 			motor.Cart = this;
+			_rider = motor;
+			// Locked first, so the motor's own lock does not send the player back to Default;
+			// input stays on for the cart's jump and stomp.
+			player.AddPositionLock(this);
 			player.SetDesiredControllerState(PlayerControllerState.MineCart);
+			player.RemovePositionLock(this);
+			player.Input.InputEnabled = true;
 		}
 	}
 }
