@@ -96,6 +96,10 @@ namespace Tests.Player
             Set(manager, "_flatScreenCamera", flat);
             Set(manager, "_flatScreenListener", Child("Listener"));
             Set(manager, "_flatScreenCameraMotor", motor);
+            var hud = Child("HudCamera"); // its fade closes the death screen's circle
+            hud.AddComponent<Camera>();
+            hud.AddComponent<CameraFadeController>();
+            Set(manager, "_hudCamera", hud);
             manager.CinemachineBrain = flat.AddComponent<CinemachineBrain>();
             manager.TrackingTarget = Child("TrackingTarget").AddComponent<CameraTrackingTargetPositioner>();
             manager.TrackingTarget.GetComponent<SphereCollider>().isTrigger = true;

@@ -6,6 +6,7 @@ using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Records;
 using UnityEngine;
 using Xunit;
 
@@ -183,7 +184,7 @@ namespace Tests.Player
         }
 
         [Fact]
-        public void DamageTakesHeartsAndTheLastOneKillsAndRespawnsAtTheLastCheckpoint()
+        public void DamageTakesHeartsAndTheLastOneKillsShowsTheDeathScreenAndRespawnsAtTheLastCheckpoint()
         {
             using (var s = CheckpointLevel())
             {
@@ -194,15 +195,21 @@ namespace Tests.Player
                 Hurt(s.Player);
                 Frames(60);
                 Assert.Equal(1, s.Player.Health.CurrentHealth);
+                var lives = SuperLuckyRecordManager.Instance.ProfileStats.TotalLives;
+                int livesBefore = lives.GetIntValue();
                 var dying = s.Player;
                 Hurt(dying);
                 Assert.Equal(PlayerControllerState.Dead, dying.ControllerState);
                 Assert.True(dying.IsDead);
                 Assert.False(dying.SetDesiredControllerState(PlayerControllerState.Diving));
+                Assert.Equal(livesBefore - 1, lives.GetIntValue());
 
-                // The death reloads the level; the new player starts at the checkpoint with full health.
+                // With lives on, the death shows the death screen; then the level goes on: it reloads, the new player
+                // starts at the checkpoint with full health, and the screen is gone.
+                GameBoot.RunUntil(() => GameHook.Instance.DeathScreen != null && GameHook.Instance.DeathScreen.gameObject.activeSelf, 500);
                 ReloadedAtTheCheckpoint(s);
                 Assert.NotSame(dying, s.Player);
+                Assert.False(GameHook.Instance.DeathScreen.gameObject.activeSelf);
             }
         }
 
