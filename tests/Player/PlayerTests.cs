@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using InControl;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay;
@@ -5,6 +6,7 @@ using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
+using Playful.SuperLucky.Records;
 using UnityEngine;
 using Xunit;
 
@@ -21,14 +23,19 @@ namespace Tests.Player
         }
 
         [Fact]
-        public void TheStickWalksThePlayerAndJumpAndBurrowSwitchItsStateAndMotor()
+        public void TheStickWalksThePlayerAndJumpAndBurrowSwitchItsStateAndMotorAndARunningDiveLandsInASlide()
         {
-            using (var s = new PlayerScene())
+            using (var s = new PlayerScene(scene =>
+            {
+                var slide = scene.Player.gameObject.AddComponent<PlayerSlideMotor>();
+                PlayerScene.Set(slide, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Sliding });
+                PlayerScene.Set(slide, "_slideParticleSystems", new List<ParticleSystem>());
+                PlayerScene.Object("SmokeTrailAttach", Vector3.zero, scene.P).AddComponent<ParticleSystem>();
+            }))
             {
                 var start = s.P.position;
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
                 Frames(30);
-                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
                 Assert.True(s.P.position.x - start.x > 2f, "walked right: " + s.P.position);
                 Assert.Equal(0f, s.P.position.z, 2);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
@@ -43,7 +50,7 @@ namespace Tests.Player
                 Assert.True(s.P.position.y > y, "rising");
 
                 // Over a pit (the player has sunk into the floor: no collision solver), burrow dives: the controller's
-                // state change hands the player to the dive motor; landing hands it back.
+                // state change hands the player to the dive motor; landing, still running, slides, and the slide ends.
                 s.Floor.SetActive(false);
                 GameBoot.RunUntil(() => s.Player.Velocity.y < 0f, 100);
                 s.Pad.GetControl(InputControlType.RightTrigger).SetValue(1f);
@@ -53,6 +60,10 @@ namespace Tests.Player
                 Frames(30);
                 Assert.Equal(PlayerControllerState.Diving, s.Player.ControllerState);
                 s.Floor.SetActive(true);
+                GameBoot.RunUntil(() => s.Player.ControllerState != PlayerControllerState.Diving, 300);
+                Assert.Equal(PlayerControllerState.Sliding, s.Player.ControllerState);
+                Assert.IsType<PlayerSlideMotor>(s.Player.ActiveMotor);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 300);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
             }
@@ -173,7 +184,7 @@ namespace Tests.Player
         }
 
         [Fact]
-        public void DamageTakesHeartsAndTheLastOneKillsAndRespawnsAtTheLastCheckpoint()
+        public void DamageTakesHeartsAndTheLastOneKillsShowsTheDeathScreenAndRespawnsAtTheLastCheckpoint()
         {
             using (var s = CheckpointLevel())
             {
@@ -184,15 +195,21 @@ namespace Tests.Player
                 Hurt(s.Player);
                 Frames(60);
                 Assert.Equal(1, s.Player.Health.CurrentHealth);
+                var lives = SuperLuckyRecordManager.Instance.ProfileStats.TotalLives;
+                int livesBefore = lives.GetIntValue();
                 var dying = s.Player;
                 Hurt(dying);
                 Assert.Equal(PlayerControllerState.Dead, dying.ControllerState);
                 Assert.True(dying.IsDead);
                 Assert.False(dying.SetDesiredControllerState(PlayerControllerState.Diving));
+                Assert.Equal(livesBefore - 1, lives.GetIntValue());
 
-                // The death reloads the level; the new player starts at the checkpoint with full health.
+                // With lives on, the death shows the death screen; then the level goes on: it reloads, the new player
+                // starts at the checkpoint with full health, and the screen is gone.
+                GameBoot.RunUntil(() => GameHook.Instance.DeathScreen != null && GameHook.Instance.DeathScreen.gameObject.activeSelf, 500);
                 ReloadedAtTheCheckpoint(s);
                 Assert.NotSame(dying, s.Player);
+                Assert.False(GameHook.Instance.DeathScreen.gameObject.activeSelf);
             }
         }
 
