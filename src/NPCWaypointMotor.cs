@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Base of an NPC's movement motors. The NPCElement takes the motor on its object as its ActiveMotor
-/// and hands it the waypoint to move toward (ApplyMotor); controllers set the speed to move at.
+/// and hands it the waypoint to move toward (ApplyMotor); the scene or a controller sets the speed to move at.
 /// </summary>
 public abstract class NPCWaypointMotor : Element
 {
@@ -13,6 +13,8 @@ public abstract class NPCWaypointMotor : Element
     private float _deceleration = 20f;
     [SerializeField]
     private bool _rotationEnabled = true;
+    [SerializeField]
+    private float _targetSpeed = 5f;
 
     private float _accelerationOverride = -1f;
     private readonly List<object> _rotationLocks = new List<object>();
@@ -30,7 +32,11 @@ public abstract class NPCWaypointMotor : Element
     }
 
     /// <summary>Speed to move toward the waypoint at, in units per second.</summary>
-    public float TargetSpeed { get; set; }
+    public float TargetSpeed
+    {
+        get { return _targetSpeed; }
+        set { _targetSpeed = value; }
+    }
 
     /// <summary>The override set by SetAccellerationOverride while it lasts, else the motor's own.</summary>
     public float Acceleration
