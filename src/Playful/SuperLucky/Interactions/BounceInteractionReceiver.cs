@@ -464,9 +464,10 @@ namespace Playful.SuperLucky.Interactions
 
                 var finalSpeed = (wasSwiped) ? swipe.TargetlessSpeed / 3.0f : 5f;
                 // Notifies listeners of a targetless bounce, using the last bounce source as the
-                // event source.
+                // event source. A swiped NPC is not told: the swipe was its hit.
                 BounceInteractionEvent bounceEvent = new BounceInteractionEvent(_lastBounceComponent, direction * finalSpeed, true);
-				Events.SendEvent(bounceEvent);
+				if (!wasSwiped || npc == null)
+					Events.SendEvent(bounceEvent);
 
 				var velocity = Ballistics.CalculateLaunchVelocity(transform.position, transform.position + direction * DefaultFlyAwayDistance + Vector3.up * DefaultFlyAwayHeight + Vector3.up * _upFudgeTargetless, -Physics.gravity.y * _gravityPercent, swipeSpeed, MaxBounceSpeed);
                 fudge.MomentumDirection = velocity;
