@@ -602,7 +602,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
                 for (int i = 0; i < spawnLocations.Count; ++i)
                 {
                     var clone = Instantiate(_clonePrefab, spawnLocations[i].transform.position, spawnLocations[i].transform.rotation);
-                    clone.RegisterEventHandler<HealthStateChangeEvent>(OnCloneHealthStateChangeEvent, true);
+                    clone.RegisterEventHandler<HealthStateChangeEvent>(e => OnCloneHealthStateChangeEvent(clone, e), true);
                     clone.Init(this, _splineForClonesToFollow, null);
                     spawnLocations[i].Used = true;
                     _activeClones.Add(clone);
@@ -668,17 +668,11 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
             return IsInBattleZone && _clonePrefab != null;
         }
 
-        private void OnCloneHealthStateChangeEvent(HealthStateChangeEvent e)
+        private void OnCloneHealthStateChangeEvent(NpcNinjaCatCloneController clone, HealthStateChangeEvent e)
         {
             if (e.NewState == HealthState.Dead)
             {
-                // The clone is looked up from the event source, because the handler is shared by
-                // all clones.
-                var clone = e.SourceComponent.GetComponent<NpcNinjaCatCloneController>();
-                if (clone != null)
-                {
-                    OnCloneKilled(clone);
-                }
+                OnCloneKilled(clone);
             }
         }
 
