@@ -6,7 +6,9 @@ namespace Playful.SuperLucky.Gameplay.Npc.Companion
 {
     /// <summary>
     /// A companion NPC of the player. On start it joins the player's PlayerCompanionManager, which
-    /// hands it an anchor; the NPC targets its anchor, so its chasing controller follows it.
+    /// hands it an anchor; the NPC targets its anchor, so its chasing controller follows it. Sent to
+    /// a target (PlayerCompanionGoToEvent) it targets that instead; a collectable target is collected
+    /// by its touch, which tells it so, and it returns to its anchor.
     /// </summary>
     public class CompanionElement : NPCModifier
     {
@@ -35,6 +37,19 @@ namespace Playful.SuperLucky.Gameplay.Npc.Companion
             PlayerController player = PlayerController.Instance;
             if (player != null && player.CompanionManager != null)
                 player.CompanionManager.AddCompanion(this);
+            if (player != null)
+                player.Events.RegisterEventHandler<PlayerCompanionGoToEvent>(OnGoTo);
+            Events.RegisterEventHandler<PlayerCompanionCollectionCompletedEvent>(OnCollectionCompleted);
+        }
+
+        private void OnGoTo(PlayerCompanionGoToEvent e)
+        {
+            NPC.Target = e.Target.gameObject;
+        }
+
+        private void OnCollectionCompleted(PlayerCompanionCollectionCompletedEvent e)
+        {
+            NPC.Target = _companionAnchor;
         }
 
         private void OnDestroy()
@@ -42,6 +57,8 @@ namespace Playful.SuperLucky.Gameplay.Npc.Companion
             PlayerController player = PlayerController.Instance;
             if (player != null && player.CompanionManager != null)
                 player.CompanionManager.RemoveCompanion(this);
+            if (player != null)
+                player.Events.RemoveEventHandler<PlayerCompanionGoToEvent>(OnGoTo);
         }
     }
 }
