@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Playful.SuperLucky.Config;
 using Playful.SuperLucky.Gameplay.Npc.Companion;
+using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Player;
 using SuperLucky.Gameplay.Npc.Companion;
 using UnityEngine;
@@ -62,6 +63,8 @@ namespace Tests.Npc
             bomber.RandomLaunchOffset = 0f;
             var indicator = npc.gameObject.AddComponent<CompanionTargetVisualIndicator>();
             var companion = npc.gameObject.AddComponent<CompanionElement>();
+            npc.gameObject.tag = "Companion";
+            npc.gameObject.AddComponent<CompanionCollectorElement>();
             npc.gameObject.AddComponent<LaunchBombAtPlayerProvidedTarget>();
             Scene.Activate(npc.gameObject);
 
@@ -93,6 +96,31 @@ namespace Tests.Npc
             Assert.Same(chase, npc.ActiveController);
             Assert.Same(_anchors[0], npc.Target);
             Assert.True(indicator.Indicator == null);
+
+            // Sent to a collectable heart (as the player's reticle sends it to what it looks at, which the stand-in's casts
+            // do not find), it runs for it; its touch collects it for the player, which is told so (the reticle's cue to
+            // show again), and it returns to its anchor.
+            var heart = Scene.Object("Heart", null, new Vector3(0, 0, 12));
+            heart.AddComponent<SphereCollider>().isTrigger = true;
+            heart.AddComponent<CompanionInteractTarget>().isCollectable = true;
+            Scene.Set(heart.AddComponent<WorldPickup>(), "_pickupEffect", PickupEffect.AddHealth);
+            Scene.Activate(heart);
+            _player.Health.MaxHealth = 3;
+            _player.Health.CurrentHealth = 2;
+            _player.Frozen = true; // the level's fade-in lets go of the spawn lock
+            _player.Frozen = false;
+            bool fetched = false;
+            _player.Events.RegisterEventHandler<PlayerCompanionCollectionCompletedEvent>(e => fetched = true);
+            _player.Events.SendEvent(new PlayerCompanionGoToEvent(heart.transform));
+            Assert.Same(heart, npc.Target);
+            GameBoot.RunUntil(() => npc.GetComponent<Rigidbody>().velocity.z > 4f, 200);
+            npc.transform.position = heart.transform.position;
+            heart.SendMessage("OnTriggerEnter", npc.GetComponent<Collider>());
+            Assert.True(fetched);
+            Assert.Equal(3, _player.Health.CurrentHealth);
+            Assert.Same(_anchors[0], npc.Target);
+            GameBoot.RunUntil(() => npc.GetComponent<Rigidbody>().velocity.z < -4f, 200);
+            Assert.True(heart == null);
             Object.Destroy(npc.gameObject);
             EngineLoop.RunFrames(1);
             Assert.Equal(2, _player.CompanionManager.CompanionAnchorList.Count);

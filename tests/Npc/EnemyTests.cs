@@ -1,5 +1,6 @@
 using System;
 using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Gameplay.Npc.Controllers;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Trinkets;
@@ -39,7 +40,6 @@ namespace Tests.Npc
             var npc = Scene.Enemy("Steggie", position, health);
             npc.transform.rotation = Quaternion.LookRotation(-position);
             npc.CaresAboutFallingWithTarget = false;
-            npc.BounceOnSwipe = false; // one that flies off a swipe also takes the bounce's hit
             npc.gameObject.AddComponent<GroundWaypointMotor>();
             npc.gameObject.AddComponent<NPCTargetPlayerElement>();
             npc.ActiveController = npc.gameObject.AddComponent<T>();
@@ -69,9 +69,11 @@ namespace Tests.Npc
             GameBoot.RunUntil(() => body.velocity.z < -4f, 200);
             Assert.Equal(0f, body.velocity.x, 3);
 
+            // The swipe throws it off (BounceOnSwipe, with nothing to aim at) and is one hit.
             npc.transform.position = new Vector3(0, 0, 1);
             _player.TailSwipe();
             EngineLoop.RunFrames(5);
+            Assert.True(body.velocity.z > 0f);
             Assert.Equal(NPCState.Stunned, npc.State);
             Assert.Equal(1, npc.Health.CurrentHealth);
 
@@ -84,13 +86,22 @@ namespace Tests.Npc
             Assert.Equal(defeatedBefore + 1, tracker.GetStatValue("EnemyDefeated"));
         }
 
+        // Both move at their motor's speed from the scene: the fleer turns and runs off, the launcher runs for the nearest
+        // safe zone.
         [Fact]
-        public void FleeingEnemyHeadsAwayFromThePlayerItNotices()
+        public void FleeingEnemyHeadsAwayFromThePlayerItNoticesAndALauncherRunsForASafeZone()
         {
             var npc = Aggro<NPCFleeingController>(new Vector3(0, 0, 6), 1);
+            var zone = Scene.Activate(Scene.Object("SafeZone", null, new Vector3(-6, 0, 0))).AddComponent<NpcSafeZone>();
+            var launcher = Aggro<NpcSafeZoneLauncherController>(new Vector3(-6, 0, 6), 1);
             GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
             GameBoot.RunUntil(() => npc.Waypoint != Vector3.zero, 100);
             Assert.Equal(npc.transform.position + new Vector3(0, 0, 2), npc.Waypoint);
+            var body = npc.GetComponent<Rigidbody>();
+            GameBoot.RunUntil(() => new Vector3(body.velocity.x, 0, body.velocity.z).magnitude > 4f, 20);
+            Assert.Equal(zone.transform.position, launcher.Waypoint);
+            GameBoot.RunUntil(() => launcher.GetComponent<Rigidbody>().velocity.z < -4f, 100);
+            Object.Destroy(zone.gameObject);
         }
 
         [Fact]

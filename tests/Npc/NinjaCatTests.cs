@@ -5,8 +5,6 @@ using Playful.SuperLucky.Gameplay.BossBattle;
 using Playful.SuperLucky.Gameplay.Npc.Controllers;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Spawners;
-using Playful.SuperLucky.Interactions;
-using Playful.Events;
 using Playful.Unity.Config;
 using Playful.Unity.Entities;
 using Playful.Unity.ProjectileSystem;
@@ -145,11 +143,13 @@ namespace Tests.Npc
             damage.TryDealDamage(_player, npc.gameObject, 1, null, npc.transform.position, Vector3.back);
             Assert.Equal(3, health.CurrentHealth);
 
-            // The player bursts out of the ground under each clone (the clone is then the damage's source, which the boss
-            // looks for). With both down it is open to hits and stunned; each hit is a phase, the last one its defeat.
+            // The player swipes each clone down. With both down it is open to hits and stunned; each hit is a phase, the
+            // last one its defeat.
             foreach (var clone in clones)
             {
-                clone.GetComponent<Rigidbody>().SendEvent(new ExitBurrowInteractionEvent(_player, Vector3.up, 1f));
+                _player.transform.position = clone.transform.position + Vector3.back;
+                _player.TailSwipe();
+                EngineLoop.RunFrames(5);
                 Assert.True(health.Invulnerable == (clone != clones.Last()));
             }
             Assert.Equal(NPCState.Stunned, npc.State);
