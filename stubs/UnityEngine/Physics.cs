@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Physics: gravity and the layer/collider ignore tables are kept; casts hit nothing (no solver);
-// overlap queries test the world-space bounds of the enabled colliders in the world.
+// Stand-in for UnityEngine.Physics: gravity and the layer/collider ignore tables are kept (no solver); casts and overlap
+// queries test the world-space bounds of the enabled colliders in the world.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,34 +14,86 @@ namespace UnityEngine
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
-        // ---- casts: nothing is hit ----
+        // ---- casts: by the colliders' world-space bounds, nearest hit first ----
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction).Length > 0;
+        }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            return First(Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return false; }
+        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
+        }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return new RaycastHit[0]; }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction);
+        }
 
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return Fill(Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction), results);
+        }
 
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { return 0; }
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        {
+            return RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
+        }
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            return First(Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
+        }
+
+        static bool First(RaycastHit[] hits, out RaycastHit hitInfo)
+        {
+            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
+            return hits.Length > 0;
+        }
+
+        // The ray, or the sphere swept along it, against each collider's bounds (grown by the radius): it enters where
+        // the last of the three slabs is entered. A collider the cast starts inside is not hit, as in Unity.
+        static RaycastHit[] Cast(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask, QueryTriggerInteraction triggers)
+        {
+            var hits = new List<RaycastHit>();
+            Vector3 dir = direction.normalized;
+            if (dir == Vector3.zero) return hits.ToArray();
+            foreach (Collider c in Overlapping(b => true, layerMask, triggers))
+            {
+                Bounds b = c.bounds;
+                b.extents += Vector3.one * radius;
+                float enter = Mathf.NegativeInfinity, exit = maxDistance;
+                int axis = 0;
+                for (int i = 0; i < 3; i++)
+                {
+                    if (dir[i] == 0f)
+                    {
+                        if (origin[i] < b.min[i] || origin[i] > b.max[i]) exit = -1f;
+                        continue;
+                    }
+                    float near = ((dir[i] > 0f ? b.min[i] : b.max[i]) - origin[i]) / dir[i];
+                    float far = ((dir[i] > 0f ? b.max[i] : b.min[i]) - origin[i]) / dir[i];
+                    if (near > enter) { enter = near; axis = i; }
+                    exit = Mathf.Min(exit, far);
+                }
+                if (enter < 0f || enter > exit) continue;
+                Vector3 normal = Vector3.zero;
+                normal[axis] = dir[axis] > 0f ? -1f : 1f;
+                hits.Add(new RaycastHit { point = origin + dir * enter - normal * radius, normal = normal, distance = enter, collider = c });
+            }
+            hits.Sort((x, y) => x.distance.CompareTo(y.distance));
+            return hits.ToArray();
         }
 
         public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance)
@@ -111,7 +163,7 @@ namespace UnityEngine
             return found;
         }
 
-        static int Fill(Collider[] found, Collider[] results)
+        static int Fill<T>(T[] found, T[] results)
         {
             int n = Mathf.Min(found.Length, results.Length);
             System.Array.Copy(found, results, n);

@@ -14,7 +14,7 @@ namespace UnityEngine
 
         public float distance { get { return _distance; } set { _distance = value; } }
 
-        public Collider collider { get { return _collider; } }
+        public Collider collider { get { return _collider; } internal set { _collider = value; } }
 
         public Transform transform { get { return _collider != null ? _collider.transform : null; } }
 

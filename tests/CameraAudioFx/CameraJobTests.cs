@@ -96,8 +96,8 @@ namespace Tests.CameraAudioFx
             GameBoot.RunUntil(() => built && !GameHook.ReloadingLevel && !Game.IsLoadingLevel
                 && GameConfiguration.Instance.IsSceneActiveAndReady && !GlobalFadeController.IsPartiallyFadedOut, 2000);
             EngineLoop.RunFrames(10);
-            // The stand-in's casts find no ground, so the player's own motion (falling, carrying on) is switched off;
-            // the test puts the player where it walks.
+            // The stand-in has no collision solver to hold the player on the floor, so the player's own motion (falling,
+            // carrying on) is switched off; the test puts the player where it walks.
             PlayerController.Instance.enabled = false;
         }
 

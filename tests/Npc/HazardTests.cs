@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using Playful.SuperLucky.Config;
+using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Obstacles;
+using Playful.SuperLucky.Gameplay.Obstacles.Lasers;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Spawners;
 using Playful.Unity.Events;
@@ -163,6 +165,43 @@ namespace Tests.Npc
             EngineLoop.RunFrames(2);
             Assert.Equal(2, _player.Health.CurrentHealth);
             Object.Destroy(go);
+        }
+
+        // A laser as a level holds it, shining along +z from where it stands, with its beam and warning visuals.
+        static LaserEmitter Laser(Vector3 position)
+        {
+            var go = Scene.Object("MarkerLaser", null, position);
+            var laser = go.AddComponent<LaserEmitter>();
+            Scene.Set(laser, "_rayVisual", Scene.Object("Beam", go.transform));
+            Scene.Set(laser, "_warningVisual", Scene.Object("Warning", go.transform));
+            Scene.Set(laser, "_activationEffect", ScriptableObject.CreateInstance<Playful.SuperLucky.Effects.EffectData>());
+            Scene.Set(laser, "_startActive", true);
+            Scene.Activate(go);
+            return laser;
+        }
+
+        // Once it has warned and reached its full length, a laser hurts the enemy in its beam; a block in front of another
+        // enemy stops the beam there and keeps that enemy from harm.
+        [Fact]
+        public void ALaserHurtsTheEnemyInItsBeamAndABlockStopsIt()
+        {
+            var open = Scene.Activate(Scene.Enemy("MarkerOpen", new Vector3(10, 0, 5), 3).gameObject).GetComponent<CharacterHealth>();
+            var hidden = Scene.Activate(Scene.Enemy("MarkerHidden", new Vector3(-10, 0, 6), 3).gameObject).GetComponent<CharacterHealth>();
+            var block = Scene.Object("MarkerBlock", null, new Vector3(-10, 0, 3));
+            block.AddComponent<BoxCollider>();
+            block.SetActive(true);
+            var laser = Laser(new Vector3(10, 0, 0));
+            var blocked = Laser(new Vector3(-10, 0, 0));
+            EngineLoop.RunFrames(10);
+            Assert.Equal(LaserEmitter.LaserState.Extending, laser.State); // still warning: nothing is hurt yet
+            Assert.Equal(3, open.CurrentHealth);
+            GameBoot.RunUntil(() => laser.State == LaserEmitter.LaserState.Extended, 50);
+            EngineLoop.RunFrames(2);
+            Assert.True(open.CurrentHealth < 3);
+            Assert.Equal(3, hidden.CurrentHealth);
+            // Each beam's visual reaches to what it hit first: the enemy's near side, the block's near face.
+            Assert.Equal(4.5f, laser.transform.Find("Beam").localScale.z, 3);
+            Assert.Equal(2.5f, blocked.transform.Find("Beam").localScale.z, 3);
         }
 
         // A crusher coming down on the grounded player hurts it and holds it squished until it has lifted for a while.

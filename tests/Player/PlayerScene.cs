@@ -49,6 +49,13 @@ namespace Tests.Player
             GameBoot.RunUntil(() => Player != null && Player.MoveState == PlayerMoveState.Grounded && !Player.HasInputLock && !GameHook.ReloadingLevel, 2000);
         }
 
+        /// <summary>Puts the player back on the floor's top, where a collision solver would hold it (the stand-in has
+        /// none: a standing player sinks into the floor).</summary>
+        public void Stand()
+        {
+            P.position = new Vector3(P.position.x, 0f, P.position.z);
+        }
+
         public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
         public static GameObject Object(string name, Vector3 position, Transform parent = null)
@@ -128,6 +135,7 @@ namespace Tests.Player
             player.Collider = go.AddComponent<CharacterController>();
             player.Collider.center = new Vector3(0f, 1f, 0f);
             player.BodyCollider = go.AddComponent<CapsuleCollider>();
+            player.BodyCollider.center = player.Collider.center;
             player.Pusher = go.AddComponent<Rigidbody>();
             player.Pusher.isKinematic = true;
             player.TailSwipeEnabled = true;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using InControl;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay;
@@ -23,7 +24,8 @@ namespace Tests.Player
         [Fact]
         public void TheStickWalksThePlayerAndJumpAndBurrowSwitchItsStateAndMotor()
         {
-            using (var s = new PlayerScene())
+            using (var s = new PlayerScene(scene => PlayerScene.Set(scene.Player.gameObject.AddComponent<PlayerBurrowMotor>(), "StatesForMotor",
+                new List<PlayerControllerState> { PlayerControllerState.Burrowing })))
             {
                 var start = s.P.position;
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
@@ -55,6 +57,16 @@ namespace Tests.Player
                 s.Floor.SetActive(true);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 300);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+
+                // Once it stands again, on muddy ground the burrow button takes the player under it: the burrow motor's
+                // casts find the mud ahead and below.
+                s.WaitForPlayer();
+                s.Floor.AddComponent<SurfaceModifier>().Type = SurfaceType.Muddy;
+                s.Stand();
+                s.Pad.GetControl(InputControlType.RightTrigger).SetValue(1f);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Burrowing, 10);
+                s.Pad.GetControl(InputControlType.RightTrigger).SetValue(0f);
+                Assert.IsType<PlayerBurrowMotor>(s.Player.ActiveMotor);
             }
         }
 
@@ -93,6 +105,43 @@ namespace Tests.Player
                 Assert.Equal(PlayerControllerState.Default, s.Player.ControllerState);
                 Assert.Null(s.Player.ActivePole);
                 Assert.Equal(PlayerJumpType.ClimbUp, s.Player.JumpType);
+                Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
+            }
+        }
+
+        // A player falling against a climbable wall with the stick pushing into it grabs it: the wall motor traces the wall
+        // and holds the player its offset (0.45) off the face.
+        [Fact]
+        public void FallingAgainstAClimbableWallGrabsItAndJumpLeavesIt()
+        {
+            using (var s = new PlayerScene(scene =>
+            {
+                var wall = PlayerScene.Object("Wall", new Vector3(1f, 0f, 0f)); // its face at x = 0.5, against the player
+                wall.AddComponent<BoxCollider>().size = new Vector3(1f, 20f, 4f);
+                wall.AddComponent<SurfaceModifier>().IsWalkingWall = true;
+                wall.SetActive(true);
+                PlayerScene.Set(scene.Player.gameObject.AddComponent<PlayerWallClimbingMotor>(), "StatesForMotor",
+                    new List<PlayerControllerState> { PlayerControllerState.OnWalkingWall });
+            }))
+            {
+                s.Stand();
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                GameBoot.RunUntil(() => s.Player.Velocity.y < 0f, 100);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.OnWalkingWall, 10);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+                Frames(20);
+                Assert.Equal(PlayerControllerState.OnWalkingWall, s.Player.ControllerState);
+                Assert.IsType<PlayerWallClimbingMotor>(s.Player.ActiveMotor);
+                Assert.Equal(0.05f, s.P.position.x, 3);
+
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                Assert.Equal(PlayerControllerState.Default, s.Player.ControllerState);
+                Assert.Equal(PlayerJumpType.ClimbingWall, s.Player.JumpType);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
             }
         }

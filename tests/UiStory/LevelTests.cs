@@ -44,7 +44,7 @@ namespace Tests.UiStory
         public LevelTests()
         {
             GameBoot.Ensure();
-            // The stand-in's casts find no ground under the player: without gravity it stands where it is put.
+            // The stand-in has no collision solver to hold the player on the floor: without gravity it stands where it is put.
             Physics.gravity = Vector3.zero;
             SharedTrigger.RegisterOnMessageSentCb(_onSent = (name, context, signal) => _sent.Add(name));
         }

@@ -85,8 +85,7 @@ namespace Tests.World
             }
         }
 
-        // A burrow mound under the player sends it underground, as the mound's trigger does on contact (the burrow
-        // button's own entry casts for burrowable ground, and casts hit nothing in the stand-in).
+        // A burrow mound under the player sends it underground, as the mound's trigger does on contact.
         static void Burrow(World s)
         {
             var mound = Scene.Object("Mound", null, s.P.position).AddComponent<Playful.SuperLucky.Gameplay.Burrow.BurrowStateChanger>();
