@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Playful.SuperLucky.Config;
+using InControl;
 using Playful.SuperLucky.Gameplay.Npc.Companion;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Input;
 using SuperLucky.Gameplay.Npc.Companion;
 using UnityEngine;
 using Xunit;
@@ -15,33 +16,59 @@ namespace Tests.Npc
     [Collection("Game Npc")]
     public class CompanionTests : IDisposable
     {
+        readonly Player.PlayerScene _level;
         readonly PlayerController _player;
-        readonly GameObject _level;
         readonly List<GameObject> _anchors = new List<GameObject>();
 
-        // The player with its companion manager and two anchors beside it, one companion at a time.
+        // A level holding the player with its aim reticle, its companion manager and two anchors beside it, one companion
+        // at a time, driven by a pad once the level's fade-in frees it.
         public CompanionTests()
         {
-            GameBoot.Ensure();
-            _level = new GameObject("LevelSettings");
-            _level.AddComponent<LevelSettings>();
-            _player = Scene.Player(Vector3.zero, go =>
+            _level = new Player.PlayerScene(s =>
             {
-                var manager = Scene.Object("Companions", go.transform).AddComponent<PlayerCompanionManager>();
+                var manager = Scene.Object("Companions", s.P).AddComponent<PlayerCompanionManager>();
                 manager.MaxCompanions = 1;
                 for (int i = 0; i < 2; i++) _anchors.Add(Scene.Object("Anchor" + i, manager.transform, new Vector3(2 * i - 1, 0, -1)));
                 manager.CompanionAnchorList = new List<GameObject>(_anchors);
                 manager.gameObject.SetActive(true);
+                s.P.gameObject.AddComponent<PlayerAimReticleElement>();
             });
+            _player = _level.Player;
+            // The game gives the aim button no control (its key-binding screen leaves it out): the pad's left bumper is bound.
+            PlayerInputManager.PlayerActions.GetPlayerActionByName("Aim").AddBinding(new DeviceBindingSource(InputControlType.LeftBumper));
+        }
+
+        // The level's camera (nothing in this scene moves it) looks along the view ray while the player holds aim and
+        // presses the action button.
+        void AimAndFire(Vector3 from, Vector3 at)
+        {
+            var cam = Camera.main.transform;
+            cam.position = from;
+            cam.rotation = Quaternion.LookRotation(at - from);
+            _level.Pad.LeftBumper.SetValue(1f);
+            EngineLoop.RunFrames(2);
+            _level.Pad.Action3.SetValue(1f);
+            EngineLoop.RunFrames(2);
+            _level.Pad.Action3.SetValue(0f);
             EngineLoop.RunFrames(1);
+        }
+
+        // Frames until the NPC's body, moved over the floor by its velocity (the engine's physics step, which the stand-in
+        // does not take), is at the target.
+        static void Reach(NPCElement npc, Transform target)
+        {
+            GameBoot.RunUntil(() =>
+            {
+                var v = npc.GetComponent<Rigidbody>().velocity;
+                npc.transform.position += new Vector3(v.x, 0, v.z) * Time.deltaTime;
+                var d = target.position - npc.transform.position;
+                return new Vector3(d.x, 0, d.z).magnitude < 1f;
+            }, 400);
         }
 
         public void Dispose()
         {
-            foreach (var o in new Object[] { _player.gameObject, _level }) Object.Destroy(o);
-            foreach (var n in Object.FindObjectsOfType<NPCElement>(true)) Object.Destroy(n.gameObject);
-            foreach (var b in Object.FindObjectsOfType<Rigidbody>(true).Where(b => b.name.StartsWith("Bomb"))) Object.Destroy(b.gameObject);
-            EngineLoop.RunFrames(1);
+            _level.Dispose();
         }
 
         [Fact]
@@ -63,6 +90,7 @@ namespace Tests.Npc
             bomber.RandomLaunchOffset = 0f;
             var indicator = npc.gameObject.AddComponent<CompanionTargetVisualIndicator>();
             var companion = npc.gameObject.AddComponent<CompanionElement>();
+            companion.UsesReticle = true;
             npc.gameObject.tag = "Companion";
             npc.gameObject.AddComponent<CompanionCollectorElement>();
             npc.gameObject.AddComponent<LaunchBombAtPlayerProvidedTarget>();
@@ -75,13 +103,13 @@ namespace Tests.Npc
             Assert.Equal(new[] { _anchors[1] }, _player.CompanionManager.CompanionAnchorList);
             GameBoot.RunUntil(() => npc.GetComponent<Rigidbody>().velocity.z < -4f, 200);
 
-            // The player fires at an aimed point: it marks the point, turns bomber, and its throw (the attack animation's
-            // event) lands the bomb there.
+            // The player aims at a point of the floor and fires: it marks the point, turns bomber, and its throw (the attack
+            // animation's event) lands the bomb there.
             var aim = new Vector3(8, 0, 8);
-            _player.Events.SendEvent(new PlayerCompanionFireEvent(aim));
-            Assert.Equal(aim, indicator.Indicator.transform.position);
+            AimAndFire(aim + new Vector3(0, 36, -48), aim);
+            Assert.True(Vector3.Distance(aim, indicator.Indicator.transform.position) < 1e-3f);
             Assert.Same(bomber, npc.ActiveController);
-            Assert.Equal(aim, npc.Target.transform.position);
+            Assert.Equal(indicator.Indicator.transform.position, npc.Target.transform.position);
             EngineLoop.RunFrames(50);
             npc.gameObject.SendMessage("AttackEvent");
             var thrown = Object.FindObjectsOfType<Rigidbody>(true).Single(b => b.name.StartsWith("Bomb("));
@@ -97,33 +125,33 @@ namespace Tests.Npc
             Assert.Same(_anchors[0], npc.Target);
             Assert.True(indicator.Indicator == null);
 
-            // Sent to a collectable heart (as the player's reticle sends it to what it looks at, which the stand-in's casts
-            // do not find), it runs for it; its touch collects it for the player, which is told so (the reticle's cue to
-            // show again), and it returns to its anchor.
+            // Aimed at a collectable heart (its solid collider on the default layer, the only one of the aim's layers the
+            // stand-in names) and fired, it runs for it and the reticle hides; its touch collects it for the player, the
+            // reticle shows again (aim still held), and it returns to its anchor.
             var heart = Scene.Object("Heart", null, new Vector3(0, 0, 12));
             heart.AddComponent<SphereCollider>().isTrigger = true;
+            heart.AddComponent<BoxCollider>();
             heart.AddComponent<CompanionInteractTarget>().isCollectable = true;
             Scene.Set(heart.AddComponent<WorldPickup>(), "_pickupEffect", PickupEffect.AddHealth);
             Scene.Activate(heart);
-            _player.Health.MaxHealth = 3;
             _player.Health.CurrentHealth = 2;
-            _player.Frozen = true; // the level's fade-in lets go of the spawn lock
-            _player.Frozen = false;
-            bool fetched = false;
-            _player.Events.RegisterEventHandler<PlayerCompanionCollectionCompletedEvent>(e => fetched = true);
-            _player.Events.SendEvent(new PlayerCompanionGoToEvent(heart.transform));
+            var reticle = _player.GetComponent<PlayerAimReticleElement>();
+            AimAndFire(new Vector3(0, 5, -4), heart.transform.position);
+            Assert.Same(heart.transform, reticle.LastLookTargetTransform);
             Assert.Same(heart, npc.Target);
-            GameBoot.RunUntil(() => npc.GetComponent<Rigidbody>().velocity.z > 4f, 200);
-            npc.transform.position = heart.transform.position;
+            Assert.False(reticle.TargetIndicator.gameObject.activeSelf);
+            Reach(npc, heart.transform);
             heart.SendMessage("OnTriggerEnter", npc.GetComponent<Collider>());
-            Assert.True(fetched);
             Assert.Equal(3, _player.Health.CurrentHealth);
             Assert.Same(_anchors[0], npc.Target);
-            GameBoot.RunUntil(() => npc.GetComponent<Rigidbody>().velocity.z < -4f, 200);
+            EngineLoop.RunFrames(1);
+            Assert.True(reticle.TargetIndicator.gameObject.activeSelf);
+            Reach(npc, _anchors[0].transform);
             Assert.True(heart == null);
             Object.Destroy(npc.gameObject);
             EngineLoop.RunFrames(1);
             Assert.Equal(2, _player.CompanionManager.CompanionAnchorList.Count);
+            Assert.False(_player.PerformAlternateAction);
         }
     }
 }

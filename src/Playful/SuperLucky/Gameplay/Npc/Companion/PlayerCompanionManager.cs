@@ -6,7 +6,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Companion
 {
     /// <summary>
     /// Hands out anchors in first-in, first-out order; each active companion owns exactly one
-    /// anchor until it is removed.
+    /// anchor until it is removed. While a companion is active, the player's aimed action is its.
     /// </summary>
     public class PlayerCompanionManager : MonoBehaviour
     {
@@ -40,6 +40,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Companion
                 // Adding the same companion twice takes a second anchor; nothing here checks for
                 // duplicates.
                 _activeCompanions.Add(companion);
+                PlayerController.Instance.PerformAlternateAction = true;
                 if (companion.NeedsReticleStateUpdates)
                 {
                     companion.ReticleState = PlayerController.Instance.ReticleState;
@@ -58,6 +59,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Companion
             if (_activeCompanions.Remove(companion))
             {
                 CompanionAnchorList.Add(companion.CompanionAnchor);
+                PlayerController.Instance.PerformAlternateAction = _activeCompanions.Count > 0;
                 // After removal the companion anchors to itself.
                 companion.CompanionAnchor = companion.gameObject;
             }
