@@ -45,13 +45,14 @@ namespace Tests.Save
             return quest;
         }
 
-        // The quest manager's serialized list holds the quests' infos, the setup prefab's and those given; the engine hands
-        // them over as it deserializes it.
+        // The quest manager's serialized list holds the quests' infos, the setup prefab's that it holds and those given; the
+        // engine writes the list out and hands it back as it deserializes it.
         internal static QuestManager Manager(params Quest[] quests)
         {
             var manager = QuestManager.Instance;
             var shipped = Resources.Load<GameObject>("Setup").GetComponent<QuestManager>()._questInfoList;
-            manager._questInfoList = shipped.Concat(quests.Select(q => new QuestInfo(q.name, q))).ToList();
+            manager.OnBeforeSerialize();
+            manager._questInfoList = manager._questInfoList.Intersect(shipped).Concat(quests.Select(q => new QuestInfo(q.name, q))).ToList();
             manager.OnAfterDeserialize();
             return manager;
         }
