@@ -65,6 +65,8 @@ namespace Tests.Player
                 GameBoot.RunUntil(() => s.Player.ControllerState != PlayerControllerState.Diving, 300);
                 Assert.Equal(PlayerControllerState.Sliding, s.Player.ControllerState);
                 Assert.IsType<PlayerSlideMotor>(s.Player.ActiveMotor);
+                Frames(5);
+                Assert.Equal(PlayerControllerState.Sliding, s.Player.ControllerState);
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 300);
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
