@@ -11,15 +11,6 @@ namespace Tests.CameraAudioFx
             Scene.SoundEngine();
         }
 
-        static uint[] Playing(GameObject go)
-        {
-            uint n = 0;
-            AkSoundEngine.GetPlayingIDsFromGameObject(go, ref n, null);
-            var ids = new uint[n];
-            AkSoundEngine.GetPlayingIDsFromGameObject(go, ref n, ids);
-            return ids;
-        }
-
         [Fact]
         public void TaggedTriggerVolumesPostTheirEventWhenTheTaggedObjectEntersOrLeaves()
         {
@@ -39,18 +30,18 @@ namespace Tests.CameraAudioFx
             var stranger = new GameObject("Crate").AddComponent<CharacterController>();
             stranger.transform.position = new Vector3(0f, 0f, -10f);
             stranger.Move(new Vector3(0f, 0f, 10f));
-            Assert.Empty(Playing(volume));
+            Assert.Empty(AudioJobTests.Playing(volume));
 
             var player = new GameObject("PlayerTrigger") { tag = "PlayerTrigger" }.AddComponent<CharacterController>();
             player.transform.position = new Vector3(0f, 0f, -10f);
             player.Move(new Vector3(0f, 0f, 10f));
-            var playing = Playing(volume);
+            var playing = AudioJobTests.Playing(volume);
             Assert.Single(playing);
             Assert.Equal(AkSoundEngine.GetIDFromString("Amb_Waterfall_Enter"), AkSoundEngine.GetEventIDFromPlayingID(playing[0]));
-            Assert.Empty(Playing(exitVolume));
+            Assert.Empty(AudioJobTests.Playing(exitVolume));
 
             player.Move(new Vector3(0f, 0f, 10f));
-            Assert.Single(Playing(exitVolume));
+            Assert.Single(AudioJobTests.Playing(exitVolume));
         }
     }
 }

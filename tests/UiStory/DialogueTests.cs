@@ -89,14 +89,6 @@ namespace Tests.UiStory
 
         static ExistenceLock InputLocks => (ExistenceLock)Scene.Get(PlayerController.Instance, "_inputLockManager");
 
-        static void Press()
-        {
-            Keyboard.Press(Key.Return);
-            EngineLoop.RunFrames(1);
-            Keyboard.Release(Key.Return);
-            EngineLoop.RunFrames(1);
-        }
-
         [Fact]
         public void ASpeakerRollsOutItsValidLinesPageByPageAndEndsTheTalkOnTheLastPress()
         {
@@ -136,20 +128,20 @@ namespace Tests.UiStory
             // Thirty letters a second; a press in the first quarter second does nothing.
             EngineLoop.RunFrames(10);
             Assert.InRange(text.maxVisibleCharacters, 5, 7);
-            Press();
+            Scene.Press();
             Assert.Equal("Hello there!", text.text);
             Assert.False(Scene.Get(dialogue, "_continueButton") is GameObject b && b.activeSelf);
 
             // Past it, the first press shows the whole page, the next one turns it.
             EngineLoop.RunFrames(4);
             Assert.True(((GameObject)Scene.Get(dialogue, "_continueButton")).activeSelf);
-            Press();
+            Scene.Press();
             Assert.Equal(12, text.maxVisibleCharacters);
-            Press();
+            Scene.Press();
             Assert.Equal("Nice day.", text.text);
             EngineLoop.RunFrames(30);
             Assert.Equal(9, text.maxVisibleCharacters);
-            Press();
+            Scene.Press();
 
             // The next valid line follows with its own emotion (no "Talking Sad": the neutral one).
             Assert.Equal("Bye.", text.text);
@@ -157,7 +149,7 @@ namespace Tests.UiStory
             Assert.Same(neutral, portrait.sprite);
             EngineLoop.RunFrames(30);
             Assert.DoesNotContain("npc_done", _sent);
-            Press();
+            Scene.Press();
             Assert.False(dialogue.DialogueShown);
             Assert.False(box.activeSelf);
             Assert.False(InputLocks.HasLock(speaker));
@@ -182,9 +174,9 @@ namespace Tests.UiStory
             Assert.Equal("Lentement.", text.text);
             EngineLoop.RunFrames(20);
             Assert.InRange(text.maxVisibleCharacters, 5, 7);
-            Press();
+            Scene.Press();
             Assert.Equal(10, text.maxVisibleCharacters);
-            Press();
+            Scene.Press();
             Assert.False(dialogue.DialogueShown);
             Assert.Equal("Lentement.", text.text);
             Assert.Equal(new[] { "npc_done", "npc_done" }, _sent);
@@ -208,7 +200,7 @@ namespace Tests.UiStory
             Assert.Equal(0.5f, Top(0), 3);
             Assert.Equal(0.5f, Top(1), 3);
             Assert.Equal(0f, Top(3), 3);
-            Press();
+            Scene.Press();
             Assert.False(DialogueManager.Instance.DialogueShown);
         }
 
@@ -283,11 +275,11 @@ namespace Tests.UiStory
             EngineLoop.RunFrames(60);
             Assert.InRange(director.time, 0.5, 0.55);
             Assert.Equal("Long ago...", subtitle.text);
-            Press();
+            Scene.Press();
             EngineLoop.RunFrames(30);
             Assert.Equal("Nice day.", DialogueManager.Instance.DialogueText.text);
             Assert.InRange(director.time, 0.5, 0.55);
-            Press();
+            Scene.Press();
             Assert.False(DialogueManager.Instance.DialogueShown);
 
             EngineLoop.RunFrames(60);

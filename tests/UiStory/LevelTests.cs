@@ -145,14 +145,6 @@ namespace Tests.UiStory
             root.SetActive(true);
         }
 
-        static void Press()
-        {
-            Keyboard.Press(Key.Return);
-            EngineLoop.RunFrames(1);
-            Keyboard.Release(Key.Return);
-            EngineLoop.RunFrames(1);
-        }
-
         [Fact]
         public void ACutsceneCutsToItsShotsAsTheSpeakersLinesEndAndGivesThePlayerBackAtTheEnd()
         {
@@ -171,7 +163,7 @@ namespace Tests.UiStory
 
             // The end of the first line cuts (behind a fade) to the second shot.
             EngineLoop.RunFrames(30);
-            Press();
+            Scene.Press();
             GameBoot.RunUntil(() => !GlobalFadeController.IsPartiallyFadedOut, 200);
             Assert.Same(virtualShots[1], CinemachineBrain.SoloCamera);
             Assert.Equal(30f, virtualShots[1].m_Lens.FieldOfView);
@@ -179,7 +171,7 @@ namespace Tests.UiStory
 
             // The last line ends the cutscene: the gameplay camera and the player come back.
             EngineLoop.RunFrames(30);
-            Press();
+            Scene.Press();
             GameBoot.RunUntil(() => _sent.Contains("cs_ended"), 200);
             GameBoot.RunUntil(() => !GlobalFadeController.IsPartiallyFadedOut, 200);
             Assert.False(CutsceneSequence.HasActiveCutscene);
@@ -284,7 +276,7 @@ namespace Tests.UiStory
                 Assert.False(context.enabled);
 
                 EngineLoop.RunFrames(30);
-                Press();
+                Scene.Press();
                 Assert.False(DialogueManager.Instance.DialogueShown);
             }
             finally
@@ -314,7 +306,7 @@ namespace Tests.UiStory
             Assert.True(DialogueManager.Instance.DialogueShown);
             Assert.Equal("Bye now.", DialogueManager.Instance.DialogueText.text);
             EngineLoop.RunFrames(30);
-            Press();
+            Scene.Press();
             Assert.False(DialogueManager.Instance.DialogueShown);
             EngineLoop.RunFrames(100);
             Assert.False(DialogueManager.Instance.DialogueShown);

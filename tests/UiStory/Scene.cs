@@ -24,6 +24,15 @@ namespace Tests.UiStory
             return go;
         }
 
+        // The keyboard's Return pressed and released, a frame each.
+        public static void Press()
+        {
+            InControl.Keyboard.Press(InControl.Key.Return);
+            EngineLoop.RunFrames(1);
+            InControl.Keyboard.Release(InControl.Key.Return);
+            EngineLoop.RunFrames(1);
+        }
+
         // The level's settings and a player standing at the origin, as a level scene holds them.
         public static GameObject Player(out GameObject levelSettings)
         {
