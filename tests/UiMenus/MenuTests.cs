@@ -2,14 +2,18 @@ using System.Collections.Generic;
 using Cinemachine;
 using InControl;
 using Playful.SuperLucky.Gameplay.GameProgress;
+using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Player;
 using Playful.SuperLucky.Records;
+using Playful.SuperLucky.StateMachine;
 using Playful.SuperLucky.Ui.Costume;
 using Playful.SuperLucky.Ui.MapScreen;
 using Playful.SuperLucky.UI.PauseScreen;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.UI;
+using Playful.SuperLucky.WorldMap;
 using Playful.Unity.Animation;
+using Playful.Unity.Config;
 using Playful.Unity.Events;
 using TMPro;
 using UnityEngine.Playables;
@@ -175,8 +179,27 @@ namespace Tests.UiMenus
         [Fact]
         public void PauseMenuOpensChapterSelectWhichSwapsPreviewsAndAsksBeforeLeavingALevel()
         {
+            // A clover earned in the level; on the level's next load, its tally of the chapter's clovers sends the
+            // trigger that the chapter's unlocker listens for.
             Ui.Load("SC_GatheringGolems_01");
-            SuperLuckyRecordManager.Instance.UnlockRegion(SuperLuckyRecordManager.Region.Skyworld);
+            int earned = TypeRegistry.Resolve<IWorldMapManager>().GetRegionCollectedShamrockCount("chapter_a") + 1;
+            var clover = Tests.World.Scene.Trinket("Clover", TrinketType.Shamrock, 3, RecordPermanence.Disk);
+            EngineLoop.RunFrames(1);
+            Tests.World.Scene.Swipe(clover);
+            Assert.Contains(2, ShamrockCollectionManager.Instance.GetNewShamrockCollections()); // new, as the map shows it
+            Tests.World.Scene.Enter("SC_GatheringGolems_01", GameHook.LoadType.Start, () =>
+            {
+                var unlock = Ui.Object("UnlockChapter", null, typeof(UnlockNextRegion)).GetComponent<UnlockNextRegion>();
+                Ui.Set(Ui.Set(Ui.Set(unlock, "regionToUnlock", "Skyworld"), "_startType", "Trigger"), "_triggerToListenFor", "chapter_a_clovers");
+                var tally = Ui.Object("CloverTally", null, typeof(SendTriggerForGameProgressTally)).GetComponent<SendTriggerForGameProgressTally>();
+                var trigger = System.Array.CreateInstance(tally.GetType().GetNestedType("Trigger", System.Reflection.BindingFlags.NonPublic), 1);
+                trigger.SetValue(Ui.Set(Ui.Set(System.Activator.CreateInstance(trigger.GetType().GetElementType()), "ToSendIfBestMet", "chapter_a_clovers"), "RequiredCount", 1), 0);
+                Ui.Set(Ui.Set(tally, "_triggers", trigger), "_progressRequirements", new[] { new GameProgressRequirement
+                    { RequirementType = GameProgressRequirement.GameProgressRequirementType.ShamrockCount, RegionName = "chapter_a", ShamrockCount = earned } });
+                unlock.gameObject.SetActive(true);
+                tally.gameObject.SetActive(true);
+            });
+            Assert.True(SuperLuckyRecordManager.Instance.IsChapterUnlocked("chapter_a"), "Unlocked once its clovers are earned");
             var root = Ui.Object("PauseMenu", null, typeof(UIPauseMenuController));
             var rootList = Ui.Object("RootList", root.transform, typeof(LocalEvents), typeof(UIList)).GetComponent<UIList>();
             var chaptersButton = Ui.Object("ChapterSelect", rootList.transform, typeof(LocalEvents), typeof(TextMeshPro), typeof(UIButton)).GetComponent<UIButton>();
