@@ -182,6 +182,7 @@ namespace Tests.UiMenus
             // A clover earned in the level; on the level's next load, its tally of the chapter's clovers sends the
             // trigger that the chapter's unlocker listens for.
             Ui.Load("SC_GatheringGolems_01");
+            SuperLuckyRecordManager.Instance.ProfileStats.SkyWorldUnlocked.SetValue(0); // a save where the chapter is still locked
             int earned = TypeRegistry.Resolve<IWorldMapManager>().GetRegionCollectedShamrockCount("chapter_a") + 1;
             var clover = Tests.World.Scene.Trinket("Clover", TrinketType.Shamrock, 3, RecordPermanence.Disk);
             EngineLoop.RunFrames(1);
