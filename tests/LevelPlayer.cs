@@ -7,13 +7,14 @@ namespace Tests
 {
     /// <summary>
     /// The player as a level holds it, for the parts' tests: body, controller with its default motor, tail swipe
-    /// and visual rig, put on the caller's (inactive) scene object.
+    /// and visual rig, put on the caller's (inactive) scene object, on the Player layer.
     /// </summary>
     public static class LevelPlayer
     {
         public static PlayerController Build(GameObject go)
         {
             go.tag = "Player";
+            go.layer = LayerMask.NameToLayer("Player");
             var visual = go.AddComponent<PlayerVisualController>();
             var rig = new GameObject("Rig");
             rig.transform.SetParent(go.transform, false);

@@ -1,12 +1,15 @@
-// Stand-in for UnityEngine.LayerMask: a bit mask of the 32 layers; only Unity's built-in layers have names.
+// Stand-in for UnityEngine.LayerMask: a bit mask of the 32 layers, named as Unity's built-in layers and Data/Layers.txt name them.
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
     [Serializable]
     public struct LayerMask
     {
-        private static readonly string[] _layerNames =
+        private static string[] _names;
+
+        private static readonly string[] _builtInNames =
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
             "", "", "", "", "", "", "", "",
@@ -15,6 +18,27 @@ namespace UnityEngine
         };
 
         private int _mask;
+
+        // The built-in names, then the project's layers: "number name" a line in Layers.txt under Application.dataPath.
+        private static string[] LayerNames
+        {
+            get
+            {
+                if (_names == null)
+                {
+                    var names = (string[])_builtInNames.Clone();
+                    string file = Path.Combine(Application.dataPath, "Layers.txt");
+                    if (File.Exists(file))
+                        foreach (var line in File.ReadAllLines(file))
+                        {
+                            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+                            if (parts.Length == 2 && int.TryParse(parts[0], out int layer)) names[layer] = parts[1].Trim();
+                        }
+                    _names = names;
+                }
+                return _names;
+            }
+        }
 
         public int value { get => _mask; set => _mask = value; }
 
@@ -25,12 +49,12 @@ namespace UnityEngine
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
-            return Array.IndexOf(_layerNames, layerName);
+            return Array.IndexOf(LayerNames, layerName);
         }
 
         public static string LayerToName(int layer)
         {
-            return layer >= 0 && layer < _layerNames.Length ? _layerNames[layer] : "";
+            return layer >= 0 && layer < LayerNames.Length ? LayerNames[layer] : "";
         }
 
         // The mask with the bit of each named layer set; unknown names add nothing.

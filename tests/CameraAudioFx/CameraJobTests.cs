@@ -70,7 +70,6 @@ namespace Tests.CameraAudioFx
             floor.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 100f);
             floor.transform.position = new Vector3(0f, -50f, 0f);
             var player = Add("Player");
-            player.layer = LayerMask.NameToLayer("Player");
             _player = LevelPlayer.Build(player).Collider;
             _player.center = new Vector3(0f, 1f, 0f);
             player.transform.position = new Vector3(0f, 0.01f, 0f);

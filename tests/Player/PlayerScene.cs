@@ -128,6 +128,7 @@ namespace Tests.Player
 
             var go = Object("Player", Vector3.zero);
             go.tag = "Player";
+            go.layer = LayerMask.NameToLayer("Player");
             var visual = go.AddComponent<PlayerVisualController>();
             var anchor = new GameObject("Rig");
             anchor.transform.SetParent(go.transform, false);

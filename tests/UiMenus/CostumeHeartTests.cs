@@ -88,6 +88,7 @@ namespace Tests.UiMenus
 
             var go = Ui.Object("Player");
             go.tag = "Player";
+            go.layer = LayerMask.NameToLayer("Player");
             var anchor = Child<Animator>("Rig", go.transform).gameObject;
             go.AddComponent<PlayerVisualController>().VisualAnchor = anchor;
             var health = go.AddComponent<CharacterHealth>();

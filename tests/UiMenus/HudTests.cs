@@ -296,6 +296,7 @@ namespace Tests.UiMenus
             levelSettings.AddComponent<LevelSettings>();
             var player = Ui.Object("Player");
             player.tag = "Player";
+            player.layer = LayerMask.NameToLayer("Player");
             var rig = new GameObject("Rig");
             rig.transform.SetParent(player.transform, false);
             rig.AddComponent<Animator>();

@@ -40,6 +40,7 @@ namespace Tests.UiStory
             levelSettings.AddComponent<LevelSettings>();
             var go = Object("Player");
             go.tag = "Player";
+            go.layer = LayerMask.NameToLayer("Player");
             var rig = new GameObject("Rig");
             rig.transform.SetParent(go.transform, false);
             rig.AddComponent<Animator>();

@@ -66,7 +66,6 @@ namespace Tests.World
                 floor.AddComponent<BoxCollider>().size = new Vector3(100f, 100f, 100f);
                 floor.transform.position = new Vector3(0f, -50f, 0f);
                 var player = Add("Player");
-                player.layer = LayerMask.NameToLayer("Player");
                 Player = LevelPlayer.Build(player);
                 Player.Collider.center = new Vector3(0f, 1f, 0f);
                 var burrow = player.AddComponent<PlayerBurrowMotor>();
