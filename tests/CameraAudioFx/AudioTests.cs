@@ -31,6 +31,7 @@ namespace Tests.CameraAudioFx
             stranger.transform.position = new Vector3(0f, 0f, -10f);
             stranger.Move(new Vector3(0f, 0f, 10f));
             Assert.Empty(AudioJobTests.Playing(volume));
+            stranger.Move(new Vector3(10f, 0f, 0f)); // and goes off aside
 
             var player = new GameObject("PlayerTrigger") { tag = "PlayerTrigger" }.AddComponent<CharacterController>();
             player.transform.position = new Vector3(0f, 0f, -10f);

@@ -126,9 +126,8 @@ namespace Tests.Player
         {
             using (var s = Scene())
             {
-                // Tall, as the player sinks into the floor while it walks (no collision solver).
-                var ball = PlayerScene.Object("Ball", s.P.position + new Vector3(2f, 0f, 0f));
-                ball.AddComponent<BoxCollider>().size = new Vector3(1f, 100f, 1f);
+                var ball = PlayerScene.Object("Ball", s.P.position + new Vector3(2f, 0.5f, 0f));
+                ball.AddComponent<BoxCollider>();
                 ball.AddComponent<Rigidbody>();
                 ball.AddComponent<Carryable>();
                 ball.SetActive(true);
@@ -144,8 +143,8 @@ namespace Tests.Player
         {
             using (var s = Scene())
             {
-                var glider = PlayerScene.Object("Glider", s.P.position + new Vector3(2f, 0f, 0f));
-                glider.AddComponent<BoxCollider>().size = new Vector3(1f, 100f, 1f);
+                var glider = PlayerScene.Object("Glider", s.P.position + new Vector3(2f, 0.5f, 0f));
+                glider.AddComponent<BoxCollider>();
                 glider.AddComponent<Rigidbody>();
                 glider.AddComponent<Carryable>();
                 var action = glider.AddComponent<CarryableAction>();
@@ -160,14 +159,14 @@ namespace Tests.Player
                 s.Pad.Action1.SetValue(1f);
                 EngineLoop.RunFrames(2);
                 s.Pad.Action1.SetValue(0f);
-                s.Floor.SetActive(false); // a jump over a pit (the player has sunk into the floor: no collision solver)
+                s.Floor.SetActive(false); // a jump over a pit
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Gliding, 100);
                 Assert.IsType<PlayerGlideMotor>(s.Player.ActiveMotor);
                 EngineLoop.RunFrames(30);
                 Assert.InRange(s.Player.Velocity.y, -3f, 0f);
 
                 s.Floor.SetActive(true);
-                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 100);
+                GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Default, 300); // it glides down from the jump's height
                 Assert.IsType<PlayerDefaultMotor>(s.Player.ActiveMotor);
                 Assert.Same(glider.transform, s.Player.PickedUpObject);
             }

@@ -49,13 +49,6 @@ namespace Tests.Player
             GameBoot.RunUntil(() => Player != null && Player.MoveState == PlayerMoveState.Grounded && !Player.HasInputLock && !GameHook.ReloadingLevel, 2000);
         }
 
-        /// <summary>Puts the player back on the floor's top, where a collision solver would hold it (the stand-in has
-        /// none: a standing player sinks into the floor).</summary>
-        public void Stand()
-        {
-            P.position = new Vector3(P.position.x, 0f, P.position.z);
-        }
-
         public static T Set<T>(T target, string field, object value) { return Fields.Set(target, field, value); }
 
         public static GameObject Object(string name, Vector3 position, Transform parent = null)
@@ -85,9 +78,7 @@ namespace Tests.Player
         {
             if (scene.name != Level) return;
             Builds++;
-            var settings = Object("LevelSettings", Vector3.zero).AddComponent<LevelSettings>();
-            settings.DeathY = -5000f;
-            settings.gameObject.SetActive(true);
+            Object("LevelSettings", Vector3.zero).AddComponent<LevelSettings>().gameObject.SetActive(true);
 
             var rig = Object("CameraRig", Vector3.zero);
             var manager = rig.AddComponent<CameraManager>();
@@ -128,6 +119,7 @@ namespace Tests.Player
 
             var go = Object("Player", Vector3.zero);
             go.tag = "Player";
+            go.layer = LayerMask.NameToLayer("Player");
             var visual = go.AddComponent<PlayerVisualController>();
             var anchor = new GameObject("Rig");
             anchor.transform.SetParent(go.transform, false);

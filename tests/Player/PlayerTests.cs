@@ -35,6 +35,10 @@ namespace Tests.Player
                     new List<PlayerControllerState> { PlayerControllerState.Burrowing });
             }))
             {
+                // From the level's start the player stands on its floor: 8 s on, it has neither sunk nor fallen below the
+                // level's DeathY and lost a heart.
+                for (int i = 0; i < 400; i++) { Frames(1); Assert.Equal(0f, s.P.position.y, 3); }
+                Assert.Equal(3, s.Player.Health.CurrentHealth);
                 var start = s.P.position;
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
                 Frames(30);
@@ -51,8 +55,8 @@ namespace Tests.Player
                 Frames(5);
                 Assert.True(s.P.position.y > y, "rising");
 
-                // Over a pit (the player has sunk into the floor: no collision solver), burrow dives: the controller's
-                // state change hands the player to the dive motor; landing, still running, slides, and the slide ends.
+                // Over a pit, burrow dives: the controller's state change hands the player to the dive motor; landing, still
+                // running, slides, and the slide ends.
                 s.Floor.SetActive(false);
                 GameBoot.RunUntil(() => s.Player.Velocity.y < 0f, 100);
                 s.Pad.GetControl(InputControlType.RightTrigger).SetValue(1f);
@@ -75,7 +79,6 @@ namespace Tests.Player
                 // casts find the mud ahead and below.
                 s.WaitForPlayer();
                 s.Floor.AddComponent<SurfaceModifier>().Type = SurfaceType.Muddy;
-                s.Stand();
                 s.Pad.GetControl(InputControlType.RightTrigger).SetValue(1f);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Burrowing, 10);
                 s.Pad.GetControl(InputControlType.RightTrigger).SetValue(0f);
@@ -122,33 +125,37 @@ namespace Tests.Player
             }
         }
 
-        // A player falling against a climbable wall with the stick pushing into it grabs it: the wall motor traces the wall
-        // and holds the player its offset (0.45) off the face.
+        // A player running at a climbable wall is stopped at its face; jumping, it falls against it with the stick still pushing
+        // into it and grabs it: the wall motor traces the wall and holds the player its offset (0.45) off the face.
         [Fact]
-        public void FallingAgainstAClimbableWallGrabsItAndJumpLeavesIt()
+        public void RunningAtAClimbableWallStopsThePlayerFallingAgainstItGrabsItAndJumpLeavesIt()
         {
             using (var s = new PlayerScene(scene =>
             {
-                var wall = PlayerScene.Object("Wall", new Vector3(1f, 0f, 0f)); // its face at x = 0.5, against the player
+                var wall = PlayerScene.Object("Wall", new Vector3(3f, 0f, 0f)); // its face at x = 2.5
                 wall.AddComponent<BoxCollider>().size = new Vector3(1f, 20f, 4f);
                 wall.AddComponent<SurfaceModifier>().IsWalkingWall = true;
                 wall.SetActive(true);
+                scene.Player.Collider.radius = 0.4f; // the capsule fits within the wall motor's hold off the face
                 PlayerScene.Set(scene.Player.gameObject.AddComponent<PlayerWallClimbingMotor>(), "StatesForMotor",
                     new List<PlayerControllerState> { PlayerControllerState.OnWalkingWall });
             }))
             {
-                s.Stand();
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                Frames(60);
+                Assert.Equal(2.1f, s.P.position.x, 2); // its side (0.4 off its centre) at the face
+                Assert.Equal(PlayerMoveState.Grounded, s.Player.MoveState);
+
                 s.Pad.Action1.SetValue(1f);
                 Frames(2);
                 s.Pad.Action1.SetValue(0f);
                 GameBoot.RunUntil(() => s.Player.Velocity.y < 0f, 100);
-                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.OnWalkingWall, 10);
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
                 Frames(20);
                 Assert.Equal(PlayerControllerState.OnWalkingWall, s.Player.ControllerState);
                 Assert.IsType<PlayerWallClimbingMotor>(s.Player.ActiveMotor);
-                Assert.Equal(0.05f, s.P.position.x, 3);
+                Assert.Equal(2.05f, s.P.position.x, 3);
 
                 s.Pad.Action1.SetValue(1f);
                 Frames(2);

@@ -73,7 +73,6 @@ namespace Tests.UiMenus
         {
             if (scene.name == "TitleScreen") return;
             var settings = Ui.Object("LevelSettings", null, typeof(LevelSettings)).GetComponent<LevelSettings>();
-            settings.DeathY = -5000f;
             settings.UseCinemachineCamera = true;
             settings.gameObject.SetActive(true);
 
