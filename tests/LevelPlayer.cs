@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Utility;
 using UnityEngine;
 
 namespace Tests
@@ -11,6 +12,14 @@ namespace Tests
     /// </summary>
     public static class LevelPlayer
     {
+        /// <summary>A curve asset that keeps the full value, as the walk motor's speed reductions are set.</summary>
+        public static AnimationCurveAsset Curve()
+        {
+            var curve = ScriptableObject.CreateInstance<AnimationCurveAsset>();
+            curve.AnimCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
+            return curve;
+        }
+
         public static PlayerController Build(GameObject go)
         {
             go.tag = "Player";
@@ -25,7 +34,10 @@ namespace Tests
             player.BodyCollider = go.AddComponent<CapsuleCollider>();
             player.Pusher = go.AddComponent<Rigidbody>();
             player.Pusher.isKinematic = true;
-            Fields.Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            var walk = go.AddComponent<PlayerDefaultMotor>();
+            Fields.Set(walk, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            Fields.Set(walk, "_inputVolatilityIntoSpeedReduction", Curve());
+            Fields.Set(walk, "_inputMagnitudeIntoTargetSpeedReduction", Curve());
             go.AddComponent<PlayerAttackController>();
             return player;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cinemachine;
+using InControl;
 using Playful.SuperLucky.Camera;
 using Playful.SuperLucky.Camera.Cinemachine;
 using Playful.SuperLucky.Config;
@@ -86,8 +87,8 @@ namespace Tests.CameraAudioFx
                 alsoInScene?.Invoke();
             });
             EngineLoop.RunFrames(10);
-            // The stand-in has no collision solver to hold the player on the floor, so the player's own motion (falling,
-            // carrying on) is switched off; the test puts the player where it walks.
+            // The player stands where the test puts it (its own motion, which would turn the free look behind it, is switched
+            // off); a test that walks it switches it back on.
             PlayerController.Instance.enabled = false;
         }
 
@@ -208,7 +209,7 @@ namespace Tests.CameraAudioFx
             {
                 overlook = new GameObject("Overlook").AddComponent<CinemachineVirtualCamera>();
                 overlook.Priority = 5;
-                var zone = Zone("OverlookZone", new Vector3(20f, 0f, 0f), overlook, null, CinemachineCameraZone.ZoneEffectsVirtualCameraPriority);
+                var zone = Zone("OverlookZone", new Vector3(0f, 0f, 20f), overlook, null, CinemachineCameraZone.ZoneEffectsVirtualCameraPriority);
                 overlook.transform.SetParent(zone.transform, false);
                 overlook.transform.localPosition = new Vector3(0f, 10f, -10f);
                 Zone("PitchZone", new Vector3(-20f, 0f, 0f), null, hint, CinemachineCameraZone.ZoneEffectsCameraHint).gameObject.SetActive(true);
@@ -219,15 +220,34 @@ namespace Tests.CameraAudioFx
             Assert.Same(_target.transform, overlook.Follow);
             Assert.Same(_freeLook, _manager.CinemachineBrain.ActiveVirtualCamera);
 
-            Walk(new Vector3(20f, 0f, 0f));
+            // Only the player's layers count: an enemy on its own layer moving into the zone leaves the camera as it is.
+            var enemy = Add("Enemy");
+            enemy.layer = LayerMask.NameToLayer("Enemy");
+            enemy.transform.position = new Vector3(1.5f, 0.01f, 0f);
+            enemy.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+            enemy.SetActive(true);
+            enemy.GetComponent<CharacterController>().Move(new Vector3(0f, 0f, 20f));
+            EngineLoop.RunFrames(2);
+            Assert.Equal(5, overlook.Priority);
+
+            // The player walks into the zone ahead of it on its own, a pad's stick held forward.
+            var pad = new InputDevice("Pad");
+            InputManager.AttachDevice(pad);
+            PlayerController.Instance.enabled = true;
+            pad.GetControl(InputControlType.LeftStickUp).SetValue(1f);
+            GameBoot.RunUntil(() => overlook.Priority == 100, 300);
+            pad.GetControl(InputControlType.LeftStickUp).SetValue(0f);
+            InputManager.DetachDevice(pad);
+            PlayerController.Instance.enabled = false;
+            Assert.InRange(_player.transform.position.z, 15f, 20f);
             EngineLoop.RunFrames(2);
             Assert.Equal(100, overlook.Priority);
             Assert.Same(overlook, _manager.CinemachineBrain.ActiveVirtualCamera);
             GameBoot.RunUntil(() => !_manager.CinemachineBrain.IsBlending, 500);
-            Assert.Equal(overlook.transform.position, _camera.transform.position);
+            Assert.True(Vector3.Distance(overlook.transform.position, _camera.transform.position) < 0.001f);
 
             // Leaving the outer volume gives the free look back; the hint zone then pitches it.
-            Walk(new Vector3(-40f, 0f, 0f));
+            Walk(new Vector3(-20f - _player.transform.position.x, 0f, -_player.transform.position.z));
             EngineLoop.RunFrames(2);
             Assert.Equal(5, overlook.Priority);
             Assert.Same(_freeLook, _manager.CinemachineBrain.ActiveVirtualCamera);

@@ -60,13 +60,6 @@ namespace Tests.Player
             return go;
         }
 
-        static AnimationCurveAsset Curve()
-        {
-            var curve = ScriptableObject.CreateInstance<AnimationCurveAsset>();
-            curve.AnimCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-            return curve;
-        }
-
         static LandingTargetSensor Sensor(GameObject player)
         {
             var sensor = new GameObject("Sensor");
@@ -135,14 +128,15 @@ namespace Tests.Player
             player.Pusher = go.AddComponent<Rigidbody>();
             player.Pusher.isKinematic = true;
             player.TailSwipeEnabled = true;
+            player.DoubleJumpEnabled = true;
             var walk = go.AddComponent<PlayerDefaultMotor>();
             Set(walk, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
-            Set(walk, "_inputVolatilityIntoSpeedReduction", Curve());
-            Set(walk, "_inputMagnitudeIntoTargetSpeedReduction", Curve());
+            Set(walk, "_inputVolatilityIntoSpeedReduction", LevelPlayer.Curve());
+            Set(walk, "_inputMagnitudeIntoTargetSpeedReduction", LevelPlayer.Curve());
             Set(walk, "_defaultTargetingSensor", Sensor(go));
             var dive = go.AddComponent<PlayerDiveMotor>();
             Set(dive, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Diving });
-            Set(dive, "_inputVolatilityIntoSpeedReduction", Curve());
+            Set(dive, "_inputVolatilityIntoSpeedReduction", LevelPlayer.Curve());
             Set(dive, "_diveTargetingSensor", Sensor(go));
             Set(go.AddComponent<PlayerPoleClimbingMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Climbing });
             Set(go.AddComponent<PlayerGlideMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Gliding });

@@ -54,6 +54,14 @@ namespace Tests.Player
                 float y = s.P.position.y;
                 Frames(5);
                 Assert.True(s.P.position.y > y, "rising");
+                // More than MinHeightToDoubleJump over the floor, jump again: the double jump's ray down finds the floor, not the
+                // player's own body.
+                GameBoot.RunUntil(() => s.P.position.y > s.Player.MinHeightToDoubleJump + 0.5f, 100);
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                Assert.Equal(PlayerJumpType.Double, s.Player.JumpType);
+                Assert.True(s.Player.DoubleJumpUsed);
 
                 // Over a pit, burrow dives: the controller's state change hands the player to the dive motor; landing, still
                 // running, slides, and the slide ends.

@@ -38,14 +38,11 @@ namespace Tests.UiStory
         NpcSpeaker _speaker;
         Camera[] _shots;
 
-        readonly Vector3 _gravity = Physics.gravity;
         Action _restore;
 
         public LevelTests()
         {
             GameBoot.Ensure();
-            // The stand-in has no collision solver to hold the player on the floor: without gravity it stands where it is put.
-            Physics.gravity = Vector3.zero;
             SharedTrigger.RegisterOnMessageSentCb(_onSent = (name, context, signal) => _sent.Add(name));
         }
 
@@ -55,7 +52,6 @@ namespace Tests.UiStory
             _restore?.Invoke();
             foreach (var go in _built) if (go != null) UnityEngine.Object.Destroy(go);
             EngineLoop.RunFrames(1);
-            Physics.gravity = _gravity;
             Load("TitleScreen");
         }
 

@@ -26,8 +26,7 @@ namespace Tests.World
     {
         // The level as its scene holds it: the camera rig (built as the camera part's tests build it), a floor and the
         // player, which also carries its burrow motor (entered from burrow mounds: environment activation); a pad drives
-        // the game. The stand-in has no collision solver (a standing player slowly sinks through the floor), so the
-        // player's own motion is switched off once it stands: it keeps its states and answers events where it is.
+        // the game.
         sealed class World : System.IDisposable
         {
             public readonly InputDevice Pad = new InputDevice("Pad");
@@ -44,7 +43,6 @@ namespace Tests.World
                 InputManager.AttachDevice(Pad);
                 Scene.Enter(Scene.Level, GameHook.LoadType.Start, Build);
                 EngineLoop.RunFrames(10);
-                Player.enabled = false;
             }
 
             GameObject Add(string name, Transform parent = null)
