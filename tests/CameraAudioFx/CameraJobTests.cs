@@ -224,9 +224,10 @@ namespace Tests.CameraAudioFx
             var enemy = Add("Enemy");
             enemy.layer = LayerMask.NameToLayer("Enemy");
             enemy.transform.position = new Vector3(1.5f, 0.01f, 0f);
-            enemy.AddComponent<CharacterController>().center = new Vector3(0f, 1f, 0f);
+            var body = enemy.AddComponent<CharacterController>();
+            body.center = new Vector3(0f, 1f, 0f);
             enemy.SetActive(true);
-            enemy.GetComponent<CharacterController>().Move(new Vector3(0f, 0f, 20f));
+            body.Move(new Vector3(0f, 0f, 20f));
             EngineLoop.RunFrames(2);
             Assert.Equal(5, overlook.Priority);
 
