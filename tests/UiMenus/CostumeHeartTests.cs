@@ -21,7 +21,6 @@ using Playful.SuperLucky.UI;
 using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Ui.Costume;
 using Playful.SuperLucky.Utilities;
-using Playful.SuperLucky.Utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -53,13 +52,6 @@ namespace Tests.UiMenus
             CheckpointManager.Clear();
         }
 
-        static AnimationCurveAsset Curve()
-        {
-            var curve = ScriptableObject.CreateInstance<AnimationCurveAsset>();
-            curve.AnimCurve = AnimationCurve.Linear(0f, 1f, 1f, 1f);
-            return curve;
-        }
-
         static T Child<T>(string name, Transform parent) where T : Component
         {
             var go = new GameObject(name);
@@ -86,24 +78,11 @@ namespace Tests.UiMenus
             _floor.transform.position = new Vector3(0f, -500f, 0f);
 
             var go = Ui.Object("Player");
-            go.tag = "Player";
-            go.layer = LayerMask.NameToLayer("Player");
-            var anchor = Child<Animator>("Rig", go.transform).gameObject;
-            go.AddComponent<PlayerVisualController>().VisualAnchor = anchor;
+            var player = LevelPlayer.Build(go);
+            player.Collider.center = new Vector3(0f, 1f, 0f);
             var health = go.AddComponent<CharacterHealth>();
             health.MaxHealth = health.CurrentHealth = 3;
-            var player = go.AddComponent<PlayerController>();
-            player.Collider = go.AddComponent<CharacterController>();
-            player.Collider.center = new Vector3(0f, 1f, 0f);
-            player.BodyCollider = go.AddComponent<CapsuleCollider>();
-            player.Pusher = go.AddComponent<Rigidbody>();
-            player.Pusher.isKinematic = true;
-            var walk = go.AddComponent<PlayerDefaultMotor>();
-            Ui.Set(walk, "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
-            Ui.Set(walk, "_inputVolatilityIntoSpeedReduction", Curve());
-            Ui.Set(walk, "_inputMagnitudeIntoTargetSpeedReduction", Curve());
-            Ui.Set(walk, "_defaultTargetingSensor", Child<LandingTargetSensor>("Sensor", go.transform));
-            go.AddComponent<PlayerAttackController>();
+            Ui.Set(go.GetComponent<PlayerDefaultMotor>(), "_defaultTargetingSensor", Child<LandingTargetSensor>("Sensor", go.transform));
             var swapper = go.AddComponent<PlayerCostumeSwapper>();
             foreach (var piece in new[] { "_headLuckyMeshPrefabComponent", "_bodyLuckyMeshPrefabComponent", "_feetLuckyMeshPrefabComponent", "_capeLuckyMeshPrefabComponent" })
                 Ui.Set(swapper, piece, Child<SkinnedMeshRenderer>(piece, go.transform));

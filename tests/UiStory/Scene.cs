@@ -1,9 +1,6 @@
-using System.Collections.Generic;
 using System.Reflection;
 using I2.Loc;
 using Playful.SuperLucky.Config;
-using Playful.SuperLucky.Gameplay.Motors.Player;
-using Playful.SuperLucky.Gameplay.Player;
 using UnityEngine;
 
 namespace Tests.UiStory
@@ -39,20 +36,7 @@ namespace Tests.UiStory
             levelSettings = new GameObject("LevelSettings");
             levelSettings.AddComponent<LevelSettings>();
             var go = Object("Player");
-            go.tag = "Player";
-            go.layer = LayerMask.NameToLayer("Player");
-            var rig = new GameObject("Rig");
-            rig.transform.SetParent(go.transform, false);
-            rig.AddComponent<Animator>();
-            go.AddComponent<PlayerVisualController>().VisualAnchor = rig;
-            var controller = go.AddComponent<PlayerController>();
-            controller.Collider = go.AddComponent<CharacterController>();
-            controller.Collider.center = new Vector3(0f, 1f, 0f);
-            controller.BodyCollider = go.AddComponent<CapsuleCollider>();
-            controller.Pusher = go.AddComponent<Rigidbody>();
-            controller.Pusher.isKinematic = true;
-            go.AddComponent<PlayerAttackController>();
-            Set(go.AddComponent<PlayerDefaultMotor>(), "StatesForMotor", new List<PlayerControllerState> { PlayerControllerState.Default });
+            LevelPlayer.Build(go).Collider.center = new Vector3(0f, 1f, 0f);
             go.SetActive(true);
             return go;
         }
