@@ -122,14 +122,14 @@ namespace UnityEngine
             return push;
         }
 
-        // The enabled colliders of other objects that this one's layer collides with.
+        // The enabled colliders of other objects that this one's layer collides with, less those paired with it to ignore.
         IEnumerable<Collider> Others()
         {
             foreach (Object o in EngineLoop.FindObjects(typeof(Collider), false))
             {
                 var other = (Collider)o;
                 if (other == this || !other.enabled || other.transform.IsChildOf(transform.root)) continue;
-                if (!Physics.GetIgnoreLayerCollision(gameObject.layer, other.gameObject.layer)) yield return other;
+                if (!Physics.GetIgnoreLayerCollision(gameObject.layer, other.gameObject.layer) && !Physics.GetIgnoreCollision(this, other)) yield return other;
             }
         }
 

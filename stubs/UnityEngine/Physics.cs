@@ -11,6 +11,7 @@ namespace UnityEngine
         public const int IgnoreRaycastLayer = 4;
 
         static readonly bool[,] _ignoredLayers = new bool[32, 32];
+        static readonly HashSet<(Collider, Collider)> _ignoredPairs = new HashSet<(Collider, Collider)>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
@@ -186,8 +187,17 @@ namespace UnityEngine
             return _ignoredLayers[layer1, layer2];
         }
 
-        // No solver: there are no collisions to ignore.
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
+        // The pair no longer collides, either way round; false takes it back.
+        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+        {
+            if (ignore) { _ignoredPairs.Add((collider1, collider2)); _ignoredPairs.Add((collider2, collider1)); }
+            else { _ignoredPairs.Remove((collider1, collider2)); _ignoredPairs.Remove((collider2, collider1)); }
+        }
+
+        public static bool GetIgnoreCollision(Collider collider1, Collider collider2)
+        {
+            return _ignoredPairs.Contains((collider1, collider2));
+        }
 
         public static void SyncTransforms() { }
     }

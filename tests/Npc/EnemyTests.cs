@@ -1,6 +1,7 @@
 using System;
 using Playful.SuperLucky.Config;
 using Playful.SuperLucky.Gameplay.Npc.Controllers;
+using Playful.SuperLucky.Gameplay.Npc.Modifiers;
 using Playful.SuperLucky.Gameplay.Pickups;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Trinkets;
@@ -63,6 +64,9 @@ namespace Tests.Npc
             float defeatedBefore = tracker.GetStatValue("EnemyDefeated");
             var npc = Aggro<NPCChasingController>(new Vector3(0, 0, 6), 2);
             var body = npc.GetComponent<Rigidbody>();
+            // On the first hit it knocks its horn off where it stands.
+            var horn = Scene.Activate(Scene.Object("Horn"));
+            npc.gameObject.AddComponent<NpcDropPartResponse>().NpcParts.Add(new NpcDropPartResponse.NpcPart(horn, null, 1));
 
             GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
             Assert.True(npc.WaitRemaining > 0f);
@@ -76,6 +80,8 @@ namespace Tests.Npc
             Assert.True(body.velocity.z > 0f);
             Assert.Equal(NPCState.Stunned, npc.State);
             Assert.Equal(1, npc.Health.CurrentHealth);
+            var part = GameObject.Find("Horn(Clone)").GetComponent<Collider>();
+            Assert.Equal(new Vector3(0, 0, 1), part.transform.position);
 
             EngineLoop.RunFrames(20);
             _player.TailSwipe();
@@ -84,6 +90,11 @@ namespace Tests.Npc
             Assert.Equal(3, Object.FindObjectsOfType<Trinket>().Length);
             tracker.TriggerFlush();
             Assert.Equal(defeatedBefore + 1, tracker.GetStatValue("EnemyDefeated"));
+
+            // The knocked-off part, which the game set to ignore the player's colliders, is no wall: the player walks through it.
+            _player.Collider.Move(new Vector3(0, 0, 2));
+            Assert.Equal(2f, _player.transform.position.z, 3);
+            foreach (var o in new Object[] { horn, part.gameObject }) Object.Destroy(o);
         }
 
         // Both move at their motor's speed from the scene: the fleer turns and runs off, the launcher runs for the nearest
