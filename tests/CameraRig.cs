@@ -59,7 +59,7 @@ namespace Tests
             Fields.Set(r.Modifier, "_fovCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             Fields.Set(r.Modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             var targetObject = Child("TrackingTarget");
-            targetObject.AddComponent<SphereCollider>();
+            targetObject.AddComponent<SphereCollider>().isTrigger = true;
             r.Target = targetObject.AddComponent<CameraTrackingTargetPositioner>();
             r.ResetHint = ScriptableObject.CreateInstance<CameraHint>();
             Fields.Set(r.Target, "_positiveResetHint", r.ResetHint);

@@ -150,6 +150,31 @@ namespace UnityEngine
             return (Vector3.Max(b.min, Vector3.Min(b.max, point)) - point).sqrMagnitude;
         }
 
+        static bool? _queriesHitTriggers;
+
+        // Whether a query left at UseGlobal sees trigger colliders: as the project's physics settings (Data/Physics.txt,
+        // "name value" a line) set it, else Unity's default, true.
+        public static bool queriesHitTriggers
+        {
+            get
+            {
+                if (_queriesHitTriggers == null)
+                {
+                    bool hit = true;
+                    string file = System.IO.Path.Combine(Application.dataPath, "Physics.txt");
+                    if (System.IO.File.Exists(file))
+                        foreach (var line in System.IO.File.ReadAllLines(file))
+                        {
+                            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+                            if (parts.Length == 2 && parts[0] == "queriesHitTriggers" && bool.TryParse(parts[1].Trim(), out bool value)) hit = value;
+                        }
+                    _queriesHitTriggers = hit;
+                }
+                return _queriesHitTriggers.Value;
+            }
+            set { _queriesHitTriggers = value; }
+        }
+
         static List<Collider> Overlapping(System.Func<Bounds, bool> test, int layerMask, QueryTriggerInteraction triggers)
         {
             var found = new List<Collider>();
@@ -157,7 +182,7 @@ namespace UnityEngine
             {
                 var c = (Collider)o;
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                if (c.isTrigger && triggers == QueryTriggerInteraction.Ignore) continue;
+                if (c.isTrigger && (triggers == QueryTriggerInteraction.Ignore || triggers == QueryTriggerInteraction.UseGlobal && !queriesHitTriggers)) continue;
                 if (test(c.bounds)) found.Add(c);
             }
             return found;

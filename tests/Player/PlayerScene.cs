@@ -10,6 +10,7 @@ using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Interactables;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Ui;
 using Playful.SuperLucky.Utilities;
 using Playful.SuperLucky.Utility;
 using UnityEngine;
@@ -73,6 +74,9 @@ namespace Tests.Player
             Builds++;
             Object("LevelSettings", Vector3.zero).AddComponent<LevelSettings>().gameObject.SetActive(true);
 
+            // The costume screen, which the camera's tracking target reads each frame as it follows the player.
+            Set(Object("UIScreenCostume", Vector3.zero).AddComponent<UIScreenCostume>(), "_costumeUnlock", new GameObject("Unlock").AddComponent<Animator>())
+                .gameObject.SetActive(true);
             var rig = Object("CameraRig", Vector3.zero);
             var manager = rig.AddComponent<CameraManager>();
             GameObject Child(string n) { var c = new GameObject(n); c.transform.SetParent(rig.transform, false); return c; }
@@ -100,6 +104,7 @@ namespace Tests.Player
             Set(modifier, "_freeLook", freeLook.AddComponent<CinemachineFreeLook>());
             Set(modifier, "_cameraHintController", freeLook.AddComponent<CameraHintController>());
             Set(modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
+            Set(modifier, "_fovCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
             Set(modifier, "_lowPitchCorrectionHint", ScriptableObject.CreateInstance<CameraHint>());
             manager.FreeLookCameraModifier = modifier;
             manager.DefaultFlatScreenCameraSettings = ScriptableObject.CreateInstance<FlatScreenCameraSettings>();

@@ -54,14 +54,6 @@ namespace Tests.Player
                 float y = s.P.position.y;
                 Frames(5);
                 Assert.True(s.P.position.y > y, "rising");
-                // More than MinHeightToDoubleJump over the floor, jump again: the double jump's ray down finds the floor, not the
-                // player's own body.
-                GameBoot.RunUntil(() => s.P.position.y > s.Player.MinHeightToDoubleJump + 0.5f, 100);
-                s.Pad.Action1.SetValue(1f);
-                Frames(2);
-                s.Pad.Action1.SetValue(0f);
-                Assert.Equal(PlayerJumpType.Double, s.Player.JumpType);
-                Assert.True(s.Player.DoubleJumpUsed);
 
                 // Over a pit, burrow dives: the controller's state change hands the player to the dive motor; landing, still
                 // running, slides, and the slide ends.
@@ -94,22 +86,42 @@ namespace Tests.Player
             }
         }
 
+        // The camera's tracking target follows the player, below it in a jump; its sphere is a trigger, which the game's
+        // queries (the double jump's ray, the ground trace) miss, as the project's physics settings have them.
         [Fact]
-        public void WalkingIntoAPoleGrabsItTheStickClimbsItAndJumpLeavesIt()
+        public void ADoubleJumpLandsOnTheFloorAndWalkingIntoAPoleGrabsItTheStickClimbsItAndJumpLeavesIt()
         {
             ClimbingPole pole = null;
             using (var s = new PlayerScene(scene =>
             {
-                var go = PlayerScene.Object("Pole", new Vector3(1.5f, 0f, 0f));
+                var go = PlayerScene.Object("Pole", new Vector3(3f, 0f, 0f));
                 var box = go.AddComponent<BoxCollider>();
                 box.isTrigger = true;
                 box.size = new Vector3(1f, 200f, 1f);
                 pole = go.AddComponent<ClimbingPole>();
-                pole.StartAnchor = PlayerScene.Object("Bottom", new Vector3(1.5f, -100f, 0f), go.transform).transform;
-                pole.EndAnchor = PlayerScene.Object("Top", new Vector3(1.5f, 100f, 0f), go.transform).transform;
+                pole.StartAnchor = PlayerScene.Object("Bottom", new Vector3(3f, -100f, 0f), go.transform).transform;
+                pole.EndAnchor = PlayerScene.Object("Top", new Vector3(3f, 100f, 0f), go.transform).transform;
                 go.SetActive(true);
             }))
             {
+                // More than MinHeightToDoubleJump over the floor, jump again: the double jump's ray down finds the floor, not the
+                // player's own body or the camera's target under it.
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                GameBoot.RunUntil(() => s.P.position.y > s.Player.MinHeightToDoubleJump + 0.5f, 100);
+                s.Pad.Action1.SetValue(1f);
+                Frames(2);
+                s.Pad.Action1.SetValue(0f);
+                Assert.Equal(PlayerJumpType.Double, s.Player.JumpType);
+                Assert.True(s.Player.DoubleJumpUsed);
+                // It comes down on its floor where it jumped, and stays there.
+                GameBoot.RunUntil(() => s.Player.MoveState == PlayerMoveState.Grounded, 200);
+                Frames(50);
+                Assert.Equal(PlayerMoveState.Grounded, s.Player.MoveState);
+                Assert.Equal(0f, s.P.position.y, 3);
+                Assert.Equal(0f, s.P.position.x, 2);
+
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
                 GameBoot.RunUntil(() => s.Player.ControllerState == PlayerControllerState.Climbing, 60);
                 s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
@@ -121,7 +133,7 @@ namespace Tests.Player
                 Frames(20);
                 s.Pad.GetControl(InputControlType.LeftStickUp).SetValue(0f);
                 Assert.True(s.P.position.y > y + 1f, "climbed: " + s.P.position);
-                Assert.Equal(1.5f, s.P.position.x, 2);
+                Assert.Equal(3f, s.P.position.x, 2);
 
                 s.Pad.Action1.SetValue(1f);
                 Frames(2);
