@@ -1,4 +1,4 @@
-// Stand-in for InControl.MouseBindingSource: a binding to a mouse button; the stand-in mouse never moves or scrolls.
+// Stand-in for InControl.MouseBindingSource: a binding to a mouse button; the mouse's moves and wheel read as still.
 using UnityEngine;
 
 namespace InControl

@@ -28,11 +28,10 @@ namespace UnityEngine
 
         public Vector3 ClosestPoint(Vector3 position) { return ClosestPointOnBounds(position); }
 
-        // No collision solver: a ray hits nothing.
+        // The ray against this collider's bounds, as the stand-in's Physics casts test them.
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            return Physics.Hit(this, ray.origin, 0f, ray.direction, maxDistance, out hitInfo);
         }
 
         // The box of a local center and size, moved into world space by the transform.

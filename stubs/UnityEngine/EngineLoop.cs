@@ -59,6 +59,7 @@ namespace UnityEngine
             ForEachBehaviour("FixedUpdate");
             ResumeCoroutines(Coroutine.Phase.FixedUpdate);
             StartPending();
+            SendMouseEvents.DoSendMouseEvents();
             ForEachBehaviour("Update");
             RunInvokes();
             ResumeCoroutines(Coroutine.Phase.Update);

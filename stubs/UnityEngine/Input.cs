@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Input: the keyboard and mouse of the stand-in engine. Nothing is pressed unless the InControl
-// stand-in's keyboard (InControl.Keyboard) presses it; a key counts as down or up in the frame after it changed.
+// Stand-in for UnityEngine.Input: the keyboard and mouse of the stand-in engine. Nothing is pressed or moved unless the InControl
+// stand-in's keyboard or mouse (InControl.Keyboard, InControl.Pointer) does it; a key counts as down or up in the frame after it changed.
 using System.Collections.Generic;
 
 namespace UnityEngine

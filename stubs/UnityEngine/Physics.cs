@@ -70,30 +70,36 @@ namespace UnityEngine
             Vector3 dir = direction.normalized;
             if (dir == Vector3.zero) return hits.ToArray();
             foreach (Collider c in Overlapping(b => true, layerMask, triggers))
-            {
-                Bounds b = c.bounds;
-                b.extents += Vector3.one * radius;
-                float enter = Mathf.NegativeInfinity, exit = maxDistance;
-                int axis = 0;
-                for (int i = 0; i < 3; i++)
-                {
-                    if (dir[i] == 0f)
-                    {
-                        if (origin[i] < b.min[i] || origin[i] > b.max[i]) exit = -1f;
-                        continue;
-                    }
-                    float near = ((dir[i] > 0f ? b.min[i] : b.max[i]) - origin[i]) / dir[i];
-                    float far = ((dir[i] > 0f ? b.max[i] : b.min[i]) - origin[i]) / dir[i];
-                    if (near > enter) { enter = near; axis = i; }
-                    exit = Mathf.Min(exit, far);
-                }
-                if (enter < 0f || enter > exit) continue;
-                Vector3 normal = Vector3.zero;
-                normal[axis] = dir[axis] > 0f ? -1f : 1f;
-                hits.Add(new RaycastHit { point = origin + dir * enter - normal * radius, normal = normal, distance = enter, collider = c });
-            }
+                if (Hit(c, origin, radius, dir, maxDistance, out RaycastHit hit)) hits.Add(hit);
             hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits.ToArray();
+        }
+
+        // One collider's bounds against the cast of unit direction dir (Collider.Raycast tests its own this way).
+        internal static bool Hit(Collider c, Vector3 origin, float radius, Vector3 dir, float maxDistance, out RaycastHit hit)
+        {
+            hit = default(RaycastHit);
+            Bounds b = c.bounds;
+            b.extents += Vector3.one * radius;
+            float enter = Mathf.NegativeInfinity, exit = maxDistance;
+            int axis = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                if (dir[i] == 0f)
+                {
+                    if (origin[i] < b.min[i] || origin[i] > b.max[i]) exit = -1f;
+                    continue;
+                }
+                float near = ((dir[i] > 0f ? b.min[i] : b.max[i]) - origin[i]) / dir[i];
+                float far = ((dir[i] > 0f ? b.max[i] : b.min[i]) - origin[i]) / dir[i];
+                if (near > enter) { enter = near; axis = i; }
+                exit = Mathf.Min(exit, far);
+            }
+            if (enter < 0f || enter > exit) return false;
+            Vector3 normal = Vector3.zero;
+            normal[axis] = dir[axis] > 0f ? -1f : 1f;
+            hit = new RaycastHit { point = origin + dir * enter - normal * radius, normal = normal, distance = enter, collider = c };
+            return true;
         }
 
         public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance)

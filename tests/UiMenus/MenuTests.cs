@@ -63,9 +63,8 @@ namespace Tests.UiMenus
             System.Action<Scene, LoadSceneMode> count = (scene, mode) => { if (scene.name == "HubLuckysHouse") loads++; };
             SceneManager.sceneLoaded += count;
             menu = OpenPauseMenu();
-            Ui.Press(Key.DownArrow);
-            Ui.Press(Key.Return);
-            Assert.True(menu == null, "Restart closes the pause menu");
+            Ui.Click(Ui.UiCamera(menu.transform.position), menu.transform.Find("List/Restart").position);
+            Assert.True(menu == null, "Restart, clicked with the mouse, closes the pause menu");
             Ui.Settle();
             SceneManager.sceneLoaded -= count;
             Assert.Equal(1, loads);

@@ -25,8 +25,12 @@ namespace Tests.UiMenus
             slider.MaxValue = max;
             slider.Rounding = 1;
             var bar = Ui.Object("Bar", slider.transform, typeof(MeshFilter));
-            bar.GetComponent<MeshFilter>().sharedMesh = new Mesh();
+            bar.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-5f, -0.5f, 0f), new Vector3(5f, 0.5f, 0f) } };
             slider.MouseClickable = bar;
+            slider.MinPosition = Ui.Object("Min", slider.transform).transform;
+            slider.MaxPosition = Ui.Object("Max", slider.transform).transform;
+            slider.MinPosition.localPosition = new Vector3(-5f, 0f, 0f);
+            slider.MaxPosition.localPosition = new Vector3(5f, 0f, 0f);
             return slider;
         }
 
@@ -34,6 +38,7 @@ namespace Tests.UiMenus
         {
             var toggle = Ui.Object(name, parent, typeof(Playful.Unity.Events.LocalEvents), typeof(T)).GetComponent<T>();
             var label = Ui.Object("Label", toggle.transform, typeof(TextMeshPro), typeof(Localize));
+            label.GetComponent<RectTransform>().sizeDelta = new Vector2(4f, 0.8f);
             label.SetActive(true);
             return Ui.Set(toggle, "_label", label.GetComponent<TextMeshPro>());
         }
@@ -60,6 +65,7 @@ namespace Tests.UiMenus
             quality.GetComponent<UIQualityLevelSlider>().Slider = presetSlider;
             var textures = Slider("Textures", panel.transform, 3);
             var effects = Slider("Effects", panel.transform, 2);
+            effects.transform.position = new Vector3(0f, -2f, 0f);
             var shadows = Slider("Shadows", panel.transform, 2);
             var vsync = Toggle<UIButtonToggle>("VSync", panel.transform);
             var graphics = panel.GetComponent<UIAdvancedGraphics>();
@@ -81,7 +87,13 @@ namespace Tests.UiMenus
             Assert.Equal(0f, effects.Value);
             Assert.Equal(0f, shadows.Value);
 
-            effects.SetValue(1f);
+            // The effects slider clicked with the mouse: beside its bar nothing changes, on it the value is where it was clicked.
+            var camera = Ui.UiCamera(Vector3.zero);
+            Ui.Click(camera, new Vector3(8f, -2f, 0f));
+            Assert.Equal(0f, effects.Value);
+            Ui.Click(camera, new Vector3(0.5f, -2f, 0f));
+            Assert.Equal(1f, effects.Value);
+            Object.Destroy(camera.gameObject);
             vsync.OnClicked(Vector3.zero);
             panel.SetActive(false);
             Assert.Equal(GraphicsSettings.Preset.Low, GraphicsSettings.Instance.CurrentPreset);

@@ -93,6 +93,25 @@ namespace Tests.UiMenus
             return Set(bar, "_actionBarCell", cell);
         }
 
+        // The menus' camera as the UI scene holds it, ten units in front of what it looks at.
+        public static Camera UiCamera(Vector3 lookAt)
+        {
+            var camera = Object("UICamera", null, typeof(Camera), typeof(Playful.SuperLucky.Camera.UICamera));
+            camera.transform.position = lookAt - new Vector3(0f, 0f, 10f);
+            camera.SetActive(true);
+            return camera.GetComponent<Camera>();
+        }
+
+        // A mouse click as the player makes it on a point that the camera sees: moved over it, then pressed as a key is.
+        public static void Click(Camera camera, Vector3 point)
+        {
+            Pointer.MoveTo(camera.WorldToScreenPoint(point));
+            Pointer.Press(Mouse.LeftButton);
+            EngineLoop.RunFrames(2);
+            Pointer.Release(Mouse.LeftButton);
+            EngineLoop.RunFrames(15);
+        }
+
         // A key press as the player makes it: down for a few frames, then up, and a pause before the next.
         public static void Press(Key key)
         {
