@@ -34,6 +34,8 @@ namespace Tests.Npc
                 s.P.gameObject.AddComponent<PlayerAimReticleElement>();
             });
             _player = _level.Player;
+            // The level's camera settings turn its head-look off: holding aim does not lock the player, the reticle has it.
+            Playful.SuperLucky.Camera.CameraManager.Instance.GetFlatScreenCamera().FlatScreenCameraActiveSettings.HeadLookDisabled = true;
             // The game gives the aim button no control (its key-binding screen leaves it out): the pad's left bumper is bound.
             PlayerInputManager.PlayerActions.GetPlayerActionByName("Aim").AddBinding(new DeviceBindingSource(InputControlType.LeftBumper));
         }

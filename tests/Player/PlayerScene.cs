@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using InControl;
 using Playful.SuperLucky.Camera;
-using Cinemachine;
-using Playful.SuperLucky.Camera.Cinemachine;
 using Playful.SuperLucky.Config;
 using Playful.SuperLucky.Gameplay.Character;
 using Playful.SuperLucky.Gameplay.Interactables;
@@ -74,41 +72,11 @@ namespace Tests.Player
             Builds++;
             Object("LevelSettings", Vector3.zero).AddComponent<LevelSettings>().gameObject.SetActive(true);
 
-            // The costume screen, which the camera's tracking target reads each frame as it follows the player.
-            Set(Object("UIScreenCostume", Vector3.zero).AddComponent<UIScreenCostume>(), "_costumeUnlock", new GameObject("Unlock").AddComponent<Animator>())
-                .gameObject.SetActive(true);
-            var rig = Object("CameraRig", Vector3.zero);
-            var manager = rig.AddComponent<CameraManager>();
-            GameObject Child(string n) { var c = new GameObject(n); c.transform.SetParent(rig.transform, false); return c; }
-            var flat = Child("FlatCamera");
-            flat.tag = "MainCamera";
-            flat.AddComponent<Camera>();
-            var motor = Child("MotorTemplate").AddComponent<FramingCamera>();
-            motor.enabled = false;
-            Set(motor, "_levelStartIdleCameraHint", ScriptableObject.CreateInstance<CameraHint>());
-            Set(motor, "_idleCameraHint", ScriptableObject.CreateInstance<CameraHint>());
-            Set(manager, "_vrCamera", Child("VRCamera"));
-            Set(manager, "_flatScreenCamera", flat);
-            Set(manager, "_flatScreenListener", Child("Listener"));
-            Set(manager, "_flatScreenCameraMotor", motor);
-            var hud = Child("HudCamera"); // its fade closes the death screen's circle
-            hud.AddComponent<Camera>();
-            hud.AddComponent<CameraFadeController>();
-            Set(manager, "_hudCamera", hud);
-            manager.CinemachineBrain = flat.AddComponent<CinemachineBrain>();
-            manager.TrackingTarget = Child("TrackingTarget").AddComponent<CameraTrackingTargetPositioner>();
-            manager.TrackingTarget.GetComponent<SphereCollider>().isTrigger = true;
-            var freeLook = Child("FreeLook");
-            freeLook.AddComponent<CinemachineCollider>();
-            var modifier = freeLook.AddComponent<DefaultFreeLookCameraModifier>();
-            Set(modifier, "_freeLook", freeLook.AddComponent<CinemachineFreeLook>());
-            Set(modifier, "_cameraHintController", freeLook.AddComponent<CameraHintController>());
-            Set(modifier, "_orbitHeightMultiplier", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Set(modifier, "_fovCurve", AnimationCurve.Linear(0f, 1f, 1f, 1f));
-            Set(modifier, "_lowPitchCorrectionHint", ScriptableObject.CreateInstance<CameraHint>());
-            manager.FreeLookCameraModifier = modifier;
-            manager.DefaultFlatScreenCameraSettings = ScriptableObject.CreateInstance<FlatScreenCameraSettings>();
-            rig.SetActive(true);
+            // The costume screen (the camera's tracking target looks whether it is up) and the level's camera rig.
+            Set(Object("UIScreenCostume", Vector3.zero).AddComponent<UIScreenCostume>(), "_costumeUnlock", new GameObject("Unlock").AddComponent<Animator>()).gameObject.SetActive(true);
+            var rig = CameraRig.Build(n => Object(n, Vector3.zero));
+            rig.AddHudCamera(typeof(Camera), typeof(CameraFadeController)); // its fade closes the death screen's circle
+            rig.Rig.SetActive(true);
             new GameObject("Lod").AddComponent<GlobalLod>();
 
             Floor = new GameObject("Floor");
