@@ -77,7 +77,7 @@ public class BossLevelDoorHack : MonoBehaviour
         // Rest positions are captured at start, so the doors must be placed closed in the scene.
         _initialLeft = _doorLeft.position;
         _initialRight = _doorRight.position;
-        _playerBlockCollider.enabled = false;
+        _playerBlockCollider.enabled = true;
     }
     #endregion
 }
