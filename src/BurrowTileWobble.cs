@@ -36,6 +36,11 @@ public class BurrowTileWobble : MonoBehaviour
         GameConfiguration.OnAllScenesLoaded += AssignPlayer;
     }
 
+    private void OnDestroy()
+    {
+        GameConfiguration.OnAllScenesLoaded -= AssignPlayer;
+    }
+
     private void OnEnable()
     {
         // For a tile 2 units wide this gives an offset of 1.1 and a maximum distance of about
