@@ -51,6 +51,16 @@ public class CreditsScroll : MonoBehaviour
     {
         Setup();
     }
+
+    void OnDestroy()
+    {
+        if (_actions != null)
+        {
+            _actions.OnLastInputTypeChanged -= InputTypeChanged;
+            _actions.Destroy();
+        }
+        UIInputManager.GetActions().OnLastInputTypeChanged -= InputTypeChanged;
+    }
     /// <summary>
     /// Subscribes to both action sets so the action bar icons follow whichever input device was
     /// used last.

@@ -224,6 +224,11 @@ namespace Playful.SuperLucky.Ui
             {
                 UIInputManager.GetActions().OnLastInputTypeChanged -= InputTypeChanged;
             }
+            if (_actions != null)
+            {
+                _actions.OnLastInputTypeChanged -= InputTypeChanged;
+                _actions.Destroy();
+            }
 
             // The static mode lives on after this object is destroyed. It is put back here so the
             // next load opens in front-end mode unless LoadInPauseMenuMode sets it again.
