@@ -129,6 +129,7 @@ public class DetachAndFollowParent : MonoBehaviour
         }
 
         _lastPosition = transform.position;
+        _targetPosition = _lastPosition;
 
         if(ResetScale)
         {
@@ -152,7 +153,7 @@ public class DetachAndFollowParent : MonoBehaviour
             return;
         }
 
-        if (_body != null && !_body.isKinematic)
+        if (_body != null && !_body.isKinematic && (ReallyDetach || transform.parent == null))
         {
             // Gaps shorter than DistanceThresholdForWarp get the velocity that covers the gap in
             // one step; longer gaps teleport with zero velocity. Example: threshold 4 gives 16 as
