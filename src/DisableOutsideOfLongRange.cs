@@ -117,7 +117,7 @@ public class DisableOutsideOfLongRange : MonoBehaviour
             }
             if (_transitionToInactiveCoroutine != null)
             {
-                StopCoroutine(_transitionToInactiveCoroutine);
+                StaticCoroutine.Cancel(_transitionToInactiveCoroutine);
                 _transitionToInactiveCoroutine = null;
             }
             // Run on a static runner so the fade continues when this object is deactivated.
@@ -131,7 +131,7 @@ public class DisableOutsideOfLongRange : MonoBehaviour
             }
             if (_transitionToActiveCoroutine != null)
             {
-                StopCoroutine(_transitionToActiveCoroutine);
+                StaticCoroutine.Cancel(_transitionToActiveCoroutine);
                 _transitionToActiveCoroutine = null;
             }
             _transitionToInactiveCoroutine = StaticCoroutine.Do(FadeToActive(beActive, instant));
