@@ -34,6 +34,7 @@ public class FadeOutAndDisable : MonoBehaviour
 		}
 		if (Renderer != null)
 		{
+			_defaultMaterial = Renderer.sharedMaterial;
 			_tracker = MaterialInstanceController.EnsureController(Renderer, FadeMaterial);
 		}
 	}
@@ -83,6 +84,10 @@ public class FadeOutAndDisable : MonoBehaviour
 		if (_tracker != null)
 		{
 			_tracker.ReleaseInstancedMaterials(this);
+		}
+		if (Renderer != null)
+		{
+			Renderer.sharedMaterial = _defaultMaterial;
 		}
 		StartCoroutine(FadeRoutine());
 	}
