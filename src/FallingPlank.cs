@@ -70,6 +70,7 @@ public class FallingPlank : Element
     {
         Events.RegisterEventHandler<PlayerTriggerEvent>(OnPlayerTriggerEvent);
         Events.RegisterEventHandler<DamageInteractionEvent>(OnDamageEvent);
+        Events.RegisterEventHandler<PlayerStompEvent>(OnPlayerStompEvent);
     }
     #endregion
 }
