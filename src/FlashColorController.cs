@@ -287,8 +287,8 @@ public class FlashColorController : MonoBehaviour
 
 	public void FlashColor(Color targetColor, FlashColorType type)
 	{
-		// Starts a FadeOn flash that rises toward targetColor, with alpha beginning at 0.
-		FlashColor(FlashColorType.FadeOn);
+		// Starts a flash of the given type toward targetColor, with alpha beginning at 0.
+		FlashColor(type);
 		targetColor.a = 0f;
 		SetFlashColor(targetColor);
 	}

@@ -273,8 +273,8 @@ namespace PLayful.Superlucky.Gameplay.BossBattle
 	
         public void FlashColor(Color targetColor, FlashColorType type)
         {
-            // Starts a FadeOn flash that rises toward targetColor, with alpha beginning at 0.
-            FlashColor(FlashColorType.FadeOn);
+            // Starts a flash of the given type toward targetColor, with alpha beginning at 0.
+            FlashColor(type);
             targetColor.a = 0f;
             SetFlashColor(targetColor);
         }
