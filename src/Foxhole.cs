@@ -327,6 +327,9 @@ public class FoxHole : PlayerControlOverride
 
     private void OnEntryAttempted(PlayerControllerEvent e, bool isWithinBurrowContext = false)
     {
+        if (!CanBeEntered)
+            return;
+
         // In time trials, only the hole that holds the current flag reacts. Holes without a
         // TimeTrialFlag are not filtered.
         if (Game.ActiveMode is TimeTrialModeController && GetComponent<TimeTrialFlag>() != null && TimeTrialFlag.Current != null && TimeTrialFlag.Current.transform != transform)
@@ -864,7 +867,7 @@ public class FoxHole : PlayerControlOverride
 
         // A set TargetLevel takes priority over TargetTransform. The exit position and checkpoint
         // are saved before the scene load, so the destination can tell which hole was used.
-        if (!string.IsNullOrEmpty(TargetLevel))
+        if (!string.IsNullOrEmpty(TargetLevel) || ReturnToHubInstead)
         {
             CheckpointManager.SetExitPosition(Position);
             CheckpointManager.MarkCheckpoint(Position, true, false, false);
@@ -879,9 +882,9 @@ public class FoxHole : PlayerControlOverride
             var target = TargetLevel;
             if (ReturnToHubInstead)
             {
-                // This overwrites the serialized TargetLevel field. If a region hub is found, the
+                // The load target falls back to the first hub. If a region hub is found, the
                 // load uses that hub's scene instead.
-                TargetLevel = "Chapter01_Hub_Skyworld";
+                target = "Chapter01_Hub_Skyworld";
                 var worldMapManager = TypeRegistry.Resolve<IWorldMapManager>();
 
                 if (worldMapManager != null)
@@ -947,9 +950,9 @@ public class FoxHole : PlayerControlOverride
         if (GameConfiguration.Instance.ActiveLevelSettings.TypeOfLevel == LevelSettings.LevelType.SideScrolling)
         {
             CameraManager.Instance.GetFlatScreenCamera().ResetLeadOffset(false);
-            // In side-scrolling levels this reads TargetTransform without a check, so the hole
-            // needs one there, including for level or hub targets.
-            CameraTrackingTargetPositioner.Instance.SmoothMoveTo(TargetTransform.position, _cameraTransitionSpeed, true);
+            // In side-scrolling levels the camera moves to TargetTransform when one is set.
+            if (TargetTransform != null)
+                CameraTrackingTargetPositioner.Instance.SmoothMoveTo(TargetTransform.position, _cameraTransitionSpeed, true);
         }
         if (!string.IsNullOrEmpty(_eventToSendAfterEnter))
             SharedTrigger.Send(this, _eventToSendAfterEnter, gameObject, ClockworkTriggerType.Manual);
@@ -1056,9 +1059,9 @@ public class FoxHole : PlayerControlOverride
             {
                 player.VisualController.AddVisualHideLock(this);
                 player.AddPositionLock(this);
-                // Animator is dereferenced here without a null check, so dive-entered holes need
-                // an Animator with a "DoorSpin01" state.
-                Animator.Play("DoorSpin01", 0, 0);
+                // When an Animator is assigned, it needs a "DoorSpin01" state for dive entries.
+                if (Animator != null)
+                    Animator.Play("DoorSpin01", 0, 0);
                 EffectUtil.PlayEffectAt(this, CloseEffect, Position);
                 _begunDiveEntry = true;
             }
