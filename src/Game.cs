@@ -450,10 +450,10 @@ public class Game
 		var sceneName = LoadLevelPreamble(levelName);
 		EventLog.Info("Loading level: {0}", sceneName);
 
-		sceneName = ResourceLoader.LoadSceneBundle(sceneName);
+		sceneName = ResourceLoader.LoadSceneBundle(sceneName) ?? sceneName;
 		
-		// A null bundle result falls back to the raw level name. The name returned from the
-		// preamble is not used for that fallback.
+		// A null bundle result falls back to the name returned from the preamble, and only then
+		// to the raw level name.
 		UnityEngine.SceneManagement.SceneManager.LoadScene(sceneName ?? levelName, loadMode);
 
 		sw.Stop();
