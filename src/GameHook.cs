@@ -283,8 +283,7 @@ public partial class GameHook : MonoBehaviour {
 
 	        // The game exits fadeDuration early, so with 30 and 0.75 it exits after 29.25
 	        // real-time seconds.
-	        yield return new WaitForSecondsRealtime(waitTime-fadeDuration);
-			ExitGame();
+	        StartCoroutine(ExitAfterDemoTime(waitTime-fadeDuration));
 			
 		}
 
@@ -304,6 +303,11 @@ public partial class GameHook : MonoBehaviour {
 			CameraManager.Instance.GetVrCamera().VrCameraActiveSettings.GainCameraProportion = PersistentSettings.Instance.CameraGainProportion;
 		}
     }
+
+	private IEnumerator ExitAfterDemoTime(float delay) {
+		yield return new WaitForSecondsRealtime(delay);
+		ExitGame();
+	}
 
 	public void LoadNextLevel(LoadType loadType) {
 		int sceneIndex = GameScenesInterface.LoadedLevelIndex;
