@@ -110,10 +110,16 @@ public class GhostGrab : Element
         _grabbedPlayer.LockBall(false);
 
         // Pushes horizontally away from the ghost's centre. With no grab override the player sits
-        // at that centre, so the direction is zero.
+        // at that centre, so the ghost's forward is used instead.
         Vector3 direction = _grabbedPlayer.transform.position - transform.position;
 
         direction.y = 0;
+
+        if (direction.sqrMagnitude < Vector3.kEpsilon)
+        {
+            direction = transform.forward;
+            direction.y = 0;
+        }
 
         direction.Normalize();
 
