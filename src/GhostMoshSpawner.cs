@@ -41,6 +41,7 @@ public class GhostMoshSpawner : MonoBehaviour
         // The rotation is cleared so the world bounds line up with the box's own axes while the
         // grid is laid out, then restored so the parented ghosts rotate with it.
         this.transform.rotation = Quaternion.identity;
+        Physics.SyncTransforms();
 
         for (int col = 0; col < numGhostsInCol; col++)
         {
