@@ -201,7 +201,7 @@ public class GroundCollisionTracker : MonoBehaviour
 
 			GlobalNormal = normal;
 			GlobalPosition = point;
-			OffsetPosition = owner.GetComponent<Rigidbody>().position - point;
+			OffsetPosition = (owner.GetComponent<Rigidbody>() != null ? owner.GetComponent<Rigidbody>().position : owner.transform.position) - point;
 			
 			if (TrackingCollider == thisCollider)
 				GlobalNormal = -GlobalNormal;
@@ -536,6 +536,12 @@ public class GroundCollisionTracker : MonoBehaviour
 			{
 				// Pooled trackers are reset when released, and Reset may untrack a mover, so each
 				// one has to go through the pool rather than just leave the list.
+				if (_activeContacts[i] == _activeContact)
+					_activeContact = null;
+				if (_activeContacts[i] == _altContact)
+					_altContact = null;
+				if (_activeContacts[i] == _lastContact)
+					_lastContact = null;
 				_contactPool.ReleaseObject(_activeContacts[i]);
 				_activeContacts.RemoveAt(i);
 			}
@@ -867,7 +873,7 @@ public class GroundCollisionTracker : MonoBehaviour
             return false;
 
         ContactTracker contact = _activeContacts[_activeContacts.Count - 1];
-        return contact.IsGroundContact && contact.TrackingCollider != null && contact.TrackingCollider.GetComponentInParent<DisableStanding>() != null;
+        return contact.IsGroundContact && contact.TrackingCollider != null && contact.TrackingCollider.GetComponentInParent<DisableStanding>() == null;
     }
 
     private void OnCollisionStay(Collision collision)
