@@ -126,7 +126,7 @@ public class LookAtTarget : MonoBehaviour
 					// For local rotation the stored rotation is moved into world space here and
 					// converted back at the end of the method, so every step in between works in
 					// world space.
-					_realRotation *= TargetParent.rotation;
+					_realRotation = TargetParent.rotation * _realRotation;
 				}
 				
 				// Cap the maximum rotation if specified
@@ -193,7 +193,7 @@ public class LookAtTarget : MonoBehaviour
 				// Revert the target parent if we were using local rotation
 				if (UseLocalRotation && TargetParent != null)
 				{
-					_realRotation *= Quaternion.Inverse(TargetParent.rotation);
+					_realRotation = Quaternion.Inverse(TargetParent.rotation) * _realRotation;
 				}
 			}
 		}
