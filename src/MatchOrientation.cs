@@ -10,10 +10,10 @@ public class MatchOrientation : MonoBehaviour {
 	private float _ratio; //Optional: set the ratio to a value between 1 and 0, representing the percent of the required move to make (allows for lag effects)
 
 	void LateUpdate() {
-		// Slerp from identity, so a ratio of 0 gives identity, 1 copies the target and 0.5 gives
-		// half its rotation; it does not blend from the current rotation. A missing target
+		// Slerp from the current rotation, so a ratio of 1 (or an unset ratio of 0) copies the target
+		// and 0.5 moves half of the remaining way each frame, giving a lag effect. A missing target
 		// disables the script.
-		if(_targetTransform != null) transform.rotation = Quaternion.Slerp(Quaternion.identity, _targetTransform.rotation, _ratio);
+		if(_targetTransform != null) transform.rotation = Quaternion.Slerp(transform.rotation, _targetTransform.rotation, _ratio > 0f ? _ratio : 1f);
 		else this.enabled = false;
 	}
 }
