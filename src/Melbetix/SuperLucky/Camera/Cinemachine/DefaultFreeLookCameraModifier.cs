@@ -313,7 +313,7 @@ namespace Playful.SuperLucky.Camera.Cinemachine
             _defaultBottomRigDeadHeight = _bottomComposer.m_DeadZoneHeight;
             CinemachineCollider = GetComponent<CinemachineCollider>();
 
-            if (GameConfiguration.Instance != null)
+            if (GameConfiguration.Instance != null && GameConfiguration.Instance.ActiveLevelSettings != null)
             {
                 if (!GameConfiguration.Instance.ActiveLevelSettings.CameraCollidesWithDefault)
                 {
