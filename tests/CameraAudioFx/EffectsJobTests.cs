@@ -1,7 +1,9 @@
+using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Global;
 using Playful.Unity.Audio;
 using Playful.Unity.Audio.Wwise;
 using Playful.Unity.Events;
+using Playful.Unity.Utility;
 using UnityEngine;
 using Xunit;
 
@@ -109,6 +111,37 @@ namespace Tests.CameraAudioFx
             EngineLoop.RunFrames(30);
             Assert.False(flash.Lock.IsLocked);
             Assert.Same(shared, body.GetComponent<Renderer>().sharedMaterial);
+        }
+
+        [Fact]
+        public void ScaledParticleSystemsTakeTheEffectQualityShareOfTheirOwnRatesEachTimeTheSettingsApply()
+        {
+            var settings = GraphicsSettings.Instance;
+            GraphicsSettings.Instance = new GraphicsSettings(GraphicsSettings.Preset.Medium, true);
+            var go = Scene.Object("Waterfall");
+            var particles = go.AddComponent<ParticleSystem>();
+            var emission = particles.emission;
+            emission.rateOverTimeMultiplier = 40f;
+            var main = particles.main;
+            main.maxParticles = 200;
+            Scene.Set(go.AddComponent<ParticleEmissionScaler>(), "_emissionScaleMode", "EmissionRate");
+            go.SetActive(true);
+            try
+            {
+                // Medium effects: three quarters of the rate, and of the particle cap.
+                EngineLoop.RunFrames(1);
+                Assert.Equal(30f, particles.emission.rateOverTimeMultiplier);
+                Assert.Equal(150, particles.main.maxParticles);
+                GameConfiguration.Instance.ApplyParticleSystemSettings();
+                Assert.Equal(30f, particles.emission.rateOverTimeMultiplier);
+                Assert.Equal(150, particles.main.maxParticles);
+            }
+            finally
+            {
+                GraphicsSettings.Instance = settings;
+                Object.Destroy(go);
+                EngineLoop.RunFrames(1);
+            }
         }
     }
 }

@@ -39,8 +39,8 @@ namespace Playful.SuperLucky.Effects
 
             for (int i = 0; i < _particleInfoList.Length; ++i)
             {
-                // The scale multiplies the current values, not the stored initial ones, so each
-                // call compounds the earlier ones.
+                // The scale multiplies the stored initial values, so repeated calls do not
+                // compound.
                 _particleInfoList[i].SetEmissionScale(_emissionScaleMode);
             }
         }
@@ -145,15 +145,17 @@ namespace Playful.SuperLucky.Effects
                 switch (scaleMode)
                 {
                     case EmissionScaleType.EmissionRate:
-                        emission.rateOverDistanceMultiplier *= GraphicsSettings.Instance.GetEmissionRateOverDistance();
-                        emission.rateOverTimeMultiplier *= GraphicsSettings.Instance.GetEmissionRateOverTime();
-                        // Max particles scales by the larger of the two rates after scaling; with
+                        float distanceScale = GraphicsSettings.Instance.GetEmissionRateOverDistance();
+                        float timeScale = GraphicsSettings.Instance.GetEmissionRateOverTime();
+                        emission.rateOverDistanceMultiplier = InitialRateOverDistance * distanceScale;
+                        emission.rateOverTimeMultiplier = InitialRateOverTime * timeScale;
+                        // Max particles scales by the larger of the two rate factors; with
                         // rates 0.5 and 0.25, max 100 becomes 50.
-                        float calcMaxScale = Mathf.Max(emission.rateOverDistanceMultiplier, emission.rateOverTimeMultiplier);
-                        mainModule.maxParticles = (int)(mainModule.maxParticles * calcMaxScale);
+                        float calcMaxScale = Mathf.Max(distanceScale, timeScale);
+                        mainModule.maxParticles = (int)(InitialMaxParticles * calcMaxScale);
                         break;
                     case EmissionScaleType.MaxParticleScale:
-                        mainModule.maxParticles = (int)(mainModule.maxParticles * GraphicsSettings.Instance.GetMaxParticleScale());
+                        mainModule.maxParticles = (int)(InitialMaxParticles * GraphicsSettings.Instance.GetMaxParticleScale());
                         break;
                 }
             }
