@@ -40,6 +40,16 @@ namespace Playful.SuperLucky.Events
             }
         }
 
+        private void OnDisable()
+        {
+            // Deactivating the object stops its coroutines (disabling this component does not), so
+            // allow a new tween on the next enable.
+            if (!gameObject.activeInHierarchy)
+            {
+                _activeCoroutine = null;
+            }
+        }
+
         IEnumerator DoTween()
         {
             yield return new WaitForSeconds(_tweenDelay);
