@@ -202,10 +202,10 @@ namespace Playful.SuperLucky.Gameplay.Context
                 return;
             }
             
-            // Grounded here also requires the ground contact to be reported as not stable.
+            // Grounded here also requires the ground contact to be reported as stable.
             bool playerIsGrounded = PlayerController.Instance.Velocity.y <= 0f 
                 && PlayerController.Instance.MoveState == PlayerMoveState.Grounded
-                && !PlayerController.Instance.IsGroundContactStable();
+                && PlayerController.Instance.IsGroundContactStable();
 
             bool playerIsHoldingSomething = PlayerController.Instance.PickedUpObject != null;
             
@@ -276,9 +276,9 @@ namespace Playful.SuperLucky.Gameplay.Context
 
             FindPlayerContextManager();
 
-            // Overwrites the motion check above; the context manager alone decides, and with no
-            // manager interaction is allowed.
-            canInteractMotion = _cachedPlayerContextManager == null ? true : _cachedPlayerContextManager.CanInteractWith(this);
+            // Combined with the motion check above; with no manager only the motion check
+            // applies.
+            canInteractMotion = canInteractMotion && (_cachedPlayerContextManager == null ? true : _cachedPlayerContextManager.CanInteractWith(this));
 
             // Handle light state.
             if (_contextButton.ParticleEffectAnchor != null)
@@ -390,9 +390,9 @@ namespace Playful.SuperLucky.Gameplay.Context
 
         private void DoBurrow()
         {           
-            // Only burrow exits send the attempting-burrow events; other burrow prompts just hide
+            // Only burrow entrances send the attempting-burrow events; exit prompts just hide
             // and log.
-            if (_isBurrowExit)
+            if (!_isBurrowExit)
             {
                 PlayerController.Instance.SendEvent(new PlayerControllerAttemptingBurrowEvent(PlayerController.Instance));
                 
@@ -506,7 +506,10 @@ namespace Playful.SuperLucky.Gameplay.Context
             _hiddenCooldown = _defaultHiddenCooldown;
             // Clears a ShouldHide left by an immediate hide, so the prompt can become visible
             // again.
-            _contextButtonSwitcher.ShouldHide = false;
+            if (_contextButtonSwitcher != null)
+            {
+                _contextButtonSwitcher.ShouldHide = false;
+            }
 
             return true;
         }
