@@ -96,6 +96,8 @@ namespace Playful.SuperLucky.Gameplay.Interactables
 				{
 					_animator.speed = 1;
 					_animator.SetTrigger("Explode");
+					_animator.SetBool("Armed", true);
+					return;
 				}
 			}
 			
