@@ -388,6 +388,8 @@ namespace Tests.World
             Scene.Set(respawn, "_respawnDelay", 0.5f);
             Scene.Set(respawn, "_lifetimeAwayFromHome", 2f);
             Scene.Set(respawn, "_sendTriggerOnRespawn", "egg_respawned");
+            Scene.Set(respawn, "_spawnEffectPrefab", Scene.Object("Sparkle")); // shown at home before the egg comes back
+            int Sparkles() { int n = 0; foreach (var go in Object.FindObjectsOfType<GameObject>(true)) if (go.name == "Sparkle(Clone)") n++; return n; }
             Scene.Activate(egg);
             var listener = Scene.Object("Listener").AddComponent<MonoBehaviourProbe>();
             listener.gameObject.SetActive(true);
@@ -400,8 +402,11 @@ namespace Tests.World
             Object.Destroy(egg); // broken
             EngineLoop.RunFrames(50);
             Assert.Equal(0, home.childCount);
-            EngineLoop.RunFrames(30); // an interval and a delay later, a new egg scales in at home
+            EngineLoop.RunFrames(10);
+            Assert.Equal(1, Sparkles());
+            EngineLoop.RunFrames(20); // an interval and a delay later, a new egg scales in at home
             Assert.Equal(1, home.childCount);
+            Assert.Equal(0, Sparkles());
             var second = home.GetChild(0);
             Assert.Equal(new Vector3(5f, 0f, 0f), second.position);
 

@@ -434,7 +434,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
 					}
 				}
 				
-				if (_currentSpawnEffect != null && _activeObject == null && Time.time - _objectDestroyedTime > (_respawnInterval + _respawnDelay))
+				if (_currentSpawnEffect != null && Time.time - _objectDestroyedTime > (_respawnInterval + _respawnDelay))
 				{
 					// End pre effect
 					Destroy(_currentSpawnEffect);
