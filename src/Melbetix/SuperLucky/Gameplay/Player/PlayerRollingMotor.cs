@@ -178,6 +178,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 			PlayerController.Instance.Collider.center = _initialColliderCenter;
 			PlayerController.Instance.Collider.radius = _initialColliderRadius;
 			PlayerController.Instance.Collider.height = _initialColliderHeight;
+			PlayerController.Instance.BodyCollider.center = _initialBodyColliderCenter;
 			PlayerModelReference.transform.localPosition = Vector3.zero;
 			PlayerModelReference.transform.localScale = new Vector3(1f, 1f, 1f);
 			base.transform.position += new Vector3(0f, 0f - _initialColliderCenter.y, 0f);
