@@ -37,8 +37,8 @@ namespace Playful.SuperLucky.Interactions {
 				return;
 			}
 
-			// With _autopilot false nothing is sent, despite the tooltip on _autoPilotDuration.
-			if(_autopilot) {
+			// Sent whether or not _autopilot is set; the events carry the flag and _autoPilotDuration.
+			{
 				// Two events: one steers to _destination for _autoPilotDuration, the other holds
 				// _boostedSpeed for that time plus _boostDurationAfterAutoPilot, 0.5 + 1 = 1.5
 				// seconds by default.
