@@ -267,6 +267,13 @@ namespace Tests.UiStory
             EngineLoop.RunFrames(60);
             Assert.Equal(string.Empty, text.text);
             Assert.False(canvas.enabled);
+
+            // Played again, the cinematic shows its lines again.
+            SharedTrigger.Send("HubIntro_CinematicStarted", null);
+            EngineLoop.RunFrames(30);
+            Assert.Equal("Long ago...", text.text);
+            EngineLoop.RunFrames(135);
+            Assert.False(canvas.enabled);
             PersistentSettings.Instance.SubtitlesEnabled = enabled;
         }
     }

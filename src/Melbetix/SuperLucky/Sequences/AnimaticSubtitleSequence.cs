@@ -25,8 +25,7 @@ namespace Playful.SuperLucky.Sequences
             public float Duration;
 
             /// <summary>
-            /// Set at runtime and never reset, so a second playback in the same session would see
-            /// entries already marked as shown.
+            /// Set at runtime and reset each time the subtitles begin.
             /// </summary>
             [HideInInspector]
             public bool IsDisplaying;
@@ -75,6 +74,9 @@ namespace Playful.SuperLucky.Sequences
             if (!SubtitlesEnabled())
                 return;
 
+            _currentSubtitleIndex = 0;
+            foreach (SubtitleEntry entry in Subtitles)
+                entry.IsDisplaying = false;
             _startTime = Time.time;
             _displayingSubtitles = true;
             _subtitleScreenCanvas.enabled = true;
