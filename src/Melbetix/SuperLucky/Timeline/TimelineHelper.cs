@@ -245,6 +245,7 @@ namespace Playful.SuperLucky.Timeline
             }
 
             _shuttingDown = false;
+            _sentEvents = false;
             _hasRequestedHackEarlyFade = false;
 
             _playableDirector = FindPlayableDirector();
