@@ -142,6 +142,8 @@ public class DisableOutsideOfLongRange : MonoBehaviour
     }
     private IEnumerator FadeToActive(bool beActive, bool instant)
     {
+        // Waits a frame first, so SetActive has stored this routine's handle before the routine clears it.
+        yield return null;
         // Particles stop during both fades so they do not pop through a half-faded object.
         EnableParticleSystems(false);
         if (beActive)

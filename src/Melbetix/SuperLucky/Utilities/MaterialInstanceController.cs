@@ -394,12 +394,12 @@ public class MaterialInstanceController : MonoBehaviour
 		}
 
 		// calls into renderer to update their state
-		if ( _renderer == null || _instanceLock.IsLocked )
+		if ( _renderer == null )
 		{
 			return;
 		}
 
-		_renderer.sharedMaterials = _originalMaterials;
+		_renderer.sharedMaterials = _instanceLock.IsLocked ? _instancedMaterials : _originalMaterials;
 	}
 
 	private Material MakeInstancedMaterial( Material originalMat, float wholeFade = 1f, float cameraFade = 1f )
@@ -642,12 +642,11 @@ public class MaterialInstanceController : MonoBehaviour
 
 	private IEnumerator FadeRoutine( bool instant, FadeType type, float overrideDuration = -1f )
 	{
-		if ( _renderer == null )
-		{
-			yield break;
-		}
 		// Re-enabled first because a finished whole-object fade to 0 disables the renderer.
-		_renderer.enabled = true;
+		if ( _renderer != null )
+		{
+			_renderer.enabled = true;
+		}
 		// Waits a frame first, so the caller has stored this routine's handle before the routine can clear it.
 		yield return null;
 
@@ -667,8 +666,17 @@ public class MaterialInstanceController : MonoBehaviour
 		float fadeTimeScale = 1f / duration;
 		while ( true )
 		{
-			if ( this == null || _instancedMaterials == null )
+			if ( this == null || _renderer == null || _instancedMaterials == null )
 			{
+				// Nothing to fade; the handle is still cleared so later fades start and waits end.
+				if ( type == FadeType.WholeObject )
+				{
+					_wholeFadeRoutineActive = null;
+				}
+				else
+				{
+					_cameraFadeRoutineActive = null;
+				}
 				yield break;
 			}
 
