@@ -310,7 +310,7 @@ namespace Playful.Unity.Audio
 		{
 			LoadAllManagedAsyncBanksFireAndForget();
 
-			while (!AllManagedAsyncBanksAreLoaded)
+			while (!AreAllManagedAsyncBanksLoaded())
 				yield return null;
 		}
 
@@ -414,7 +414,7 @@ namespace Playful.Unity.Audio
 			if (_outstandingManagedAsyncBankLoadingIDs.Count <= 0)
 			{
 				// Set only by this callback, so if every bank was removed without a callback the
-				// flag stays false and LoadAllManagedAsyncBanks keeps waiting.
+				// flag stays false; LoadAllManagedAsyncBanks also polls the bank manager directly.
 				AllManagedAsyncBanksAreLoaded = true;
 
 				_managedAsyncBankLoadingStopwatch.Stop();
