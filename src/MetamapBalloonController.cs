@@ -43,8 +43,14 @@ public class MetamapBalloonController : MonoBehaviour {
 		// this value here.
 		float angle = _velocity.magnitude * TiltPerUnitOfSpeed;
 
-		// At zero velocity LookRotation gets a zero vector and the target falls back to identity.
-		Quaternion newRotation = Quaternion.LookRotation(_velocity);
+		// At zero velocity the target keeps the balloon's current heading across the ground plane.
+		Vector3 lookDirection = _velocity;
+		if(lookDirection == Vector3.zero)
+		{
+			lookDirection = this.transform.forward;
+			lookDirection.y = 0f;
+		}
+		Quaternion newRotation = Quaternion.LookRotation(lookDirection);
 		newRotation = newRotation * Quaternion.AngleAxis(angle, Vector3.right);
 		this.transform.rotation = Quaternion.Lerp(this.transform.rotation, newRotation, RotationLerp*Time.deltaTime);
 		this.transform.position += _velocity*Time.deltaTime;
