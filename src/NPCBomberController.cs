@@ -248,7 +248,7 @@ public class NPCBomberController : NPCControllerElement
             if (Physics.Raycast(vector + new Vector3(0f, 10f, 0f), base.transform.TransformDirection(Vector3.down), out var hitInfo, 15f, layermask) && hitInfo.point.y > transform.TransformPoint(Vector3.zero).y)
             {
                 // Raises the hover point only when the ground is above the target's position.
-                vector.y += hitInfo.point.y;
+                vector.y += hitInfo.point.y - transform.TransformPoint(Vector3.zero).y;
             }
         }
         NPC.Waypoint = vector;
