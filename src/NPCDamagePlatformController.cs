@@ -122,9 +122,12 @@ public class NPCDamagePlatformController : NPCPatrolElement
 
     private void DoNormalState()
     {
-        // Unlike DoSpikeState, this assumes the visual element exists.
-        visual.ResetTrigger("React");
-        visual.ResetTrigger("Attack");
+        // As in DoSpikeState, the visual element is only used when it exists.
+        if ((bool)visual)
+        {
+            visual.ResetTrigger("React");
+            visual.ResetTrigger("Attack");
+        }
         State = ControllerState.Normal;
         _nextStateChange = CalculateNextRage();
     }

@@ -113,6 +113,23 @@ namespace Tests.Npc
             Object.Destroy(go);
         }
 
+        // A spiked platform built without a visual of its own still runs its cycle: it spikes on the pulse, calms down
+        // and spikes again.
+        [Fact]
+        public void SpikedPlatformWithoutAVisualSpikesCalmsDownAndSpikesAgain()
+        {
+            var go = Scene.Object("SpikePlatform", null, new Vector3(10, 0, 10));
+            go.AddComponent<LocalEvents>();
+            go.AddComponent<Rigidbody>().isKinematic = true;
+            go.AddComponent<NPCElement>();
+            go.AddComponent<AirWaypointMotor>();
+            var platform = go.AddComponent<NPCDamagePlatformController>();
+            Scene.Activate(go);
+            GameBoot.RunUntil(() => platform.State == NPCDamagePlatformController.ControllerState.Spike, 10);
+            GameBoot.RunUntil(() => platform.State == NPCDamagePlatformController.ControllerState.Normal, 200);
+            GameBoot.RunUntil(() => platform.State == NPCDamagePlatformController.ControllerState.Spike, 200);
+        }
+
         [Fact]
         public void SpawnerPutsAnEnemyOnEachLocationAndATriggerReplacesThem()
         {
