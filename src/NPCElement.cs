@@ -1433,7 +1433,7 @@ public class NPCElement : Element, ITargetable, IGrantShimmers
 
                 if (WaitRemaining <= 0)
                     Events.SendEvent(new NPCFinishedWaitingEvent(this));
-                else if (LockHorizontalVelocityWhileWaiting && _rigidbody != null && _rigidbody.isKinematic && !KnockedBack)
+                else if (LockHorizontalVelocityWhileWaiting && _rigidbody != null && !_rigidbody.isKinematic && !KnockedBack)
                 {
                     // Force the motor to stand still horizontally
                     Vector3 velocity = _rigidbody.velocity;
