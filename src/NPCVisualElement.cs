@@ -333,7 +333,7 @@ public class NPCVisualElement : Element
         } else {
             Go.to(transform, 0.15f,
                 new GoTweenConfig()
-                    .scale(new Vector3(1.25f, 0.15f, 1.25f), true)
+                    .scale(new Vector3(1.25f, 0.15f, 1.25f), false)
                     .setEaseType(GoEaseType.SineOut));
         }
     }
