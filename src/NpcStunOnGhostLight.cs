@@ -13,7 +13,10 @@ public class NpcStunOnGhostLight : NPCModifier {
 
     void Start () {
        _myReceiver = GetComponent<GhostLightReceiver>();
-       _myVisibility = _myReceiver.CurrentVisibility;
+       // Starts from a state other than the current one so the first Update applies it.
+       _myVisibility = _myReceiver.CurrentVisibility == GhostLightReceiver.Visibility.Visible
+           ? GhostLightReceiver.Visibility.Invisible
+           : GhostLightReceiver.Visibility.Visible;
     }
 
     void Update () {
