@@ -361,7 +361,7 @@ public class PlatformBounce : Platform
         }
         else
         {
-            Destroy(gameObject);
+            Destroy(gameObject, _collectOnBounce.Count * _collectOnBounceTime);
         }
     }
 
