@@ -54,7 +54,7 @@ public class PlatformNodeFollowing : ClockworkReceiver
         // Cancels any running tween first, so a new tick takes over from the one in progress.
         _platformTween = GenericTween.Create(this, (t)=>
         {
-            SetSimulationTime(Mathf.Lerp(fromTime, toTime, t));
+            SetSimulationTime(Mathf.Lerp(fromTime, toTime, t) + _spawnTime);
         }, duration);
         _platformTween.ProgressConverter = HelperFunctions.CalculateSineLerpProgress;
         
