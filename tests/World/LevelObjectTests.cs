@@ -50,6 +50,8 @@ namespace Tests.World
             Assert.True(reward.activeSelf);
             Assert.True(solved > 0);
             Assert.False(a.GetComponent<Animator>().enabled);
+            EngineLoop.RunFrames(3); // it stays solved: the trigger went out once
+            Assert.Equal(1, solved);
 
             b.ChangeFacing();
             Assert.False(b.GetFacing());

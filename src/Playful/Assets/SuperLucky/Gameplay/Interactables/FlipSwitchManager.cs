@@ -17,6 +17,7 @@ namespace Playful.Assets.SuperLucky.Gameplay.Interactables
         [SerializeField] private GameObject PuzzleReward;
         
         [SerializeField, Tooltip("The sharedTrigger string to be sent"), SharedTrigger(VisualLinkType.Trigger)] private string _sendTrigger;
+        private bool _solved;
 
         // Start is called before the first frame update
         void Start()
@@ -28,7 +29,10 @@ namespace Playful.Assets.SuperLucky.Gameplay.Interactables
         // Update is called once per frame
         void Update()
         {
-            // The lengths are checked every frame. A mismatch only logs and never solves the
+            if (_solved)
+                return;
+
+            // The lengths are checked every frame until solved. A mismatch only logs and never solves the
             // puzzle.
             if (SwitchPlatforms.Length == Solution.Length)
             {
@@ -52,8 +56,9 @@ namespace Playful.Assets.SuperLucky.Gameplay.Interactables
                 return;
             }
 
-            // Runs every frame while the puzzle stays solved, so the trigger is sent again each
-            // frame.
+            // Runs once when the puzzle becomes solved, so the trigger is sent a single
+            // time.
+            _solved = true;
             DoSomething();
         }
         private void DoSomething()
@@ -65,7 +70,8 @@ namespace Playful.Assets.SuperLucky.Gameplay.Interactables
 
             foreach (FlipSwitchPlatform platform in SwitchPlatforms)
             {
-                platform.GetComponent<Animator>().enabled = false;
+                if (platform != null)
+                    platform.GetComponent<Animator>().enabled = false;
             }
            
         }
