@@ -35,7 +35,7 @@ namespace Playful.SuperLucky.Animators
 
         void Update()
         {
-            if (_animator != null)
+            if (_animator != null && _syncWithMusicTempo)
             {
                 var animationClips = _animator.GetCurrentAnimatorClipInfo(_animationLayer);
                 if (animationClips.Length > 0)
