@@ -134,11 +134,20 @@ namespace Tests.World
             bobbing.BobHeight = 2f;
             bobbing.Interval = Mathf.PI; // one bob every two seconds
             bobbing.isAdditive = false;
+            // The older bobber, moved through its body as well.
+            var sine = Platform<Playful.SuperLucky.Animators.SineBobber>("SineBobber", new Vector3(4f, 3f, 0f));
+            sine.gameObject.AddComponent<Rigidbody>();
+            sine.BobHeight = 2f;
+            sine.Interval = Mathf.PI;
+            sine.isAdditive = false;
             bobbing.gameObject.SetActive(true);
+            sine.gameObject.SetActive(true);
             EngineLoop.RunFrames(26); // a quarter bob: at the top
             Assert.Equal(5f, bobbing.transform.position.y, 1);
+            Assert.Equal(5f, sine.transform.position.y, 1);
             EngineLoop.RunFrames(50); // the bottom
             Assert.Equal(1f, bobbing.transform.position.y, 1);
+            Assert.Equal(1f, sine.transform.position.y, 1);
         }
     }
 }

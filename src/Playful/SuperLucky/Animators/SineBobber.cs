@@ -19,12 +19,14 @@ namespace Playful.SuperLucky.Animators {
 
     	private float _timeOffset;
     	private bool _movingUp = true;
+    	private Vector3 _basePosition;
 
     	public bool isAdditive = true;
 
     	protected override void Start()
     	{
     		base.Start();
+    		_basePosition = transform.position;
     		if( AddRandomOffset ){
     			// The random offset is drawn from 0 to Interval and added to the already scaled
     			// time. With Interval 2 the offset is between 0 and 2 radians, so bobbers placed
@@ -48,12 +50,12 @@ namespace Playful.SuperLucky.Animators {
     		// Update the platform positions
     		Vector3 dest = transform.position + Vector3.up * Mathf.Sin(time) * BobHeight;
     		// Additive mode moves only part of the way toward the target each step, scaled by
-    		// deltaTime. Otherwise the Rigidbody is moved straight to dest, and a Rigidbody is
-    		// then required on this object.
+    		// deltaTime. Otherwise the Rigidbody is moved straight to the bob position around its
+    		// starting point, and a Rigidbody is then required on this object.
     		if(isAdditive)
     			transform.position = new Vector3(transform.position.x, transform.position.y+(dest.y-transform.position.y)*deltaTime, transform.position.z);
     		else
-    			GetComponent<Rigidbody>().MovePosition(dest);
+    			GetComponent<Rigidbody>().MovePosition(_basePosition + Vector3.up * Mathf.Sin(time) * BobHeight);
 
     		// Have we reversed direction? Are we now going up? If so, play the up effect.
     		bool nowUp = Mathf.Cos(time) >= 0f;
