@@ -113,6 +113,18 @@ namespace Tests.CameraAudioFx
             // The sound engine's music callbacks reach the game as these global events.
             for (int i = 0; i < 6; i++) GlobalEvents.Node.SendStringEvent("ON_MUSIC_BEAT");
             Assert.Equal(3, hits);
+
+            // A one-shot that starts at once (no wait, no retrigger) sends once and stops listening.
+            var cymbal = Scene.Object("Cymbal");
+            var crash = cymbal.AddComponent<SendTriggerOnMusicBeat>();
+            Scene.Set(crash, "_beatTriggerName", "Cymbal_Crash");
+            Scene.Set(crash, "_beatsToWaitToStart", 0);
+            int crashes = 0;
+            SharedTrigger.Listen(listener, () => crashes++, "Cymbal_Crash");
+            cymbal.SetActive(true);
+            EngineLoop.RunFrames(2);
+            for (int i = 0; i < 3; i++) GlobalEvents.Node.SendStringEvent("ON_MUSIC_BEAT");
+            Assert.Equal(1, crashes);
         }
     }
 

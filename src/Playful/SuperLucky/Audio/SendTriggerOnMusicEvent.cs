@@ -43,11 +43,11 @@ namespace Playful.SuperLucky.Audio {
 			_waitingToRetrigger = false;
 
 			if (!_listeningForEvents) {
-				// One event is counted right away, before registering. A start wait of 0 therefore
+				// One event is counted right away, after registering. A start wait of 0 therefore
 				// fires immediately, and a wait of 1 fires on the first real event.
-				OnMusicEvent ();
 				RegisterMusicEventHandler ();
 				_listeningForEvents = true;
+				OnMusicEvent ();
 			}
 		}
 
@@ -104,6 +104,11 @@ namespace Playful.SuperLucky.Audio {
                 Reset();
                 _performReset = false;
             }
+        }
+
+        protected void OnDestroy()
+        {
+            StopListeningForEvents();
         }
 	}
 }
