@@ -52,11 +52,11 @@ namespace Playful.SuperLucky.Camera
             Shader.SetGlobalFloat("_FadeDistTolerance", 0.0f);
 
             AllocateRenderBuffer();
-            _camera.AddCommandBuffer(CameraEvent.AfterGBuffer, _renderBuffer);
+            if (System.Array.IndexOf(_camera.GetCommandBuffers(CameraEvent.AfterGBuffer), _renderBuffer) < 0)
+                _camera.AddCommandBuffer(CameraEvent.AfterGBuffer, _renderBuffer);
 
-            // & binds tighter than ^, so this is int.MaxValue ^ (CameraCollision bit &
-            // DefaultAndCamera bit).
-            _layerMask = int.MaxValue ^ (1 << LayerMask.NameToLayer("CameraCollision")) & (1 << LayerMask.NameToLayer("DefaultAndCamera"));
+            // Excludes both the CameraCollision and DefaultAndCamera layers.
+            _layerMask = int.MaxValue ^ ((1 << LayerMask.NameToLayer("CameraCollision")) | (1 << LayerMask.NameToLayer("DefaultAndCamera")));
         }
 
         private void AllocateRenderBuffer()
