@@ -193,7 +193,10 @@ namespace Playful.SuperLucky.Camera
         {
             // Set before EndFade, so an interrupted fade-in does not disable the overlays in
             // EndFade.
-            _fadeDirection = FadeDirection.None;
+            if (_currentFadeCoroutine == null || overrideCurrentFade)
+            {
+                _fadeDirection = FadeDirection.None;
+            }
             if (_currentFadeCoroutine != null && overrideCurrentFade)
             {
                 EndFade();
@@ -244,6 +247,7 @@ namespace Playful.SuperLucky.Camera
             // here.
             _currentFadeIntensity = endValue;
             IsFading = false;
+            _currentFadeCoroutine = null;
         }
 
         /// <summary>
@@ -319,8 +323,8 @@ namespace Playful.SuperLucky.Camera
             if (_overrideMaterial != null)
             {
                 _overrideMaterial = null;
-                // Goes back to DefaultFadeMaterial itself, not the instanced copy from Start.
-                ApplyOverlayMaterial(DefaultFadeMaterial);
+                // Goes back to the instanced copy of DefaultFadeMaterial from Start.
+                ApplyOverlayMaterial(_instancedFadeMaterial);
             }
         }
 
