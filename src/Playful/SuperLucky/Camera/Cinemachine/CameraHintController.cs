@@ -85,6 +85,9 @@ namespace Playful.SuperLucky.Camera.Cinemachine
                 return;
             }
 
+            // Restores the active hint from the set after manual debug control has dropped it.
+            SyncStateToValidHintsSet();
+
             if (IsCameraHintActive())
             {
                 CameraHint hint = _activeCameraHint.CameraHint;
