@@ -485,8 +485,8 @@ namespace Playful.SuperLucky.Camera.Cinemachine
         #region Smooth move on timeline
         Coroutine _lerpToCoroutine;
         /// <summary>
-        /// A new move replaces any running one, but the old move's position lock stays held. The
-        /// new move then fails AddPositionLock and ends without moving.
+        /// A new move replaces any running one, and the old move's position lock is released
+        /// before the new move starts.
         /// </summary>
         public void SmoothMoveTo(Vector3 targetLocation, float moveSpeed, bool removeOverrideAtDestination = true)
         {
@@ -494,6 +494,7 @@ namespace Playful.SuperLucky.Camera.Cinemachine
             {
                 StopCoroutine(_lerpToCoroutine);
             }
+            RemovePositionLock(this);
             _lerpToCoroutine = StartCoroutine(DampedMove(targetLocation, moveSpeed, removeOverrideAtDestination));
         }
 
