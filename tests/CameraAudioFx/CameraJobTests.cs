@@ -198,6 +198,7 @@ namespace Tests.CameraAudioFx
         {
             NinjaCatTreasureSequence treasure = null;
             CinemachineVirtualCamera overlook = null;
+            CinemachineVirtualCamera ledge = null;
             var hint = ScriptableObject.CreateInstance<CameraHint>();
             hint.name = "HighPitch";
             hint.YSplineValue = 0.9f;
@@ -214,6 +215,13 @@ namespace Tests.CameraAudioFx
                 overlook.transform.localPosition = new Vector3(0f, 10f, -10f);
                 Zone("PitchZone", new Vector3(-20f, 0f, 0f), null, hint, CinemachineCameraZone.ZoneEffectsCameraHint).gameObject.SetActive(true);
                 zone.gameObject.SetActive(true);
+                // A zone that switches its (live) camera off while the player is deep inside it.
+                ledge = new GameObject("Ledge").AddComponent<CinemachineVirtualCamera>();
+                ledge.Priority = 0;
+                var ledgeZone = Zone("LedgeZone", new Vector3(-10f, 0f, -6f), ledge, null, CinemachineCameraZone.ZoneEffectsModifyEnabledState);
+                Scene.Set(ledgeZone, "_enableType", CinemachineCameraZone.EnableType.Disable);
+                ledge.transform.SetParent(ledgeZone.transform, false);
+                ledgeZone.gameObject.SetActive(true);
                 treasure = Treasure();
             });
             // The zone binds its camera to the tracking target once the camera manager exists.
@@ -258,6 +266,18 @@ namespace Tests.CameraAudioFx
             Walk(new Vector3(10f, 0f, 0f));
             EngineLoop.RunFrames(2);
             Assert.False(_freeLook.GetComponent<CameraHintController>().IsCameraHintActive());
+
+            // Crossing only the ledge zone's edge leaves its camera as it was; going in turns it off, and leaving gives
+            // it back, even after stepping deeper in twice.
+            Walk(new Vector3(0f, 0f, -2.5f));
+            Walk(new Vector3(0f, 0f, 2.5f));
+            Assert.True(ledge.enabled);
+            Walk(new Vector3(0f, 0f, -6f));
+            Assert.False(ledge.enabled);
+            Walk(new Vector3(0f, 0f, 3.5f));
+            Walk(new Vector3(0f, 0f, -3.5f));
+            Walk(new Vector3(0f, 0f, 6f));
+            Assert.True(ledge.enabled);
 
             // The level turns the treasure cutscene on: it takes the player behind a fade and gives it back with the
             // screen clear, no fade held.

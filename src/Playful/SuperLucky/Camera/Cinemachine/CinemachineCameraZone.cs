@@ -58,6 +58,8 @@ namespace Playful.SuperLucky.Camera.Cinemachine
         [SerializeField] private EnableType _enableType;
         [SerializeField] private bool _resetEnabledStateOnExit = true;
         private bool _wasEnabledBeforeZone;
+        private bool _isEnabledStateModified;
+        private bool _isHomeDirectionSet;
 
         // Volume Parameters
         [Header("Trigger Volumes")]
@@ -284,9 +286,8 @@ namespace Playful.SuperLucky.Camera.Cinemachine
 
         private void SetHomeDirection()
         {
-            // This shares _isActive with the priority effect, so with both effects on,
-            // prioritizing becomes a no-op after the home direction is set.
-            _isActive = true;
+            // Tracked apart from _isActive so the priority effect does not affect the reset.
+            _isHomeDirectionSet = true;
             var homeDirection = DefaultFreeLookCameraModifier.GetHomeDirectionFromAngle(_enterHomeHeading);
 
             // The heading is degrees of deflection from +Z, clockwise positive, so 90 points along
@@ -297,12 +298,13 @@ namespace Playful.SuperLucky.Camera.Cinemachine
         private void ResetHomeDirection()
         {
             // Skips the reset when no home direction was set, so exiting without entering leaves
-            // the modifier untouched. _isActive is never cleared here.
-            if (!_isActive)
+            // the modifier untouched.
+            if (!_isHomeDirectionSet)
             {
                 return;
             }
 
+            _isHomeDirectionSet = false;
             CameraManager.Instance.FreeLookCameraModifier.ResetAutoOrbitParameters();
         }
 
@@ -310,7 +312,11 @@ namespace Playful.SuperLucky.Camera.Cinemachine
         {
             // A null camera records false here, but the switch below still writes to
             // _virtualCamera.
-            _wasEnabledBeforeZone = _virtualCamera != null && _virtualCamera.enabled;
+            if (!_isEnabledStateModified)
+            {
+                _wasEnabledBeforeZone = _virtualCamera != null && _virtualCamera.enabled;
+                _isEnabledStateModified = true;
+            }
             switch (_enableType)
             {
                 case EnableType.Enable: {
@@ -327,6 +333,12 @@ namespace Playful.SuperLucky.Camera.Cinemachine
 
         private void ReplaceEnabledState()
         {
+            if (!_isEnabledStateModified)
+            {
+                return;
+            }
+
+            _isEnabledStateModified = false;
             if (_resetEnabledStateOnExit)
             {
                 // Both cases restore the same saved value; the enable type only matters on entry.
