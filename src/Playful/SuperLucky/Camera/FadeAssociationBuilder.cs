@@ -96,6 +96,7 @@ namespace Playful.SuperLucky.Camera {
 			// reported.
 			float progressTotal = collidersInRootObject.Length * (Convert.ToInt32(useHierarchy) + Convert.ToInt32(useIntersection) );
 			bool hierarchyDidOverride = false;
+			var hierarchyOverwritten = new HashSet<Collider>();
 
 			// FIRST PASS - HIERARCHY
 			if (useHierarchy) {
@@ -113,7 +114,8 @@ namespace Playful.SuperLucky.Camera {
 						continue;
 					}
 
-					var meshRendererArray = GetAllRelevantRenderersFromCollider(collidersInRootObject[i]);
+					var meshRendererArray = GetAllRelevantRenderersFromCollider(collidersInRootObject[i])
+						.Where(r => r != null && !GameObjectWontFade(r.gameObject) && !(r is TrailRenderer)).ToArray();
 
 					// This repeats the filter already applied above, so nothing new is removed
 					// here.
@@ -128,11 +130,12 @@ namespace Playful.SuperLucky.Camera {
 
 					progress += 1f;
 				
-					AddFadeAssociationsForRenderers(meshRendererArray, collidersInRootObject[i].gameObject, overwrite);
+					var added = AddFadeAssociationsForRenderers(meshRendererArray, collidersInRootObject[i].gameObject, overwrite);
 					// When the hierarchy pass has overwritten, the intersection pass must append
 					// instead of replacing those results.
-					if (overwrite) {
+					if (overwrite && added != null) {
 						hierarchyDidOverride = true;
+						hierarchyOverwritten.Add(collidersInRootObject[i]);
 					}
 				}
 			}
@@ -182,7 +185,7 @@ namespace Playful.SuperLucky.Camera {
 					}
 
 					// Overwrite is applied only once across both passes.
-					bool forceOverwrite = overwrite && hierarchyDidOverride == false;
+					bool forceOverwrite = overwrite && (hierarchyDidOverride == false || !hierarchyOverwritten.Contains(collidersInRootObject[i]));
 					AddFadeAssociationsForRenderers(meshRendererList.ToArray(), collidersInRootObject[i].gameObject, forceOverwrite);
 				
 					progress += 1f;
