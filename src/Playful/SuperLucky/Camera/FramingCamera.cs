@@ -1416,7 +1416,7 @@ namespace Playful.SuperLucky.Camera
 
             if (_isHeadLooking)
             {
-                Vector3 dirToCamera = _luckyHeadBone.transform.position - MyCamera.transform.position;
+                Vector3 dirToCamera = MyCamera.transform.position - _luckyHeadBone.transform.position;
 
                 dirToCamera.Normalize();
                 // Upward directions are exaggerated 3.5 times before the angle test, so the head
