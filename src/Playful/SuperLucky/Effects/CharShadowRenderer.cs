@@ -196,8 +196,10 @@ public class CharShadowRenderer : MonoBehaviour
 		if (_desiredShadowMapSize != _shadowMapSize)
 		{
 			_shadowMapSize = _desiredShadowMapSize;
+			_projCamera.targetTexture = null;
 			DeallocateRenderTexture();
 			AllocateRenderTexture();
+			_projCamera.targetTexture = _shadowTex;
 		}
 		
 		// Moves the command buffer to the current main camera when the previous one is gone or
