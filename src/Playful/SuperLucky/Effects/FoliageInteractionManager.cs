@@ -56,8 +56,8 @@ namespace Playful.SuperLucky.Effects {
 			fpc.Position = position;
 			fpc.Size = size;
 			fpc.Intensity = intensity;
-			// Needs the player to exist. Distance is measured when the push is submitted.
-			fpc.Distance = Vector3.Distance (position, _player.transform.position);
+			// Distance is measured when the push is submitted, and is 0 while there is no player.
+			fpc.Distance = _player != null ? Vector3.Distance (position, _player.transform.position) : 0.0f;
 			fpc.Velocity = velocity;
 			_fpcList.Add (fpc);
 		}
@@ -73,7 +73,7 @@ namespace Playful.SuperLucky.Effects {
 			wp.Speed = speed;
 			wp.Frequency = frequency;
 			wp.StartTime = startTime;
-			wp.Distance = Vector3.Distance (position, _player.transform.position);
+			wp.Distance = _player != null ? Vector3.Distance (position, _player.transform.position) : 0.0f;
 			_fpwList.Add (wp);
 		}
 
