@@ -100,9 +100,12 @@ namespace Playful.SuperLucky.Effects
 
         void OnDisable()
         {
-            Instance = null;
-            // Turning the keyword off stops shaders reading the stale arrays once no lister runs.
-            Shader.DisableKeyword("USE_BASE_PASS_LIGHT");
+            if (Instance == this)
+            {
+                Instance = null;
+                // Turning the keyword off stops shaders reading the stale arrays once no lister runs.
+                Shader.DisableKeyword("USE_BASE_PASS_LIGHT");
+            }
             _lights.Clear();
         }
 
