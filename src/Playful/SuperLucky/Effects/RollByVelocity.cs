@@ -23,7 +23,7 @@ namespace Playful.SuperLucky.Effects
             Vector3 axis = Vector3.Cross(diff.normalized, Vector3.up);
             axis.Normalize();
 
-            transform.Rotate(axis, (diff.magnitude * _rollAmount) * 57.325f);
+            transform.Rotate(axis, (diff.magnitude * _rollAmount) * 57.325f, Space.World);
             _lastPos = currentPos;
         }
     }
