@@ -185,7 +185,7 @@ namespace Playful.SuperLucky.Effects
                 Go.removeTween(_tween);
             }
 
-            _tween = PlayTween(transform, _initialLocalScale * baseScale, baseScale, overScale, _scaleDuration, scaleIn, _useUnscaledTime);
+            _tween = PlayTween(transform, _initialLocalScale * baseScale, _minimumScale, overScale, _scaleDuration, scaleIn, _useUnscaledTime);
 
             if (EffectAnchor == null)
             {
