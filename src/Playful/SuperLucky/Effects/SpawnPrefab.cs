@@ -52,6 +52,7 @@ namespace Playful.SuperLucky.Effects
             }
             // Only this component is destroyed, not the GameObject, so Update stops after the
             // spawn.
+            enabled = false;
             Destroy(this);
         }
 
