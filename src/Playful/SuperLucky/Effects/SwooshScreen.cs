@@ -102,9 +102,8 @@ namespace Playful.SuperLucky.Effects
                     break;
                 case UITarget.None:
                 default:
-                    // ScreenPos feeds ScreenToWorldPoint directly, so it is treated as pixels
-                    // here, not as a 0..1 value.
-                    target = ScreenPos;
+                    // ScreenPos is a 0..1 value, converted to pixels through the player camera.
+                    target = CameraMotor.Instance.MyCamera.ViewportToScreenPoint(ScreenPos);
                     break;
             }
 
