@@ -127,7 +127,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       Vector3[] vector3Array = new Vector3[3]
       {
         position,
-        position + Vector3.up * this.PathHeight * (isHop ? this.HopHeight : this.PathHeight),
+        position + Vector3.up * (isHop ? this.HopHeight : this.PathHeight),
         targetPos
       };
       // Approximate path length as the sum of straight segments, used to turn speed into tween
