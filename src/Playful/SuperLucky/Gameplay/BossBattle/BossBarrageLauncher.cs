@@ -144,7 +144,7 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
         component.SetTargetPosition(position);
         component.SetSpeedOverride(_speedOverride);
         // Uses this launcher when no return target is set.
-        component.SetReturnTarget(_returnTarget ?? transform);
+        component.SetReturnTarget(_returnTarget != null ? _returnTarget : transform);
         // Tracked so FizzleProjectiles can cancel them; entries are only cleared there.
         _activeProjectiles.Add(component);
       }

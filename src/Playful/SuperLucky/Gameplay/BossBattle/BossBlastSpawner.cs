@@ -49,7 +49,7 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
         private Vector3 GetBasePosition()
         {
             // The transform is used whenever no spawn origin is assigned.
-            return (_spawnOrigin ?? transform).position;
+            return (_spawnOrigin != null ? _spawnOrigin : transform).position;
         }
 
         private void DoBlastWarning(Vector3 position)

@@ -106,7 +106,7 @@ namespace SuperLucky.Gameplay.Minigames.Marble
                 if (_marbleSocketEffect != null)
                 {
                     // Falls back to this transform when no socket position is assigned.
-                    _marbleSocketEffect.DoEffects((_socketPosition ?? transform).position, transform.rotation);
+                    _marbleSocketEffect.DoEffects((_socketPosition != null ? _socketPosition : transform).position, transform.rotation);
                 }
             }
 
@@ -226,7 +226,7 @@ namespace SuperLucky.Gameplay.Minigames.Marble
             
             if (_socketActivateEffect != null)
             {
-                Transform effectTransform = _socketPosition ?? transform;
+                Transform effectTransform = _socketPosition != null ? _socketPosition : transform;
                 _socketActivateEffect.DoEffects(effectTransform.position, transform.rotation);
             }
         }

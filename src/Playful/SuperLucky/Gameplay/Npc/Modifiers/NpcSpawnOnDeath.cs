@@ -91,9 +91,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers {
 			}
 
 			Quaternion spawnFacing;
-			// The ?? operator bypasses Unity's null override, so a destroyed anchor is not
-			// replaced by this transform.
-			Transform spawnTransform = _spawnAnchor ?? transform;
+			Transform spawnTransform = _spawnAnchor != null ? _spawnAnchor : transform;
 			if (_spawnWithHorizontalFacing) {
 				Vector3 forward = spawnTransform.forward;
 				forward.y = 0;
