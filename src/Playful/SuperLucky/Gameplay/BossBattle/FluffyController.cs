@@ -41,7 +41,7 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
         [SerializeField, SharedTrigger(VisualLinkType.Trigger, true)] private string _triggerOnComplete;
         [SerializeField, SharedTrigger(VisualLinkType.Trigger, true)] private string _triggerOnBeginPlay;
         [SerializeField] private NodeSequenceSelector _sequenceSelector;
-        public NodeSequenceSelector SequenceSelector { get; private set; }
+        public NodeSequenceSelector SequenceSelector { get { return _sequenceSelector; } private set { _sequenceSelector = value; } }
         
         [SerializeField] private Animator _fluffyAnimator;
 
@@ -116,7 +116,7 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
 
         private void Start()
         {
-            _faceRotation = transform.rotation;
+            _faceRotation = _faceRotationTarget = transform.rotation;
             _jumpStartPosition = _jumpEndPosition = transform.position;
             // The animator's authored speed becomes the baseline that later duration changes scale
             // from.
