@@ -106,11 +106,12 @@ namespace Playful.SuperLucky.Gameplay.Burrow
             Events.RegisterEventHandler<BurrowInteractionEvent>(OnBurrowInteraction);
             Events.RegisterEventHandler<PlayerControllerAttemptingBurrowEvent>(OnBurrowAttempt);
 
-            // Destroy takes effect at the end of the frame, so the code below still runs and uses
-            // a null animator if _startSlammed is set.
+            // Destroy takes effect at the end of the frame, so return here to skip the code below,
+            // which would otherwise use a null animator.
             if (_animator == null)
             {
                 Destroy(this);
+                return;
             }
 
             if (_animationEffectsIfNotChild == null)
