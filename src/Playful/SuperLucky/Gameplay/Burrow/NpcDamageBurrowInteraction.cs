@@ -35,12 +35,11 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 
         public bool ShouldDamagePlayer()
         {
-            // The && binds tighter than ||, so the final clause on its own lets the NPC damage a
-            // non-burrowing player, whatever the NPC's own state.
+            // Both the NPC's own state and the player's state must allow the damage.
             return ((_canDamagePlayerWhileNpcNotBurrowing && !_npc.IsBurrowing)
                 || (_canDamagePlayerWhileNpcBurrowing && _npc.IsBurrowing))
-                && (_canDamagePlayerWhilePlayerBurrowing && PlayerController.Instance.IsBurrowing)
-                || (_canDamagePlayerWhilePlayerNotBurrowing && !PlayerController.Instance.IsBurrowing);
+                && ((_canDamagePlayerWhilePlayerBurrowing && PlayerController.Instance.IsBurrowing)
+                || (_canDamagePlayerWhilePlayerNotBurrowing && !PlayerController.Instance.IsBurrowing));
         }
 
         /// <summary>
