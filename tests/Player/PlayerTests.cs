@@ -304,6 +304,12 @@ namespace Tests.Player
                 Hurt(s.Player, DamageType.BottomlessPit);
                 Assert.Equal(1, s.Player.Health.CurrentHealth);
                 GameBoot.RunUntil(() => s.Player.MovementEnabled, 100);
+
+                // A hit bigger than the hearts left takes the last one and kills.
+                GameBoot.RunUntil(() => !s.Player.Health.Invulnerable, 200);
+                s.Player.SendEvent(new DamageInteractionEvent(s.Player.transform, DamageType.Default, 2));
+                Assert.Equal(0, s.Player.Health.CurrentHealth);
+                Assert.True(s.Player.IsDead);
             }
         }
 

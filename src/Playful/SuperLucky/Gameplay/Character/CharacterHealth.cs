@@ -57,7 +57,7 @@ namespace Playful.SuperLucky.Gameplay.Character
         public void OnDamageInteraction(DamageInteractionEvent e)
         {
             // A character at zero health ignores all further damage.
-            if (CurrentHealth == 0)
+            if (CurrentHealth <= 0)
             {
                 return;
             }
@@ -104,6 +104,13 @@ namespace Playful.SuperLucky.Gameplay.Character
                 amount = MaxHealth - CurrentHealth;
             }
 
+            // Guard damage so health doesn't go below zero
+            if (newHealth < 0)
+            {
+                newHealth = 0;
+                amount = -CurrentHealth;
+            }
+
             // The event goes out before health changes, so a listener can veto it. Only damage
             // carries the post-damage invulnerability time.
             HealthStateChangeEvent changeEvent = new HealthStateChangeEvent(damageInteractionEvent != null ? damageInteractionEvent.SourceComponent : this, CurrentHealth, newHealth, CurrentHealth > 0, amount < 0 ? InvulnerableTimeAfterDamage : 0f, damageInteractionEvent);
@@ -111,8 +118,6 @@ namespace Playful.SuperLucky.Gameplay.Character
 
             if (changeEvent.IsAccepted)
             {
-                // Damage is not clamped at zero here, so damage larger than current health can
-                // make it negative.
                 CurrentHealth += amount;
 
                 if(amount < 0)
@@ -120,7 +125,7 @@ namespace Playful.SuperLucky.Gameplay.Character
                     Events.SendEvent(new TookDamageEvent(changeEvent.SourceComponent, CurrentHealth));
 
                     // The invulnerability window starts only if the character survived.
-                    if(CurrentHealth != 0)
+                    if(CurrentHealth > 0)
                     {
                         _nextVulnerableTime = Time.time + InvulnerableTimeAfterDamage;
                     }
