@@ -98,6 +98,9 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
             // stay on until the next use restarts them.
             if (UseCooldown <= 0 && Time.time > _lastTimeUsed + _turnOffCooldown) {
                 foreach (GameObject o in ObjectsToEnableOnUse) {
+                    if (o == null) {
+                        continue;
+                    }
                     o.SetActive(false);
                 }
             }
