@@ -78,7 +78,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
         {
             if (_parentController == null)
             {
-                GetComponentInParent<RespawnController>();
+                _parentController = GetComponentInParent<RespawnController>();
             }
         }
 
