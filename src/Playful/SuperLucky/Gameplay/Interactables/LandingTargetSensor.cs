@@ -55,9 +55,9 @@ namespace Playful.SuperLucky.Gameplay.Interactables
             {
                 return false;
             }
-            // The squared distance is compared with an unsquared limit. With the default of 4,
-            // points farther than 2 units are rejected.
-            if (originToPoint.sqrMagnitude > MaxDistanceForLanding)
+            // The squared distance is compared with the squared limit. With the default of 4,
+            // points farther than 4 units are rejected.
+            if (originToPoint.sqrMagnitude > MaxDistanceForLanding * MaxDistanceForLanding)
             {
                 return false;
             }
