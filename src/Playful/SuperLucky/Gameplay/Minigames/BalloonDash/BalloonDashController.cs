@@ -121,9 +121,8 @@ namespace Playful.SuperLucky.Gameplay.Minigames.BalloonDash
         }
 
         /// <summary>
-        /// Sets the lock flag first, so Update starts overriding the ground contact only after
-        /// PlayerController.Instance exists is not guaranteed; Update reads Instance without a null
-        /// check while this waits.
+        /// Sets the lock flag first; Update starts overriding the ground contact once
+        /// PlayerController.Instance exists.
         /// </summary>
         private IEnumerator SetupPlayerController()
         {
@@ -200,7 +199,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.BalloonDash
 
             // Refreshing the last ground contact every frame keeps any fall or respawn logic
             // pointing at the basket rather than the take-off ground.
-            if (_luckyLockedToBasket)
+            if (_luckyLockedToBasket && PlayerController.Instance != null)
             {
                 PlayerController player = PlayerController.Instance;
                 player.OverrideLastGroundContactPosition(player.transform.position);
