@@ -51,10 +51,10 @@ namespace Playful.SuperLucky.Gameplay.Minigames.CarnivalRace
             if (CurrentWaypointIndex < otherRacer.CurrentWaypointIndex) return 1;
             if (CurrentWaypointIndex > otherRacer.CurrentWaypointIndex) return -1;
 
-            // A smaller distance returns 1, ranking the closer racer behind; the distance is
+            // A smaller distance returns -1, ranking the closer racer ahead; the distance is
             // computed twice per check.
-            if (GetSqrDistanceToNextWaypoint() < otherRacer.GetSqrDistanceToNextWaypoint()) return 1;
-            if (GetSqrDistanceToNextWaypoint() > otherRacer.GetSqrDistanceToNextWaypoint()) return -1;
+            if (GetSqrDistanceToNextWaypoint() < otherRacer.GetSqrDistanceToNextWaypoint()) return -1;
+            if (GetSqrDistanceToNextWaypoint() > otherRacer.GetSqrDistanceToNextWaypoint()) return 1;
 
             return 0;
         }
