@@ -69,6 +69,7 @@ namespace Tests.World
             GlobalEvents.Node.ToString(); // the scene's global event host
             var minigame = Scene.Object("Minigame").AddComponent<MinigameManager>();
             Scene.Set(minigame, "_endMinigameTriggerToSend", "");
+            Scene.Set(minigame, "_minigameDuration", 6f); // a round clock that outlasts the gallery
             var gallery = Scene.Object("Gallery").AddComponent<ShootingGalleryManager>();
             Scene.Set(gallery, "_numRounds", 2);
             Scene.Set(gallery, "_roundDuration", 5f);
@@ -102,6 +103,8 @@ namespace Tests.World
             EngineLoop.RunFrames(60); // the last round ends once its targets are gone, and with it the gallery
 
             Assert.Equal(20, gallery.GetPointTotal());
+            Assert.Equal(MinigameManager.MinigameEndResult.Win, result);
+            EngineLoop.RunFrames(100); // the clock running out afterwards does not end it again as a loss
             Assert.Equal(MinigameManager.MinigameEndResult.Win, result);
         }
     

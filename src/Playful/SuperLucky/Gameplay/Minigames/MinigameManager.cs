@@ -174,7 +174,10 @@ namespace Playful.SuperLucky.Gameplay.Minigames
                     {
                         if (_endMinigameOnTimerEnd)
                         {
-                            EndMinigame(_minigameEndResultOnTimerEnd);
+                            if (!_isMinigameOver)
+                            {
+                                EndMinigame(_minigameEndResultOnTimerEnd);
+                            }
                         }
                         else if (GlobalEvents.HasInstance)
                         {
@@ -183,9 +186,8 @@ namespace Playful.SuperLucky.Gameplay.Minigames
                     }
                 }
                 
-                // Without a completion loader, input-driven loading never runs, even for the
-                // reload loader.
-                if (_minigameCompleteLevelLoader == null)
+                // Without any level loader, input-driven loading never runs.
+                if (_minigameCompleteLevelLoader == null && _reloadMinigameLevelLoad == null)
                 {
                     return;
                 }
