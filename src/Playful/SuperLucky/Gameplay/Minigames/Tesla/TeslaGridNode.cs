@@ -250,6 +250,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.Tesla
         {
             //Remove the links to all my neighbors
             MyGrid.AllNodes.Remove(this);
+            MyGrid.Goals.Remove(this);
             
             RemoveLinks();
             // DestroyImmediate is used because this runs from an editor button, where a delayed
