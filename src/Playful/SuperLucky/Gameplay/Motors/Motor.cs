@@ -9,7 +9,7 @@ namespace Playful.SuperLucky.Gameplay.Motors
     /// </summary>
     public abstract class Motor : Element
     {
-        [SerializeField] protected float Speed { get; set; }
+        [field: SerializeField] protected float Speed { get; set; }
 
         protected Quaternion CurrentRotation;
 
