@@ -361,9 +361,9 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 						bool interactHit = (Controller.Input.InteractPressed && !buttonDownToUse ) || (Controller.Input.InteractDown && buttonDownToUse);
 						bool interactDown = Controller.Input.InteractDown;
 
-						// carryable is dereferenced here without a null check. A heavy carried
-						// object turns a tail-swipe press into a failed-attack animation.
-						if ( carryable.IsHeavy && useTailSwipe)
+						// A heavy carried object turns a tail-swipe press into a failed-attack
+						// animation.
+						if ( carryable != null && carryable.IsHeavy && useTailSwipe)
 						{
 							Controller.VisualController.SetAnimTrigger(Controller.VisualController.FailedAttackTrigger);
 							useTailSwipe = false;
