@@ -32,6 +32,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             if (_uiPause != null)
             {
                 _uiPause.gameObject.SetActive(true);
+                _uiPause = null;
             }
         }
 
