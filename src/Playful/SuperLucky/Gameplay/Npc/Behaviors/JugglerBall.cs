@@ -105,10 +105,9 @@ namespace Playful.SuperLucky.Gameplay.Npc.Behaviors
 
             // Get rid of the version we spawned with
             Projectile existingProjectile = GetComponent<Projectile>();
-            // Destroy is deferred to the end of the frame, so the search below may still find this
-            // same component.
+            // Destroyed immediately, so the search below cannot find this same component.
             if (existingProjectile != null)
-                Destroy(existingProjectile);
+                DestroyImmediate(existingProjectile);
 
             // Get the projectile configured for this state
             existingProjectile = HelperFunctions.FindComponent<Projectile>(gameObject);
