@@ -183,11 +183,8 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
 
         private void SetFadeOut(bool isFadeOut)
         {
-            if (!isFadeOut)
-            {
-                //enable npc damage trigger when fading back in
-                SetObjectsActive(true);
-            }
+            //enable npc damage trigger when fading back in, disable it when fading out
+            SetObjectsActive(!isFadeOut);
 
             if (isFadeOut)
             {
