@@ -142,26 +142,28 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
                     var energyLineTransform = _energyLines[i].Line.transform;
                     var energyLineSource = _energyLines[i].Source;
 
-                    // Every energy line is drawn from the boss to its source, even when its Target
-                    // is another clone.
-                    Vector3 LineToClone = (bossPosition - energyLineSource.position);
+                    var energyLineTarget = _energyLines[i].Target.position;
+
+                    // Every energy line is drawn from its Target to its source, whether that Target
+                    // is the boss or another clone.
+                    Vector3 LineToClone = (energyLineTarget - energyLineSource.position);
                     float line2CloneMagnitude = LineToClone.magnitude;
                     Vector3 LineToCloneDir = LineToClone;
                     // A zero-length vector stays zero here rather than dividing by zero when a
-                    // source sits exactly on the boss.
+                    // source sits exactly on its target.
                     if (line2CloneMagnitude > 0.0f) { LineToCloneDir /= line2CloneMagnitude; }
                     // The line is scaled to half the distance and placed half that distance back
-                    // from the boss, so its pivot sits at its midpoint. With a source 8 units
-                    // away, the scale is 4 and the centre is 4 units from the boss toward the
+                    // from its target, so its pivot sits at its midpoint. With a source 8 units
+                    // away, the scale is 4 and the centre is 4 units from the target toward the
                     // source.
                     float targetScale = line2CloneMagnitude / 2.0f;
 
-                    // Ease the line's z scale toward half the boss-to-source distance instead of
+                    // Ease the line's z scale toward half the target-to-source distance instead of
                     // snapping, so a clone moving along its spline doesn't make the line jump. At
                     // 60 fps the blend factor is about 0.17 per frame.
                     float newScale = Mathf.SmoothStep(energyLineTransform.localScale.z, targetScale, deltaTime * 10.0f);
 
-                    energyLineTransform.position = bossPosition + Vector3.up * npcHalfHeight - LineToCloneDir * newScale;  // Slightly inset because of the way model is built
+                    energyLineTransform.position = energyLineTarget + Vector3.up * npcHalfHeight - LineToCloneDir * newScale;  // Slightly inset because of the way model is built
                     energyLineTransform.rotation = Quaternion.LookRotation(LineToCloneDir);
                     energyLineTransform.localScale = new Vector3(energyLineTransform.localScale.x, energyLineTransform.localScale.y, newScale);
                     energyLineSource.rotation = energyLineTransform.rotation;
@@ -548,9 +550,6 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
             {
                 targetPosition.y = 0.0f;
             }
-            // This overrides both branches above, so the ground raycast has no effect on the
-            // direction returned, which is always flat.
-            targetPosition.y = 0.0f;
             return (targetPosition - Position).normalized;
         }
 
@@ -618,7 +617,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
                         _activeClones[i - 1].MakeInvulnerable();
                     }
                     var energyLineGo = Instantiate(_energyLineToClonePrefab);
-                    // Starts at zero length, so DoUpdate grows the line out from the boss.
+                    // Starts at zero length, so DoUpdate grows the line out from its target.
                     energyLineGo.transform.localScale = new Vector3(energyLineGo.transform.localScale.x, energyLineGo.transform.localScale.y, 0.0f);
                     var energyLine = new EnergyLine()
                     {
