@@ -85,7 +85,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
 			_splineToFollow = splineToFollow;
 			// Starts at the spline parameter closest to the current position so the clone does not
 			// snap to the spline's start.
-			_splineSampleTime = _splineToFollow.GetClosestPointParam(transform.position, 5, 0f, 1f, 0.01f);
+			_splineSampleTime = _splineToFollow != null ? _splineToFollow.GetClosestPointParam(transform.position, 5, 0f, 1f, 0.01f) : 0f;
 			_unclampedSplineSampleTime = _splineSampleTime;
 			// The unclamped time keeps counting past 1 so the burst length can be measured across
 			// the wrap to 0.
