@@ -104,7 +104,10 @@ namespace Tests.Npc
         {
             var npc = Aggro<NPCFleeingController>(new Vector3(0, 0, 6), 1);
             var zone = Scene.Activate(Scene.Object("SafeZone", null, new Vector3(-6, 0, 0))).AddComponent<NpcSafeZone>();
-            var launcher = Aggro<NpcSafeZoneLauncherController>(new Vector3(-6, 0, 6), 1);
+            var launcher = Aggro<NpcSafeZoneLauncherController>(new Vector3(-6, 0, 6), 3);
+            var keyFrames = launcher.gameObject.AddComponent<AnimationEffects>();
+            Scene.Set(launcher.ActiveController, "_animEffects", keyFrames);
+            Scene.Set(launcher.ActiveController, "_animator", launcher.GetComponentInChildren<Animator>());
             GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
             GameBoot.RunUntil(() => npc.Waypoint != Vector3.zero, 100);
             Assert.Equal(npc.transform.position + new Vector3(0, 0, 2), npc.Waypoint);
@@ -112,6 +115,19 @@ namespace Tests.Npc
             GameBoot.RunUntil(() => new Vector3(body.velocity.x, 0, body.velocity.z).magnitude > 4f, 20);
             Assert.Equal(zone.transform.position, launcher.Waypoint);
             GameBoot.RunUntil(() => launcher.GetComponent<Rigidbody>().velocity.z < -4f, 100);
+
+            // It reaches the zone and shelters; its animation opens the zone to kicks and a swipe throws it out, after which
+            // it heads for a zone again.
+            var contact = Activator.CreateInstance(typeof(Collision), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+                null, new object[] { zone.gameObject.AddComponent<BoxCollider>(), null, Vector3.zero }, null);
+            launcher.SendMessage("OnCollisionEnter", contact);
+            Assert.Equal(launcher, zone.Occupant);
+            keyFrames.KeyFrameEvent("EnableKickFromZone");
+            _player.transform.position = launcher.transform.position + Vector3.back;
+            _player.TailSwipe();
+            EngineLoop.RunFrames(5);
+            Assert.Null(zone.Occupant);
+            GameBoot.RunUntil(() => launcher.Target == zone.gameObject, 300);
             Object.Destroy(zone.gameObject);
         }
 

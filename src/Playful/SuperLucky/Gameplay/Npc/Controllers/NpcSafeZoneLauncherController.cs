@@ -123,6 +123,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
 			NPC.SetTargetSpeed(_moveToSafeZoneSpeed);
 			_animator.SetTrigger(_exitSafeZoneAnimTrigger);
 			_currentSafeZone = null;
+			_currentSafeZoneTarget = null;
 		}
 
 		#endregion
@@ -224,6 +225,7 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
 
 			// Later try again.
 			_currentSafeZoneTarget = nearestSafeZone;
+			_lastSafeZoneTriedToEnter = null;
 			// The timer is set even when nothing is found, so a failed search also waits before
 			// retrying.
 			_nextSafeZoneSearchTime = Time.time + _waitTimeBetweenSafeZoneSearches;
