@@ -55,11 +55,12 @@ namespace Playful.SuperLucky.Gameplay.ProjectileSystem
             if (_range > 0)
             {
                 Collider[] cols = UnityEngine.Physics.OverlapSphere(transform.position, _range, _hitLayerMask);
+                var hitBodies = new System.Collections.Generic.HashSet<Rigidbody>();
                 foreach (Collider col in cols)
                 {
-                    // Triggers and this object's own collider are skipped; every other hit
-                    // collider takes damage, once per collider.
-                    if (col != null && !col.isTrigger && this.gameObject != col.gameObject)
+                    // Triggers, this object's own collider and further colliders of a body already
+                    // hit are skipped; every other hit collider takes damage.
+                    if (col != null && !col.isTrigger && this.gameObject != col.gameObject && (col.attachedRigidbody == null || hitBodies.Add(col.attachedRigidbody)))
                     {
                         Unity.Entities.IEntityManager entityManager = Unity.Config.TypeRegistry.Resolve<Unity.Entities.IEntityManager>();
                         // The damage direction points from the victim toward the blast centre.

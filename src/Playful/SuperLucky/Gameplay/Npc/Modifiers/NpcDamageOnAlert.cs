@@ -81,7 +81,17 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
                 var nearbyColliders = UnityEngine.Physics.OverlapSphereNonAlloc(transform.position, _damageRadius, _nearbyColliders, -1, QueryTriggerInteraction.Ignore);
                 for (var i = 0; i < nearbyColliders; ++i)
                 {
-                    TryHurt(_nearbyColliders[i]);
+                    var body = _nearbyColliders[i].attachedRigidbody;
+                    var alreadyHit = false;
+                    for (var j = 0; j < i && body != null && !alreadyHit; ++j)
+                    {
+                        alreadyHit = _nearbyColliders[j].attachedRigidbody == body;
+                    }
+
+                    if (!alreadyHit)
+                    {
+                        TryHurt(_nearbyColliders[i]);
+                    }
                 }
             }
 
