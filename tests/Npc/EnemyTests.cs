@@ -148,6 +148,27 @@ namespace Tests.Npc
             Assert.True(npc.WaitRemaining > 0f);
         }
 
+        // Two burrow bots that run into each other are knocked apart, each taking one hit.
+        [Fact]
+        public void BurrowBotsThatMeetTakeOneHitEach()
+        {
+            var bots = new NPCElement[2];
+            for (int i = 0; i < 2; i++)
+            {
+                bots[i] = Scene.Enemy("BurrowBot", new Vector3(-10 + i, 0, 10), 3);
+                bots[i].tag = "BurrowBot";
+                bots[i].ActiveController = bots[i].gameObject.AddComponent<Playful.SuperLucky.Gameplay.Npc.NpcBurrowBotController>();
+                Scene.Activate(bots[i].gameObject);
+            }
+            EngineLoop.RunFrames(2);
+
+            // The engine tells each of them of the other's collider.
+            bots[0].SendMessage("OnTriggerEnter", bots[1].GetComponent<Collider>());
+            bots[1].SendMessage("OnTriggerEnter", bots[0].GetComponent<Collider>());
+            Assert.Equal(2, bots[0].Health.CurrentHealth);
+            Assert.Equal(2, bots[1].Health.CurrentHealth);
+        }
+
         // Only a hit type its damage responses take changes its health: a swipe does nothing, a kick hurts and stuns.
         [Fact]
         public void EnemyShrugsOffHitsItsResponsesDoNotTake()

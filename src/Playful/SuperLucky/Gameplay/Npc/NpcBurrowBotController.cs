@@ -59,8 +59,6 @@ namespace Playful.SuperLucky.Gameplay.Npc
                 {
                     return;
                 }
-                localEvents.SendEvent(new DamageInteractionEvent(this, DamageType.Default, 1, DeathType.Damage));
-                localEvents.SendEvent(new KnockbackInteractionEvent(this, 0, transform.forward, DeathType.Damage));
                 transform.SendEvent(new DamageInteractionEvent(this, DamageType.Default, 1, DeathType.Damage));
                 transform.SendEvent(new KnockbackInteractionEvent(this, 0, -transform.forward, DeathType.Damage));
             }
