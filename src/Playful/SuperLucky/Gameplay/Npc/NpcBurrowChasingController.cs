@@ -96,7 +96,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
         {
             // No new burrow decision is made until _burrowCooldown has passed since last
             // surfacing.
-            if (Time.time > _lastTimeExitBurrow + _burrowCooldown)
+            if (!NPC.IsStunned && Time.time > _lastTimeExitBurrow + _burrowCooldown)
             {
                 if (NPC.Target != null && _burrowStateControlType == BurrowStateControlType.MirrorTarget)
                 {
@@ -156,6 +156,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
             // Stun overrides every mode, but only changes anything once a timer countdown ends.
             if (NPC.IsStunned)
             {
+                _changeBurrowStateTimer = _shouldBurrow ? _delayBeforeChangingBurrowState : _changeBurrowStateTimer;
                 _shouldBurrow = false;
             }
 
