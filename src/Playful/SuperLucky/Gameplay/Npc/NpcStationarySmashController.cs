@@ -145,6 +145,7 @@ namespace Playful.SuperLucky.Gameplay.Npc
             Events.RegisterEventHandler<BonkInteractionEvent>(OnBonkInteraction);
             Events.RegisterEventHandler<NPCSquishAttemptEvent>(OnSquishAttempt);
             Events.RegisterEventHandler<DamageInteractionEvent>(OnDamageInteraction);
+            Events.RegisterEventHandler<BurrowInteractionEvent>(OnBurrowAttack);
         }
         
         private void OnNPCStateChanged(NPCStateChangedEvent e)
