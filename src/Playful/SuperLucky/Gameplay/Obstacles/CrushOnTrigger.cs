@@ -34,6 +34,7 @@ public class CrushOnTrigger : MonoBehaviour
         }
 
         _crushing = true;
+        _crushEndDuration = Time.time + _crushHoldDuration;
         PlayerController player = PlayerController.Instance;
         // Damage is sent once per crush, not every frame of contact.
         player.Events.SendEvent(new DamageInteractionEvent(this));
