@@ -44,7 +44,7 @@ public class DamageRing : MonoBehaviour
         // Check if player is the correct height to collide with ring
         Vector3 pos = transform.InverseTransformPoint(player.transform.position);
         float height = player.Collider.height;
-        if (pos.y < -height || pos.y > _ringHeight)
+        if (pos.y < _ringOffset - height || pos.y > _ringOffset + _ringHeight)
         {
             return;
         }
