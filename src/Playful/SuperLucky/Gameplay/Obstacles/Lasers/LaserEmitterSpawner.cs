@@ -112,19 +112,18 @@ namespace Playful.SuperLucky.Gameplay.Obstacles.Lasers
                     var iterator = myEmitter;
                     for (int linkedTransformIndex = 0; linkedTransformIndex < linker.LinkedTransformCount; ++linkedTransformIndex)
                     {
-                        emitterLocation = linker.GetLinkedTransform(linkedTransformIndex);
-                        if (emitterLocation == null)
+                        var linkedLocation = linker.GetLinkedTransform(linkedTransformIndex);
+                        if (linkedLocation == null)
                             continue;
 
-                        myEmitter = Instantiate(_laserEmitterPrefab, emitterLocation);
-                        myEmitter.transform.localPosition = Vector3.zero;
-                        myEmitter.transform.localRotation = Quaternion.identity;
-                        iterator.AddLinkedEmitter(myEmitter);
+                        var linkedEmitter = Instantiate(_laserEmitterPrefab, linkedLocation);
+                        linkedEmitter.transform.localPosition = Vector3.zero;
+                        linkedEmitter.transform.localRotation = Quaternion.identity;
+                        iterator.AddLinkedEmitter(linkedEmitter);
                     }
                 }
 
-                // After the linker loop, emitterLocation and myEmitter refer to the last linked
-                // copy, so the proxy is looked up there.
+                // The proxy is looked up on the main location and given the main emitter.
                 var proxy = emitterLocation.GetComponent<LaserEmitterProxy>();
                 if (proxy != null)
                 {
