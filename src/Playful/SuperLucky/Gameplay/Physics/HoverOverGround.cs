@@ -46,7 +46,7 @@ namespace Playful.SuperLucky.Gameplay.Physics
 
 			// When Lucky has this object, don't set the gravity. We don't want to set it when the player has this object since the PlayerLocalizeGravity is
 			// responsible for managing the gravity for the player's held object.
-			var isPlayerHoldingObject = PlayerController.Instance.PickedUpObject && PlayerController.Instance.PickedUpObject.gameObject == this.gameObject;
+			var isPlayerHoldingObject = PlayerController.Instance != null && PlayerController.Instance.PickedUpObject && PlayerController.Instance.PickedUpObject.gameObject == this.gameObject;
 			if (isPlayerHoldingObject)
 			{
 				return;
