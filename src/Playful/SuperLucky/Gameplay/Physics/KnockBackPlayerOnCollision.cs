@@ -80,9 +80,8 @@ namespace Playful.SuperLucky.Gameplay.Physics
 
             if (_requireAxis)
             {
-                // The contact normal is taken into local space while the motion direction stays in
-                // world space.
-                var normalTowardsTarget = transform.InverseTransformDirection(normal);
+                // The contact normal and the motion direction are both in world space.
+                var normalTowardsTarget = normal;
                 var dot = Vector3.Dot(normalTowardsTarget, direction);
                 // Knockback needs the player within about 60 degrees of the direction of motion.
                 if (dot < 0.5f)
