@@ -112,7 +112,7 @@ namespace Playful.SuperLucky.Gameplay.Physics
 			}
 
 			// Position and velocity both receive the same per-frame scaled push.
-			sumDirection *= Time.deltaTime;
+			sumDirection *= _repulseIntensity * Time.deltaTime;
 
 			if (_shouldRepulsePosition)
 			{
