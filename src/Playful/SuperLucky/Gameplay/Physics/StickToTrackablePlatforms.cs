@@ -62,6 +62,10 @@ namespace Playful.SuperLucky.Gameplay.Physics
 			}
 
 			var tracker = rb.GetComponent<MoveTrackedObjectsWithMe>();
+			if (tracker == null)
+			{
+				return;
+			}
 			// Once a candidate equal to the current tracker is pending, later contacts in the same
 			// step do not replace it.
 			if (_potentialTracker == null || _potentialTracker != _tracker)
