@@ -43,9 +43,9 @@ namespace Playful.SuperLucky.Gameplay.Physics
             // Old motion is cleared, so each swipe replaces the previous launch instead of adding
             // to it.
             _rb.velocity = Vector3.zero;
-            // A single force call in the default Force mode. With the default travelSpeed of 8, a
-            // unit direction gives a force of length 8.
-            _rb.AddForce(currentDirection);
+            // A single force call in VelocityChange mode. With the default travelSpeed of 8, a
+            // unit direction gives a speed of 8.
+            _rb.AddForce(currentDirection, ForceMode.VelocityChange);
 
         }
 
