@@ -104,6 +104,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 		[SerializeField]
 		private Vector3 _rewardOffset = Vector3.zero;
 		private int _remainingCoins;
+		private bool _isSpawningCoins;
 		private PlayfulSplineAnimator _splineAnimator;
 		private List<GameObject> _coins = new List<GameObject>();
 
@@ -224,18 +225,19 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 			// The prefab asset itself is primed only for the Instantiate call and then restored,
 			// so the setting is not left on the shared prefab.
 			bool tempEffect = false;
-			if (_shouldSetEnableEffect)
+			PlayEffectOnEnable enableEffect = _shouldSetEnableEffect ? prefab.GetComponent<PlayEffectOnEnable>() : null;
+			if (enableEffect != null)
 			{
-				tempEffect = prefab.GetComponent<PlayEffectOnEnable>().Primed;
-				prefab.GetComponent<PlayEffectOnEnable>().Primed = true;
+				tempEffect = enableEffect.Primed;
+				enableEffect.Primed = true;
 			}
 
 			GameObject patternObject = Instantiate(prefab, position, rotation);
 			SetUpPatternObject(patternObject);
 
-			if (_shouldSetEnableEffect)
+			if (enableEffect != null)
 			{
-				prefab.GetComponent<PlayEffectOnEnable>().Primed = tempEffect;
+				enableEffect.Primed = tempEffect;
 			}
 
 			// Counted even for instances with no Trinket; such coins never call CoinCollected, so
@@ -287,16 +289,25 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 
 		private IEnumerator SpawnCoinsAndStartMovement()
 		{
+			_isSpawningCoins = true;
 			// Yielding a nested coroutine waits until every coin, including all delays, has been
 			// spawned.
 			yield return SpawnCoinsUsingDelay();
+			_isSpawningCoins = false;
 
 			//We only start moving once all the coins have spawned in
-			if (!_coinsAppearOnTrigger)
+			if (!_coinsAppearOnTrigger || _coinsMove)
 			{
-				// With an appear trigger, the listener registered in Start handles movement
-				// instead.
+				// With an appear trigger, the start trigger was made unique in Start, so only
+				// this pattern's coins move.
 				Playful.Unity.Events.SharedTrigger.Send(_splineAnimator.StartTrigger, gameObject, ClockworkTriggerType.Manual);
+			}
+
+			//Coins collected while spawning was still going are counted now
+			if (_remainingCoins <= 0 && _coins.Count > 0)
+			{
+				++_remainingCoins;
+				CoinCollected();
 			}
 		}
 
@@ -387,7 +398,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 			--_remainingCoins;
 
 			//If we are out of coins, we spawn a completion prefab
-			if (_remainingCoins <= 0)
+			if (_remainingCoins <= 0 && !_isSpawningCoins)
 			{
 				if (_rewardPrefab != null)
 				{
