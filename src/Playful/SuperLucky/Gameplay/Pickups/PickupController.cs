@@ -98,11 +98,13 @@ namespace Playful.SuperLucky.Gameplay.Pickups
             if (PickedUpObject == targetObject)
                 return false;
             
-            // The drop is requested with no velocity. It completes after a delay, so
-            // PickedUpObject is overwritten here before the delayed release runs for the old
-            // object.
-            if (PickedUpObject != null && !TryDrop(false))
+            // The drop is requested with no velocity. It completes after a delay, so the new
+            // object is not taken until the old one has been released.
+            if (PickedUpObject != null)
+            {
+                TryDrop(false);
                 return false;
+            }
             
             PickedUpObject = targetObject;
             if (PickedUpObject != null)
@@ -281,9 +283,11 @@ namespace Playful.SuperLucky.Gameplay.Pickups
                               Quaternion.AngleAxis(ThrowAngle, Vector3.left);
 
                     var throwEvent = new ThrownEvent(transform, releasedObject, rot * Vector3.forward * ThrowSpeed + _velocity);
+                    releasedObject.SendExplicitEvent(throwEvent);
                     
                     // Throws can be rejected by the target interaction or the thrown.
                     var throwInteraction = new ThrowInteractionEvent(this, throwEvent.Velocity);
+                    releasedObject.SendEvent(throwInteraction);
                     if (releasedRigidbody != null && !releasedRigidbody.isKinematic && throwInteraction.IsSilentOrAccepted)
                         releasedRigidbody.velocity = throwEvent.Velocity;
 
