@@ -479,6 +479,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 		{
 			// Gives the reward two seconds in front of the player before it drops under gravity.
 			yield return new WaitForSeconds(2f);
+			_rewardPrefab.transform.parent = null;
 
 			//Enables the rigidbody on the reward prefab (and adds one if it didn't have one)
 			Rigidbody body = HelperFunctions.EnsureComponent<Rigidbody>(_rewardPrefab);

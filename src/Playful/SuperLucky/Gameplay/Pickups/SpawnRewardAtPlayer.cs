@@ -71,6 +71,7 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 			// For these two seconds the reward stays parented to the player with no dynamic
 			// physics.
 			yield return new WaitForSeconds(2f);
+			_collectible.transform.parent = null;
 			Rigidbody rigidbody = HelperFunctions.EnsureComponent<Rigidbody>(_collectible);
 			if (rigidbody != null)
 			{
