@@ -41,6 +41,7 @@ namespace Playful.SuperLucky.Gameplay.Platforms
         private float _movementRate = 10;
         [SerializeField]
         private MovementType _movement;
+        private float _baseMovementRate;
 
         [SerializeField]
         [Tooltip("If true, platforms will be uniformly dispersed along " +
@@ -67,6 +68,11 @@ namespace Playful.SuperLucky.Gameplay.Platforms
         [SerializeField]
         private Color _debugLineColor = new Color(1.0f, 0.0f, 0.0f, 1.0f);
 
+        private void Awake()
+        {
+            _baseMovementRate = _movementRate;
+        }
+
         void OnEnable()
         {
             if (_numberActivePlatformsDesired > _tweenPlatforms.Length)
@@ -88,6 +94,7 @@ namespace Playful.SuperLucky.Gameplay.Platforms
 
         private void InitializePlatformSpawner()
         {
+            _movementRate = _baseMovementRate;
             // make sure we can actually run through this function
             _travelDistance = (transform.position - _destination.position).magnitude;
             // The early returns leave the free list empty, so GetPlatform would throw on the first
@@ -134,10 +141,9 @@ namespace Playful.SuperLucky.Gameplay.Platforms
             {
                 if (_movement == MovementType.Speed)
                 {
-                    // After the Speed conversion this is seconds times seconds, not a distance, so
-                    // prewarm positions in this mode do not follow the activation rate the way the
-                    // Time branch does.
-                    _prewarmSegmentLength = _realActivationRate * _movementRate;
+                    // After the Speed conversion _movementRate is a trip time, so the distance
+                    // between spawns is worked out the same way as in the Time branch.
+                    _prewarmSegmentLength = (_realActivationRate * _travelDistance) / _movementRate;
                 }
                 else
                 {
