@@ -109,8 +109,9 @@ namespace Playful.SuperLucky.Gameplay.Player
             }
 
             // On a miss the reticle sits at full trace distance along the view ray and
-            // LastLookTargetTransform keeps its previous value.
+            // LastLookTargetTransform is cleared.
             _reticleState.ReticleWorldPosition = target = Camera.main.transform.position + forward * MaxTraceDistance;
+            LastLookTargetTransform = null;
             return false;
         }
 
