@@ -42,12 +42,18 @@ namespace Tests.Player
                 var swiped = new List<string>();
                 var barrel = Thing("Barrel", s.P.position + new Vector3(1f, 1f, 0f), 1f, swiped);
                 barrel.SetActive(true);
+                // A lamp at the player's head height (1.7 to 2.3 over its feet) is within the swipe's extra height.
+                var lamp = new List<string>();
+                var lampObject = Thing("Lamp", s.P.position + new Vector3(-1.5f, 2f, 0f), 0.6f, lamp);
+                lampObject.SetActive(true);
                 s.Pad.Action3.SetValue(1f);
                 EngineLoop.RunFrames(3);
                 s.Pad.Action3.SetValue(0f);
                 Assert.Equal(PlayerActionState.TailSwipe, s.Player.ActionState);
                 Assert.Contains("swipe", swiped);
+                Assert.Contains("swipe", lamp);
                 Object.Destroy(barrel);
+                Object.Destroy(lampObject);
                 EngineLoop.RunFrames(30);
 
                 // Walking into a wall sends it the collision; a swipe far away reaches nothing.

@@ -390,8 +390,10 @@ namespace Playful.SuperLucky.Gameplay.Player
                 }
             }
 
-            // Re-arms DoStompEnd only after every collider has received the event.
-            _stompEnded = false;
+            // Re-arms DoStompEnd only after every collider has received the event, unless a hover
+            // is still pending, whose dive must stay cancelled.
+            if (!HoveringForStomp)
+                _stompEnded = false;
         }
 
         private IEnumerator ApplyTailSwipeImpactOverTime(Vector3 requiredDirection, float radiusMultiplier = 1f, float yOffset = 0f, float duration = 0f, float additionalMaxY = 0f)
@@ -473,10 +475,10 @@ namespace Playful.SuperLucky.Gameplay.Player
 
                 //Collider fields for overlap
                 var topOfHitCapsule = swipeOrigin;
-                // The capsule top sits 0.4 above the body's top, and the bottom is raised 0.4
-                // above the body's base. With extents 1, the capsule spans −0.6 to +1.4 around the
-                // origin.
-                topOfHitCapsule.y += Controller.BodyCollider.bounds.extents.y + 0.4f;
+                // The capsule top sits 0.4 plus additionalMaxY above the body's top, and the bottom
+                // is raised 0.4 above the body's base. With extents 1 and no extra height, the
+                // capsule spans −0.6 to +1.4 around the origin.
+                topOfHitCapsule.y += Controller.BodyCollider.bounds.extents.y + 0.4f + additionalMaxY;
                 var botOfHitCapsule = swipeOrigin;
                 botOfHitCapsule.y -= Controller.BodyCollider.bounds.extents.y - 0.4f;
 
@@ -670,7 +672,8 @@ namespace Playful.SuperLucky.Gameplay.Player
 
         private void EndTailSwipe()
         {
-            Controller.ActionState = PlayerActionState.None;
+            if (Controller.ActionState == PlayerActionState.TailSwipe)
+                Controller.ActionState = PlayerActionState.None;
         }
 
         private SwipeInteractionEvent CreateSwipeEvent(Action<UnityEngine.Object> ignoreCallback, List<GameObject> targetedObjects, GameObject hitObject = null, Collider hitCollider = null)
