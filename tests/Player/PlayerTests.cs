@@ -335,6 +335,23 @@ namespace Tests.Player
                 GameBoot.RunUntil(() => s.Player.IsDead, 200);
                 Assert.False(s.Player.IsDoingFallRespawnSequence);
                 ReloadedAtTheCheckpoint(s);
+
+                // After a fall respawn, a death from hits is no fall: once the screen is back, the dying player hops up.
+                settings = GameConfiguration.Instance.ActiveLevelSettings;
+                settings.DeathY = s.P.position.y - 3f;
+                s.Floor.SetActive(false);
+                GameBoot.RunUntil(() => s.Player.IsDoingFallRespawnSequence, 200);
+                s.Floor.SetActive(true);
+                GameBoot.RunUntil(() => !s.Player.IsDoingFallRespawnSequence, 200);
+                s.WaitForPlayer();
+                Hurt(s.Player);
+                GameBoot.RunUntil(() => s.Player.MovementEnabled && !GlobalFadeController.IsPartiallyFadedOut, 300);
+                var dying = s.Player;
+                Hurt(dying);
+                Assert.True(dying.IsDead);
+                GameBoot.RunUntil(() => dying.Velocity.y > 0f, 300);
+                GameBoot.RunUntil(() => s.Builds == 3, 1000);
+                s.WaitForPlayer();
             }
         }
     }

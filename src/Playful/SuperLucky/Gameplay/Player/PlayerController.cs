@@ -4095,6 +4095,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 			ResetForward();
 
 			_isDoingFallRespawnSequence = false;
+			CurrentDeathType = DeathType.Damage;
 			
 			VisualController.SetAnimTrigger(Animator.StringToHash("Respawn"));
 			GlobalFadeController.DesiredFadeType ft = GlobalFadeController.DesiredFadeType.Normal;
