@@ -706,6 +706,7 @@ namespace Playful.SuperLucky.Gameplay.Player
       // trigger, and locks out further animator writes.
       if (e.CurrentState == PlayerControllerState.Dead)
       {
+        this._hasDied = false;
         this.SetAnimTrigger(ReviveAnimTrigger);
       }
       else
