@@ -62,9 +62,12 @@ namespace Playful.SuperLucky.Gameplay.ProjectileSystem
                     break;
             }
 
-            // The object starts on the sphere's top, at radius height, and is then rotated to its
-            // angle on the circle.
-            transform.position = FollowSphere.transform.position + (Vector3.up * FollowSphere.radius);
+            // The object starts on the circle at radius distance, towards the sphere's top where the
+            // axis allows it, and is then rotated to its angle on the circle.
+            Vector3 startDir = Vector3.ProjectOnPlane(Vector3.up, _rotateAround);
+            if (startDir.sqrMagnitude < Vector3.kEpsilon)
+                startDir = Vector3.ProjectOnPlane(Vector3.forward, _rotateAround);
+            transform.position = FollowSphere.transform.position + (startDir.normalized * FollowSphere.radius);
 
             transform.RotateAround(FollowSphere.transform.position, _rotateAround, PositionOnCircle);
 
