@@ -16,8 +16,9 @@ namespace Playful.SuperLucky.Gameplay
         private void Setup(int newLayer, float duration)
         {
             // The current layer is saved before changing it. A second toggle added while one is
-            // running saves the temporary layer and may restore to it.
-            ReturnLayer = gameObject.layer;
+            // running takes the layer saved by the earlier one.
+            TemporaryLayerToggle[] toggles = GetComponents<TemporaryLayerToggle>();
+            ReturnLayer = toggles[0] != this ? toggles[0].ReturnLayer : gameObject.layer;
             gameObject.layer = newLayer;
             
             Duration = duration;
