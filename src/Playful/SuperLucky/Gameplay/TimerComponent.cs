@@ -272,7 +272,7 @@ namespace Playful.SuperLucky.Gameplay
                     }
 
                     // The PlayForward event checks IsPlayingForward again and can send the
-                    // backward begin trigger. The PlayBackward event sends no begin trigger.
+                    // backward begin trigger. The PlayBackward event sends the backward begin trigger.
                     if (IsPlayingForward)
                     {
                         SharedTrigger.Send(
@@ -295,6 +295,11 @@ namespace Playful.SuperLucky.Gameplay
                     {
                         _currentTimerIndex = Mathf.Clamp(_currentTimerIndex + 1, -1, _sortedTimers.Count);
                     }
+                    SharedTrigger.Send(
+                        _onPlayBackwardBegin, 
+                        gameObject, 
+                        ClockworkTriggerType.Manual
+                    );
                     break;
                 case PlayableEvent.Stopped:
                     SharedTrigger.Send(
