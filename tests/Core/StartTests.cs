@@ -25,6 +25,12 @@ namespace Tests.Core
             Assert.Contains("Game setup created", string.Join("\n", GameBoot.Log));
             Assert.Contains(GameBoot.Log, l => l.Contains("Game.AfterLoadLevel()"));
 
+            // A second copy of the configuration, as a scene may hold one, goes and leaves the game's in place.
+            var configuration = GameConfiguration.Instance;
+            new GameObject("SecondSetup").AddComponent<GameConfiguration>();
+            EngineLoop.RunFrames(1);
+            Assert.Same(configuration, GameConfiguration.Instance);
+
             // The mode chosen on a book page becomes the active one; the normal mode is chosen last.
             var button = new GameObject("ModeButton").AddComponent<UIGameModeButton>();
             EngineLoop.RunFrames(1);

@@ -1019,7 +1019,10 @@ namespace Playful.SuperLucky.Global
 
         void OnDestroy()
         {
-            Instance = null;
+            if (Instance == this)
+            {
+                Instance = null;
+            }
             LocalizationManager.OnLocalizeEvent -= OnLocalized;
 
             if (ApplicationEvents.HasInstance)
