@@ -93,20 +93,14 @@ namespace Playful.SuperLucky.Input
                 for (int n = 0; n < newMappings.Count; n++)
                 {
                     Mapping mapping = newMappings[n];
-                    // Only Icon is carried over from a matching old entry; the other platform
-                    // icons start empty again after a rebuild.
+                    // Every platform icon is carried over from a matching old entry.
                     if (lut.TryGetValue(mapping.Name, out var oldMapping))
                     {
                         mapping.Icon = oldMapping.Icon;
-                        // On a Steam Deck the Deck icon is copied into Icon, so the rebuilt asset
-                        // stores the Deck texture as the default.
-                        if (SteamManager.Initialized && Steamworks.SteamUtils.IsSteamRunningOnSteamDeck())
-                        {
-                            if (oldMapping.IconSteamDeck != null)
-                            {
-                                mapping.Icon = oldMapping.IconSteamDeck;
-                            }
-                        }
+                        mapping.IconSwitch = oldMapping.IconSwitch;
+                        mapping.IconPS4 = oldMapping.IconPS4;
+                        mapping.IconXboxOne = oldMapping.IconXboxOne;
+                        mapping.IconSteamDeck = oldMapping.IconSteamDeck;
                         newMappings[n] = mapping;
                     }
                 }
