@@ -22,8 +22,13 @@ namespace Playful.SuperLucky.Input
 
         private void Awake()
         {
-            // The handler is registered here and never removed in this class.
+            // The handler is registered here and removed in OnDestroy.
             Unity.Events.GlobalEvents.Node.RegisterEventHandler<GlobalInputManager.BindingsLoadedEvent>(OnBindingsLoaded);
+        }
+
+        private void OnDestroy()
+        {
+            Unity.Events.GlobalEvents.Node.RemoveEventHandler<GlobalInputManager.BindingsLoadedEvent>(OnBindingsLoaded);
         }
 
         private void OnBindingsLoaded(GlobalInputManager.BindingsLoadedEvent obj)
