@@ -55,6 +55,13 @@ namespace Tests.Player
             UIInputManager.DisableShowMenu = true;
             Assert.False(UIInputManager.ShowMenu.IsPressed);
             UIInputManager.DisableShowMenu = false;
+
+            // A second UI manager (a scene's own copy) that goes away leaves the UI actions to the game's manager.
+            var second = new GameObject("UIInputManager").AddComponent<UIInputManager>();
+            EngineLoop.RunFrames(1);
+            Object.Destroy(second.gameObject);
+            EngineLoop.RunFrames(2);
+            Assert.True(UIInputManager.Forward.IsPressed);
         }
 
         [Fact]

@@ -154,8 +154,8 @@ namespace Playful.SuperLucky.Input
         }
 
 		/// <summary>
-		/// A second instance logs and keeps the first as Instance, but its Start and OnDestroy
-		/// still run and act on the shared static actions.
+		/// A second instance logs and keeps the first as Instance, but its Start still runs and
+		/// acts on the shared static actions.
 		/// </summary>
 		private void Awake()
 		{
@@ -175,12 +175,12 @@ namespace Playful.SuperLucky.Input
         }
 
         /// <summary>
-        /// Because the actions are static, destroying any instance tears them down for everyone;
-        /// the getters below then throw until bindings are rebuilt.
+        /// Because the actions are static, destroying the registered instance tears them down for
+        /// everyone; the getters below then throw until bindings are rebuilt.
         /// </summary>
         void OnDestroy()
         {
-            if (_actions == null)
+            if (_actions == null || _instance != this)
             {
                 return;
             }
