@@ -386,6 +386,12 @@ namespace Playful.SuperLucky.Interactions
             // The event is accepted only once a dynamic body is known to exist.
             interactionEvent.Accept();
 
+            _wasSwiped = wasSwiped;
+            if (wasSwiped)
+            {
+                _swipeSourceObject = sourceComponent.gameObject;
+            }
+
             var fudge = this.EnsureComponent<MomentumFudge>();
 
             Func<GameObject, bool> filter = (go) =>
