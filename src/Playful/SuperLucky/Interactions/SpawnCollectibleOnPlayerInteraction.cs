@@ -343,14 +343,14 @@ namespace Playful.SuperLucky.Interactions
 								break;
 							}
 
-							// Divides by zero when ParticlesPerSide is 1, which makes the offsets
-							// non-finite.
+							// With one piece per side there is no spread, so the piece sits at the
+							// centre.
 							float minusOne = ParticlesPerSide - 1;
 							GameObject particle;
 
 							// Each offset runs from -0.5 to 0.5 along every axis, centred on the
 							// block.
-							Vector3 positionMod = new Vector3((i / minusOne) - 0.5f, (j / minusOne) - 0.5f, (k / minusOne) - 0.5f);
+							Vector3 positionMod = minusOne > 0 ? new Vector3((i / minusOne) - 0.5f, (j / minusOne) - 0.5f, (k / minusOne) - 0.5f) : Vector3.zero;
 							Vector3 position = center + transform.rotation * (positionMod * spacing);
 
 							var rotation = transform.rotation;
