@@ -284,6 +284,8 @@ namespace Playful.SuperLucky.LevelGeneration
                         continue;
                     endDirection = e;
                 }
+                if (endDirection == null)
+                    return false;
             }
             else
             {
@@ -463,6 +465,7 @@ namespace Playful.SuperLucky.LevelGeneration
                                 PlacementRegion nextRegion = PlacementRegions[_currentBranch.CurrentRegionIndex];
                                 _currentBranch.LengthRemaining = nextRegion.PlatformCount;
                                 _currentBranch.CurrentEncounterIndex = 0;
+                                _currentBranch.EncounterSpacing.Clear();
                                 _currentBranch.CalculateEncounterSpacing(nextRegion.ThreatsToSpawn);
                                 removeThis = false;
                             }
