@@ -91,8 +91,8 @@ namespace Playful.SuperLucky.Localization
         }
 
         /// <summary>
-        /// Always returns the font of the current language; the font looked up for languageName is
-        /// not used in the result.
+        /// Returns the font looked up for languageName, or the font of the current language when
+        /// no font name is found.
         /// </summary>
         public static TMP_FontAsset GetFontFromLanguageString(string languageName)
         {
@@ -108,7 +108,9 @@ namespace Playful.SuperLucky.Localization
             else
                 DebugPlayful.LogError("Font term not found in Localization Spreadsheet: " + LocalizationManager.FontTerm);
 
-            return LocalizationManager.GetCurrentFont();
+            if (string.IsNullOrEmpty(fontName))
+                return LocalizationManager.GetCurrentFont();
+            return Playful.SuperLucky.UI.FontManager.GetFont(fontName);
         }
 
         /// <summary>
