@@ -51,7 +51,7 @@ namespace Playful.SuperLucky.Outline
                 if (ORI == null) { return; }
             }
 
-            if (ORI.enabled)
+            if (ORI.isActiveAndEnabled)
             {
                 ORI.DrawOutline(_outlineObject);
             }

@@ -46,8 +46,8 @@ namespace Playful.SuperLucky.Outline
                 FindInstance();
             }
 
-            // Skips the frame until an OutlineRenderer exists.
-            if (ORI == null) { return; }
+            // Skips the frame until an enabled OutlineRenderer exists.
+            if (ORI == null || !ORI.isActiveAndEnabled) { return; }
 
             ORI.DrawOutline(_outlineObject);
         }
