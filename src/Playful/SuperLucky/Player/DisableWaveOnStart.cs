@@ -5,7 +5,7 @@ namespace Playful.SuperLucky.Player
     using UnityEngine;
 
     /// <summary>
-    /// Vetoes the player's wave for as long as this component's handler stays registered.
+    /// Vetoes the player's wave for as long as this component exists.
     /// </summary>
     public class DisableWaveOnStart : MonoBehaviour
     {
@@ -18,6 +18,11 @@ namespace Playful.SuperLucky.Player
             // Registered in Awake so the veto is in place before any Start-time wave question is
             // raised.
             GlobalEvents.Node.RegisterEventHandler<PlayerVisualController.ShouldThePlayerReallyWave>(OnWaveQuestion);
+        }
+
+        private void OnDestroy()
+        {
+            GlobalEvents.Node.RemoveEventHandler<PlayerVisualController.ShouldThePlayerReallyWave>(OnWaveQuestion);
         }
 
         private void OnWaveQuestion(PlayerVisualController.ShouldThePlayerReallyWave shouldWave)

@@ -38,6 +38,11 @@ namespace Playful.SuperLucky.Ui
       GlobalEvents.Node.RegisterEventHandler<PlayerVisualController.ShouldThePlayerReallyWave>(OnWaveQuestion);
     }
 
+    private void OnDestroy()
+    {
+      GlobalEvents.Node.RemoveEventHandler<PlayerVisualController.ShouldThePlayerReallyWave>(OnWaveQuestion);
+    }
+
     // Use this for initialization
     private IEnumerator Start()
     {
