@@ -109,7 +109,7 @@ namespace Playful.SuperLucky.Player
                 else if(Linq.Count(possibleActives) == 0)
                 {
                     // First throws if nothing is owned; the catch logs it and null is returned.
-                    PlayerCostume anyOwned = Linq.First(Linq.Where(_costumeStatusMap, (kvp) => kvp.Value.Owned)).Key;
+                    PlayerCostume anyOwned = Linq.First(Linq.Where(_costumeStatusMap, (kvp) => kvp.Key is T && kvp.Value.Owned)).Key;
 
                     _costumeStatusMap[anyOwned] = new CostumeStatus() { Owned = true, Active = true };
 
@@ -225,8 +225,12 @@ namespace Playful.SuperLucky.Player
                 return false;
             }
 
-            // If there is no current active, the lookup by null throws.
+            // If there is no single current active, activation fails.
             PlayerCostume active = costume is PlayerCostumeHead ? ActiveCostumeHead : ActiveCostumeBody;
+            if(active == null)
+            {
+                return false;
+            }
             CostumeStatus activeStatus = _costumeStatusMap[active];
 
             activeStatus.Active = false;
