@@ -158,7 +158,7 @@ namespace Playful.SuperLucky.Player
         /// </summary>
         private void Reset()
         {
-            AutoApplyDirect(gameObject);
+            AutoApplyDirect(gameObject, true);
         }
 
         private void OnDestroy()
