@@ -397,10 +397,6 @@ namespace Playful.SuperLucky.PostProcess
             {
                 _sunLight = SunLight.Instance.Light;
             }
-            else
-            {
-                _sunLight = null;
-            }
 
             // Inputs are sanitised in place, so the inspector shows the corrected values
             // afterwards.
