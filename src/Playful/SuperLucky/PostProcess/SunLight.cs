@@ -39,12 +39,13 @@ namespace Playful.SuperLucky.PostProcess {
 		public void SwapInstance(SunLight newInstance){
 			// disable the old one
 			if(Instance != null){
-				// Light is not assigned here, so newInstance keeps whatever its own Awake set.
+				// Light is assigned below, so newInstance has its Light even if its own Awake skipped it.
 				Instance.enabled = false;
 			}
 
 			// swap out the instance
 			Instance = newInstance;
+			Instance.Light = Instance.GetComponent<Light>();
 
 			// enable the new one
 			Instance.enabled = true;
