@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Records.Serialization.Binary;
@@ -70,6 +71,13 @@ namespace Tests.Save
             var json = new RecordManagerJsonSerializer();
             json.Write(Saved(3, "a", new Vector2(1, 2), false), "Disk");
             Assert.Equal("{\"Level_A\":{\"Crate\":{\"Lid\":[\"Int:3\",\"String:a\",\"Vector2:1,2\",\"Bool:false\"]}}}", json.Node.ToString());
+
+            // On a machine whose numbers take a decimal comma, the components stay apart.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { json.Write(Saved(new Vector2(1.5f, 2), Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(0.5f, 1, 1))), "Disk"); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal("{\"Level_A\":{\"Crate\":{\"Lid\":[\"Vector2:1.5,2\",\"Matrix4x4:0.5,0,0,0,0,1,0,0,0,0,1,0,0,0,0,1\"]}}}", json.Node.ToString());
 
             StreamError error = StreamError.None;
             json.Read(new RecordManager(), "Disk", e => error = e);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using Playful.Unity.Debug;
@@ -37,7 +38,7 @@ namespace Playful.SuperLucky.Records.Serialization.Json
             for (int i = 0; i < array.Length; i++)
             {
                 // A null element would throw here; callers pass only boxed numeric components.
-                buffer.Append(array[i].ToString());
+                buffer.Append(((IFormattable)array[i]).ToString(null, CultureInfo.InvariantCulture));
 
                 if (i < array.Length - 1)
                 {
@@ -74,7 +75,7 @@ namespace Playful.SuperLucky.Records.Serialization.Json
 
             for (int i = 0; i < 16; i++)
             {
-                buffer.Append(m[i]);
+                buffer.Append(m[i].ToString(CultureInfo.InvariantCulture));
 
                 if (i < 15)
                 {
