@@ -918,6 +918,9 @@ namespace Playful.SuperLucky.Records
 		public void ReInitialize()
 		{
 			_initialized = false;
+			_activeContainers.Clear();
+			_tempContainers.Clear();
+			_levelInfo.Clear();
 			Initialize();
 		}
 
