@@ -148,6 +148,18 @@ namespace Tests.UiStory
             CinemachineVirtualCamera[] virtualShots = { _shots[0].GetComponent<CinemachineVirtualCamera>(), _shots[1].GetComponent<CinemachineVirtualCamera>() };
             Assert.False(_shots[0].enabled);
 
+            // Given a range, it does not start while the player is out of it.
+            var spot = Add("CutsceneSpot");
+            spot.transform.position = PlayerController.Instance.transform.position + new Vector3(0f, 0f, 100f);
+            Scene.Set(_cutscene, "_teleportPlayerTransform", spot.transform);
+            Scene.Set(_cutscene, "_triggerRange", 5f);
+            SharedTrigger.Send("cs_start", null);
+            EngineLoop.RunFrames(2);
+            Assert.False(CutsceneSequence.HasActiveCutscene);
+            Assert.DoesNotContain("cs_started", _sent);
+            Scene.Set(_cutscene, "_teleportPlayerTransform", null);
+            Scene.Set(_cutscene, "_triggerRange", -1f);
+
             SharedTrigger.Send("cs_start", null);
             Assert.True(CutsceneSequence.HasActiveCutscene);
             GameBoot.RunUntil(() => DialogueManager.Instance.DialogueShown, 200);

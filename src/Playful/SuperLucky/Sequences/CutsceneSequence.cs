@@ -629,20 +629,20 @@ namespace Playful.SuperLucky.Sequences
 				}
 			}
 
-			if (_disableDrawBehind)
-			{
-				PlayerController.Instance.VisualController.DrawBehindDisabler.AddLock(this);
-			}
-
 			//check if player is in range of the cutscene
 			bool isInRange = _triggerRange <= 0f || Vector3.SqrMagnitude(PlayerController.Instance.transform.position - _teleportPlayerTransform.position) <= _triggerRange * _triggerRange;
             // Unless the sequence plays on start, triggers within _minTimeStartedBeforePlaying
             // seconds of level load are ignored. The default is 5s.
             bool justStartedLevel = !_playOnStart && Time.timeSinceLevelLoad < _minTimeStartedBeforePlaying;
             if ((_noCutsceneIfDead && PlayerController.Instance.ControllerState == PlayerControllerState.Dead) || justStartedLevel
-			  || (isInRange && ((_playOnce && _hasPlayed) || !GameProgressRequirement.AreAllPrerequisitesComplete(_gameProgressRequirementsToStartCutscene))))
+			  || !isInRange || (_playOnce && _hasPlayed) || !GameProgressRequirement.AreAllPrerequisitesComplete(_gameProgressRequirementsToStartCutscene))
 			{
 				yield break;
+			}
+
+			if (_disableDrawBehind)
+			{
+				PlayerController.Instance.VisualController.DrawBehindDisabler.AddLock(this);
 			}
 			// The lock is taken before waiting for the scene to be ready, so HasActiveCutscene is
 			// already true during that wait.
@@ -816,7 +816,7 @@ namespace Playful.SuperLucky.Sequences
 			// position lock.
 			PlayerController.Instance.RemovePositionLock(this);
 			PlayerController.Instance.RemoveInputLock(this);
-			if (_teleportPlayer && _returnPlayerToPreTeleportPosition)
+			if (_teleportPlayer && _returnPlayerToPreTeleportPosition && _teleportPlayerTransform != null)
 			{
 				PlayerController.Instance.Warp(_preTeleportPosition, false, false);
 				PlayerController.Instance.transform.rotation = _preTeleportRotation;
