@@ -74,6 +74,7 @@ namespace Playful.SuperLucky.Sequences {
                 // The placement mesh only helps in the editor; the spawned copies replace it at
                 // runtime.
                 Destroy(_luckyVisualMeshParent);
+                _ninjaCatVisual.SetActive(false);
 
                 if (_chest != null && _chestAnchor != null) {
                     _chestInstance = Instantiate(_chest, _chestAnchor.position, _chestAnchor.rotation, transform.parent);
