@@ -204,13 +204,19 @@ namespace Playful.SuperLucky.Sequences
             // first item.
             if (!this._isInSequence || UnlockTracker.Instance == null)
             {
-                this._inspectionIndicator.SetActive(false);
+                if (this._inspectionIndicator != null)
+                {
+                    this._inspectionIndicator.SetActive(false);
+                }
                 this._inspectionIndex = 0;
                 return;
             }
             else
             {
-                this._inspectionIndicator.SetActive(true);
+                if (this._inspectionIndicator != null)
+                {
+                    this._inspectionIndicator.SetActive(true);
+                }
             }
 
             PlayerInputManager input = PlayerController.Instance.Input;
