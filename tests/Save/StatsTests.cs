@@ -37,6 +37,8 @@ namespace Tests.Save
             _tracker.PostStatEvent(new LevelCompleteStatEvent(95f, Level, Region));
             _tracker.PostStatEvent(new LevelCompleteStatEvent(80f, Level, Region));
             _tracker.PostStatEvent(new DistanceBurrowedStatEvent(8000, Level, Region));
+            _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Shamrock, Level, Region, 1)); // a shamrock's count is its id
+            _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Shamrock, Level, Region, 3));
             Assert.Equal(coinsBefore, _tracker.GetStatValue("CollectiblePickedUp.Coin"));
 
             Play.LeaveToHub();
@@ -48,6 +50,9 @@ namespace Tests.Save
             Assert.Equal(500f, _tracker.GetStatValueAnywhere("Score." + Level + ".HighScore"));
             Assert.Equal(80f, _tracker.GetStatValueAnywhere("LevelComplete." + Level + ".BestTime"));
             Assert.Equal(8000, _records.ProfileStats.DistanceBurrowed.GetIntValue());
+            Assert.Equal(1f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Shamrock.1", true));
+            Assert.Equal(1f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Shamrock.3", true));
+            Assert.Equal(2, _records.ProfileStats.TotalShamrocksCollected.GetIntValue());
             SteamUserStats.GetAchievement("ACH_BURROWDISTANCE", out bool burrowed);
             Assert.True(burrowed);
         }

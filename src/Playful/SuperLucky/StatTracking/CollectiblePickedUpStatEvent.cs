@@ -44,8 +44,8 @@ namespace Playful.SuperLucky.StatTracking
             var asCollectible = statEventToMergeWith as CollectiblePickedUpStatEvent;
             if (asCollectible == null)
                 return false;
-            // Only events of the same collectible type and the same level and region merge.
-            return (asCollectible.Type == this.Type) && base.CanMergeWith(statEventToMergeWith);
+            // Only events of the same collectible type and the same level and region merge; shamrocks never merge.
+            return (asCollectible.Type == this.Type) && (this.Type != CollectibleType.Shamrock) && base.CanMergeWith(statEventToMergeWith);
         }
 
         public override void MergeWith(IStatEvent statEventToMergeWith)
