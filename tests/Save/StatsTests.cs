@@ -39,6 +39,8 @@ namespace Tests.Save
             _tracker.PostStatEvent(new DistanceBurrowedStatEvent(8000, Level, Region));
             _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Shamrock, Level, Region, 1)); // a shamrock's count is its id
             _tracker.PostStatEvent(new CollectiblePickedUpStatEvent(Collectible.Shamrock, Level, Region, 3));
+            _tracker.PostStatEvent(new SequencedCollectibleStatEvent(SequencedCollectibleStatEvent.SequencedType.Lucky, 1, 1, Level, Region));
+            _tracker.PostStatEvent(new SequencedCollectibleStatEvent(SequencedCollectibleStatEvent.SequencedType.Lucky, 2, 1, Level, Region));
             Assert.Equal(coinsBefore, _tracker.GetStatValue("CollectiblePickedUp.Coin"));
 
             Play.LeaveToHub();
@@ -53,6 +55,8 @@ namespace Tests.Save
             Assert.Equal(1f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Shamrock.1", true));
             Assert.Equal(1f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Shamrock.3", true));
             Assert.Equal(2, _records.ProfileStats.TotalShamrocksCollected.GetIntValue());
+            Assert.Equal(1f, _tracker.GetStatValue("SequencedCollectible." + Level + ".Lucky.1"));
+            Assert.Equal(1f, _tracker.GetStatValue("SequencedCollectible." + Level + ".Lucky.2"));
             SteamUserStats.GetAchievement("ACH_BURROWDISTANCE", out bool burrowed);
             Assert.True(burrowed);
         }

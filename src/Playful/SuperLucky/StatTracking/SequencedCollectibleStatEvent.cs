@@ -36,9 +36,9 @@ namespace Playful.SuperLucky.StatTracking
             var asCollectible = statEventToMergeWith as SequencedCollectibleStatEvent;
             if (asCollectible == null)
                 return false;
-            // SequenceIdx is not compared here, so events for different sequences of the same type
-            // merge into the argument's index.
-            return (asCollectible.Type == this.Type) && base.CanMergeWith(statEventToMergeWith);
+            // SequenceIdx is compared here, so events for different sequences of the same type
+            // stay separate.
+            return (asCollectible.Type == this.Type) && (asCollectible.SequenceIdx == this.SequenceIdx) && base.CanMergeWith(statEventToMergeWith);
         }
 
         public override void MergeWith(IStatEvent statEventToMergeWith)
