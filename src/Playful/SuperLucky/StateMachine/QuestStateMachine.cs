@@ -65,8 +65,16 @@ namespace Playful.SuperLucky.StateMachine
 
         private void Start()
         {
-            // The handler is never unregistered in the code shown here.
+            // The handler is unregistered in OnDestroy.
             GlobalEvents.Node.RegisterEventHandler<GameProgressRequirement.GameProgressChangedEvent>(this.OnGameProgressChanged);
+        }
+
+        private void OnDestroy()
+        {
+            if (GlobalEvents.HasInstance)
+            {
+                GlobalEvents.Node.RemoveEventHandler<GameProgressRequirement.GameProgressChangedEvent>(this.OnGameProgressChanged);
+            }
         }
     }
 }
