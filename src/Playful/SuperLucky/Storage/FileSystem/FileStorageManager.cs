@@ -111,7 +111,7 @@ namespace Playful.SuperLucky.Storage.FileSystem {
 
     public Stream ReadLocalSynchronous(string localPath) {
       // Path.Combine ignores the base path if localPath is rooted.
-      string realPath = Path.Combine(_basePath, localPath);
+      string realPath = Path.Combine(_basePath ?? string.Empty, localPath);
       try {
         // The caller owns the returned stream and must dispose it; null means the open failed.
         Stream result = new FileStream(realPath, FileMode.Open, FileAccess.Read);
@@ -125,7 +125,7 @@ namespace Playful.SuperLucky.Storage.FileSystem {
     }
 
     public void WriteLocalAsync(string localPath, Stream toWrite) {
-      string realPath = Path.Combine(_basePath, localPath);
+      string realPath = Path.Combine(_basePath ?? string.Empty, localPath);
       try {
         var fileStream = new FileStream(realPath, FileMode.OpenOrCreate, FileAccess.Write);
         // OpenOrCreate does not truncate, so the length is cut to zero before writing.
