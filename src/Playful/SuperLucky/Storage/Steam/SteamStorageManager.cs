@@ -54,6 +54,9 @@ namespace Playful.SuperLucky.Storage.Steam {
         _fileReadAsyncHandle = SteamRemoteStorage.FileReadAsync(key, 0, (uint)size);
         if (_fileReadAsyncHandle == SteamAPICall_t.Invalid) {
           DebugPlayful.LogError("Failed to read file, returned SteamAPICall_t.Invalid");
+          _data = null;
+          callback.Invoke(null);
+          return;
         }
         // The Steam call result must be registered by Initialize beforehand.
         OnRemoteStorageFileReadAsyncCompleteCallResult.Set(_fileReadAsyncHandle);
@@ -73,12 +76,12 @@ namespace Playful.SuperLucky.Storage.Steam {
         // We're already doing IO, ignore this write
         return;
       }
-      // The write runs on a thread-pool thread; _data is set inside it, so a second write starting
-      // before then is not blocked.
+      // The write runs on a thread-pool thread; _data is marked busy here, before it is queued,
+      // so a second read or write starting before then is blocked.
+      _data = new byte[0];
       ThreadPool.QueueUserWorkItem(_ => {
         try {
-          // The old file is deleted first, so a failed write leaves no save at all.
-          SteamRemoteStorage.FileDelete(key);
+          // FileWriteAsync replaces the old file, so a failed write leaves the previous save in place.
 
           _data = new byte[stream.Length];
 
