@@ -98,6 +98,10 @@ namespace Playful.SuperLucky.Timeline
                     // Without the input requirement the dialogue is hidden as soon as the clip
                     // ends.
                     _targetSpeaker.ForceHideDialogue();
+                    foreach (KeyValuePair< DisableOutsideOfLongRange, bool> state in _initalDisablerStates)
+                    {
+                        state.Key.enabled = state.Value;
+                    }
                 }
             }
         }
@@ -116,8 +120,7 @@ namespace Playful.SuperLucky.Timeline
 
             //Resume timeline playback
             director.playableGraph.GetRootPlayable( 0 ).SetSpeed( _prePauseSpeed );
-            // The saved disabler states are restored only on this path, so they come back only in
-            // the player-input case.
+            // The saved disabler states are restored here in the player-input case.
             foreach (KeyValuePair< DisableOutsideOfLongRange, bool> state in _initalDisablerStates)
             {
                 state.Key.enabled = state.Value;
