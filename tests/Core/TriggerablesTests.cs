@@ -207,5 +207,15 @@ namespace Tests.Core
             EngineLoop.RunFrames(6);
             Assert.True(animator.GetBool("Leave"));
         }
+
+        [Fact]
+        public void AnObjectWhoseVisibilityCannotBeTrackedStaysInTheLevel()
+        {
+            // No renderer and no collider override give no bounds: only the culling component goes.
+            var crate = Scene("Crate", go => go.AddComponent<DisableWhenNotVisible>());
+            EngineLoop.RunFrames(2);
+            Assert.True(crate != null && crate.activeSelf);
+            Assert.True(crate.GetComponent<DisableWhenNotVisible>() == null);
+        }
     }
 }

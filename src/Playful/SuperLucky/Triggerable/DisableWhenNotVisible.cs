@@ -36,8 +36,10 @@ namespace Playful.SuperLucky.Triggerable
 
             if (!RecalculateScaleAndOffset())
             {
-                // Without valid bounds no helper can be made, so the whole object is removed.
-                Destroy(gameObject);
+                // Without valid bounds no helper can be made, so this component is removed; it is
+                // disabled first, so its Update does not take the missing helper for a lost owner.
+                enabled = false;
+                Destroy(this);
                 return;
             }
 
