@@ -43,6 +43,7 @@ namespace Playful.SuperLucky.Triggerable
         /// </summary>
         [SerializeField] private bool                       _onlySwipeTriggerOnce = false;
         private bool                                        _swipeTriggerFired = false;
+        private bool                                        _subscribedInAwake = false;
 
 
         [SerializeField] private bool                       _onPlayerTriggerEnter;
@@ -102,8 +103,8 @@ namespace Playful.SuperLucky.Triggerable
         #endregion
 
         /// <summary>
-        /// Subscriptions are made only while the component is enabled, and OnDestroy checks the
-        /// same condition before unsubscribing.
+        /// Subscriptions are made only while the component is enabled, and OnDestroy unsubscribes
+        /// only if Awake subscribed.
         /// </summary>
         public override void Awake()
         {
@@ -111,6 +112,8 @@ namespace Playful.SuperLucky.Triggerable
 
             if( this.enabled == false )
                 return;
+
+            this._subscribedInAwake = true;
 
             // OnSceneActivated fires after every load of all scenes; OnSceneActivatedFreshStart
             // uses its own event.
@@ -122,14 +125,14 @@ namespace Playful.SuperLucky.Triggerable
         }
 
         /// <summary>
-        /// Must mirror Awake. If the enabled state changed between Awake and OnDestroy, a
-        /// subscription can be left in place or a removal skipped.
+        /// Must mirror Awake. Whether Awake subscribed is recorded, so later enabled state changes
+        /// do not affect removal.
         /// </summary>
         public override void OnDestroy()
         {
             base.OnDestroy();
 
-            if( this.enabled == false )
+            if( this._subscribedInAwake == false )
                 return;
 
             if( base._stimulus == SharedTriggerable.StimulusType.ProjectSpecific && this.LuckyStimulus == LuckyStimulusType.OnSceneActivated )
@@ -274,10 +277,9 @@ namespace Playful.SuperLucky.Triggerable
 
                 RaycastHit impactPoint;
 
-                // The cast to SphereCollider throws if the swiped target is a different collider
-                // type.
+                // Non-sphere colliders aim at the target's transform position.
                 if (_lastSwipeInteractionEvent.Target.Raycast(new Ray(player.transform.position, (_lastSwipeInteractionEvent.Target.transform.position +
-                    ((SphereCollider)_lastSwipeInteractionEvent.Target).center - player.transform.position)), out impactPoint, maxDistance))
+                    (_lastSwipeInteractionEvent.Target is SphereCollider ? ((SphereCollider)_lastSwipeInteractionEvent.Target).center : Vector3.zero) - player.transform.position)), out impactPoint, maxDistance))
                 {
                     // If the ray misses, no effect plays at all, and there is no fallback to the
                     // base effect.
