@@ -80,7 +80,7 @@ namespace Playful.SuperLucky.Ui.MapScreen
                 _splineAnimatorTarget.EndParam = 1f;
             }
 
-            _splineAnimatorTarget.StartFollowingSpline(mapPath.Spline, loopSpline: true);
+            _splineAnimatorTarget.StartFollowingSpline(mapPath.Spline, loopSpline: false);
 
             // Clearing this flag lets Update move the cursor again after an intro.
             _hackLeaveInPlaceAfterIntro = false;
