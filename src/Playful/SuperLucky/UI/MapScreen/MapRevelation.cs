@@ -148,8 +148,7 @@ namespace Playful.SuperLucky.Ui.MapScreen
         }
 
         /// <summary>
-        /// Looks past unmet states, so true can mean a later state is ready while the next one is
-        /// not.
+        /// Only the next state counts, as PresentAllLatest stops at the first unmet one.
         /// </summary>
         public bool HasAnyLatestToPreset(bool isDebugStepThrough = false)
         {
@@ -172,8 +171,7 @@ namespace Playful.SuperLucky.Ui.MapScreen
                     continue;
                 }
 
-                if (AreRequirementsMet(state, isDebugStepThrough))
-                    return true;
+                return AreRequirementsMet(state, isDebugStepThrough);
             }
             return false;
         }
@@ -231,12 +229,13 @@ namespace Playful.SuperLucky.Ui.MapScreen
             }
 
             State state = null;
-            // Each state is tried in order, yet a state whose requirements fail is skipped without
-            // stopping the loop, so later met states can still be shown and will move the saved
-            // index past it.
+            // Each state is tried in order, and the loop stops at the first state whose
+            // requirements fail, so the saved index never moves past an unmet state.
             for (int i = _currStateId + 1; i < _states.Count; ++i)
             {
                 state = _states[i];
+                if (state != null && !AreRequirementsMet(state))
+                    yield break;
                 yield return StartCoroutine(PresentNext(i));
             }
         }
