@@ -106,7 +106,7 @@ namespace Playful.SuperLucky.Ui
             
             // buttonIndex counts this button's place in RegionButtons. The first click on a region
             // selects and opens it; a click on the region already selected closes the map and
-            // loads the hub. isUnlocked is not checked here.
+            // loads the hub, but only when isUnlocked is set.
             foreach (GameObject go in regionMap.RegionButtons)
             {
                 buttonIndex++;
@@ -117,7 +117,7 @@ namespace Playful.SuperLucky.Ui
                         regionMap._regionIndex = buttonIndex;
                         regionMap.Open();
                     }
-                    else
+                    else if (isUnlocked)
                     {
                         regionMap.Close();
                         LoadRegionHubWorld();
