@@ -73,6 +73,7 @@ namespace Playful.SuperLucky.Ui
                 // rather than the old one.
                 KeyBinding.BindingValue  = arg2.Name;
                 KeyBinding.bindingToReplace = arg2;
+                bindingToReplace = arg2;
                 KeyBinding.BuildDisplayName();
                 IsListening              = false;
                 BindingList.ListNavigationLock.RemoveLock(this);
