@@ -46,10 +46,9 @@ namespace Playful.SuperLucky.UI
 
         private void OnSelected(UISelectEvent e)
         {
-            if (_targetImage != null)
+            if (_targetImage != null && _hoverStateSprite != null)
             {
-                // Deselecting restores the cached sprite, which is null when no hover sprite was
-                // set.
+                // Deselecting restores the cached sprite; without a hover sprite nothing is swapped.
                 _targetImage.sprite = e.Selected ? _hoverStateSprite : _normalStateImage;
             }
             TriggerClickTween();
