@@ -24,6 +24,7 @@ namespace Playful.SuperLucky.Ui
             if (_settings == null)
             {
                 _settings = PersistentSettings.Instance;
+                Slider.SetValue(_settings.CameraGainProportion);
             }
 
             float proportionToApply = _settings.CameraGainProportion;
