@@ -140,7 +140,7 @@ namespace Playful.SuperLucky.Ui
         {
             // While the picker is waiting for a key, the base selection is set to -1 so that
             // scrolling highlights no row.
-            if (_activePickerButton.IsListening)
+            if (_activePickerButton != null && _activePickerButton.IsListening)
             {
                 base.SetSelection(-1);
             }
@@ -265,7 +265,7 @@ namespace Playful.SuperLucky.Ui
         {
             // Rebuilding is skipped while listening, so the entry held by the picker is not
             // swapped out in the middle of a rebind.
-            if (_activePickerButton.IsListening) return;
+            if (_activePickerButton != null && _activePickerButton.IsListening) return;
 
             _allBindings.Clear();
             ListChoices.Clear();
