@@ -269,6 +269,7 @@ namespace Playful.SuperLucky.Ui
 			if(GameConfiguration.Instance.IsDemo)
 			{
 				GameHook.Instance.LoadScene(CheckpointManager.ActiveLevelName, GameHook.LoadType.Start);
+				yield break;
 			}
 
 			// HACK: Change new game target to the intro cinematic (no condition needed here, will run every time someone starts a new game)
