@@ -231,11 +231,10 @@ namespace Playful.SuperLucky.Ui
       {
         RectTransform component = this._textFlavor.GetComponent<RectTransform>();
         float num = (float) Screen.width / (float) Screen.height;
-        // This scales the flavor text width linearly with how far the screen aspect falls below
-        // the reference aspect of about 2.389. For example, a 16:9 screen (about 1.778) gives a
-        // factor of 1 - 0.611 = 0.389, so the width becomes about 381 of the original 980. Very
-        // narrow screens can push the factor to zero or below.
-        float num1 = 1f - (UIScreenCostume.ReferenceAspectRatio - num);
+        // This scales the flavor text width in proportion to the screen aspect relative to the
+        // reference aspect of about 2.389. For example, a 16:9 screen (about 1.778) gives a
+        // factor of about 0.744, so the width becomes about 729 of the original 980.
+        float num1 = num / UIScreenCostume.ReferenceAspectRatio;
         float x = UIScreenCostume.OrigWidthFlavorText * num1;
         component.sizeDelta = new Vector2(x, component.sizeDelta.y);
       }
@@ -479,6 +478,7 @@ namespace Playful.SuperLucky.Ui
       {
         uiScreenCostume._activeTransition = (Coroutine) null;
         uiScreenCostume._isInitializing = false;
+        uiScreenCostume.ReleaseInput();
       }
       else
       {
@@ -617,12 +617,7 @@ namespace Playful.SuperLucky.Ui
             yield return (object) null;
         }
       }
-      GlobalInputManager.RemoveListener((MonoBehaviour) uiScreenCostume);
-      UIInputManager.DisableShowMenu = false;
-      uiScreenCostume._actions.OnLastInputTypeChanged -= new System.Action<BindingSourceType>(uiScreenCostume.InputTypeChanged);
-      UIInputManager.GetActions().OnLastInputTypeChanged -= new System.Action<BindingSourceType>(uiScreenCostume.InputTypeChanged);
-      uiScreenCostume._actions.Destroy();
-      uiScreenCostume._actions = (UIScreenCostume.Actions) null;
+      uiScreenCostume.ReleaseInput();
       PlayfulAudio.PostEventAt(uiScreenCostume._soundScreenClose, uiScreenCostume._uiSoundPosition);
       // When a scene change is forced there is no fade-out, so teardown happens at once.
       if (!isForcedSceneChange)
@@ -931,6 +926,16 @@ namespace Playful.SuperLucky.Ui
       else
         this._previewCostumeBody = costume;
       this._actionBar.SetActions(this._actions.GetValidActions(), this._wasGamepadLastDeviceUsed);
+    }
+
+    private void ReleaseInput()
+    {
+      GlobalInputManager.RemoveListener((MonoBehaviour) this);
+      UIInputManager.DisableShowMenu = false;
+      this._actions.OnLastInputTypeChanged -= new System.Action<BindingSourceType>(this.InputTypeChanged);
+      UIInputManager.GetActions().OnLastInputTypeChanged -= new System.Action<BindingSourceType>(this.InputTypeChanged);
+      this._actions.Destroy();
+      this._actions = (UIScreenCostume.Actions) null;
     }
 
     private void InputTypeChanged(BindingSourceType type)
