@@ -70,6 +70,7 @@ namespace Playful.SuperLucky.Ui {
 
         bool _isActive;
         private bool _wasClosed = false;
+        private int _showId = 0;
 
         private Vector3 _initialScale = Vector3.zero;
 
@@ -137,6 +138,7 @@ namespace Playful.SuperLucky.Ui {
             // Reset so the new buttons respond; once closed, further clicks are ignored through
             // this flag.
             _wasClosed = false;
+            _showId++;
 
             if (_dialogueCamera != null) {
                 // The override is read on each show, so setting or reverting it takes effect at
@@ -209,7 +211,8 @@ namespace Playful.SuperLucky.Ui {
             _wasClosed = true;
 
             ScaleTo.PlayTween(transform, _initialScale, 0.01f, 2.0f, DisplayDuration, false, true, true);
-            HelperFunctions.DelayActionUnscaled(this, () => { OnCloseComplete(); }, DisplayDuration);
+            int showId = _showId;
+            HelperFunctions.DelayActionUnscaled(this, () => { if (showId == _showId) { OnCloseComplete(); } }, DisplayDuration);
 
             if (_buttonList != null) {
                 // Disabling the list stops selection input during the shrink.
