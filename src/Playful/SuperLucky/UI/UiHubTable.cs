@@ -316,9 +316,15 @@ namespace Playful.SuperLucky.Ui
             }
             _wasGamepadLastDeviceUsed = PlayerInputManager.WasGamepadLastDeviceUsed;
 
+            if (_actions != null)
+            {
+                _actions.OnLastInputTypeChanged -= InputTypeChanged;
+                _actions.Destroy();
+            }
             _actions = new Actions();
             _actions.Initialize();
             _actions.OnLastInputTypeChanged += InputTypeChanged;
+            UIInputManager.GetActions().OnLastInputTypeChanged -= InputTypeChanged;
             UIInputManager.GetActions().OnLastInputTypeChanged += InputTypeChanged;
 
             _hud = UniqueTag.GetObject("FlatscreenHUD");
@@ -1237,7 +1243,9 @@ namespace Playful.SuperLucky.Ui
             UiHubTable.Instance._isPlayingMutuallyExclusiveSequence = false;
             yield return StaticCoroutine.Do(Game.UnloadAuxSceneAsync(SceneName));
 
+            _usageMode = UsageMode.PauseMenu;
             ApplyCachedPrevRenderSettings();
+            _usageMode = UsageMode.FrontEnd;
 
             yield return UiLoadingScreen.Instance.Hide();
         }
