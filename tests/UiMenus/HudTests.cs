@@ -7,6 +7,7 @@ using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Gameplay.Triggerable;
 using Playful.SuperLucky.Gameplay.Trinkets;
+using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Sequences;
 using Playful.SuperLucky.Timeline;
@@ -102,6 +103,13 @@ namespace Tests.UiMenus
             Ui.Settle();
             Assert.False(UiLoadingScreen.Instance.gameObject.activeSelf);
             Assert.Equal("SC_GatheringGolems_01", SceneManager.GetActiveScene().name);
+
+            // A hide asked for while a show still fades the game out ends that show: the screen stays off.
+            StaticCoroutine.Do(UiLoadingScreen.Instance.Show());
+            StaticCoroutine.Do(UiLoadingScreen.Instance.Hide());
+            EngineLoop.RunFrames(300);
+            Assert.False(UiLoadingScreen.Instance.gameObject.activeSelf);
+            Assert.False(GlobalFadeController.IsPartiallyFadedOut);
         }
 
         [Fact]

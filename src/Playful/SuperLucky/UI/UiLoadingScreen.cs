@@ -199,13 +199,14 @@ namespace Playful.SuperLucky.Ui
 		}
 
 		/// <summary>
-		/// Returns at once when the screen is already off, so no fade is requested for nothing.
+		/// Returns at once when the screen is already off and no show is under way, so no fade is
+		/// requested for nothing.
 		/// </summary>
 		public IEnumerator Hide()
 		{
 			// If already off, skip
 			// (Are you sure this doesn't break anything if we don't do it?  Needed for the switch to LoadingScreenContainer!)
-			if (!gameObject.activeSelf)
+			if (!gameObject.activeSelf && _showCoroutine == null)
 			{
 				yield break;
 			}
@@ -366,8 +367,10 @@ namespace Playful.SuperLucky.Ui
 			// If we're interrupted from show, remove ourself
 			if (_showCoroutine != null)
 			{
-				StopCoroutine(_showCoroutine);
+				StaticCoroutine.Cancel(_showCoroutine);
 				_showCoroutine = null;
+				// The stopped show no longer releases the fade it requested.
+				GlobalFadeController.ReleaseFadeOutFireAndForget(this);
 			}
 			GameConfiguration.EnableCpuLoadingBoostMode(false);
 			// Switching off happens under a full fade, so the next scene appears by the fade
