@@ -35,6 +35,7 @@ namespace Playful.SuperLucky.Ui
 
 		private Vector3 _localScale;
 		private Coroutine _activeRoutine;
+		private int _showId;
 		private const float HideScale = 0.01f;
 		private const float BloopScale = 1.2f;
 
@@ -76,6 +77,14 @@ namespace Playful.SuperLucky.Ui
 			}
 
 			return (_instance._activeRoutine != null);
+		}
+
+		private IEnumerator RunWhileCurrent(IEnumerator routine, int id)
+		{
+			while (id == _showId && routine.MoveNext())
+			{
+				yield return routine.Current;
+			}
 		}
 
 		private void OnScaleOutFinished()
@@ -142,7 +151,7 @@ namespace Playful.SuperLucky.Ui
 				StopCoroutine(_activeRoutine);
 			}
 			gameObject.SetActive(false);
-			_activeRoutine = StaticCoroutine.Do(ShowRoutine());
+			_activeRoutine = StaticCoroutine.Do(RunWhileCurrent(ShowRoutine(), ++_showId));
 		}
 
 		private void ShowRewardInternal()
@@ -152,7 +161,7 @@ namespace Playful.SuperLucky.Ui
 				StopCoroutine(_activeRoutine);
 			}
 			gameObject.SetActive(false);
-			_activeRoutine = StaticCoroutine.Do(ShowRewardRoutine());
+			_activeRoutine = StaticCoroutine.Do(RunWhileCurrent(ShowRewardRoutine(), ++_showId));
 		}	
 
 		/// <summary>
@@ -160,6 +169,7 @@ namespace Playful.SuperLucky.Ui
 		/// </summary>
 		private void OnBeforeLoadLevel()
 		{
+			_showId++;
 			if (_activeRoutine != null)
 			{
 				StopCoroutine(_activeRoutine);
