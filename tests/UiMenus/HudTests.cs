@@ -182,6 +182,12 @@ namespace Tests.UiMenus
             Assert.False(animator.GetBool("BeVisible"));
             EngineLoop.RunFrames(50);
             Assert.False(animator.GetBool("BeVisible"));
+
+            // A notice shown before shows again.
+            UiToast.Show("coins", ToastContent.CreateRaw("Coins", "300 coins", (Sprite)null));
+            EngineLoop.RunFrames(3);
+            Assert.Equal("300 coins", content.text);
+            Assert.True(animator.GetBool("BeVisible"));
         }
 
         [Fact]

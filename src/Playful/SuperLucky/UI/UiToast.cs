@@ -100,7 +100,7 @@ namespace Playful.SuperLucky.Ui
       for (int i = 0; i < _toastData.Count; i++)
       {
         var entry = _toastData[i];
-        if (!string.IsNullOrEmpty(entry.Id) && entry.Id == id)
+        if (entry.OrderNumber >= 0 && !string.IsNullOrEmpty(entry.Id) && entry.Id == id)
         {
           indexOfExisting = i;
           break;
