@@ -142,7 +142,7 @@ namespace Playful.SuperLucky.Utilities
 
 		public void PlayBackwards()
 		{
-			if(_behaviour == null)
+			if(_updateMode == UpdateMode.Coroutine && _behaviour == null)
 			{
 				return;
 			}
