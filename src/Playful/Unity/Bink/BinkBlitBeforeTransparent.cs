@@ -11,6 +11,7 @@ namespace Playful.Unity.Bink {
         [ImageEffectOpaque]
         void OnRenderImage(RenderTexture source, RenderTexture destination)
         {
+            Graphics.Blit(source, destination);
             BinkUnity.DoBlit(destination);
         }
 
