@@ -91,5 +91,39 @@ namespace Tests.CameraAudioFx
                 UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoad;
             }
         }
+
+        [Fact]
+        public void AScreenPlaysAnInterruptionOnceThenGoesBackToItsMainVideoAndTakesTheNextInterruption()
+        {
+            var go = Scene.Object("TvScreen");
+            var screen = go.AddComponent<BinkTriggerable>();
+            var main = new BinkTriggerable.VideoClipDefinition { VideoToShow = Movie(60, 30) };
+            Scene.Set(screen, "_screenMaterial", new Material(Shader.Find("Standard")));
+            Scene.Set(screen, "_mainVideo", main);
+            Scene.Set(screen, "_videos", new List<BinkTriggerable.VideoClipDefinition> { new BinkTriggerable.VideoClipDefinition { VideoToShow = Movie(15, 30) } });
+            go.SetActive(true);
+            try
+            {
+                EngineLoop.RunFrames(2);
+                Assert.False(main.IsPaused);
+
+                // The 15-frame clip plays once (half a second) and hands the screen back to the main video.
+                screen.PlayInterruptVideo("15-30");
+                EngineLoop.RunFrames(2);
+                Assert.True(main.IsPaused);
+                EngineLoop.RunFrames(40);
+                Assert.False(main.IsPaused);
+
+                // The next interruption is taken.
+                screen.PlayInterruptVideo("15-30");
+                EngineLoop.RunFrames(2);
+                Assert.True(main.IsPaused);
+            }
+            finally
+            {
+                Object.Destroy(go);
+                EngineLoop.RunFrames(1);
+            }
+        }
     }
 }

@@ -82,13 +82,16 @@ namespace Playful.Unity.Bink
 
             public void Resume(BinkTriggerable owner)
             {
-                // A clip that the LRU closed, or that never opened, is reopened here and set to
-                // loop forever. A freshly opened clip is not soft-paused, so the unpause step
-                // below is skipped.
+                // A clip that the LRU closed, or that never opened, is reopened here. The main video
+                // is set to loop forever and any other clip to a single play. A freshly opened clip
+                // is not soft-paused, so the unpause step below is skipped.
                 if (!IsOpen)
                 {
                     Open(owner);
-                    SetInfiniteLoop();
+                    if (owner._mainVideo == this)
+                        SetInfiniteLoop();
+                    else
+                        SetLoopCount(1);
                 }
 
                 if (!IsOpen || !_softPaused)
@@ -314,7 +317,7 @@ namespace Playful.Unity.Bink
             // Nothing is drawn until OnEnable has created the texture and cached its pointer.
             if (_renderTexture == null
              || _renderTextureCachedNativeTexPtr == System.IntPtr.Zero
-             || _videos.Count == 0)
+             || (_videos.Count == 0 && _mainVideo == null))
                 return;
 
             UpdateBinkInfos();
@@ -358,6 +361,8 @@ namespace Playful.Unity.Bink
                 var load = _videos[i];
                 load.StopAndClose();
             }
+
+            _mainVideo?.StopAndClose();
 
             _interruptIndicesLRU.Clear();
         }
@@ -488,6 +493,7 @@ namespace Playful.Unity.Bink
             if (video != null)
                 video.RestartAndPause(resetLoopingStateToOnce: true);
 
+            _interruptionVideo = null;
             SetPlayState(PlayState.PlayingMainVideo);
         }
 
