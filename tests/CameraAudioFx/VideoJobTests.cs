@@ -58,7 +58,9 @@ namespace Tests.CameraAudioFx
                 VideoToShow1080p = Movie(30, 30),
                 Subtitles = new List<BinkUnityCinematic.SubtitleEntry> { new BinkUnityCinematic.SubtitleEntry { StringToDisplay = "INTRO_LINE_2", StartFrame = 5, EndFrame = 20 } },
             };
-            Scene.Set(cinematic, "_videosToShowWithSubtitles", new List<BinkUnityCinematic.VideoClipDefinition> { clip, second });
+            // A clip whose movie does not open is passed over.
+            var missing = new BinkUnityCinematic.VideoClipDefinition { VideoToShow1080p = Path.Combine(Path.GetTempPath(), "standin-movie-missing.bk2") };
+            Scene.Set(cinematic, "_videosToShowWithSubtitles", new List<BinkUnityCinematic.VideoClipDefinition> { clip, missing, second });
             screen.SetActive(true);
             player.SetActive(true);
             EngineLoop.RunFrames(1);

@@ -426,9 +426,8 @@ namespace Playful.Unity.Bink
         public void PlayBink(VideoClipDefinition videoClipDef)
         {
             _audioHandle = 0;
-            // An empty VideoToShow opens nothing, so the handle stays zero. Because Update only
-            // advances while the handle is non-zero, an empty entry does not move the sequence
-            // forward on its own.
+            // An empty VideoToShow opens nothing, so the handle stays zero and the sequence moves
+            // on to the next clip below.
             if (videoClipDef.VideoToShow.Length != 0)
             {
                 string fileName;
@@ -454,7 +453,7 @@ namespace Playful.Unity.Bink
                 
                 _binkHandle = BinkPluginBinding.Open(fileName, soundBeingOutput, _soundTrackOffset, ioBuffering, fileOffset);
 
-                // If opening fails, the error is only logged and the sequence does not advance.
+                // If opening fails, the error is logged and the sequence moves on to the next clip.
                 if (_binkHandle == IntPtr.Zero)
                 {
                     string strErrorMessage = BinkPluginBinding.GetError();
@@ -480,6 +479,12 @@ namespace Playful.Unity.Bink
             // This makes sure the single shared end-of-frame coroutine is running. It starts at
             // most once across all instances.
             PrepareForNewBink();
+
+            // Update only advances while a movie is open, so with none open the sequence moves on here.
+            if (_binkHandle == IntPtr.Zero)
+            {
+                PlayNextFile();
+            }
         }
 
         public void PauseBink(bool pause)

@@ -585,8 +585,7 @@ namespace Playful.Unity.Bink
 			_currentVideoSubtitleIndex = 0;
 			_subtitleOn = false;
 
-			// An empty name opens nothing. With no handle, Update never advances, so the sequence
-			// stalls.
+			// An empty name opens nothing, so the sequence moves on to the next clip below.
 			if (fileName.Length > 0)
 			{
 				string directoryPath;
@@ -637,6 +636,13 @@ namespace Playful.Unity.Bink
 						_audioHandle = PlayfulAudio.PostEvent(videoClipDef.WiseAudioTrack);// post the wise event for audio
 					}
 				}
+			}
+
+			// Update only advances while a movie is open, so with none open the sequence moves on here.
+			if (_binkHandle == IntPtr.Zero)
+			{
+				PlayNextFile();
+				return;
 			}
 
 			// Reset the subtitle if it's bound
