@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using SimpleJSON;
 
 namespace Playful.Unity.Config
@@ -102,7 +103,7 @@ namespace Playful.Unity.Config
 
 			int intVal;
 			// "3" becomes an int and "3.5" a float. "true" becomes a bool only after both number
-			// parses fail. Float parsing uses the current culture.
+			// parses fail. Float parsing uses the invariant culture.
 			if (Int32.TryParse(value, out intVal))
 			{
 				_intConfigs[key] = intVal;
@@ -110,7 +111,7 @@ namespace Playful.Unity.Config
 			else
 			{
 				float floatVal;
-				if (float.TryParse(value, out floatVal))
+				if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out floatVal))
 				{
 					_floatConfigs[key] = floatVal;
 				}
