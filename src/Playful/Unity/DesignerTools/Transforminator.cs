@@ -489,7 +489,7 @@ namespace Playful.Unity.DesignerTools
                         _currentVelocity += _activeInstructions[i].CurrentDesiredVelocity;
                         // Velocity instructions have no fixed destination, so the fix-up target
                         // follows the current pose and no snap-back happens when they stop.
-                        _currentTargetPosition = transform.position;
+                        _currentTargetPosition = _movementType == MovementType.NormalPhysics ? transform.position : transform.localPosition;
                         break;
                     case TransforminatorInstruction.InstructionType.AngularVelocity:
                         _currentAngularVelocity += _activeInstructions[i].CurrentDesiredVelocity;
