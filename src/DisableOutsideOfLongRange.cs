@@ -117,7 +117,7 @@ public class DisableOutsideOfLongRange : MonoBehaviour
             }
             if (_transitionToInactiveCoroutine != null)
             {
-                StopCoroutine(_transitionToInactiveCoroutine);
+                StaticCoroutine.Cancel(_transitionToInactiveCoroutine);
                 _transitionToInactiveCoroutine = null;
             }
             // Run on a static runner so the fade continues when this object is deactivated.
@@ -131,7 +131,7 @@ public class DisableOutsideOfLongRange : MonoBehaviour
             }
             if (_transitionToActiveCoroutine != null)
             {
-                StopCoroutine(_transitionToActiveCoroutine);
+                StaticCoroutine.Cancel(_transitionToActiveCoroutine);
                 _transitionToActiveCoroutine = null;
             }
             _transitionToInactiveCoroutine = StaticCoroutine.Do(FadeToActive(beActive, instant));
@@ -142,6 +142,8 @@ public class DisableOutsideOfLongRange : MonoBehaviour
     }
     private IEnumerator FadeToActive(bool beActive, bool instant)
     {
+        // Waits a frame first, so SetActive has stored this routine's handle before the routine clears it.
+        yield return null;
         // Particles stop during both fades so they do not pop through a half-faded object.
         EnableParticleSystems(false);
         if (beActive)

@@ -104,7 +104,10 @@ namespace Tests.Npc
         {
             var npc = Aggro<NPCFleeingController>(new Vector3(0, 0, 6), 1);
             var zone = Scene.Activate(Scene.Object("SafeZone", null, new Vector3(-6, 0, 0))).AddComponent<NpcSafeZone>();
-            var launcher = Aggro<NpcSafeZoneLauncherController>(new Vector3(-6, 0, 6), 1);
+            var launcher = Aggro<NpcSafeZoneLauncherController>(new Vector3(-6, 0, 6), 3);
+            var keyFrames = launcher.gameObject.AddComponent<AnimationEffects>();
+            Scene.Set(launcher.ActiveController, "_animEffects", keyFrames);
+            Scene.Set(launcher.ActiveController, "_animator", launcher.GetComponentInChildren<Animator>());
             GameBoot.RunUntil(() => npc.Target == _player.gameObject, 100);
             GameBoot.RunUntil(() => npc.Waypoint != Vector3.zero, 100);
             Assert.Equal(npc.transform.position + new Vector3(0, 0, 2), npc.Waypoint);
@@ -112,6 +115,19 @@ namespace Tests.Npc
             GameBoot.RunUntil(() => new Vector3(body.velocity.x, 0, body.velocity.z).magnitude > 4f, 20);
             Assert.Equal(zone.transform.position, launcher.Waypoint);
             GameBoot.RunUntil(() => launcher.GetComponent<Rigidbody>().velocity.z < -4f, 100);
+
+            // It reaches the zone and shelters; its animation opens the zone to kicks and a swipe throws it out, after which
+            // it heads for a zone again.
+            var contact = Activator.CreateInstance(typeof(Collision), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+                null, new object[] { zone.gameObject.AddComponent<BoxCollider>(), null, Vector3.zero }, null);
+            launcher.SendMessage("OnCollisionEnter", contact);
+            Assert.Equal(launcher, zone.Occupant);
+            keyFrames.KeyFrameEvent("EnableKickFromZone");
+            _player.transform.position = launcher.transform.position + Vector3.back;
+            _player.TailSwipe();
+            EngineLoop.RunFrames(5);
+            Assert.Null(zone.Occupant);
+            GameBoot.RunUntil(() => launcher.Target == zone.gameObject, 300);
             Object.Destroy(zone.gameObject);
         }
 
@@ -130,6 +146,27 @@ namespace Tests.Npc
             Assert.False(body.isKinematic);
             Assert.Equal(Mathf.Sqrt(2f * 2f * 9.81f), body.velocity.y, 2);
             Assert.True(npc.WaitRemaining > 0f);
+        }
+
+        // Two burrow bots that run into each other are knocked apart, each taking one hit.
+        [Fact]
+        public void BurrowBotsThatMeetTakeOneHitEach()
+        {
+            var bots = new NPCElement[2];
+            for (int i = 0; i < 2; i++)
+            {
+                bots[i] = Scene.Enemy("BurrowBot", new Vector3(-10 + i, 0, 10), 3);
+                bots[i].tag = "BurrowBot";
+                bots[i].ActiveController = bots[i].gameObject.AddComponent<Playful.SuperLucky.Gameplay.Npc.NpcBurrowBotController>();
+                Scene.Activate(bots[i].gameObject);
+            }
+            EngineLoop.RunFrames(2);
+
+            // The engine tells each of them of the other's collider.
+            bots[0].SendMessage("OnTriggerEnter", bots[1].GetComponent<Collider>());
+            bots[1].SendMessage("OnTriggerEnter", bots[0].GetComponent<Collider>());
+            Assert.Equal(2, bots[0].Health.CurrentHealth);
+            Assert.Equal(2, bots[1].Health.CurrentHealth);
         }
 
         // Only a hit type its damage responses take changes its health: a swipe does nothing, a kick hurts and stuns.

@@ -304,6 +304,12 @@ namespace Tests.Player
                 Hurt(s.Player, DamageType.BottomlessPit);
                 Assert.Equal(1, s.Player.Health.CurrentHealth);
                 GameBoot.RunUntil(() => s.Player.MovementEnabled, 100);
+
+                // A hit bigger than the hearts left takes the last one and kills.
+                GameBoot.RunUntil(() => !s.Player.Health.Invulnerable, 200);
+                s.Player.SendEvent(new DamageInteractionEvent(s.Player.transform, DamageType.Default, 2));
+                Assert.Equal(0, s.Player.Health.CurrentHealth);
+                Assert.True(s.Player.IsDead);
             }
         }
 
@@ -329,6 +335,23 @@ namespace Tests.Player
                 GameBoot.RunUntil(() => s.Player.IsDead, 200);
                 Assert.False(s.Player.IsDoingFallRespawnSequence);
                 ReloadedAtTheCheckpoint(s);
+
+                // After a fall respawn, a death from hits is no fall: once the screen is back, the dying player hops up.
+                settings = GameConfiguration.Instance.ActiveLevelSettings;
+                settings.DeathY = s.P.position.y - 3f;
+                s.Floor.SetActive(false);
+                GameBoot.RunUntil(() => s.Player.IsDoingFallRespawnSequence, 200);
+                s.Floor.SetActive(true);
+                GameBoot.RunUntil(() => !s.Player.IsDoingFallRespawnSequence, 200);
+                s.WaitForPlayer();
+                Hurt(s.Player);
+                GameBoot.RunUntil(() => s.Player.MovementEnabled && !GlobalFadeController.IsPartiallyFadedOut, 300);
+                var dying = s.Player;
+                Hurt(dying);
+                Assert.True(dying.IsDead);
+                GameBoot.RunUntil(() => dying.Velocity.y > 0f, 300);
+                GameBoot.RunUntil(() => s.Builds == 3, 1000);
+                s.WaitForPlayer();
             }
         }
     }
