@@ -32,6 +32,18 @@ namespace UnityEngine
             }
         }
 
+        // The "name value" lines of a settings file under dataPath (Layers.txt, Physics.txt); none where the file is missing.
+        internal static System.Collections.Generic.IEnumerable<string[]> SettingLines(string fileName)
+        {
+            string file = Path.Combine(dataPath, fileName);
+            if (!File.Exists(file)) yield break;
+            foreach (var line in File.ReadAllLines(file))
+            {
+                string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+                if (parts.Length == 2) yield return new[] { parts[0], parts[1].Trim() };
+            }
+        }
+
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
         public static string persistentDataPath

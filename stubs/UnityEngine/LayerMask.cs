@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.LayerMask: a bit mask of the 32 layers, named as Unity's built-in layers and Data/Layers.txt name them.
 using System;
-using System.IO;
 
 namespace UnityEngine
 {
@@ -27,13 +26,8 @@ namespace UnityEngine
                 if (_names == null)
                 {
                     var names = (string[])_builtInNames.Clone();
-                    string file = Path.Combine(Application.dataPath, "Layers.txt");
-                    if (File.Exists(file))
-                        foreach (var line in File.ReadAllLines(file))
-                        {
-                            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
-                            if (parts.Length == 2 && int.TryParse(parts[0], out int layer)) names[layer] = parts[1].Trim();
-                        }
+                    foreach (var parts in Application.SettingLines("Layers.txt"))
+                        if (int.TryParse(parts[0], out int layer)) names[layer] = parts[1];
                     _names = names;
                 }
                 return _names;

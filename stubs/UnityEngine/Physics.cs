@@ -168,13 +168,8 @@ namespace UnityEngine
                 if (_queriesHitTriggers == null)
                 {
                     bool hit = true;
-                    string file = System.IO.Path.Combine(Application.dataPath, "Physics.txt");
-                    if (System.IO.File.Exists(file))
-                        foreach (var line in System.IO.File.ReadAllLines(file))
-                        {
-                            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
-                            if (parts.Length == 2 && parts[0] == "queriesHitTriggers" && bool.TryParse(parts[1].Trim(), out bool value)) hit = value;
-                        }
+                    foreach (var parts in Application.SettingLines("Physics.txt"))
+                        if (parts[0] == "queriesHitTriggers" && bool.TryParse(parts[1], out bool value)) hit = value;
                     _queriesHitTriggers = hit;
                 }
                 return _queriesHitTriggers.Value;
