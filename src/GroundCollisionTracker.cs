@@ -201,7 +201,8 @@ public class GroundCollisionTracker : MonoBehaviour
 
 			GlobalNormal = normal;
 			GlobalPosition = point;
-			OffsetPosition = (owner.GetComponent<Rigidbody>() != null ? owner.GetComponent<Rigidbody>().position : owner.transform.position) - point;
+			Rigidbody ownerBody = owner.GetComponent<Rigidbody>();
+			OffsetPosition = (ownerBody != null ? ownerBody.position : owner.transform.position) - point;
 			
 			if (TrackingCollider == thisCollider)
 				GlobalNormal = -GlobalNormal;
