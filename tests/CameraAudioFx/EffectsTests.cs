@@ -87,5 +87,24 @@ namespace Tests.CameraAudioFx
             Assert.Equal(-1f * Time.deltaTime, buffer[0].velocity.x, 4);
             Assert.Equal(2f * Time.deltaTime, buffer[0].velocity.z, 4);
         }
+
+        [Fact]
+        public void OrientToVelocityTurnsWithTheMotionAndKeepsItsHeadingOnceStopped()
+        {
+            var go = Scene.Object("Dart");
+            Scene.Set(go.AddComponent<Playful.Unity.Effects.OrientToVelocity>(), "_interpolateRotation", true);
+            go.SetActive(true);
+            EngineLoop.RunFrames(1);
+            for (int i = 0; i < 50; i++)
+            {
+                go.transform.position += Vector3.right * 0.1f;
+                EngineLoop.RunFrames(1);
+            }
+            var heading = go.transform.rotation;
+            Assert.True(Quaternion.Angle(Quaternion.identity, heading) > 80f);
+
+            EngineLoop.RunFrames(20);
+            Assert.True(Quaternion.Angle(heading, go.transform.rotation) < 0.5f);
+        }
     }
 }

@@ -41,6 +41,11 @@ namespace Playful.Unity.Effects
 			// The delta points from the current position back to the previous one, so the forward
 			// axis faces against the direction of travel.
 			Vector3 delta = (_lastPos) - cur;
+			if (delta == Vector3.zero)
+			{
+				_lastPos = cur;
+				return;
+			}
 			Quaternion toRotation = Quaternion.LookRotation(delta, Vector3.up);
             if (_interpolateRotation)
 			{
