@@ -96,6 +96,22 @@ namespace Tests.Core
         }
 
         [Fact]
+        public void HandlersThatRemoveThemselvesOnTheEventLeaveTheNextOneItsTurn()
+        {
+            var node = new EventNode();
+            var got = new List<string>();
+            Action first = null, second = null;
+            first = () => { got.Add("first"); node.RemoveEventHandler("door_open", first); };
+            second = () => { got.Add("second"); node.RemoveEventHandler("door_open", second); };
+            node.RegisterEventHandler("door_open", first);
+            node.RegisterEventHandler("door_open", second);
+
+            Assert.True(node.SendStringEvent("door_open"));
+            Assert.False(node.SendStringEvent("door_open"));
+            Assert.Equal(new[] { "first", "second" }, got);
+        }
+
+        [Fact]
         public void RoutedLocalEventsShareOneNodeAndComponentSendsFindTheNearestEvents()
         {
             var root = Listener("Root");

@@ -87,6 +87,11 @@ namespace Playful.Unity.Events
                             DebugPlayful.LogException(e);
                         }
 
+                        if (i >= list.Count || list[i] != handler)
+                        {
+                            --i;
+                        }
+
                         messageSent = true;
                     }
                     else
