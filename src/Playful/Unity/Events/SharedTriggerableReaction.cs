@@ -559,12 +559,16 @@ namespace Playful.Unity.Events
 
             // initialize exposed refs
             IExposedPropertyTable resolver = graph.GetResolver();
-            // Exposed references are resolved through the graph's resolver. This overwrites
-            // ObjectToEnable for every entry, even when the reference resolves to null.
+            // Exposed references are resolved through the graph's resolver. ObjectToEnable is
+            // replaced only when the reference resolves, so a serialized object survives.
             for (int i = 0; i < _toggleEnableStates.Count; i++)
             {
                 var exposedRef = _toggleEnableStates[i].ExposedRefToObjectToEnable;
-                _toggleEnableStates[i].ObjectToEnable = exposedRef.Resolve(resolver);
+                var resolvedObj = exposedRef.Resolve(resolver);
+                if (resolvedObj != null)
+                {
+                    _toggleEnableStates[i].ObjectToEnable = resolvedObj;
+                }
             }
 
             // The target is replaced only when the exposed reference resolves, so a serialized
