@@ -166,9 +166,13 @@ namespace Playful.Unity.Extensions
                         {
                             referenceList.Add(value);
                         }
+                        else if (array[n] as GameObject != null)
+                        {
+                            referenceList.Add((GameObject)array[n]);
+                        }
                         else
                         {
-                            // Non-Component elements, including GameObjects, are traversed rather
+                            // Other non-Component elements are traversed rather
                             // than added. Null elements return at once.
                             FindAllReferences(array[n], referenceList, scannedObjects);
                         }
