@@ -84,6 +84,56 @@ namespace Tests.Npc
             Object.Destroy(go);
         }
 
+        // What the engine tells a body that runs into a solid collider at a point.
+        static Collision Contact(Collider other, Vector3 point)
+        {
+            object contact = new ContactPoint();
+            Scene.Set(contact, "_point", point);
+            Scene.Set(contact, "_normal", Vector3.back);
+            return (Collision)Activator.CreateInstance(typeof(Collision), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
+                null, new object[] { other, new[] { (ContactPoint)contact }, Vector3.zero }, null);
+        }
+
+        // A shot that sticks in a wall goes back to the pool after its time there; the next salvo takes it out again and it flies.
+        [Fact]
+        public void ShotStuckInAWallGoesBackToThePoolAndFliesWhenFiredAgain()
+        {
+            var go = Scene.Object("Spawner", null, new Vector3(0, 0, 10));
+            var spawner = go.AddComponent<ProjectileSpawner>();
+            spawner.ProjectilePrefab = Ball();
+            spawner.Speed = 10f;
+            spawner.UseGravity = false;
+            spawner.Cooldown = 1f;
+            spawner.DestroyOnContactWorld = false;
+            spawner.StickInWorldOnContact = true;
+            spawner.StuckInWorldLifetime = 0.2f;
+            Scene.Activate(go);
+            var wall = Scene.Activate(Scene.Object("MarkerWall", null, new Vector3(0, 0, 13))).AddComponent<BoxCollider>();
+            GameBoot.RunUntil(() => Flying().Length == 1, 40);
+            var shot = Flying()[0];
+            shot.SendMessage("OnCollisionEnter", Contact(wall, shot.transform.position));
+            GameBoot.RunUntil(() => !shot.gameObject.activeInHierarchy, 20);
+            GameBoot.RunUntil(() => shot.gameObject.activeInHierarchy, 60);
+            var from = shot.transform.position;
+            EngineLoop.RunFrames(10);
+            Assert.Equal(2f, Vector3.Distance(from, shot.transform.position), 2);
+            Object.Destroy(go);
+        }
+
+        // A shot that the level throws on its own, with no spawner (no pool), is gone once it hits a wall.
+        [Fact]
+        public void ShotWithoutASpawnerIsGoneOnceItHitsAWall()
+        {
+            var shot = Ball();
+            shot.DestroyOnContactWorld = true;
+            Scene.Activate(shot.gameObject);
+            var wall = Scene.Activate(Scene.Object("MarkerWall", null, new Vector3(0, 0, 2))).AddComponent<BoxCollider>();
+            EngineLoop.RunFrames(5);
+            shot.SendMessage("OnCollisionEnter", Contact(wall, shot.transform.position));
+            EngineLoop.RunFrames(1);
+            Assert.True(shot == null);
+        }
+
         // A shot for the player hurts it and is put back in the pool; one for enemies only passes through it.
         [Theory]
         [InlineData(true)]

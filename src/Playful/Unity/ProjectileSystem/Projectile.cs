@@ -52,8 +52,7 @@ namespace Playful.Unity.ProjectileSystem {
 		public float TimeAlive { get; private set; }
 
 		/// <summary>
-		/// This stays null unless a spawner initialized the projectile, yet it is used on world
-		/// contact.
+		/// This stays null unless a spawner initialized the projectile.
 		/// </summary>
 		protected ProjectileSpawner _attachedToSpawner;
 		[SerializeField]
@@ -128,6 +127,10 @@ namespace Playful.Unity.ProjectileSystem {
 				}
 				PrefabPooler.Instance.ReturnPooledPrefab(_originalPrefab, gameObject);
 			}
+			else
+			{
+				Destroy(gameObject);
+			}
 			
 			// This is set after the pool return, so collisions that arrive during this call still
 			// see a live projectile.
@@ -151,6 +154,13 @@ namespace Playful.Unity.ProjectileSystem {
         {
 			TimeAlive = 0f;
 			_isDestroyed = false;
+			_isStuckInWorld = false;
+			var col = GetComponent<Collider>();
+			if (col != null)
+				col.enabled = true;
+			var projMover = GetComponent<ProjectileMover>();
+			if (projMover != null)
+				projMover.enabled = true;
 			Velocity = Vector3.zero;
 			UpdateGroundContactParticles();
 		}
@@ -189,7 +199,7 @@ namespace Playful.Unity.ProjectileSystem {
 					destroyOnContact = DestroyOnContactWorld;
 					// Ignores the spawner's own geometry during its grace period, measured from
 					// this projectile's TimeAlive.
-					if (go == _attachedToSpawner.gameObject && TimeAlive < _attachedToSpawner.IgnoreCollisionProjectileDuration) {
+					if (_attachedToSpawner != null && go == _attachedToSpawner.gameObject && TimeAlive < _attachedToSpawner.IgnoreCollisionProjectileDuration) {
 						return;
 					}
 					if (destroyOnContact)
