@@ -167,7 +167,7 @@ namespace Playful.Unity.ProjectileSystem
                 _existVfxInstance.transform.parent = gameObject.transform;
                 _existVfxInstance.transform.localScale = Vector3.one; //Only for the particle's duration, otherwise it just gets scaled down/up with the projectile.
 
-                var particles = GetComponentsInChildren<ParticleSystem>();
+                var particles = GetComponentsInChildren<ParticleSystem>(true);
                 for (int i = 0; i < particles.Length; i++)
                 {
                     var main = particles[i].main;
