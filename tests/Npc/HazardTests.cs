@@ -84,6 +84,25 @@ namespace Tests.Npc
             Object.Destroy(go);
         }
 
+        // A spawner that the level starts by its trigger long after the level began fires one salvo, then waits its cooldown.
+        [Fact]
+        public void SpawnerStartedByItsTriggerFiresOneSalvoAndWaitsItsCooldown()
+        {
+            var go = Scene.Object("Spawner", null, new Vector3(0, 0, 10));
+            var spawner = go.AddComponent<ProjectileSpawner>();
+            spawner.ProjectilePrefab = Ball();
+            spawner.UseGravity = false;
+            spawner.StartEnabled = false;
+            spawner.StartTrigger = "open fire";
+            spawner.Cooldown = 1f;
+            Scene.Activate(go);
+            EngineLoop.RunFrames(250);
+            SharedTrigger.Send("open fire", go);
+            EngineLoop.RunFrames(40);
+            Assert.Single(Flying());
+            Object.Destroy(go);
+        }
+
         // What the engine tells a body that runs into a solid collider at a point.
         static Collision Contact(Collider other, Vector3 point)
         {

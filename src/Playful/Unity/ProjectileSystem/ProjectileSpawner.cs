@@ -278,7 +278,10 @@ namespace Playful.Unity.ProjectileSystem
 			
 			var p = projectile.GetComponent<Projectile>();
 			if ( p != null )
+			{
 				SetupProjectile ( p );
+				projectile.transform.rotation = planeQuat;
+			}
 
 			return p;
 		}
@@ -352,9 +355,10 @@ namespace Playful.Unity.ProjectileSystem
 					if ( anim != null )
 					{
 						// Spline projectiles are tracked so CleanupProjectiles can end them at the
-						// spline end. Entries are removed only once the object is destroyed, not
-						// when it returns to the pool.
-						_spawnedSplineProjectiles.Add ( anim );
+						// spline end. Entries are removed once ended here or once the object is
+						// destroyed, and a reused instance is not added twice.
+						if ( !_spawnedSplineProjectiles.Contains ( anim ) )
+							_spawnedSplineProjectiles.Add ( anim );
 						anim.Speed = Speed;
 						anim.GoBackwards = GoBackwards;
 						anim.StartFollowingSpline ( FollowSpline, true );
@@ -419,8 +423,8 @@ namespace Playful.Unity.ProjectileSystem
 			p.StuckInWorldLifetime = StuckInWorldLifetime;
 
 			p.transform.localScale = Size;
-			// This overrides the pool's spawn rotation with the spawner's. The spread and
-			// LaunchAngle rotations applied later in DefaultSpawn are relative to this.
+			// This overrides the pool's spawn rotation with the spawner's. SpawnProjectile sets the
+			// launch rotation again after setup, and the spread in DefaultSpawn is relative to that.
 			p.transform.rotation = this.transform.rotation;
 			// Reset after all values are copied, so the projectile starts from this spawner's
 			// values.
@@ -624,6 +628,8 @@ namespace Playful.Unity.ProjectileSystem
 
 		private void OnStartTrigger()
 		{
+			if ( !_enabled )
+				_nextSpawn = Mathf.Max( Time.time, _lastSpawn + Cooldown );
 			_enabled = true;
 		}
 
@@ -682,6 +688,7 @@ namespace Playful.Unity.ProjectileSystem
 					var p = proj.GetComponent<Projectile>();
 					if ( p != null )
 						p.DoDestroy ( true );
+					_spawnedSplineProjectiles.RemoveAt(i);
 				}
 			}
 		}
