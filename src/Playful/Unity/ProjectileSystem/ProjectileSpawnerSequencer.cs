@@ -240,14 +240,14 @@ namespace Playful.Unity.ProjectileSystem
         }
         
         /// <summary>
-        /// Writes the commands in reverse list order, so the last command comes first in the
+        /// Writes the commands in list order, so the first command comes first in the
         /// string.
         /// </summary>
         public static string ConvertCommandsToString(List<int[]> commands)
         {
             string sequence = string.Empty;
 
-            for (int i = commands.Count - 1; i >= 0; i--)
+            for (int i = 0; i < commands.Count; i++)
             {
                 int[] command = commands[i];
                 for (int j = 0; j < command.Length; j++)
@@ -268,7 +268,7 @@ namespace Playful.Unity.ProjectileSystem
                     sequence += _sEmptyCommand;
                 }
 
-                if (i > 0)
+                if (i < commands.Count - 1)
                 {
                     sequence += _sGroupDelimiter.ToString();
                 }
