@@ -529,6 +529,7 @@ namespace Playful.Unity.Storage
             _bundleIsLoading = false;
             yield break;
          }
+         _alwaysLoadedBundle = loaded;
          stopwatch.Reset();
          var assetPaths = loaded.GetAllAssetNames();
          if (assetPaths.Length > 0)
@@ -582,7 +583,7 @@ namespace Playful.Unity.Storage
                // Names and loaded objects are paired by index, which assumes GetAllAssetNames and
                // LoadAllAssetsAsync list assets in the same order. The name check below and the
                // count check after the loop report when they disagree.
-               var assetPath = i < assetNames.Length ? assetNames[i] : string.Empty;
+               var assetPath = i < assetNames.Length ? assetNames[i] ?? string.Empty : string.Empty;
                var assetName=Path.GetFileName(assetPath);
                if (string.Compare(assetName, bundleAssets[i].name, StringComparison.OrdinalIgnoreCase) != 0)
                {
