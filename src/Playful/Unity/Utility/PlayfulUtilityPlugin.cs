@@ -54,7 +54,7 @@ namespace Playful.Unity.Utility
             if (_nativeLogLevel <= NativeLogLevel.Warn)
             {
                 string msgw = $"[Warn] {msg}";
-                NativeLog( msgw, context );
+                NativeConsoleLog( context != null ? $"{msgw} [{context}]\n" : $"{msgw}\n" );
             }
         }
 
@@ -63,7 +63,7 @@ namespace Playful.Unity.Utility
             if (_nativeLogLevel <= NativeLogLevel.Error)
             {
                 string msgw = $"[ERROR] {msg}";
-                NativeLog( msgw, context );
+                NativeConsoleLog( context != null ? $"{msgw} [{context}]\n" : $"{msgw}\n" );
             }
         }
 
@@ -72,7 +72,7 @@ namespace Playful.Unity.Utility
             if (_nativeLogLevel <= NativeLogLevel.Exception)
             {
                 string msgw = $"[**EXCEPTION**] {msg}";
-                NativeLog( msgw, context );
+                NativeConsoleLog( context != null ? $"{msgw} [{context}]\n" : $"{msgw}\n" );
             }
         }
 
@@ -114,6 +114,8 @@ namespace Playful.Unity.Utility
 
             if (includeCallstack)
                 DebugPlayful.LogError( msg );
+            else
+                UnityEngine.Debug.Log( msg );
         }
     }
 }
