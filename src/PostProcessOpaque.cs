@@ -199,7 +199,7 @@ public class PostProcessOpaque : MonoBehaviour
                 //The original unity depth are backed by a format that it is not readable by C#, but it is readable
                 //in the render thread, each asset in unity is backed by opengl resource, since the asset that holds 
                 //the info is not read by C#, the _playfulDepthTexture is used instead, and the content of the original texture are copied to the readable texture.
-                SetDepthTextures(_defaultDepthBufferPtr, _playfulDepthTexturePtr, source.width, source.height);
+                SetDepthTextures(_playfulDepthTexturePtr, _defaultDepthBufferPtr, source.width, source.height);
 
                 Shader.SetGlobalTexture("_PlayfulDepthTexture", _playfulDepthTexture);
             }
