@@ -7,8 +7,8 @@ namespace ProGrids
         Y = 1 << 1,
         Z = 1 << 2,
         NegX = 1 << 3,
-        NegY = (1 << 1) | (1 << 2) | (1 << 4),
-        NegZ = (1 << 1) | (1 << 4) | (1 << 5)
+        NegY = 1 << 4,
+        NegZ = 1 << 5
     }
 
     /// <summary>
