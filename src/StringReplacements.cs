@@ -37,9 +37,8 @@ public class StringReplacements : MonoBehaviour
     public bool TryReplaceString(string originalString, out string replacementString)
     {
         // If there's an entry available, then return that.
-        if(_stringReplacementDictionary != null)
+        if(_stringReplacementDictionary != null && originalString != null)
         {
-            // A null originalString makes TryGetValue throw.
             if(_stringReplacementDictionary.TryGetValue(originalString, out replacementString) == true)
             {
                 return true;
