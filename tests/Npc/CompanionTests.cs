@@ -154,6 +154,15 @@ namespace Tests.Npc
             EngineLoop.RunFrames(1);
             Assert.Equal(2, _player.CompanionManager.CompanionAnchorList.Count);
             Assert.False(_player.PerformAlternateAction);
+
+            // Another companion joins in its place: the player's fire reaches nothing of the one that left.
+            var pal = Scene.Enemy("Pal", new Vector3(0, 0, 6), 1);
+            pal.gameObject.AddComponent<CompanionElement>();
+            Scene.Activate(pal.gameObject);
+            EngineLoop.RunFrames(2);
+            AimAndFire(aim + new Vector3(0, 36, -48), aim);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "CompanionTargetIndicator");
+            Object.Destroy(pal.gameObject);
         }
     }
 }

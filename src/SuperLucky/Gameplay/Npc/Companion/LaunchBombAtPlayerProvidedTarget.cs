@@ -35,6 +35,14 @@ namespace SuperLucky.Gameplay.Npc.Companion
             PlayerController.Instance.Events.RegisterEventHandler<PlayerCompanionFireEvent>(OnLaunchEvent);
         }
 
+        private void OnDestroy()
+        {
+            if (PlayerController.Instance != null)
+            {
+                PlayerController.Instance.Events.RemoveEventHandler<PlayerCompanionFireEvent>(OnLaunchEvent);
+            }
+        }
+
         private void Update()
         {
             if (_currentCooldown > 0)
