@@ -4,6 +4,7 @@ using Playful.SuperLucky.Gameplay.Platforms;
 using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Interactions;
 using Playful.Unity.Events;
+using SuperLucky.Gameplay.Platforms;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,39 @@ namespace Tests.World
         {
             var go = Scene.Object(name, parent, position);
             return go.AddComponent<T>();
+        }
+
+        // A ghost platform as the level holds it: its mesh, and its collider on the small-detail layer that the lights look for.
+        static GhostLightReceiver GhostPlatform(Vector3 position)
+        {
+            var go = Scene.Object("GhostPlatform", null, position);
+            go.layer = LayerMask.NameToLayer("DetailSmall");
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("SuperLucky/Ghost"));
+            var receiver = go.AddComponent<GhostLightReceiver>();
+            Scene.Set(receiver, "_shouldToggleCollision", true);
+            Scene.Activate(go);
+            return receiver;
+        }
+
+        static GhostLightSource GhostLight(string blastTrigger)
+        {
+            var light = Platform<GhostLightSource>("GhostLight", Vector3.zero);
+            Scene.Set(light, "_listenForBlastTrigger", blastTrigger);
+            Scene.Activate(light.gameObject);
+            return light;
+        }
+
+        [Fact]
+        public void GhostPlatformInTheLightWhenTheLevelOpensAppearsOnceThePlayerIsThere()
+        {
+            var platform = GhostPlatform(new Vector3(1f, 0f, 0f));
+            GhostLight("local_lightning");
+            EngineLoop.RunFrames(10); // the light finds the platform before the player is placed
+            Scene.Player(new Vector3(0f, 0f, -5f));
+            EngineLoop.RunFrames(60);
+            Assert.Equal(GhostLightReceiver.Visibility.Visible, platform.CurrentVisibility);
+            Assert.True(platform.GetComponent<MeshRenderer>().enabled && !platform.GetComponent<BoxCollider>().isTrigger);
         }
 
         [Fact]

@@ -56,8 +56,8 @@ namespace SuperLucky.Gameplay.Platforms {
         private IEnumerator Start() {
             _transform = transform;
             
-            // Waits for the player before looking up renderer and collider. Until then, fades that
-            // start here would meet null fields.
+            // Waits for the player before looking up renderer and collider. Until then, a fade
+            // that changes alpha waits for the property block.
             while(PlayerController.Instance == null) {
                 yield return null;
             }
@@ -120,6 +120,10 @@ namespace SuperLucky.Gameplay.Platforms {
         }
 
         private IEnumerator DoFadeLogic() {
+            // Start assigns the renderer and property block once the player exists.
+            while (_shouldChangeAlpha && _mpb == null) {
+                yield return null;
+            }
             while (true) {
                 _isFadeDirty = false;
                 Color currColor = _color;
