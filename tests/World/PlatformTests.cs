@@ -57,6 +57,21 @@ namespace Tests.World
         }
 
         [Fact]
+        public void LightningWidensTheGhostLightAndRevealsThePlatformsItNowReaches()
+        {
+            Scene.Player(new Vector3(0f, 0f, -5f));
+            var platform = GhostPlatform(new Vector3(4f, 0f, 0f));
+            var light = GhostLight("local_lightning");
+            EngineLoop.RunFrames(400); // the passive light reaches one unit
+            Assert.Equal(GhostLightReceiver.Visibility.Invisible, platform.CurrentVisibility);
+
+            SharedTrigger.Send(light, "local_lightning");
+            EngineLoop.RunFrames(60);
+            Assert.Equal(GhostLightReceiver.Visibility.Visible, platform.CurrentVisibility);
+            Assert.True(platform.GetComponent<MeshRenderer>().enabled);
+        }
+
+        [Fact]
         public void MovingPlatformRestsAtEachEndThenEasesAcrossAndReportsEachStage()
         {
             var level = new GameObject("Level").transform;

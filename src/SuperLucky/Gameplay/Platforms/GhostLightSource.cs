@@ -36,6 +36,7 @@ namespace SuperLucky.Gameplay.Platforms {
         private const float _physicsFrameMod = 3f;
         private float _thunderAudioParam = 1f;
         private float _currentLightRadius = -1;
+        private float _lastQueriedRadius = -1;
         public float CurrentLightRadius {
             get {
                 return _currentLightRadius;
@@ -151,11 +152,12 @@ namespace SuperLucky.Gameplay.Platforms {
         private void Update() {
             DecayBlastRadius();
             
-            // Checks every third frame, and only if the transform moved. A radius change alone, as
-            // from a blast, doesn't trigger a recheck.
-            if (((float)Time.frameCount % _physicsFrameMod == 0f) && CachedTransform.hasChanged) {
+            // Checks every third frame, and only if the transform moved or the radius changed, as
+            // from a blast.
+            if (((float)Time.frameCount % _physicsFrameMod == 0f) && (CachedTransform.hasChanged || _currentLightRadius != _lastQueriedRadius)) {
 
                 DetermineLightReceivers();
+                _lastQueriedRadius = _currentLightRadius;
                 CachedTransform.hasChanged = false;
             }
         }
