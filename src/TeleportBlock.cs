@@ -123,7 +123,7 @@ public class TeleportBlock : MonoBehaviour
             false);
 
         // Make the player jump in a specified direction.
-        player.ForceJump(_launchPlayerForward ? transform.forward : Vector3.up);
+        player.ForceJump(_launchPlayerForward ? _target.transform.forward : Vector3.up);
 
         GlobalFadeController.ReleaseFadeOutFireAndForget(this);
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using InControl;
+using Playful.Events;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Gameplay.Context;
 using Playful.SuperLucky.Gameplay.Interactables;
@@ -86,6 +87,30 @@ namespace Tests.Player
                 Assert.Equal(PlayerJumpType.PlatformBounce, s.Player.JumpType);
                 Assert.Equal(PlayerMoveState.InAir, s.Player.MoveState);
                 Assert.True(s.Player.Velocity.y > 0f);
+            }
+        }
+
+        [Fact]
+        public void ATeleportBlockLaunchesThePlayerTheWayItsTargetFaces()
+        {
+            using (var s = Scene())
+            {
+                var target = PlayerScene.Object("Target", s.P.position + new Vector3(0f, 3f, 20f));
+                target.transform.rotation = Quaternion.Euler(0f, 90f, 0f); // facing +x, as its gizmo shows
+                var block = PlayerScene.Object("TeleportBlock", s.P.position + new Vector3(0f, 0f, -10f));
+                var collider = block.AddComponent<BoxCollider>();
+                block.AddComponent<LocalEvents>();
+                var teleport = block.AddComponent<TeleportBlock>();
+                PlayerScene.Set(teleport, "_target", target.transform);
+                PlayerScene.Set(teleport, "_instantlyWarp", true);
+                target.SetActive(true);
+                block.SetActive(true);
+                EngineLoop.RunFrames(2);
+
+                teleport.SendEvent(new PlayerCollisionEvent(s.Player, collider, Vector3.up)); // the player lands on it
+                EngineLoop.RunFrames(15);
+                Assert.True(s.P.position.x - target.transform.position.x > 1f, "launched to " + s.P.position);
+                Assert.Equal(target.transform.position.z, s.P.position.z, 1);
             }
         }
 
