@@ -127,7 +127,7 @@ public class TeleportPlatform : TriggerOnPlayerTrigger
         }
 
         // In this branch pos must come from TeleportTarget. Without a target the routine leaves
-        // early, after the fade-out request and with Game.Teleporting still true.
+        // early, after releasing the fade-out and clearing Game.Teleporting.
         if (!TeleportToCheckpointInstead)
         {
             if (TeleportTarget != null)
@@ -141,7 +141,9 @@ public class TeleportPlatform : TriggerOnPlayerTrigger
             }
             else
             {
+                yield return GlobalFadeController.ReleaseFadeOut(this);
                 _triggered = false;
+                Game.Teleporting = false;
                 yield break;
             }
         }
@@ -167,8 +169,8 @@ public class TeleportPlatform : TriggerOnPlayerTrigger
     {
         if (_triggered == false)
         {
-            // This stays true until the routine finishes a warp, which lets other code see that a
-            // teleport is under way.
+            // This stays true until the routine finishes a warp or finds no target, which lets
+            // other code see that a teleport is under way.
             Game.Teleporting = true;
             _triggered = true;
             StartCoroutine(TeleportRoutine());

@@ -287,6 +287,25 @@ namespace Tests.World
         }
 
         [Fact]
+        public void ATeleportPlatformWithNoTargetEndsItsTeleportInFullLight()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player();
+            var pad = Scene.Object("TeleportPad");
+            pad.AddComponent<BoxCollider>().isTrigger = true;
+            pad.AddComponent<TeleportPlatform>();
+            Scene.Activate(pad);
+            EngineLoop.RunFrames(2);
+
+            pad.SendMessage("OnTriggerEnter", player.BodyCollider);
+            Assert.True(global::Game.Teleporting);
+            EngineLoop.RunFrames(150);
+            Assert.False(global::Game.Teleporting || GlobalFadeController.IsPartiallyFadedOut);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
         public void APlayerFallingOffTheLevelComesBackAtTheWaypointNearestWhereItLastStood()
         {
             Scene.Enter(Scene.Level);
