@@ -39,6 +39,7 @@ public class TrackedPrefabPool
             if (candidate != null)
             {
                 _topIndex++;
+                candidate.SetActive(true);
                 return candidate;
             }
 
@@ -54,8 +55,8 @@ public class TrackedPrefabPool
         }
 
         _topIndex++;
-        // New objects appear at the origin and are never turned back on here; GrabObject does not
-        // call SetActive(true) on objects it reuses.
+        // New objects appear at the origin; GrabObject calls SetActive(true) on objects it
+        // reuses.
         var obj = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity) as GameObject;
         _activeObjects.Add(obj);
         return obj;
