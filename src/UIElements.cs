@@ -586,9 +586,8 @@ public class UIList : Element
 				
 				if (CountPerColumn > 0) // If this has a column layout, we'll want to move up and down columns.
 				{
-					// This compares against scaled Time.time, while _lastMove is stamped with
-					// unscaled time, so the two clocks can differ.
-					if (Time.time > _lastMove + _minDelayBetweenMove)
+					// This compares against unscaled time, the same clock _lastMove is stamped with.
+					if (Time.unscaledTime > _lastMove + _minDelayBetweenMove)
 					{
 						#region Handle Input
 

@@ -349,6 +349,24 @@ namespace Tests.UiMenus
             Assert.Equal("HubLuckysHouse", SceneManager.GetActiveScene().name);
         }
 
+        [Fact]
+        public void AListInColumnsMovesAColumnSidewaysRightAfterAMoveDownInALevelContinuedFromTheTitle()
+        {
+            TitleMenu("Chapter02_Hub_VeggieVillage");
+            Ui.Press(Key.Return); // Continue: the game's clock stands still while the level loads
+            Ui.Settle();
+            var grid = Ui.Object("Grid", null, typeof(LocalEvents), typeof(UIList)).GetComponent<UIList>();
+            grid.CountPerColumn = 2;
+            grid.ListObjects = new List<GameObject>();
+            for (int i = 0; i < 4; i++) grid.ListObjects.Add(Ui.Object("Cell" + i, grid.transform, typeof(LocalEvents), typeof(TextMeshPro), typeof(UIButton)));
+            foreach (var t in grid.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
+            EngineLoop.RunFrames(5);
+            Ui.Press(Key.DownArrow);
+            Assert.Equal(1, grid.SelectionIndex);
+            Ui.Press(Key.LeftArrow);
+            Assert.Equal(3, grid.SelectionIndex); // one column over, a press after the move down
+        }
+
         // A chapter's stop on the table map, with its camera and the requirements that unlock it.
         static MapChapterNode Node(string chapter, Vector3 position, params GameProgressRequirement[] requirements)
         {
