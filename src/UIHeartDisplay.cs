@@ -222,6 +222,11 @@ public class UIHeartDisplay : MonoBehaviour
 		// Handler is added only by the instance that stays active.
 		GameConfiguration.OnAllScenesLoaded += OnAllScenesLoaded;
 	}
+
+	void OnDestroy()
+	{
+		GameConfiguration.OnAllScenesLoaded -= OnAllScenesLoaded;
+	}
 		
 	public static void Show(float overrideTimeToShow = -1f)
     {
