@@ -106,9 +106,9 @@ public class UIObjectContainer : MonoBehaviour
 
     protected GameObject DoEffects()
     {
-        // Effects attach to _toShow when it exists, and to this object otherwise. The return value
+        // Effects attach to _toShow when it exists and is active, and to this object otherwise. The return value
         // is null when there is no effect name.
-        Transform effectRoot = (_toShow != null) ? _toShow.transform : transform;
+        Transform effectRoot = (_toShow != null && _toShow.activeSelf) ? _toShow.transform : transform;
         
         // The scale-in runs only on activation while visible, and never on deactivation.
         if (_on && ScaleToComponent != null && _visible)
