@@ -137,7 +137,7 @@ public class UISlider : Element, Playful.SuperLucky.Input.IMouseClickable
         {
             // The value is a percentage across the length of the MaxPosition - MinPosition
             // based on distance from the margins to the hit point.
-            float hitValue = Mathf.InverseLerp(MinPosition.position.x, MaxPosition.position.x, hit.point.x) * MaxValue;
+            float hitValue = Mathf.Lerp(MinValue, MaxValue, Mathf.InverseLerp(MinPosition.position.x, MaxPosition.position.x, hit.point.x));
 
             if (Rounding > 0)
             {
