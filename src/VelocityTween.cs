@@ -72,14 +72,15 @@ public class VelocityTween {
         }
         if (_target != null) {
             Vector3 pt = _pathTweener.GetPoint(progress);
+            Vector3 previous = _target.transform.position;
             _target.transform.position = pt;   
             if (!_target.isKinematic) {
                 _target.velocity = Vector3.zero;
             }
             if (!_target.isKinematic) {
-                // The transform was just moved, so position is read back to get the step length;
+                // The step length is measured from the transform position read before the move;
                 // reading the rigidbody's position here may be stale.
-                Vector3 dv = pt - _target.position;
+                Vector3 dv = pt - previous;
                 _target.velocity = dv / Time.deltaTime;
             }
         }
