@@ -317,8 +317,8 @@ public static class VisualLinkManager
 
         var collection = GetOrCreateCollection(output.LinkName);
 
-        // If already have this input, don't add it.
-        var alreadyHasThisOutput = collection.Inputs.Find(o =>
+        // If already have this output, don't add it.
+        var alreadyHasThisOutput = collection.Outputs.Find(o =>
         {
             return o.IsLocal == output.IsLocal && o.Object == output.Object && o.TargetObject == output.TargetObject;
         });
