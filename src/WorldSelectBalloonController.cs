@@ -33,6 +33,7 @@ public class WorldSelectBalloonController : MonoBehaviour
 
     private bool _hasSelectedWorld;
     private SelectableDiorama _selectedWorld;
+    private bool _enteringWorld;
 
     private float _baseY;
 
@@ -49,6 +50,10 @@ public class WorldSelectBalloonController : MonoBehaviour
     {
         Game.EnsureSetup();
 
+        // FreeMove bobbing is added on top of this height, so it must be read before any bobbing
+        // offset is applied.
+        _baseY = transform.position.y;
+
         while (PlayerController.Instance == null)
         {
             yield return null;
@@ -61,10 +66,6 @@ public class WorldSelectBalloonController : MonoBehaviour
         PlayerController.Instance.AddPositionLock(this);
 
         PlayerController.Instance.MovementEnabled = false;
-
-        // FreeMove bobbing is added on top of this height, so it must be read before any bobbing
-        // offset is applied.
-        _baseY = transform.position.y;
     }
 
     private void InitializeCamera()
@@ -178,9 +179,12 @@ public class WorldSelectBalloonController : MonoBehaviour
         }
         else
         {
-           // Runs each frame after selection, so a new waiting coroutine starts every frame until
-           // the scene changes.
-           StartCoroutine(EnterWorldOnArrival());
+           // Runs each frame after selection, but the waiting coroutine is started only once.
+           if (!_enteringWorld)
+           {
+               _enteringWorld = true;
+               StartCoroutine(EnterWorldOnArrival());
+           }
         }
     }
 
