@@ -202,9 +202,8 @@ public class NPCHopperWaypointMotorElement : NPCWaypointMotor
 
         Quaternion targetRotation;
 
-        if (_launched)
+        if (_launched && _body.velocity != Vector3.zero)
         {
-            // Zero velocity in the air would give LookRotation no direction.
             targetRotation = Quaternion.LookRotation(_body.velocity);
         }
         else
