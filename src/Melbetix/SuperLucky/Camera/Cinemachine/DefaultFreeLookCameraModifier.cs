@@ -259,6 +259,11 @@ namespace Playful.SuperLucky.Camera.Cinemachine
             GameConfiguration.OnAllScenesLoaded += InitializeCameraModifier;
         }
 
+        private void OnDestroy()
+        {
+            GameConfiguration.OnAllScenesLoaded -= InitializeCameraModifier;
+        }
+
         private void Start()
         {
             _lockFovAtHighEnd = GameScenesInterface.InternalLevelName == "GI_SunburnMaze_01";
