@@ -118,9 +118,7 @@ namespace Tests.Npc
 
             // It reaches the zone and shelters; its animation opens the zone to kicks and a swipe throws it out, after which
             // it heads for a zone again.
-            var contact = Activator.CreateInstance(typeof(Collision), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
-                null, new object[] { zone.gameObject.AddComponent<BoxCollider>(), null, Vector3.zero }, null);
-            launcher.SendMessage("OnCollisionEnter", contact);
+            launcher.SendMessage("OnCollisionEnter", Scene.Contact(zone.gameObject.AddComponent<BoxCollider>(), launcher.transform.position));
             Assert.Equal(launcher, zone.Occupant);
             keyFrames.KeyFrameEvent("EnableKickFromZone");
             _player.transform.position = launcher.transform.position + Vector3.back;

@@ -103,16 +103,6 @@ namespace Tests.Npc
             Object.Destroy(go);
         }
 
-        // What the engine tells a body that runs into a solid collider at a point.
-        static Collision Contact(Collider other, Vector3 point)
-        {
-            object contact = new ContactPoint();
-            Scene.Set(contact, "_point", point);
-            Scene.Set(contact, "_normal", Vector3.back);
-            return (Collision)Activator.CreateInstance(typeof(Collision), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic,
-                null, new object[] { other, new[] { (ContactPoint)contact }, Vector3.zero }, null);
-        }
-
         // A shot that sticks in a wall goes back to the pool after its time there; the next salvo takes it out again and it flies.
         [Fact]
         public void ShotStuckInAWallGoesBackToThePoolAndFliesWhenFiredAgain()
@@ -130,7 +120,7 @@ namespace Tests.Npc
             var wall = Scene.Activate(Scene.Object("MarkerWall", null, new Vector3(0, 0, 13))).AddComponent<BoxCollider>();
             GameBoot.RunUntil(() => Flying().Length == 1, 40);
             var shot = Flying()[0];
-            shot.SendMessage("OnCollisionEnter", Contact(wall, shot.transform.position));
+            shot.SendMessage("OnCollisionEnter", Scene.Contact(wall, shot.transform.position));
             GameBoot.RunUntil(() => !shot.gameObject.activeInHierarchy, 20);
             GameBoot.RunUntil(() => shot.gameObject.activeInHierarchy, 60);
             var from = shot.transform.position;
@@ -148,7 +138,7 @@ namespace Tests.Npc
             Scene.Activate(shot.gameObject);
             var wall = Scene.Activate(Scene.Object("MarkerWall", null, new Vector3(0, 0, 2))).AddComponent<BoxCollider>();
             EngineLoop.RunFrames(5);
-            shot.SendMessage("OnCollisionEnter", Contact(wall, shot.transform.position));
+            shot.SendMessage("OnCollisionEnter", Scene.Contact(wall, shot.transform.position));
             EngineLoop.RunFrames(1);
             Assert.True(shot == null);
         }

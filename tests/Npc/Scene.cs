@@ -42,6 +42,16 @@ namespace Tests.Npc
             return go;
         }
     
+        // What the engine tells a body that runs into a solid collider at a point.
+        public static Collision Contact(Collider other, Vector3 point)
+        {
+            object contact = new ContactPoint();
+            Set(contact, "_point", point);
+            Set(contact, "_normal", Vector3.back);
+            return (Collision)System.Activator.CreateInstance(typeof(Collision), BindingFlags.Instance | BindingFlags.NonPublic,
+                null, new object[] { other, new[] { (ContactPoint)contact }, Vector3.zero }, null);
+        }
+
         // The player as a level holds it: body, controller with its default motor, tail swipe and visual rig.
         public static PlayerController Player(Vector3 position = default(Vector3), System.Action<GameObject> fit = null)
         {
