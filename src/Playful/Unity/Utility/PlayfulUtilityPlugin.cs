@@ -40,13 +40,18 @@ namespace Playful.Unity.Utility
             // level is ascending, filter to lower levels
             if (_nativeLogLevel <= NativeLogLevel.Log)
             {
-                // The context object is appended in brackets, and every message ends with a
-                // newline.
-                if (context != null)
-                    NativeConsoleLog( $"{msg} [{context}]\n" );
-                else
-                    NativeConsoleLog( $"{msg}\n" );
+                NativeConsoleLog( msg, context );
             }
+        }
+
+        private static void NativeConsoleLog( string msg, UnityEngine.Object context )
+        {
+            // The context object is appended in brackets, and every message ends with a
+            // newline.
+            if (context != null)
+                NativeConsoleLog( $"{msg} [{context}]\n" );
+            else
+                NativeConsoleLog( $"{msg}\n" );
         }
 
         public static void NativeLogWarning( string msg, UnityEngine.Object context = null )
@@ -54,7 +59,7 @@ namespace Playful.Unity.Utility
             if (_nativeLogLevel <= NativeLogLevel.Warn)
             {
                 string msgw = $"[Warn] {msg}";
-                NativeConsoleLog( context != null ? $"{msgw} [{context}]\n" : $"{msgw}\n" );
+                NativeConsoleLog( msgw, context );
             }
         }
 
@@ -63,7 +68,7 @@ namespace Playful.Unity.Utility
             if (_nativeLogLevel <= NativeLogLevel.Error)
             {
                 string msgw = $"[ERROR] {msg}";
-                NativeConsoleLog( context != null ? $"{msgw} [{context}]\n" : $"{msgw}\n" );
+                NativeConsoleLog( msgw, context );
             }
         }
 
@@ -72,7 +77,7 @@ namespace Playful.Unity.Utility
             if (_nativeLogLevel <= NativeLogLevel.Exception)
             {
                 string msgw = $"[**EXCEPTION**] {msg}";
-                NativeConsoleLog( context != null ? $"{msgw} [{context}]\n" : $"{msgw}\n" );
+                NativeConsoleLog( msgw, context );
             }
         }
 
