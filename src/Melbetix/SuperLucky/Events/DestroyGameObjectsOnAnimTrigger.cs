@@ -22,10 +22,10 @@ namespace Playful.SuperLucky.Events
             {
                 // Every array entry must be non-null. Each call adds another SelfDestruct to each
                 // object.
-                SelfDestruct desTemp = obj.AddComponent<SelfDestruct>();
-                desTemp.Delay = Delay;
-                desTemp.ScaleOut = ScaleOut;
-                desTemp.SelfDestructEffect = DestroyEffect;
+                SelfDestruct selfDestruct = obj.AddComponent<SelfDestruct>();
+                selfDestruct.Delay = Delay;
+                selfDestruct.ScaleOut = ScaleOut;
+                selfDestruct.SelfDestructEffect = DestroyEffect;
             }
         }
     }

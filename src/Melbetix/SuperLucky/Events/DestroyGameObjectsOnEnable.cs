@@ -14,12 +14,12 @@ namespace Playful.SuperLucky.Events
 
         private void Start()
         {
-            foreach (GameObject t_obj in DestroyTheseObjects)
+            foreach (GameObject target in DestroyTheseObjects)
             {
-                SelfDestruct desTemp = t_obj.AddComponent<SelfDestruct>();
-                desTemp.Delay = Delay;
-                desTemp.ScaleOut = ScaleOut;
-                desTemp.SelfDestructEffect = DestroyEffect;
+                SelfDestruct selfDestruct = target.AddComponent<SelfDestruct>();
+                selfDestruct.Delay = Delay;
+                selfDestruct.ScaleOut = ScaleOut;
+                selfDestruct.SelfDestructEffect = DestroyEffect;
             }
         }
     }

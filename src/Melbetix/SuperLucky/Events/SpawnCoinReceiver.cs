@@ -69,7 +69,7 @@ namespace Playful.SuperLucky.Events
         {
             // A count of zero or less spawns nothing. All rewards share one spot and this
             // receiver's rotation.
-            for (int t_i = 0; t_i < e.Count; t_i++)
+            for (int i = 0; i < e.Count; i++)
             {
                 SpawnReward(e.Reward, e.SourcePosition, transform.rotation);
             }

@@ -83,9 +83,9 @@ namespace Playful.SuperLucky.Events
             _target = newTarget;
         }
 
-        public void SetObjectToMove(Transform _newObject)
+        public void SetObjectToMove(Transform newObject)
         {
-            _objectToMove = _newObject;
+            _objectToMove = newObject;
         }
 
         public void SetTweenTime(float newTime)
