@@ -336,10 +336,10 @@ namespace Playful.Unity.Events
 			//Because DisableOnStart can apparently turn your objects off even if the stem is on, we need to make sure we aren't turning things off that we don't want turned off.
 			if (ObjectToEnable != null && ObjectToEnable.activeSelf)
 				{
-					DisableOnStart dos = ObjectToEnable.GetComponent<DisableOnStart>();
-					if (dos != null)
+					DisableOnStart disableOnStart = ObjectToEnable.GetComponent<DisableOnStart>();
+					if (disableOnStart != null)
 					{
-						dos.enabled = false;
+						disableOnStart.enabled = false;
 					}
 				}
 
@@ -761,10 +761,10 @@ namespace Playful.Unity.Events
 				//Because DisableOnStart can apparently turn your objects off even if the stem is on, we need to make sure we aren't turning things off that we don't want turned off.
 				if (_objectToEnable != null && _objectToEnable.activeSelf)
 				{
-					DisableOnStart dos = _objectToEnable.GetComponent<DisableOnStart>();
-					if(dos != null)
+					DisableOnStart disableOnStart = _objectToEnable.GetComponent<DisableOnStart>();
+					if(disableOnStart != null)
 					{
-						dos.enabled = false;
+						disableOnStart.enabled = false;
 					}
 				}
 			}

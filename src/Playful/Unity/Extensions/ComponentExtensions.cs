@@ -137,10 +137,10 @@ namespace Playful.Unity.Extensions
                 if (typeof(Component).IsAssignableFrom(fields[i].FieldType))
                 {
                     // Component
-                    var component2 = fields[i].GetValue(obj) as Component;
-                    if (component2 != null)
+                    var referencedComponent = fields[i].GetValue(obj) as Component;
+                    if (referencedComponent != null)
                     {
-                        referenceList.Add(component2);
+                        referenceList.Add(referencedComponent);
                     }
                 }
                 else if (typeof(GameObject).IsAssignableFrom(fields[i].FieldType))
@@ -155,26 +155,26 @@ namespace Playful.Unity.Extensions
                 else if (fields[i].FieldType.IsArray)
                 {
                     // Array type field (could be any array)
-                    var array = fields[i].GetValue(obj) as object[];
-                    if (array == null)
+                    var elements = fields[i].GetValue(obj) as object[];
+                    if (elements == null)
                         continue;
 
-                    for (var n = 0; n < array.Length; n++)
+                    for (var n = 0; n < elements.Length; n++)
                     {
-                        var value = array[n] as Component;
+                        var value = elements[n] as Component;
                         if (value != null)
                         {
                             referenceList.Add(value);
                         }
-                        else if (array[n] as GameObject != null)
+                        else if (elements[n] as GameObject != null)
                         {
-                            referenceList.Add((GameObject)array[n]);
+                            referenceList.Add((GameObject)elements[n]);
                         }
                         else
                         {
                             // Other non-Component elements are traversed rather
                             // than added. Null elements return at once.
-                            FindAllReferences(array[n], referenceList, scannedObjects);
+                            FindAllReferences(elements[n], referenceList, scannedObjects);
                         }
                     }
                 }

@@ -1161,10 +1161,10 @@ namespace Playful.Unity.Storage
          var selfDestructs = result.GetComponentsInChildren<SelfDestruct>(true);
          for (var i = 0; i < selfDestructs.Length; ++i)
          {
-            var ds = selfDestructs[i];
-            if (ds.IsPooled)
+            var selfDestruct = selfDestructs[i];
+            if (selfDestruct.IsPooled)
             {
-               ds.gameObject.SetActive(true);
+               selfDestruct.gameObject.SetActive(true);
             }
          }
 
