@@ -141,16 +141,16 @@ namespace Playful.SuperLucky.QuestSystem
             // null and restores as empty.
             var activated = _currentState == State.Activated;
 
-            string tempObject = activated ? _activatedId : null;
-            stream.Serialize(ref tempObject);
+            string storedActivatedId = activated ? _activatedId : null;
+            stream.Serialize(ref storedActivatedId);
 
             // For checkpoints, execute function calls and return, to prevent
             // CheckpointResettable from blowing it out.
-            if (!stream.IsWriting && !string.IsNullOrEmpty(tempObject))
+            if (!stream.IsWriting && !string.IsNullOrEmpty(storedActivatedId))
             {
                 // On read the restored id is adopted before SetCurrentState so the +1 quest event
                 // carries it.
-                _activatedId = tempObject;
+                _activatedId = storedActivatedId;
 
                 // Nulling triggerables stops any later activation from re-toggling
                 // SharedTriggerables after a restore.

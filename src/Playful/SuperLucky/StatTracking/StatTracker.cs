@@ -218,11 +218,11 @@ namespace Playful.SuperLucky.StatTracking {
         // Moves every event up one tier; Level is the last real tier, so graduating Level does
         // nothing.
         if (permanenceInt >= (int)Permanence.Max) { return; }
-        Permanence newP = (Permanence)(permanenceInt + 1);
-        if (newP == Permanence.Max) { return; }
+        Permanence nextPermanence = (Permanence)(permanenceInt + 1);
+        if (nextPermanence == Permanence.Max) { return; }
 
         List<IStatEvent> list = _storage[p];
-        List<IStatEvent> target = _storage[newP];
+        List<IStatEvent> target = _storage[nextPermanence];
         target.AddRange(list);
         list.Clear();
       }

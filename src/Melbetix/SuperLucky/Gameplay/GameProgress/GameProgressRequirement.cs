@@ -151,11 +151,11 @@ namespace Playful.SuperLucky.Gameplay.GameProgress {
 				triggered = ChapterIsUnlocked == isUnlocked;
 				break;
 			case GameProgressRequirementType.ShamrockPercentage:
-				var worldMap2 = TypeRegistry.Resolve<IWorldMapManager>();
-				if(worldMap2 != null) {
+				var regionWorldMap = TypeRegistry.Resolve<IWorldMapManager>();
+				if(regionWorldMap != null) {
 					// Compared against the raw 0-100 ShamrockPercentage, so the region progress is
 					// read as a percentage.
-					triggered = worldMap2.GetRegionShamrockCompletedProgress(RegionName) >= ShamrockPercentage;
+					triggered = regionWorldMap.GetRegionShamrockCompletedProgress(RegionName) >= ShamrockPercentage;
 				}
 				break;
 			case GameProgressRequirementType.CollectedShamrock:
@@ -169,11 +169,11 @@ namespace Playful.SuperLucky.Gameplay.GameProgress {
 				}
 				break;
 			case GameProgressRequirementType.TotalGameShamrockPercentage:
-				var worldMap3 = TypeRegistry.Resolve<IWorldMapManager>();
-				if(worldMap3 != null) {
+				var gameWorldMap = TypeRegistry.Resolve<IWorldMapManager>();
+				if(gameWorldMap != null) {
 					// Example: 45 of 180 collected gives 0.25, which meets a ShamrockPercentage of
 					// 25. A total of zero makes the ratio NaN or infinity rather than throwing.
-					triggered = ((float)worldMap3.GetGameCollectedShamrockCount() / (float)worldMap3.GetGameTotalShamrockCount()) >= (ShamrockPercentage/100f);
+					triggered = ((float)gameWorldMap.GetGameCollectedShamrockCount() / (float)gameWorldMap.GetGameTotalShamrockCount()) >= (ShamrockPercentage/100f);
 				}
 				break;
 			default:
