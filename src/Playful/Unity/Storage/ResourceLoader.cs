@@ -116,8 +116,7 @@ namespace Playful.Unity.Storage
          {
             get
             {
-               var output = Path.Combine(UnityEngine.AssetBundles.Utility.GetAssetBundlesPath(), BundleName);
-               return output;
+               return Path.Combine(UnityEngine.AssetBundles.Utility.GetAssetBundlesPath(), BundleName);
             }
          }
 
@@ -279,14 +278,12 @@ namespace Playful.Unity.Storage
       public static string GetLevelBaseName(string levelName)
       {
          // For example, "Levels/Forest.unity" becomes "forest", and its bundle is "scenes-forest".
-         var output = Path.GetFileNameWithoutExtension(levelName).ToLowerInvariant();
-         return output;
+         return Path.GetFileNameWithoutExtension(levelName).ToLowerInvariant();
       }
 
       public static string GetLevelBundleName(string levelBaseName)
       {
-         var output = SceneBundlePrefix + levelBaseName;
-         return output;
+         return SceneBundlePrefix + levelBaseName;
       }
 
       ///<summary>

@@ -114,8 +114,7 @@ namespace Playful.SuperLucky.Storage.FileSystem {
       string realPath = Path.Combine(_basePath ?? string.Empty, localPath);
       try {
         // The caller owns the returned stream and must dispose it; null means the open failed.
-        Stream result = new FileStream(realPath, FileMode.Open, FileAccess.Read);
-        return result;
+        return new FileStream(realPath, FileMode.Open, FileAccess.Read);
       } catch (Exception e) {
         DebugPlayful.LogError("Caught exception when calling FileStorageManager.ReadLocalSynchronous");
         DebugPlayful.LogException(e);
