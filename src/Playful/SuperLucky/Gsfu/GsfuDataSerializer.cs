@@ -188,7 +188,7 @@ namespace Playful.SuperLucky.Gsfu
                 if (_instance != null) return _instance;
                 
                 GameObject g = UnityEngine.Object.Instantiate(ResourceLoader.Load("Prefabs/GsfuData")) as GameObject;
-                return g.GetComponent<GsfuDataSerializer>() as GsfuDataSerializer;
+                return g.GetComponent<GsfuDataSerializer>();
             }
             
             set { _instance = value; }
