@@ -18,11 +18,11 @@ namespace Playful.SuperLucky.Events
         /// </summary>
         private void SelfDestructGameObjectsOnAnimTrigger()
         {
-            foreach (GameObject obj in DestroyTheseObjects)
+            foreach (GameObject target in DestroyTheseObjects)
             {
                 // Every array entry must be non-null. Each call adds another SelfDestruct to each
                 // object.
-                SelfDestruct selfDestruct = obj.AddComponent<SelfDestruct>();
+                SelfDestruct selfDestruct = target.AddComponent<SelfDestruct>();
                 selfDestruct.Delay = Delay;
                 selfDestruct.ScaleOut = ScaleOut;
                 selfDestruct.SelfDestructEffect = DestroyEffect;

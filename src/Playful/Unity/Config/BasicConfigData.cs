@@ -78,10 +78,10 @@ namespace Playful.Unity.Config
 			if (json == null)
 				return false;
 
-			JSONClass obj = json as JSONClass;
-			if (obj == null)
+			JSONClass jsonObject = json as JSONClass;
+			if (jsonObject == null)
 				return false;
-			foreach (KeyValuePair<string, JSONNode> kvp in obj)
+			foreach (KeyValuePair<string, JSONNode> kvp in jsonObject)
 			{
 				InternalSet(kvp.Key, (string) kvp.Value, true);
 			}

@@ -71,11 +71,11 @@ namespace Playful.Unity.Config
 			if (json == null)
 				return;
 
-			JSONClass obj = json as JSONClass;
-			if (obj == null)
+			JSONClass jsonObject = json as JSONClass;
+			if (jsonObject == null)
 				return;
 			// Entries are read but not stored, so the loaded file leaves the tables unchanged.
-			foreach (KeyValuePair<string, JSONNode> kvp in obj)
+			foreach (KeyValuePair<string, JSONNode> kvp in jsonObject)
 			{
 			}
 		}

@@ -451,8 +451,8 @@ namespace Playful.Unity.Events
 
             var listener = GetListenerTransform();
 
-            var obj = _targetGameObject != null ? _targetGameObject : this._parent;
-            if (obj == null)
+            var target = _targetGameObject != null ? _targetGameObject : this._parent;
+            if (target == null)
             {
                 audioObject = null;
                 return;
@@ -461,11 +461,11 @@ namespace Playful.Unity.Events
             // UI objects under a RectTransform skip the distance check, since their positions are
             // in canvas space rather than world space. When no listener is found the check is
             // skipped too, so the sound still plays.
-            if (!(obj.transform is RectTransform))
+            if (!(target.transform is RectTransform))
             {
                 if (listener != null)
                 {
-                    if ((listener.position - obj.transform.position).sqrMagnitude > rangeLimit)
+                    if ((listener.position - target.transform.position).sqrMagnitude > rangeLimit)
                     {
                         audioObject = null;
                         return;
@@ -475,7 +475,7 @@ namespace Playful.Unity.Events
 
             // An inactive target never posts a sound, and audioObject is set to null on every
             // early return so the caller's stored handle is cleared.
-            if (!obj.activeInHierarchy)
+            if (!target.activeInHierarchy)
             {
                 audioObject = null;
                 return;
@@ -483,11 +483,11 @@ namespace Playful.Unity.Events
 
             if (playAttached)
             {
-                PlayfulAudio.PostEventAttached(soundName, obj.transform, out audioObject);
+                PlayfulAudio.PostEventAttached(soundName, target.transform, out audioObject);
             }
             else
             {
-                PlayfulAudio.PostEventAt(soundName, obj.transform.position, out audioObject);
+                PlayfulAudio.PostEventAt(soundName, target.transform.position, out audioObject);
             }
         }
 
@@ -862,11 +862,11 @@ namespace Playful.Unity.Events
         {
             // This falls back to the parent when no target is set. A Stop play type only stops
             // trauma, and the length, profile and range are not used.
-            var obj = _targetGameObject != null ? _targetGameObject : this._parent;
+            var target = _targetGameObject != null ? _targetGameObject : this._parent;
 
             if (_traumaPlayType == TraumaUtility.TraumaPlayType.Stop)
             {
-                TraumaUtility.StopTrauma(obj.transform);
+                TraumaUtility.StopTrauma(target.transform);
                 return;
             }
 
@@ -874,11 +874,11 @@ namespace Playful.Unity.Events
             // its current position.
             if (_playAttached)
             {
-                TraumaUtility.ApplyTrauma(_traumaProfile, _traumaLength, obj.transform, _traumaAttenuationRange);
+                TraumaUtility.ApplyTrauma(_traumaProfile, _traumaLength, target.transform, _traumaAttenuationRange);
             }
             else
             {
-                TraumaUtility.ApplyTrauma(_traumaProfile, _traumaLength, obj.transform.position, _traumaAttenuationRange);
+                TraumaUtility.ApplyTrauma(_traumaProfile, _traumaLength, target.transform.position, _traumaAttenuationRange);
             }
         }
 
