@@ -90,20 +90,20 @@ namespace Playful.SuperLucky.Rewards
                 isPlaceholder = true;
             }
 
-            GameObject obj = Instantiate(prefab);
+            GameObject rewardObject = Instantiate(prefab);
 
             // The placeholder has no reward baked in, so its item, present ID and label text are
             // filled in here.
             if (isPlaceholder)
             {
-                obj.GetComponent<RewardItem>().Info = this._rewardItemInfo;
-                obj.GetComponent<PresentRewardController>().PresentID = rewardInfo.ItemName;
-                obj.GetComponentInChildren<TextMeshPro>().text = rewardInfo.ItemName;
+                rewardObject.GetComponent<RewardItem>().Info = this._rewardItemInfo;
+                rewardObject.GetComponent<PresentRewardController>().PresentID = rewardInfo.ItemName;
+                rewardObject.GetComponentInChildren<TextMeshPro>().text = rewardInfo.ItemName;
             }
 
-            obj.GetComponent<RewardItem>().DispenseReward(count);
+            rewardObject.GetComponent<RewardItem>().DispenseReward(count);
 
-            return obj;
+            return rewardObject;
         }
 
         /// <summary>

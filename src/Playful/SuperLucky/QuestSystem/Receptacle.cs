@@ -159,38 +159,38 @@ namespace Playful.SuperLucky.QuestSystem
 
                 for (int i = 0; i < ObjectsToDisableOnDeserialize.Count; ++i)
                 {
-                    var obj = ObjectsToDisableOnDeserialize[i];
-                    if (obj == null)
+                    var target = ObjectsToDisableOnDeserialize[i];
+                    if (target == null)
                     {
                         continue;
                     }
-                    obj.SetActive(false);
+                    target.SetActive(false);
                 }
 
                 for (int i = 0; i < ObjectsToEnableButNotMessWithOnDeserialize.Count; ++i)
                 {
-                    var obj = ObjectsToEnableButNotMessWithOnDeserialize[i];
-                    if (obj == null)
+                    var target = ObjectsToEnableButNotMessWithOnDeserialize[i];
+                    if (target == null)
                     {
                         continue;
                     }
-                    obj.SetActive(true);
+                    target.SetActive(true);
                 }
 
                 for (int i = 0; i < ObjectsToEnableOnDeserialize.Count; ++i)
                 {
-                    var obj = ObjectsToEnableOnDeserialize[i];
-                    if (obj == null)
+                    var target = ObjectsToEnableOnDeserialize[i];
+                    if (target == null)
                     {
                         continue;
                     }
 
-                    var triggerable = obj.GetComponent<SharedTriggerable>();
+                    var triggerable = target.GetComponent<SharedTriggerable>();
                     if (triggerable != null)
                     {
                         triggerable.enabled = false;
                     }
-                    obj.SetActive(true);
+                    target.SetActive(true);
                 }
 
                 // Disabling stops Update, so a restored receptacle cannot detect removal or accept

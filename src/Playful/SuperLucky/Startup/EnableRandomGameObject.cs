@@ -31,12 +31,12 @@ namespace Playful.SuperLucky.Startup
             if (_enableChoices.Count > 0)
             {
                 int index = Random.Range(0, _enableChoices.Count);
-                var obj = _enableChoices[index];
-                if (obj != null)
+                var choice = _enableChoices[index];
+                if (choice != null)
                 {
-                    obj.SetActive(true);
-                    _enableChoices.Remove(obj);
-                    _usedObjects.Add(obj);
+                    choice.SetActive(true);
+                    _enableChoices.Remove(choice);
+                    _usedObjects.Add(choice);
                 }
             }
 
@@ -53,9 +53,9 @@ namespace Playful.SuperLucky.Startup
             // Walks backwards because entries are removed while looping.
             for (int i = _usedObjects.Count - 1; i >= 0; i--)
             {
-                var obj = _usedObjects[i];
-                _usedObjects.Remove(obj);
-                _enableChoices.Add(obj);
+                var choice = _usedObjects[i];
+                _usedObjects.Remove(choice);
+                _enableChoices.Add(choice);
             }
         }
     }

@@ -1098,9 +1098,9 @@ namespace Playful.Unity.Storage
          return result;
       }
 
-      private static void ReturnVfx(GameObject prefab, GameObject obj)
+      private static void ReturnVfx(GameObject prefab, GameObject instance)
       {
-          PrefabPooler.Instance.ReturnPooledPrefab(prefab, obj);
+          PrefabPooler.Instance.ReturnPooledPrefab(prefab, instance);
       }
 
       private static void ResetVfx(GameObject go, bool isChild)

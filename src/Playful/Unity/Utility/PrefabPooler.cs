@@ -71,8 +71,8 @@ namespace Playful.Unity.Utility
         {
             if (_temporaryRoot == null)
             {
-                GameObject obj = new GameObject("PrefabPoolerSceneObject");
-                _temporaryRoot = obj.transform;
+                GameObject root = new GameObject("PrefabPoolerSceneObject");
+                _temporaryRoot = root.transform;
             }
         }
 
@@ -101,9 +101,9 @@ namespace Playful.Unity.Utility
 
             Func<GameObject> createNewObj = () =>
             {
-                var obj = createFunction(prefab);
-                SetupPrefabInstance(obj);
-                return obj;
+                var instance = createFunction(prefab);
+                SetupPrefabInstance(instance);
+                return instance;
             };
 
             Action<GameObject> cleanupObj = (go) => {
@@ -126,14 +126,14 @@ namespace Playful.Unity.Utility
             ObjectPool<GameObject> pool = null;
             if (_projectilePools.TryGetValue(index, out pool))
             {
-                var obj = pool.GetObject();
+                var instance = pool.GetObject();
                 // Spawned instances sit under the scene root, so ones still active when the scene
                 // unloads go with it.
-                obj.gameObject.SetActive(true);
-                obj.transform.parent = _temporaryRoot; //(p) as prefabs are globally referenced, not scene-qualified
-                obj.transform.position = position;
-                obj.transform.rotation = rotation;
-                return obj;
+                instance.gameObject.SetActive(true);
+                instance.transform.parent = _temporaryRoot; //(p) as prefabs are globally referenced, not scene-qualified
+                instance.transform.position = position;
+                instance.transform.rotation = rotation;
+                return instance;
             }
             // Unregistered prefabs return null, so callers must check the result.
             return null;
