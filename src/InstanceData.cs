@@ -16,14 +16,14 @@ public class InstanceData : MonoBehaviour {
 	// Each T is only instanced once
 	private Dictionary<Type, object> _instancesByType = new Dictionary<Type, object>();
 	private T GetInternal<T>() where T : class {
-		object val;
-		if (!_instancesByType.TryGetValue(typeof(T), out val)) {
+		object instance;
+		if (!_instancesByType.TryGetValue(typeof(T), out instance)) {
 			// T needs a public parameterless constructor. One shared instance is made per type and
 			// kept for the object's lifetime.
-			val = Activator.CreateInstance<T>();
-			_instancesByType[typeof(T)] = val;
+			instance = Activator.CreateInstance<T>();
+			_instancesByType[typeof(T)] = instance;
 		}
-		return (T)val;
+		return (T)instance;
 	}
 
 	public static T Get<T>() where T : class {

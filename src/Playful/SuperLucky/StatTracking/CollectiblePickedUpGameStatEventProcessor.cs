@@ -67,9 +67,9 @@ namespace Playful.SuperLucky.StatTracking
 
                 // Telemetry fires for every pickup, including repeat shamrocks that updated no
                 // stats.
-                var evnt = new TelemetryClientWrapper.ItemCollectedEvent();
-                evnt.SetValues(asPickedUp.Type.ToString(), id);
-                TelemetryClientWrapper.FireEvent( evnt );
+                var collectedEvent = new TelemetryClientWrapper.ItemCollectedEvent();
+                collectedEvent.SetValues(asPickedUp.Type.ToString(), id);
+                TelemetryClientWrapper.FireEvent( collectedEvent );
             }
         }
     }

@@ -28,9 +28,9 @@ namespace Playful.SuperLucky.StatTracking
                 var globalKeyStr = GetGlobalKey(asPlatformEnemyAchievement) + "." + sequencePrefix;
                 Tracker.UpdateStat(globalKeyStr, asPlatformEnemyAchievement.Count, RecordStatManager.StatStorage.UpdateType.Sum);
 
-                var evnt = new TelemetryClientWrapper.ItemCollectedEvent();
-                evnt.SetValues(sequencePrefix, id);
-                TelemetryClientWrapper.FireEvent( evnt );
+                var collectedEvent = new TelemetryClientWrapper.ItemCollectedEvent();
+                collectedEvent.SetValues(sequencePrefix, id);
+                TelemetryClientWrapper.FireEvent( collectedEvent );
             }
         }
     }

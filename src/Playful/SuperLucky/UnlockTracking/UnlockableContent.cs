@@ -142,10 +142,10 @@ namespace Playful.SuperLucky.UnlockTracking
 
             if (stream.IsWriting)
             {
-                foreach (string t in _unlockSeenEntries)
+                foreach (string seenEntry in _unlockSeenEntries)
                 {
-                    string str = t;
-                    stream.Serialize(ref str);
+                    string entry = seenEntry;
+                    stream.Serialize(ref entry);
                 }
             }
             else
@@ -154,9 +154,9 @@ namespace Playful.SuperLucky.UnlockTracking
                 ClearSaveState();
                 for (int i = 0; i < count; ++i)
                 {
-                    string str = null;
-                    stream.Serialize(ref str);
-                    _unlockSeenEntries.Add(str);
+                    string entry = null;
+                    stream.Serialize(ref entry);
+                    _unlockSeenEntries.Add(entry);
                 }
             }
         }
