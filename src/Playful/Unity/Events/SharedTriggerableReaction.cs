@@ -495,20 +495,20 @@ namespace Playful.Unity.Events
         {
             // A stored handle counts as this reaction's sound only if its event name still matches
             // the configured name. A handle reused for a different event is ignored here.
-            bool audioObjectPlayEventEqualsActivatriggerableEvent = (_playSound != null && _playSound.EventName == _playSoundName);
-            bool audioObjectLoopEventEqualsActivatriggerableEvent = (_loopSound != null && _loopSound.EventName == _loopSoundName);
+            bool playSoundMatchesName = (_playSound != null && _playSound.EventName == _playSoundName);
+            bool loopSoundMatchesName = (_loopSound != null && _loopSound.EventName == _loopSoundName);
             // The bare "_playSound &&" tests rely on the implicit bool conversion of the audio
             // object. This flag is computed once, before any Stop call, so the later check still
             // sees the state from before stopping.
-            bool anySoundHasBeenPlayedAndIsCurrentlyActive = (_playSound && _playSound.IsActive() && audioObjectPlayEventEqualsActivatriggerableEvent) || (_loopSound && _loopSound.IsActive() && audioObjectLoopEventEqualsActivatriggerableEvent);
+            bool anySoundHasBeenPlayedAndIsCurrentlyActive = (_playSound && _playSound.IsActive() && playSoundMatchesName) || (_loopSound && _loopSound.IsActive() && loopSoundMatchesName);
 
             // If a matching sound is still playing, both play and loop are faded out over
             // _stopFadeDuration, and the stop event is then posted.
             if (anySoundHasBeenPlayedAndIsCurrentlyActive)
             {
-                if (_playSound != null && _playSound.IsActive() && audioObjectPlayEventEqualsActivatriggerableEvent)
+                if (_playSound != null && _playSound.IsActive() && playSoundMatchesName)
                     _playSound.Stop(_stopFadeDuration);
-                if (_loopSound != null && _loopSound.IsActive() && audioObjectLoopEventEqualsActivatriggerableEvent)
+                if (_loopSound != null && _loopSound.IsActive() && loopSoundMatchesName)
                     _loopSound.Stop(_stopFadeDuration);
 
                 PlayAudio(_stopSoundName, out _stopSound, _playAttached);
