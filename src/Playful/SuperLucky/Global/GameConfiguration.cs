@@ -1333,7 +1333,7 @@ namespace Playful.SuperLucky.Global
         /// Stops any pending scene-loaded coroutine, and resets the signals, the session id and the
         /// particle registry for every scene that unloads.
         /// </summary>
-        void OnSceneUnloaded(Scene arg0)
+        void OnSceneUnloaded(Scene unloadedScene)
         {
             if (_triggerAllScenesLoadedCoroutine != null)
             {
