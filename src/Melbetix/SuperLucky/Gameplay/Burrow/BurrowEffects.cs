@@ -135,12 +135,12 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			{
 				SkinnedMeshRenderer npcRenderer = this._npcMudOverlayList[i].NPCRenderer;
 				Material[] instancedMaterials = this._npcMudOverlayList[i].InstancedMaterials;
-				float num = this._npcMudOverlayList[i].StartTime + 3f;
+				float fadeStartTime = this._npcMudOverlayList[i].StartTime + 3f;
 				// The entry is dropped once its fade is finished or its renderer or materials are
 				// gone. The shader keyword is switched off and the instanced materials are handed
 				// back before removal. The list is walked backwards so RemoveAt does not skip the
 				// next entry.
-				if (instancedMaterials == null || npcRenderer == null || Time.time > num + BurrowEffects._mudOverlayFadeLength)
+				if (instancedMaterials == null || npcRenderer == null || Time.time > fadeStartTime + BurrowEffects._mudOverlayFadeLength)
 				{
 					if (instancedMaterials != null)
 					{
@@ -174,10 +174,10 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 							// _mudOverlayFadeLength. For example, 3.375 s after the splash it is 1
 							// - 0.375/0.75 = 0.5. At 3.75 s the entry is removed by the branch
 							// above.
-							float num2 = 1f - (Time.time - num) / BurrowEffects._mudOverlayFadeLength;
-							Vector4 vector = material2.GetVector(this._hashTiledOverlayParams);
-							vector.y = num2;
-							material2.SetVector(this._hashTiledOverlayParams, vector);
+							float overlayStrength = 1f - (Time.time - fadeStartTime) / BurrowEffects._mudOverlayFadeLength;
+							Vector4 overlayParams = material2.GetVector(this._hashTiledOverlayParams);
+							overlayParams.y = overlayStrength;
+							material2.SetVector(this._hashTiledOverlayParams, overlayParams);
 						}
 					}
 				}
@@ -190,19 +190,19 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			// s=1. Speed multiplier runs from 0.65 to 1.25 over the same range. Lifetime
 			// multiplier is 1-s with a floor of 0.2. For example, at s=1 dirt emits 3*2.65 = 7.95,
 			// and both dirt and rocks live 0.7*0.2 = 0.14.
-			float num = 0.65f + 2f * this._normalizedBurrowSpeed;
-			float num2 = 0.65f + 0.6f * this._normalizedBurrowSpeed;
-			float num3 = Mathf.Max(1f - this._normalizedBurrowSpeed, 0.2f);
+			float emissionScale = 0.65f + 2f * this._normalizedBurrowSpeed;
+			float speedScale = 0.65f + 0.6f * this._normalizedBurrowSpeed;
+			float lifetimeScale = Mathf.Max(1f - this._normalizedBurrowSpeed, 0.2f);
 			if (this._dirtChild != null)
 			{
-				this._dirtMain.startSpeedMultiplier = this._dirtMainSpeedMax * num2;
-				this._dirtMain.startLifetimeMultiplier = 0.7f * num3;
-				this._dirtEmit.rateOverTimeMultiplier = 3f * num;
+				this._dirtMain.startSpeedMultiplier = this._dirtMainSpeedMax * speedScale;
+				this._dirtMain.startLifetimeMultiplier = 0.7f * lifetimeScale;
+				this._dirtEmit.rateOverTimeMultiplier = 3f * emissionScale;
 			}
 			if (this._rockChild != null)
 			{
-				this._rockMain.startSpeedMultiplier = this._rockMainSpeedMax * num2;
-				this._rockMain.startLifetimeMultiplier = 0.7f * num3;
+				this._rockMain.startSpeedMultiplier = this._rockMainSpeedMax * speedScale;
+				this._rockMain.startLifetimeMultiplier = 0.7f * lifetimeScale;
 			}
 		}
 
@@ -214,11 +214,11 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 				// current horizontal velocity. The sign alone picks which of the two spray arcs
 				// plays.
 				float y = Vector3.Cross(PlayerController.Instance.GetXZVelocity().normalized, PlayerController.Instance.Input.WorldSpaceInput.normalized).y;
-				bool flag = y > 0f;
-				bool active = isWideTurning && flag;
-				bool active2 = isWideTurning && !flag;
-				this.UpdateMudSprayParticleModules(this._mudSprayMainLeft, this._mudSprayEmitLeft, active || PlayerBurrowMotor.HasSpeedOverride);
-				this.UpdateMudSprayParticleModules(this._mudSprayMainRight, this._mudSprayEmitRight, active2 || PlayerBurrowMotor.HasSpeedOverride);
+				bool turningRight = y > 0f;
+				bool leftSprayActive = isWideTurning && turningRight;
+				bool rightSprayActive = isWideTurning && !turningRight;
+				this.UpdateMudSprayParticleModules(this._mudSprayMainLeft, this._mudSprayEmitLeft, leftSprayActive || PlayerBurrowMotor.HasSpeedOverride);
+				this.UpdateMudSprayParticleModules(this._mudSprayMainRight, this._mudSprayEmitRight, rightSprayActive || PlayerBurrowMotor.HasSpeedOverride);
 				if (!string.IsNullOrEmpty(this._mudDecalEffectName) && this._mudSprayEnabled)
 				{
 					// A new turn splash is queued only when the queue is empty, the turn is sharp
@@ -235,12 +235,12 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 								// The three rays aim to one side of the player: angled back,
 								// angled forward, and angled up by 0.2. The origin sits 1 to 1.5
 								// units above the player, with the extra height random.
-								Vector3 vector = (!flag) ? base.transform.right : (-base.transform.right);
-								Vector3 normalized = (vector - forward * d).normalized;
-								Vector3 normalized2 = (vector + forward * d).normalized;
-								Vector3 normalized3 = (vector + Vector3.up * d).normalized;
+								Vector3 sideDirection = (!turningRight) ? base.transform.right : (-base.transform.right);
+								Vector3 backTrace = (sideDirection - forward * d).normalized;
+								Vector3 forwardTrace = (sideDirection + forward * d).normalized;
+								Vector3 upTrace = (sideDirection + Vector3.up * d).normalized;
 								Vector3 a = new Vector3(0f, 1f + UnityEngine.Random.value * 0.5f, 0f);
-								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + a, 5f, normalized, normalized2, normalized3);
+								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + a, 5f, backTrace, forwardTrace, upTrace);
 								this._mudDecalRequests.Enqueue(item);
 							}
 						}
@@ -306,13 +306,13 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			{
 				this._curMudDecalRequest.NumSuccessfulTraces++;
 				Transform transform = raycastHit.transform;
-				SkinnedMeshRenderer componentInChildren = transform.GetComponentInChildren<SkinnedMeshRenderer>();
-				if (componentInChildren != null)
+				SkinnedMeshRenderer hitRenderer = transform.GetComponentInChildren<SkinnedMeshRenderer>();
+				if (hitRenderer != null)
 				{
-					bool flag = false;
+					bool recentlySplashed = false;
 					for (int i = 0; i < this._npcMudOverlayList.Count; i++)
 					{
-						if (this._npcMudOverlayList[i].NPCRenderer == componentInChildren)
+						if (this._npcMudOverlayList[i].NPCRenderer == hitRenderer)
 						{
 							// A renderer splashed less than 0.5 s ago is ignored. An older entry
 							// is taken out of the list so a new overlay, with its fade timer
@@ -322,18 +322,18 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 								this._npcMudOverlayList.RemoveAt(i);
 								break;
 							}
-							flag = true;
+							recentlySplashed = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!recentlySplashed)
 					{
-						Material[] array = MaterialInstanceController.RequestInstancedMaterials(this, componentInChildren);
-						if (array != null)
+						Material[] instancedMaterials = MaterialInstanceController.RequestInstancedMaterials(this, hitRenderer);
+						if (instancedMaterials != null)
 						{
-							for (int j = 0; j < array.Length; j++)
+							for (int j = 0; j < instancedMaterials.Length; j++)
 							{
-								Material material = array[j];
+								Material material = instancedMaterials[j];
 								if (!(material == null))
 								{
 									if (material.shader.name.Contains("Playful/Character"))
@@ -347,17 +347,17 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 							BurrowEffects.NPCMudOverlay item = new BurrowEffects.NPCMudOverlay
 							{
 								StartTime = Time.time,
-								NPCRenderer = componentInChildren,
-								InstancedMaterials = array
+								NPCRenderer = hitRenderer,
+								InstancedMaterials = instancedMaterials
 							};
 							this._npcMudOverlayList.Add(item);
 						}
 						if (!string.IsNullOrEmpty(this._npcMudSplashAnimTrigger))
 						{
-							Animator componentInChildren2 = transform.GetComponentInChildren<Animator>();
-							if (componentInChildren2 != null)
+							Animator hitAnimator = transform.GetComponentInChildren<Animator>();
+							if (hitAnimator != null)
 							{
-								componentInChildren2.SetTrigger(this._npcMudSplashAnimTrigger);
+								hitAnimator.SetTrigger(this._npcMudSplashAnimTrigger);
 							}
 						}
 						// A hit on a character applies the overlay and the animation trigger
@@ -382,11 +382,11 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 						// The decal's up axis points into the surface. It gets a random spin about
 						// the surface normal and a uniform scale between the two serialized
 						// limits.
-						Vector3 vector = -raycastHit.normal;
-						Vector3 a = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), vector) * Vector3.Cross(vector, Vector3.up).normalized;
-						gameObject.transform.rotation = Quaternion.LookRotation(a, vector);
-						float num = UnityEngine.Random.Range(this._minDecalScaleVariation, this._maxDecalScaleVariation);
-						gameObject.transform.localScale = new Vector3(num, num, num);
+						Vector3 surfaceInward = -raycastHit.normal;
+						Vector3 a = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), surfaceInward) * Vector3.Cross(surfaceInward, Vector3.up).normalized;
+						gameObject.transform.rotation = Quaternion.LookRotation(a, surfaceInward);
+						float scale = UnityEngine.Random.Range(this._minDecalScaleVariation, this._maxDecalScaleVariation);
+						gameObject.transform.localScale = new Vector3(scale, scale, scale);
 					}
 				}
 				this._lastMudDecalTime = Time.time;
@@ -395,26 +395,26 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 
 		private void UpdateMudSprayParticleModules(ParticleSystem.MainModule main, ParticleSystem.EmissionModule emit, bool isActive)
 		{
-			float num = this._normalizedBurrowSpeed * this._mudSprayMainSpeedMax;
-			float num2 = this._normalizedBurrowSpeed * 33f;
-			float num3 = this._mudSprayMainSpeedMax;
-			float num4 = 33f;
+			float targetSpeed = this._normalizedBurrowSpeed * this._mudSprayMainSpeedMax;
+			float targetEmission = this._normalizedBurrowSpeed * 33f;
+			float speedRate = this._mudSprayMainSpeedMax;
+			float emitRate = 33f;
 			if (isActive)
 			{
-				num3 *= 10f;
-				num4 *= 10f;
+				speedRate *= 10f;
+				emitRate *= 10f;
 			}
 			else
 			{
-				num = 0f;
-				num2 = 0f;
+				targetSpeed = 0f;
+				targetEmission = 0f;
 			}
 			// Unity particle modules are handles, so writing through these by-value copies still
 			// changes the particle system. While active, the spray ramps toward its speed-scaled
 			// target ten times faster than its maximum per second. While inactive it falls toward
 			// 0 at the base rate, taking about 1 s to drop from full to nothing.
-			main.startSpeedMultiplier = Mathf.MoveTowards(main.startSpeed.constantMax, num, Time.deltaTime * num3);
-			emit.rateOverTimeMultiplier = Mathf.MoveTowards(emit.rateOverTimeMultiplier, num2, Time.deltaTime * num4);
+			main.startSpeedMultiplier = Mathf.MoveTowards(main.startSpeed.constantMax, targetSpeed, Time.deltaTime * speedRate);
+			emit.rateOverTimeMultiplier = Mathf.MoveTowards(emit.rateOverTimeMultiplier, targetEmission, Time.deltaTime * emitRate);
 		}
 
 		public void OnBurrowEnd()
@@ -470,20 +470,20 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 				return;
 			}
 			Vector3 a = new Vector3(0f, 1f, 0f);
-			Vector3 vector = base.transform.position + a;
-			Vector3 vector2 = new Vector3(-0.707f, 0f, 0.707f);
-			Vector3 vector3 = new Vector3(0f, 0f, 1f);
+			Vector3 traceOrigin = base.transform.position + a;
+			Vector3 previousTrace = new Vector3(-0.707f, 0f, 0.707f);
+			Vector3 currentTrace = new Vector3(0f, 0f, 1f);
 			Quaternion rotation = Quaternion.AngleAxis(45f, Vector3.up);
 			// Queues 8 requests spaced 45 degrees apart around the world up axis. Each request
 			// uses the previous, current and next direction, so neighbouring requests share rays.
 			// At one ray per frame, a full ring takes up to 24 frames.
 			for (int i = 0; i < 8; i++)
 			{
-				Vector3 trace = rotation * vector3;
-				BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(vector, 5f, vector2, trace, vector3);
+				Vector3 trace = rotation * currentTrace;
+				BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(traceOrigin, 5f, previousTrace, trace, currentTrace);
 				this._mudDecalRequests.Enqueue(item);
-				vector2 = vector3;
-				vector3 = trace;
+				previousTrace = currentTrace;
+				currentTrace = trace;
 			}
 		}
 
