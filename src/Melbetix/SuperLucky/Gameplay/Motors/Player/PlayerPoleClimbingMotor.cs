@@ -124,40 +124,40 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 			if (!(_timeSpentClimbing < _climbStateChangeCooldown) && base.Controller.NearbyPoles.Count > 0 && (base.Controller.NearbyPoles.Count != 1 || !(base.Controller.NearbyPoles[0] == base.Controller.ActivePole)))
 			{
 				ClimbingPole activePole = base.Controller.ActivePole;
-				Vector2 vector = base.Controller.Input.RawInput;
-				Vector3 vector2 = vector;
+				Vector2 rawInput = base.Controller.Input.RawInput;
+				Vector3 climbDirection = rawInput;
 				// Input is turned into the pole's frame, so stick up moves along the anchor's up
 				// axis.
-				vector2 = Quaternion.LookRotation(activePole.StartAnchor.forward) * vector2;
+				climbDirection = Quaternion.LookRotation(activePole.StartAnchor.forward) * climbDirection;
 				float d = _climbSpeed * Time.deltaTime;
-				Vector3 vector3 = activePole.transform.TransformPoint(_localPolePosition);
-				Vector3 position = vector3 + vector2 * d;
+				Vector3 polePosition = activePole.transform.TransformPoint(_localPolePosition);
+				Vector3 position = polePosition + climbDirection * d;
 				// Probes twice the step ahead, so a neighbouring pole wins slightly before the
 				// hero would actually reach it.
-				Vector3 vector4 = vector3 + vector2 * d * 2f;
-				UnityEngine.Debug.DrawLine(base.transform.position, vector4, Color.blue);
-				Vector3 nearestPoint = activePole.GetNearestPoint(vector4);
-				float num = Vector3.SqrMagnitude(nearestPoint - vector4);
-				ClimbingPole climbingPole = activePole;
+				Vector3 probePoint = polePosition + climbDirection * d * 2f;
+				UnityEngine.Debug.DrawLine(base.transform.position, probePoint, Color.blue);
+				Vector3 nearestPoint = activePole.GetNearestPoint(probePoint);
+				float nearestDistanceSqr = Vector3.SqrMagnitude(nearestPoint - probePoint);
+				ClimbingPole nearestPole = activePole;
 				foreach (ClimbingPole nearbyPole in base.Controller.NearbyPoles)
 				{
-					Vector3 nearestPoint2 = nearbyPole.GetNearestPoint(vector4);
-					float num2 = Vector3.SqrMagnitude(nearestPoint2 - vector4);
+					Vector3 poleNearestPoint = nearbyPole.GetNearestPoint(probePoint);
+					float poleDistanceSqr = Vector3.SqrMagnitude(poleNearestPoint - probePoint);
 					// Strict less-than keeps the current pole on ties, avoiding flicker between
 					// equally close poles.
-					if (num2 < num)
+					if (poleDistanceSqr < nearestDistanceSqr)
 					{
-						num = num2;
-						climbingPole = nearbyPole;
+						nearestDistanceSqr = poleDistanceSqr;
+						nearestPole = nearbyPole;
 					}
 				}
-				if (climbingPole != activePole)
+				if (nearestPole != activePole)
 				{
 					// The new pole is entered at the one-step position, not the probe point, so
 					// the hero only moves one frame's distance.
-					Vector3 nearestPoint3 = climbingPole.GetNearestPoint(position);
-					base.Controller.EnterClimbingPole(climbingPole);
-					base.Controller.MovePosition(nearestPoint3, false);
+					Vector3 entryPoint = nearestPole.GetNearestPoint(position);
+					base.Controller.EnterClimbingPole(nearestPole);
+					base.Controller.MovePosition(entryPoint, false);
 				}
 			}
 		}
@@ -184,12 +184,12 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 				base.Controller.MarkAsLandedOnPole();
 				_localPolePosition = activePole.transform.InverseTransformPoint(base.transform.position);
 			}
-			Vector2 vector = base.Controller.Input.RawInput;
-			Vector3 vector2 = vector;
-			vector2 = Quaternion.LookRotation(activePole.StartAnchor.forward) * vector2;
+			Vector2 rawInput = base.Controller.Input.RawInput;
+			Vector3 climbDirection = rawInput;
+			climbDirection = Quaternion.LookRotation(activePole.StartAnchor.forward) * climbDirection;
 			float d = _climbSpeed * Time.deltaTime;
-			Vector3 vector3 = activePole.transform.TransformPoint(_localPolePosition);
-			Vector3 position = vector3 + vector2 * d;
+			Vector3 polePosition = activePole.transform.TransformPoint(_localPolePosition);
+			Vector3 position = polePosition + climbDirection * d;
 			// Ledge test only for poles with a vertical component whose next step would leave the
 			// pole's extent; flat poles and points never dismount this way.
 			_doLedgeTest = !activePole.IsPoint() && MathUtility.IsNotZero(activePole.StartAnchor.up.y) && activePole.IsProjectedPointOutsidePole(position);
@@ -201,13 +201,13 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 			{
 				_oldPositionLocal = activePole.transform.InverseTransformPoint(position);
 			}
-			Vector3 vector4 = activePole.transform.InverseTransformPoint(position);
-			float magnitude = (vector4 - _oldPositionLocal).magnitude;
+			Vector3 localPosition = activePole.transform.InverseTransformPoint(position);
+			float magnitude = (localPosition - _oldPositionLocal).magnitude;
 			// Animation speed is actual distance moved over the requested step: for example 0.035
 			// moved of a 0.07 step plays at half speed, and clamped at the pole end it drops to 0.
 			AnimSpeedOverride = magnitude / d;
-			_oldPositionLocal = vector4;
-			Controller.VisualController.SetClimbVector(vector.x, vector.y);
+			_oldPositionLocal = localPosition;
+			Controller.VisualController.SetClimbVector(rawInput.x, rawInput.y);
 			Controller.Velocity = Vector3.zero;
 			Controller.VisualController.SetLookForward(activePole.StartAnchor.forward);
 			Controller.SetTargetVelocity(Vector3.zero);
@@ -240,33 +240,33 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 					jumpVelocity.y = 0f;
 					Controller.ForceJumpWithVelocity(jumpVelocity + Vector3.up * PlayerController.CalculateJumpSpeed(_climbJumpHeight), PlayerJumpType.ClimbUp);
 				}
-				else if (vector2.y < -0.5f)
+				else if (climbDirection.y < -0.5f)
 				{
 					Controller.ReleaseXzLock();
 					Controller.ForceJumpWithVelocity(-base.transform.forward * 1.5f + base.transform.up * PlayerController.CalculateJumpSpeed(base.Controller.DoubleJumpHeight * 0.5f), PlayerJumpType.Double);
 				}
-				else if (vector2.y < 0.25f && Mathf.Abs(vector2.x) + Mathf.Abs(vector2.z) > 0.25f)
+				else if (climbDirection.y < 0.25f && Mathf.Abs(climbDirection.x) + Mathf.Abs(climbDirection.z) > 0.25f)
 				{
-					Vector3 vector5 = vector2 * base.Controller.ClimbHorizontalJumpSpeed;
-					vector5.y = PlayerController.CalculateJumpSpeed(_horizontalClimbJumpHeight);
-					Controller.ForceJumpWithVelocity(vector5, PlayerJumpType.ClimbHorizontal);
+					Vector3 sideJumpVelocity = climbDirection * base.Controller.ClimbHorizontalJumpSpeed;
+					sideJumpVelocity.y = PlayerController.CalculateJumpSpeed(_horizontalClimbJumpHeight);
+					Controller.ForceJumpWithVelocity(sideJumpVelocity, PlayerJumpType.ClimbHorizontal);
 				}
 				else
 				{
-					Vector3 vector6 = vector2;
-					vector6.y = 0f;
+					Vector3 horizontalJumpVelocity = climbDirection;
+					horizontalJumpVelocity.y = 0f;
 					// Threshold 0.25 on squared length means stick tilts under 0.5 jump straight
 					// up.
-					if (vector6.sqrMagnitude > 0.25f)
+					if (horizontalJumpVelocity.sqrMagnitude > 0.25f)
 					{
-						vector6.Normalize();
-						vector6 *= Controller.WalkSpeed;
+						horizontalJumpVelocity.Normalize();
+						horizontalJumpVelocity *= Controller.WalkSpeed;
 					}
 					else
 					{
-						vector6 = Vector3.zero;
+						horizontalJumpVelocity = Vector3.zero;
 					}
-					Controller.ForceJumpWithVelocity(Vector3.up * PlayerController.CalculateJumpSpeed(_climbJumpHeight) + vector6, PlayerJumpType.ClimbUp);
+					Controller.ForceJumpWithVelocity(Vector3.up * PlayerController.CalculateJumpSpeed(_climbJumpHeight) + horizontalJumpVelocity, PlayerJumpType.ClimbUp);
 				}
 			}
 			return false;
