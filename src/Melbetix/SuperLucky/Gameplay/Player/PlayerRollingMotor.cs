@@ -195,63 +195,63 @@ namespace Playful.SuperLucky.Gameplay.Player
 			{
 				_velocity += Gravity * Time.deltaTime;
 			}
-			Vector3 vector = Controller.Input.WorldSpaceInput;
+			Vector3 input = Controller.Input.WorldSpaceInput;
 			if (!_useGravity)
 			{
-				vector = Vector3.zero;
+				input = Vector3.zero;
 			}
-			Vector3 vector2 = _velocity;
-			vector2.y = 0f;
-			float num;
-			if (vector2.sqrMagnitude > 0f)
+			Vector3 horizontalVelocity = _velocity;
+			horizontalVelocity.y = 0f;
+			float acceleration;
+			if (horizontalVelocity.sqrMagnitude > 0f)
 			{
-				Vector3 normalized = vector2.normalized;
+				Vector3 travelDirection = horizontalVelocity.normalized;
 				// Input against the current travel direction blends from Acceleration toward
 				// Deceleration: fully opposite input brakes at 15, sideways input uses 8.
-				float num2 = Mathf.Clamp01(0f - Vector3.Dot(normalized, vector));
-				num = Mathf.Lerp(Acceleration, Deceleration, num2);
+				float brakeAmount = Mathf.Clamp01(0f - Vector3.Dot(travelDirection, input));
+				acceleration = Mathf.Lerp(Acceleration, Deceleration, brakeAmount);
 			}
 			else
 			{
-				num = Acceleration;
+				acceleration = Acceleration;
 			}
-			vector2 += vector * num * Time.deltaTime;
+			horizontalVelocity += input * acceleration * Time.deltaTime;
 			if (Controller.Collider.isGrounded)
 			{
-				Vector3 vector3 = _currentNormal;
-				vector3.y = 0f;
-				vector3 *= SlopeGravity;
+				Vector3 slopePush = _currentNormal;
+				slopePush.y = 0f;
+				slopePush *= SlopeGravity;
 				// Horizontal part of the ground normal pushes the ball downhill; flat ground adds
 				// nothing.
-				vector2 += vector3 * Time.deltaTime;
+				horizontalVelocity += slopePush * Time.deltaTime;
 			}
-			vector2 = Vector3.ClampMagnitude(vector2, MaximumSpeed);
+			horizontalVelocity = Vector3.ClampMagnitude(horizontalVelocity, MaximumSpeed);
 			// The speed cap applies only to horizontal motion; falling speed is kept.
-			vector2.y = _velocity.y;
-			_velocity = vector2;
+			horizontalVelocity.y = _velocity.y;
+			_velocity = horizontalVelocity;
 			_lastPosition = base.transform.position;
-			Vector3 vector4 = _velocity;
+			Vector3 moveVelocity = _velocity;
 			if (_didNormalCollision)
 			{
 				_didNormalCollision = false;
 				// A contact last frame pushes the move out along that normal by EdgeNudge, helping
 				// the ball slide off edges.
-				vector4 += _currentNormal * EdgeNudge;
+				moveVelocity += _currentNormal * EdgeNudge;
 			}
-			Controller.Collider.Move(vector4 * Time.deltaTime + CurrentConveyorVelocity * Time.deltaTime);
+			Controller.Collider.Move(moveVelocity * Time.deltaTime + CurrentConveyorVelocity * Time.deltaTime);
 			// Set again only if Move itself reported a hit; then velocity is taken from the real
 			// displacement, capped at the previous speed.
 			if (_didNormalCollision && !_wasBounced)
 			{
-				Vector3 vector5 = (base.transform.position - _lastPosition) / Time.deltaTime;
-				vector5 = Vector3.ClampMagnitude(vector5, _velocity.magnitude);
-				_velocity.y = vector5.y;
+				Vector3 displacementVelocity = (base.transform.position - _lastPosition) / Time.deltaTime;
+				displacementVelocity = Vector3.ClampMagnitude(displacementVelocity, _velocity.magnitude);
+				_velocity.y = displacementVelocity.y;
 				// Steep contacts (normal dot up below 0.75) also cancel horizontal speed into the
 				// wall.
 				if (Vector3.Dot(_currentNormal.normalized, Vector3.up) < _collisionNormalDotIsWall)
 				{
-					_velocity.x = vector5.x;
-					_velocity.z = vector5.z;
+					_velocity.x = displacementVelocity.x;
+					_velocity.z = displacementVelocity.z;
 				}
 			}
 			if (Controller.Collider.isGrounded)
@@ -267,9 +267,9 @@ namespace Playful.SuperLucky.Gameplay.Player
 			}
 			// Circumference of the ball; each unit travelled turns it by 360 divided by this,
 			// about 57 degrees per unit for radius 1.
-			float num3 = PlayerBallColliderRadius * 2f * Mathf.PI;
-			_xMovementRotation += _velocity.x * Time.deltaTime / num3 * 360f;
-			_zMovementRotation += _velocity.z * Time.deltaTime / num3 * 360f;
+			float circumference = PlayerBallColliderRadius * 2f * Mathf.PI;
+			_xMovementRotation += _velocity.x * Time.deltaTime / circumference * 360f;
+			_zMovementRotation += _velocity.z * Time.deltaTime / circumference * 360f;
 			if (_xMovementRotation < 0f)
 			{
 				_xMovementRotation += 360f;
@@ -288,8 +288,8 @@ namespace Playful.SuperLucky.Gameplay.Player
 			}
 			if (PlayerController.Instance.Input.RawInput.magnitude > 0f)
 			{
-				Vector3 vector6 = new Vector3(PlayerController.Instance.Input.RawInput.x, 0f, PlayerController.Instance.Input.RawInput.y);
-				base.transform.rotation = Quaternion.Slerp(base.transform.rotation, Quaternion.LookRotation(vector6), 8f * Time.deltaTime * 0.5f);
+				Vector3 inputDirection = new Vector3(PlayerController.Instance.Input.RawInput.x, 0f, PlayerController.Instance.Input.RawInput.y);
+				base.transform.rotation = Quaternion.Slerp(base.transform.rotation, Quaternion.LookRotation(inputDirection), 8f * Time.deltaTime * 0.5f);
 				PlayerController.Instance.VisualController.SetAnimFloat("Turning", 0f, 0f, Time.deltaTime);
 			}
 			Controller.Velocity = _velocity;
