@@ -1143,24 +1143,24 @@ namespace Playful.SuperLucky.Gameplay.Player
       this.DrawBehindDisabler.CheckLocks();
 
       Vector3 position = this.transform.position;
-      Vector3 vector = position - this._lastPosition;
+      Vector3 movement = position - this._lastPosition;
       this._lastPosition = position;
-      vector.y = 0f;
+      movement.y = 0f;
       float deltaTime = Time.deltaTime;
-      float num = 0f;
-      float num2 = vector.magnitude;
+      float speed = 0f;
+      float distance = movement.magnitude;
       // Planar distance moved since the last LateUpdate, converted to units per second. A jump of
       // 4 units or more in one frame (teleport, warp, respawn) counts as zero speed so it never
       // spikes the animator. With no time elapsed the speed is also zero, which avoids dividing by
       // zero.
-      if (num2 < 4f && deltaTime > float.Epsilon)
+      if (distance < 4f && deltaTime > float.Epsilon)
       {
-        num = num2 / deltaTime;
+        speed = distance / deltaTime;
       }
       // SpeedDelta is this frame's speed minus last frame's. For example, 2 to 5 units/s gives +3,
       // and 5 to 0 gives -5.
-      float speedDelta = num - this._actualSpeed;
-      this._actualSpeed = num;
+      float speedDelta = speed - this._actualSpeed;
+      this._actualSpeed = speed;
       this.SetAnimFloat(this._speedDelta, speedDelta);
     }
 
