@@ -379,22 +379,22 @@ namespace Playful.SuperLucky.Input
 		public static AnalogState RightStick { get { return WrapAnalogState(GetCurrentDevice().RightStick); } }
 		public static AnalogState LeftStick { get { return WrapAnalogState(GetCurrentDevice().LeftStick); } }
 
-		public static void AddListener(MonoBehaviour obj)
+		public static void AddListener(MonoBehaviour listener)
 		{
-			if(!_listeners.Contains(obj))
+			if(!_listeners.Contains(listener))
 			{
-				_listeners.Add(obj);
+				_listeners.Add(listener);
 			}
 		}
 
 		/// <summary>
 		/// Loops so every copy is removed, even though AddListener already prevents duplicates.
 		/// </summary>
-		public static void RemoveListener(MonoBehaviour obj)
+		public static void RemoveListener(MonoBehaviour listener)
 		{
-			while(_listeners.Contains(obj))
+			while(_listeners.Contains(listener))
 			{
-				_listeners.Remove(obj);
+				_listeners.Remove(listener);
 			}
 		}
 
@@ -402,7 +402,7 @@ namespace Playful.SuperLucky.Input
 		/// The last listener added holds focus. Its own transform and all descendants of it have
 		/// focus too, and everything has focus when the stack is empty or its top was destroyed.
 		/// </summary>
-		public static bool HasFocus(MonoBehaviour obj)
+		public static bool HasFocus(MonoBehaviour requester)
 		{
 			if(_listeners.Count == 0)
 			{
@@ -413,11 +413,11 @@ namespace Playful.SuperLucky.Input
 			MonoBehaviour top = _listeners[_listeners.Count - 1];
 			// A destroyed MonoBehaviour compares equal to null under Unity's overloaded equality,
 			// so a stale top does not block input.
-			if(top == obj || top == null)
+			if(top == requester || top == null)
 				return true;
 
 			Transform traverseChildren = top.transform;
-			Transform traverseRequester = obj.transform;
+			Transform traverseRequester = requester.transform;
 
 			// Walk up from the requester transform until we reach the top of the stack or the root.
 			while(traverseRequester != null)

@@ -63,10 +63,10 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
         public override void TakeDamage(HealthStateChangeEvent e)
         {
             
-            var obj = EffectUtil.PlayEffectAt(gameObject.transform, "Player/DamageTaken",
+            var damageEffect = EffectUtil.PlayEffectAt(gameObject.transform, "Player/DamageTaken",
                 transform.position + new Vector3(0, 1, 0), true);
             PlayfulAudio.PostEventAt("Vox_Hurt", transform.position);
-            obj.AddComponent<UnscaledTimeParticleSystem>();
+            damageEffect.AddComponent<UnscaledTimeParticleSystem>();
             // Remembered for one second so bouncing off the same object does not launch the cart
             // right after it hurt the player.
             _damagingObject = e.DamageInteractionEvent.SourceObject;

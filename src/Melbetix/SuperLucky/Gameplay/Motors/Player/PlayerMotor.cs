@@ -94,11 +94,11 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
             // collisions with the layers in the mask.
             TemporaryLayerToggle.ApplyToObject(gameObject, LayerMask.NameToLayer("PlayerPhased"),
                 e.InvulnerableDuration, 1 << LayerMask.NameToLayer("Player"));
-            var obj = EffectUtil.PlayEffectAt(gameObject.transform, "Player/DamageTaken",
+            var damageEffect = EffectUtil.PlayEffectAt(gameObject.transform, "Player/DamageTaken",
                 transform.position + new Vector3(0, 1, 0), true);
             
             PlayfulAudio.PostEventAt("Vox_Hurt", transform.position);
-            if (obj != null) obj.AddComponent<UnscaledTimeParticleSystem>();
+            if (damageEffect != null) damageEffect.AddComponent<UnscaledTimeParticleSystem>();
             // Falling into a bottomless pit does not freeze the player; a null damage event still
             // freezes.
             if (e.DamageInteractionEvent == null ||
