@@ -230,17 +230,17 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 						{
 							if (Time.time >= this._lastMudDecalTime + 0.016f)
 							{
-								float d = 0.2f;
+								float tilt = 0.2f;
 								Vector3 forward = base.transform.forward;
 								// The three rays aim to one side of the player: angled back,
 								// angled forward, and angled up by 0.2. The origin sits 1 to 1.5
 								// units above the player, with the extra height random.
 								Vector3 sideDirection = (!turningRight) ? base.transform.right : (-base.transform.right);
-								Vector3 backTrace = (sideDirection - forward * d).normalized;
-								Vector3 forwardTrace = (sideDirection + forward * d).normalized;
-								Vector3 upTrace = (sideDirection + Vector3.up * d).normalized;
-								Vector3 a = new Vector3(0f, 1f + UnityEngine.Random.value * 0.5f, 0f);
-								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + a, 5f, backTrace, forwardTrace, upTrace);
+								Vector3 backTrace = (sideDirection - forward * tilt).normalized;
+								Vector3 forwardTrace = (sideDirection + forward * tilt).normalized;
+								Vector3 upTrace = (sideDirection + Vector3.up * tilt).normalized;
+								Vector3 originOffset = new Vector3(0f, 1f + UnityEngine.Random.value * 0.5f, 0f);
+								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + originOffset, 5f, backTrace, forwardTrace, upTrace);
 								this._mudDecalRequests.Enqueue(item);
 							}
 						}
@@ -276,10 +276,10 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			// empty one, takes its place.
 			if (this._curMudDecalRequest.NumTracesLeft == 3)
 			{
-				PlayerBurrowMotor componentInChildren = PlayerController.Instance.GetComponentInChildren<PlayerBurrowMotor>();
-				if (componentInChildren != null)
+				PlayerBurrowMotor burrowMotor = PlayerController.Instance.GetComponentInChildren<PlayerBurrowMotor>();
+				if (burrowMotor != null)
 				{
-					Component burrowExitBlocker = componentInChildren.GetBurrowExitBlocker();
+					Component burrowExitBlocker = burrowMotor.GetBurrowExitBlocker();
 					if (burrowExitBlocker != null)
 					{
 						if (HelperFunctions.FindComponent<BurrowTileWobble>(burrowExitBlocker.gameObject))
@@ -383,8 +383,8 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 						// the surface normal and a uniform scale between the two serialized
 						// limits.
 						Vector3 surfaceInward = -raycastHit.normal;
-						Vector3 a = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), surfaceInward) * Vector3.Cross(surfaceInward, Vector3.up).normalized;
-						gameObject.transform.rotation = Quaternion.LookRotation(a, surfaceInward);
+						Vector3 decalForward = Quaternion.AngleAxis(UnityEngine.Random.Range(0f, 360f), surfaceInward) * Vector3.Cross(surfaceInward, Vector3.up).normalized;
+						gameObject.transform.rotation = Quaternion.LookRotation(decalForward, surfaceInward);
 						float scale = UnityEngine.Random.Range(this._minDecalScaleVariation, this._maxDecalScaleVariation);
 						gameObject.transform.localScale = new Vector3(scale, scale, scale);
 					}
@@ -469,8 +469,8 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			{
 				return;
 			}
-			Vector3 a = new Vector3(0f, 1f, 0f);
-			Vector3 traceOrigin = base.transform.position + a;
+			Vector3 originOffset = new Vector3(0f, 1f, 0f);
+			Vector3 traceOrigin = base.transform.position + originOffset;
 			Vector3 previousTrace = new Vector3(-0.707f, 0f, 0.707f);
 			Vector3 currentTrace = new Vector3(0f, 0f, 1f);
 			Quaternion rotation = Quaternion.AngleAxis(45f, Vector3.up);

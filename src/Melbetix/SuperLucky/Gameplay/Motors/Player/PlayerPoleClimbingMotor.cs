@@ -129,12 +129,12 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 				// Input is turned into the pole's frame, so stick up moves along the anchor's up
 				// axis.
 				climbDirection = Quaternion.LookRotation(activePole.StartAnchor.forward) * climbDirection;
-				float d = _climbSpeed * Time.deltaTime;
+				float step = _climbSpeed * Time.deltaTime;
 				Vector3 polePosition = activePole.transform.TransformPoint(_localPolePosition);
-				Vector3 position = polePosition + climbDirection * d;
+				Vector3 position = polePosition + climbDirection * step;
 				// Probes twice the step ahead, so a neighbouring pole wins slightly before the
 				// hero would actually reach it.
-				Vector3 probePoint = polePosition + climbDirection * d * 2f;
+				Vector3 probePoint = polePosition + climbDirection * step * 2f;
 				UnityEngine.Debug.DrawLine(base.transform.position, probePoint, Color.blue);
 				Vector3 nearestPoint = activePole.GetNearestPoint(probePoint);
 				float nearestDistanceSqr = Vector3.SqrMagnitude(nearestPoint - probePoint);
@@ -187,9 +187,9 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 			Vector2 rawInput = base.Controller.Input.RawInput;
 			Vector3 climbDirection = rawInput;
 			climbDirection = Quaternion.LookRotation(activePole.StartAnchor.forward) * climbDirection;
-			float d = _climbSpeed * Time.deltaTime;
+			float step = _climbSpeed * Time.deltaTime;
 			Vector3 polePosition = activePole.transform.TransformPoint(_localPolePosition);
-			Vector3 position = polePosition + climbDirection * d;
+			Vector3 position = polePosition + climbDirection * step;
 			// Ledge test only for poles with a vertical component whose next step would leave the
 			// pole's extent; flat poles and points never dismount this way.
 			_doLedgeTest = !activePole.IsPoint() && MathUtility.IsNotZero(activePole.StartAnchor.up.y) && activePole.IsProjectedPointOutsidePole(position);
@@ -202,10 +202,10 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 				_oldPositionLocal = activePole.transform.InverseTransformPoint(position);
 			}
 			Vector3 localPosition = activePole.transform.InverseTransformPoint(position);
-			float magnitude = (localPosition - _oldPositionLocal).magnitude;
+			float distanceMoved = (localPosition - _oldPositionLocal).magnitude;
 			// Animation speed is actual distance moved over the requested step: for example 0.035
 			// moved of a 0.07 step plays at half speed, and clamped at the pole end it drops to 0.
-			AnimSpeedOverride = magnitude / d;
+			AnimSpeedOverride = distanceMoved / step;
 			_oldPositionLocal = localPosition;
 			Controller.VisualController.SetClimbVector(rawInput.x, rawInput.y);
 			Controller.Velocity = Vector3.zero;
