@@ -303,17 +303,13 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 		private bool DoSegmentLedgeSphereTrace(Vector3 start, Vector3 end, float radius, out RaycastHit hit)
 		{
 			int layer = GameConfiguration.LayerMaskForDefaultSurfaces;
-			bool result = Physics.SphereCast(start, radius, end - start, out hit, (end - start).magnitude, layer);
-
-			return result;
+			return Physics.SphereCast(start, radius, end - start, out hit, (end - start).magnitude, layer);
 		}
 
 		private bool DoSegmentLedgeTrace(Vector3 start, Vector3 end, out RaycastHit hit)
 		{
 			int layer = GameConfiguration.LayerMaskForDefaultSurfaces;
-			bool result = Physics.Raycast(start, end - start, out hit, (end - start).magnitude, layer);
-
-			return result;
+			return Physics.Raycast(start, end - start, out hit, (end - start).magnitude, layer);
 		}
 
 		#region Calculate Input
