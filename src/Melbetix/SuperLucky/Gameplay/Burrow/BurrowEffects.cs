@@ -166,8 +166,8 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 				{
 					for (int k = 0; k < instancedMaterials.Length; k++)
 					{
-						Material material2 = instancedMaterials[k];
-						if (!(material2 == null))
+						Material overlayMaterial = instancedMaterials[k];
+						if (!(overlayMaterial == null))
 						{
 							// The overlay stays at full strength for 3 s after the splash. Its
 							// strength (the y component) then falls linearly to 0 over
@@ -175,9 +175,9 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 							// - 0.375/0.75 = 0.5. At 3.75 s the entry is removed by the branch
 							// above.
 							float overlayStrength = 1f - (Time.time - fadeStartTime) / BurrowEffects._mudOverlayFadeLength;
-							Vector4 overlayParams = material2.GetVector(this._hashTiledOverlayParams);
+							Vector4 overlayParams = overlayMaterial.GetVector(this._hashTiledOverlayParams);
 							overlayParams.y = overlayStrength;
-							material2.SetVector(this._hashTiledOverlayParams, overlayParams);
+							overlayMaterial.SetVector(this._hashTiledOverlayParams, overlayParams);
 						}
 					}
 				}

@@ -106,10 +106,10 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 					}
 					// Short probe from 0.5 above the feet to 0.5 below: only ground right under
 					// the hero ends the climb.
-					Ray ray2 = new Ray(base.Controller.Position + Vector3.up * 0.5f, Vector3.down);
-					RaycastHit hitInfo2;
-					LayerMask mask2 = ~(1 << LayerMask.NameToLayer("Player"));
-					if (UnityEngine.Physics.Raycast(ray2, out hitInfo2, 1f, mask2, QueryTriggerInteraction.Ignore) && hitInfo2.collider.gameObject != base.Controller.ActivePole.gameObject)
+					Ray groundRay = new Ray(base.Controller.Position + Vector3.up * 0.5f, Vector3.down);
+					RaycastHit groundHit;
+					LayerMask groundMask = ~(1 << LayerMask.NameToLayer("Player"));
+					if (UnityEngine.Physics.Raycast(groundRay, out groundHit, 1f, groundMask, QueryTriggerInteraction.Ignore) && groundHit.collider.gameObject != base.Controller.ActivePole.gameObject)
 					{
 						base.Controller.ExitClimbingPole();
 					}
