@@ -127,7 +127,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 				// Horizontal speed mapped so MinBurrowSpeed gives 0 and MaxBurrowSpeed gives 1.
 				// The cap is 1.25 rather than 1, so speeds above the normal maximum still push the
 				// effects up to 25% further. Anything below the minimum clamps to 0.
-				this._normalizedBurrowSpeed = Mathf.Clamp((velocity.magnitude - PlayerBurrowMotor.MinBurrowSpeed) / (PlayerBurrowMotor.MaxBurrowSpeed - PlayerBurrowMotor.MinBurrowSpeed), 0f, 1.25f);
+				this._normalizedBurrowSpeed = Mathf.Clamp((velocity.magnitude - PlayerBurrowMotor.MinBurrowSpeed) / (PlayerBurrowMotor.MaxBurrowSpeed - PlayerBurrowMotor.MinBurrowSpeed), 0f, BurrowEffects._scaledBurrowSpeedMax);
 				this.UpdateDirtAndRocks();
 			}
 			this.HandleMudDecalRequests();
@@ -135,7 +135,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			{
 				SkinnedMeshRenderer npcRenderer = this._npcMudOverlayList[i].NPCRenderer;
 				Material[] instancedMaterials = this._npcMudOverlayList[i].InstancedMaterials;
-				float fadeStartTime = this._npcMudOverlayList[i].StartTime + 3f;
+				float fadeStartTime = this._npcMudOverlayList[i].StartTime + BurrowEffects._mudOverlayFadeStartTime;
 				// The entry is dropped once its fade is finished or its renderer or materials are
 				// gone. The shader keyword is switched off and the instanced materials are handed
 				// back before removal. The list is walked backwards so RemoveAt does not skip the
@@ -190,19 +190,19 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			// s=1. Speed multiplier runs from 0.65 to 1.25 over the same range. Lifetime
 			// multiplier is 1-s with a floor of 0.2. For example, at s=1 dirt emits 3*2.65 = 7.95,
 			// and both dirt and rocks live 0.7*0.2 = 0.14.
-			float emissionScale = 0.65f + 2f * this._normalizedBurrowSpeed;
-			float speedScale = 0.65f + 0.6f * this._normalizedBurrowSpeed;
-			float lifetimeScale = Mathf.Max(1f - this._normalizedBurrowSpeed, 0.2f);
+			float emissionScale = BurrowEffects._minimumDirtMultiplier + BurrowEffects._dirtRockEmitRateRange * this._normalizedBurrowSpeed;
+			float speedScale = BurrowEffects._minimumDirtMultiplier + BurrowEffects._dirtRockSpeedRange * this._normalizedBurrowSpeed;
+			float lifetimeScale = Mathf.Max(1f - this._normalizedBurrowSpeed, BurrowEffects._minimumLifetimeMultiplier);
 			if (this._dirtChild != null)
 			{
 				this._dirtMain.startSpeedMultiplier = this._dirtMainSpeedMax * speedScale;
-				this._dirtMain.startLifetimeMultiplier = 0.7f * lifetimeScale;
-				this._dirtEmit.rateOverTimeMultiplier = 3f * emissionScale;
+				this._dirtMain.startLifetimeMultiplier = BurrowEffects._baseDirtRockLifetime * lifetimeScale;
+				this._dirtEmit.rateOverTimeMultiplier = BurrowEffects._baseDirtEmitRateOverTime * emissionScale;
 			}
 			if (this._rockChild != null)
 			{
 				this._rockMain.startSpeedMultiplier = this._rockMainSpeedMax * speedScale;
-				this._rockMain.startLifetimeMultiplier = 0.7f * lifetimeScale;
+				this._rockMain.startLifetimeMultiplier = BurrowEffects._baseDirtRockLifetime * lifetimeScale;
 			}
 		}
 
@@ -226,9 +226,9 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 					// This keeps turning from flooding the queue.
 					if (this._mudDecalRequests.Count == 0)
 					{
-						if (Mathf.Abs(y) >= 0.1f)
+						if (Mathf.Abs(y) >= BurrowEffects._turnThresholdToSpawnMudDecal)
 						{
-							if (Time.time >= this._lastMudDecalTime + 0.016f)
+							if (Time.time >= this._lastMudDecalTime + BurrowEffects._minMillisecondsBetweenMudDecals)
 							{
 								float tilt = 0.2f;
 								Vector3 forward = base.transform.forward;
@@ -239,8 +239,8 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 								Vector3 backTrace = (sideDirection - forward * tilt).normalized;
 								Vector3 forwardTrace = (sideDirection + forward * tilt).normalized;
 								Vector3 upTrace = (sideDirection + Vector3.up * tilt).normalized;
-								Vector3 originOffset = new Vector3(0f, 1f + UnityEngine.Random.value * 0.5f, 0f);
-								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + originOffset, 5f, backTrace, forwardTrace, upTrace);
+								Vector3 originOffset = new Vector3(0f, BurrowEffects._mudDecalUpOffset + UnityEngine.Random.value * BurrowEffects._mudDecalMaxUpwardJitter, 0f);
+								BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(base.transform.position + originOffset, BurrowEffects._mudDecalTraceDist, backTrace, forwardTrace, upTrace);
 								this._mudDecalRequests.Enqueue(item);
 							}
 						}
@@ -396,13 +396,13 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 		private void UpdateMudSprayParticleModules(ParticleSystem.MainModule main, ParticleSystem.EmissionModule emit, bool isActive)
 		{
 			float targetSpeed = this._normalizedBurrowSpeed * this._mudSprayMainSpeedMax;
-			float targetEmission = this._normalizedBurrowSpeed * 33f;
+			float targetEmission = this._normalizedBurrowSpeed * BurrowEffects._maxMudSprayEmitRate;
 			float speedRate = this._mudSprayMainSpeedMax;
-			float emitRate = 33f;
+			float emitRate = BurrowEffects._maxMudSprayEmitRate;
 			if (isActive)
 			{
-				speedRate *= 10f;
-				emitRate *= 10f;
+				speedRate *= BurrowEffects._mudSprayRampUpRate;
+				emitRate *= BurrowEffects._mudSprayRampUpRate;
 			}
 			else
 			{
@@ -431,7 +431,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			}
 			if (!string.IsNullOrEmpty(this._endBurrowFx))
 			{
-				Effect.Play(this._endBurrowFx, base.transform, base.transform.position + base.transform.forward * 0.25f, false, false, false);
+				Effect.Play(this._endBurrowFx, base.transform, base.transform.position + base.transform.forward * BurrowEffects._burrowExitFxOffset, false, false, false);
 			}
 			if (this._loopSound != null)
 			{
@@ -469,7 +469,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			{
 				return;
 			}
-			Vector3 originOffset = new Vector3(0f, 1f, 0f);
+			Vector3 originOffset = new Vector3(0f, BurrowEffects._mudDecalUpOffset, 0f);
 			Vector3 traceOrigin = base.transform.position + originOffset;
 			Vector3 previousTrace = new Vector3(-0.707f, 0f, 0.707f);
 			Vector3 currentTrace = new Vector3(0f, 0f, 1f);
@@ -480,7 +480,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 			for (int i = 0; i < 8; i++)
 			{
 				Vector3 trace = rotation * currentTrace;
-				BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(traceOrigin, 5f, previousTrace, trace, currentTrace);
+				BurrowEffects.MudDecalRequest item = new BurrowEffects.MudDecalRequest(traceOrigin, BurrowEffects._mudDecalTraceDist, previousTrace, trace, currentTrace);
 				this._mudDecalRequests.Enqueue(item);
 				previousTrace = currentTrace;
 				currentTrace = trace;
