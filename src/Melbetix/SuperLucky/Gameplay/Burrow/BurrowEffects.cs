@@ -228,7 +228,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 					{
 						if (Mathf.Abs(y) >= BurrowEffects._turnThresholdToSpawnMudDecal)
 						{
-							if (Time.time >= this._lastMudDecalTime + BurrowEffects._minMillisecondsBetweenMudDecals)
+							if (Time.time >= this._lastMudDecalTime + BurrowEffects._minSecondsBetweenMudDecals)
 							{
 								float tilt = 0.2f;
 								Vector3 forward = base.transform.forward;
@@ -592,7 +592,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 
 		private PlayerVisualController _playerVisualController;
 
-		private const float _minMillisecondsBetweenMudDecals = 0.016f;
+		private const float _minSecondsBetweenMudDecals = 0.016f;
 
 		private const float _turnThresholdToSpawnMudDecal = 0.1f;
 
