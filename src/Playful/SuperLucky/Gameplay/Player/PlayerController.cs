@@ -1354,7 +1354,7 @@ namespace Playful.SuperLucky.Gameplay.Player
 				}
 			}
 
-            yield return new WaitForSeconds(0.25f);
+            yield return new WaitForSeconds(WaitDurationBeforeLevelFadeIn);
 
             if (CameraManager.Instance != null)
             {
@@ -3081,8 +3081,8 @@ namespace Playful.SuperLucky.Gameplay.Player
 			{
 				// When the input points against the current motion, the horizontal part is scaled
 				// down, but never below 25%.
-				newVelocity.x *= Mathf.Max(1 - Mathf.Abs(dot), 0.25f);
-				newVelocity.z *= Mathf.Max(1 - Mathf.Abs(dot), 0.25f);
+				newVelocity.x *= Mathf.Max(1 - Mathf.Abs(dot), _minMultiplierDoubleJumpDot);
+				newVelocity.z *= Mathf.Max(1 - Mathf.Abs(dot), _minMultiplierDoubleJumpDot);
 			}
 
 			VisualController.SetLookForward(Input.WorldSpaceInput);

@@ -1485,7 +1485,7 @@ namespace Playful.SuperLucky.Gameplay.Player
             lastJump = Time.time;
           }
           var mat = MaterialInstanceController.RequestFirstInstancedMaterial(this, this.JumpTrail);
-          mat.SetColor("_TintColor", Color.Lerp(mat.GetColor("_TintColor"), UpdateExtendedTrailTime ? _extendedTrailColor : _jumpTrailColor, 3f * Time.deltaTime));
+          mat.SetColor("_TintColor", Color.Lerp(mat.GetColor("_TintColor"), UpdateExtendedTrailTime ? _extendedTrailColor : _jumpTrailColor, _trailColorLerpSpeed * Time.deltaTime));
           // Trail lifetime shrinks from DurationToKeepTrailAfterJump to 0 over that same span
           // after a jump. Burrowing or sliding shrinks it 4 times faster, for example gone in
           // 0.125 s with the default 0.5. The extended mode pins the time at 0 to keep the trail

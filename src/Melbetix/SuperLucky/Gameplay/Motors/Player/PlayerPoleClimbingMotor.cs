@@ -99,7 +99,7 @@ namespace Playful.SuperLucky.Gameplay.Motors.Player
 				{
 					// Near the pole's foot (within 1 unit above StartAnchor) a downward push
 					// releases the hero without needing ground below.
-					if (base.Controller.ActivePole.AutoDismountEnabledWithoutGrounding && base.Controller.ActivePole.StartAnchor != null && base.Controller.Position.y < base.Controller.ActivePole.StartAnchor.position.y + 1f)
+					if (base.Controller.ActivePole.AutoDismountEnabledWithoutGrounding && base.Controller.ActivePole.StartAnchor != null && base.Controller.Position.y < base.Controller.ActivePole.StartAnchor.position.y + ThresholdForBottomOfClimbingPole)
 					{
 						base.Controller.ExitClimbingPole();
 						return;
