@@ -79,7 +79,7 @@ namespace Playful.SuperLucky.Gameplay.Player
             // 25, 30 up to 60; NaN means the target is out of reach at that speed.
             while (float.IsNaN(angle = Ballistics.CalculateLaunchAngle(dx, dy, speed, -UnityEngine.Physics.gravity.y, HighArc)) && speed < MaximumLaunchSpeed)
             {
-                speed = Mathf.Min(speed + 5, MaximumLaunchSpeed);
+                speed = Mathf.Min(speed + SpeedStep, MaximumLaunchSpeed);
             }
             return !float.IsNaN(angle);
         }
