@@ -213,8 +213,8 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 				// The sign of the cross product's y tells which way the input turns away from the
 				// current horizontal velocity. The sign alone picks which of the two spray arcs
 				// plays.
-				float y = Vector3.Cross(PlayerController.Instance.GetXZVelocity().normalized, PlayerController.Instance.Input.WorldSpaceInput.normalized).y;
-				bool turningRight = y > 0f;
+				float turnAmount = Vector3.Cross(PlayerController.Instance.GetXZVelocity().normalized, PlayerController.Instance.Input.WorldSpaceInput.normalized).y;
+				bool turningRight = turnAmount > 0f;
 				bool leftSprayActive = isWideTurning && turningRight;
 				bool rightSprayActive = isWideTurning && !turningRight;
 				this.UpdateMudSprayParticleModules(this._mudSprayMainLeft, this._mudSprayEmitLeft, leftSprayActive || PlayerBurrowMotor.HasSpeedOverride);
@@ -226,7 +226,7 @@ namespace Playful.SuperLucky.Gameplay.Burrow
 					// This keeps turning from flooding the queue.
 					if (this._mudDecalRequests.Count == 0)
 					{
-						if (Mathf.Abs(y) >= BurrowEffects._turnThresholdToSpawnMudDecal)
+						if (Mathf.Abs(turnAmount) >= BurrowEffects._turnThresholdToSpawnMudDecal)
 						{
 							if (Time.time >= this._lastMudDecalTime + BurrowEffects._minSecondsBetweenMudDecals)
 							{
