@@ -86,16 +86,16 @@ public class NPCBomberController : NPCControllerElement
 
     public void LaunchAtTarget(GameObject launchMe, Vector3 targetPosition)
     {
-        Vector3 vector = LaunchAnchor.position;
-        Quaternion quaternion = LaunchAnchor.rotation;
-        Transform transform = launchMe.transform.Find("FloorAttach");
-        if ((bool)transform)
+        Vector3 launchPosition = LaunchAnchor.position;
+        Quaternion launchRotation = LaunchAnchor.rotation;
+        Transform floorAttach = launchMe.transform.Find("FloorAttach");
+        if ((bool)floorAttach)
         {
             // Shifts the spawn point by the prefab's FloorAttach height, scaled, along the
             // anchor's down axis.
-            vector += quaternion * Vector3.down * launchMe.transform.localScale.y * transform.localPosition.y;
+            launchPosition += launchRotation * Vector3.down * launchMe.transform.localScale.y * floorAttach.localPosition.y;
         }
-        GameObject newGo = Object.Instantiate(launchMe, vector, quaternion);
+        GameObject newGo = Object.Instantiate(launchMe, launchPosition, launchRotation);
         // Colliders are briefly off so the new bomb does not hit the bomber itself.
         HelperFunctions.ToggleAllColliders(newGo.transform, false, true);
         HelperFunctions.DelayAction(this, delegate
@@ -104,10 +104,10 @@ public class NPCBomberController : NPCControllerElement
         }, 0.25f);
         // Flight time is always AheadTimeNear, even for far attacks.
         HelperFunctions.LaunchAndHitExactTime(newGo.transform, targetPosition, AheadTimeNear);
-        Rigidbody component = newGo.GetComponent<Rigidbody>();
-        if ((bool)component)
+        Rigidbody body = newGo.GetComponent<Rigidbody>();
+        if ((bool)body)
         {
-            component.angularVelocity = UnityEngine.Random.onUnitSphere * 360f;
+            body.angularVelocity = UnityEngine.Random.onUnitSphere * 360f;
         }
         // Re-hides and then regrows the dummy bomb for the next shot.
         StartCoroutine(ChooseShotType());
@@ -129,28 +129,28 @@ public class NPCBomberController : NPCControllerElement
         }
         // Aims where the target will be, plus horizontal velocity times ProjectionTime. E.g. 4 m/s
         // over 3 s adds 12 m.
-        Vector3 vector = GetTargetPosition();
+        Vector3 aimPoint = GetTargetPosition();
         if (ProjectionTime > 0f)
         {
-            Rigidbody component = NPC.Target.GetComponent<Rigidbody>();
-            if ((bool)component)
+            Rigidbody targetBody = NPC.Target.GetComponent<Rigidbody>();
+            if ((bool)targetBody)
             {
-                Vector3 velocity = component.velocity;
+                Vector3 velocity = targetBody.velocity;
                 velocity.y = 0f;
-                vector += velocity * ProjectionTime;
+                aimPoint += velocity * ProjectionTime;
             }
         }
         if (_randomOffset)
         {
-            vector += Quaternion.AngleAxis(Random.value * 360f, Vector3.up) * Vector3.forward * RandomLaunchOffset;
+            aimPoint += Quaternion.AngleAxis(Random.value * 360f, Vector3.up) * Vector3.forward * RandomLaunchOffset;
         }
         if (_usePrimaryShot && (bool)PrimaryLaunchPrefab)
         {
-            LaunchAtTarget(PrimaryLaunchPrefab, vector);
+            LaunchAtTarget(PrimaryLaunchPrefab, aimPoint);
         }
         else if (!_usePrimaryShot && (bool)SecondaryLaunchPrefab)
         {
-            LaunchAtTarget(SecondaryLaunchPrefab, vector);
+            LaunchAtTarget(SecondaryLaunchPrefab, aimPoint);
         }
         // Far or near is picked anew after each launch, so hover offset and lead time change
         // together.
@@ -201,10 +201,10 @@ public class NPCBomberController : NPCControllerElement
         if ((bool)nextVisuals)
         {
             nextVisuals.SetActive(value: true);
-            ScaleTo component = nextVisuals.GetComponent<ScaleTo>();
-            if ((bool)component)
+            ScaleTo scaleTo = nextVisuals.GetComponent<ScaleTo>();
+            if ((bool)scaleTo)
             {
-                component.DoScale();
+                scaleTo.DoScale();
             }
         }
     }
@@ -217,41 +217,41 @@ public class NPCBomberController : NPCControllerElement
 
     public override void DoUpdate(float deltaTime)
     {
-        Vector3 vector = Vector3.zero;
-        Transform transform = null;
+        Vector3 hoverPoint = Vector3.zero;
+        Transform targetTransform = null;
         if ((bool)NPC.Target)
         {
-            vector = NPC.Target.transform.position;
-            transform = NPC.Target.transform;
+            hoverPoint = NPC.Target.transform.position;
+            targetTransform = NPC.Target.transform;
             UpdateBombing();
         }
         else
         {
-            vector = spawnPos;
+            hoverPoint = spawnPos;
             // A new enumerator is passed here, so this does not stop a coroutine that is already
             // running.
             StopCoroutine(AttackRoutine());
         }
         if (DesiredTargetMode == TargetMode.AheadFarNear)
         {
-            vector += (nextAttackFar ? TargetOffsetFar : TargetOffsetNear);
+            hoverPoint += (nextAttackFar ? TargetOffsetFar : TargetOffsetNear);
         }
         else
         {
-            vector += TargetOffset;
+            hoverPoint += TargetOffset;
         }
-        if ((bool)transform)
+        if ((bool)targetTransform)
         {
             // Ground under the hover point is probed only on the Default layer, from 10 m above
             // over 15 m.
             int layermask = 1 << LayerMask.NameToLayer("Default");
-            if (Physics.Raycast(vector + new Vector3(0f, 10f, 0f), base.transform.TransformDirection(Vector3.down), out var hitInfo, 15f, layermask) && hitInfo.point.y > transform.TransformPoint(Vector3.zero).y)
+            if (Physics.Raycast(hoverPoint + new Vector3(0f, 10f, 0f), base.transform.TransformDirection(Vector3.down), out var hitInfo, 15f, layermask) && hitInfo.point.y > targetTransform.TransformPoint(Vector3.zero).y)
             {
                 // Raises the hover point only when the ground is above the target's position.
-                vector.y += hitInfo.point.y - transform.TransformPoint(Vector3.zero).y;
+                hoverPoint.y += hitInfo.point.y - targetTransform.TransformPoint(Vector3.zero).y;
             }
         }
-        NPC.Waypoint = vector;
+        NPC.Waypoint = hoverPoint;
         if (NPC.ActiveMotor.RotationEnabled)
         {
             NPC.ActiveMotor.AddRotationLock(this);
