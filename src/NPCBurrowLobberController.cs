@@ -180,8 +180,8 @@ public class NPCBurrowLobberController : NPCControllerElement
         {
             ProjectileLaunchAnchor = base.transform;
         }
-        GameObject gameObject = Object.Instantiate(Projectile, ProjectileLaunchAnchor.position, ProjectileLaunchAnchor.rotation);
-        HelperFunctions.LaunchAt(gameObject.transform, NPC.Target.transform.position, true, MinimumLaunchSpeed);
+        GameObject projectile = Object.Instantiate(Projectile, ProjectileLaunchAnchor.position, ProjectileLaunchAnchor.rotation);
+        HelperFunctions.LaunchAt(projectile.transform, NPC.Target.transform.position, true, MinimumLaunchSpeed);
     }
 
     private void OnAttack()
@@ -204,11 +204,11 @@ public class NPCBurrowLobberController : NPCControllerElement
         _failedToSeeTarget = false;
         _currentSpawnArcRadius = SpawnArcRadius;
         _lastStateChange = Time.time;
-        Rigidbody component = NPC.GetComponent<Rigidbody>();
-        if ((bool)component)
+        Rigidbody body = NPC.GetComponent<Rigidbody>();
+        if ((bool)body)
         {
             // Fully frozen in every state: the controller moves the body itself.
-            component.constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationZ;
+            body.constraints = RigidbodyConstraints.FreezePositionX | RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezePositionZ | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationZ;
         }
         if ((bool)BodyCollider)
         {
@@ -261,23 +261,23 @@ public class NPCBurrowLobberController : NPCControllerElement
             }
             return;
         }
-        Vector3 vector = NPC.Target.transform.position - NPC.transform.position;
+        Vector3 toTarget = NPC.Target.transform.position - NPC.transform.position;
         if (NPC.LookRotationIsHorizontal)
         {
-            vector.y = 0f;
+            toTarget.y = 0f;
         }
-        NPC.ActiveMotor.Rotation = Quaternion.RotateTowards(NPC.ActiveMotor.Rotation, Quaternion.LookRotation(vector), RotationSpeed * Time.deltaTime);
+        NPC.ActiveMotor.Rotation = Quaternion.RotateTowards(NPC.ActiveMotor.Rotation, Quaternion.LookRotation(toTarget), RotationSpeed * Time.deltaTime);
         if (!(Time.time > _nextAction))
         {
             return;
         }
-        Vector3 vector2 = NPC.Target.transform.position + RayToTargetTraceOffset;
+        Vector3 traceStart = NPC.Target.transform.position + RayToTargetTraceOffset;
         Vector3 from = base.transform.position + RayToTargetTraceOffset;
-        Vector3 vector3 = from - vector2;
-        float magnitude = vector3.magnitude;
+        Vector3 toSelf = from - traceStart;
+        float magnitude = toSelf.magnitude;
         // Traced from the target back toward this NPC. A clear line, or hitting this NPC itself
         // first, counts as seeing the target.
-        if (!Physics.Raycast(vector2, vector3, out var hitInfo, magnitude, -1) || hitInfo.transform == base.transform)
+        if (!Physics.Raycast(traceStart, toSelf, out var hitInfo, magnitude, -1) || hitInfo.transform == base.transform)
         {
             _launchedProjectile = true;
             _nextAction = Time.time + BurrowBeginDelayAfterProjectileLaunch;
@@ -332,11 +332,11 @@ public class NPCBurrowLobberController : NPCControllerElement
                 // spot, so 6 traces give 5 distinct directions. EdgeTraces of 1 divides by zero.
                 float f = (float)i / (float)(EdgeTraces - 1);
                 f *= 360f;
-                Vector3 vector = hit.point + Quaternion.AngleAxis(f, Vector3.up) * Vector3.forward * MinimumSurfaceRadius + Vector3.up * 1f;
+                Vector3 edgePoint = hit.point + Quaternion.AngleAxis(f, Vector3.up) * Vector3.forward * MinimumSurfaceRadius + Vector3.up * 1f;
                 // Every ring point must also be valid ground, so the spot is at least
                 // MinimumSurfaceRadius wide. The inner check skips the radius test to avoid
                 // recursion.
-                if (Physics.Raycast(vector, Vector3.down, out var hitInfo, 2f, ~(1 << base.gameObject.layer)))
+                if (Physics.Raycast(edgePoint, Vector3.down, out var hitInfo, 2f, ~(1 << base.gameObject.layer)))
                 {
                     if (!ValidateHitForLanding(hitInfo, checkRadius: false))
                     {
@@ -354,10 +354,10 @@ public class NPCBurrowLobberController : NPCControllerElement
     {
         if ((bool)NPC.Target)
         {
-            Quaternion quaternion = Quaternion.AngleAxis(UnityEngine.Random.Range(-_currentSpawnArcRadius, _currentSpawnArcRadius), Vector3.up);
+            Quaternion spread = Quaternion.AngleAxis(UnityEngine.Random.Range(-_currentSpawnArcRadius, _currentSpawnArcRadius), Vector3.up);
             float distance = UnityEngine.Random.Range(MinSpawnDistanceFromPlayer, MaxSpawnDistanceFromTarget);
-            Vector3 vector = NPC.Target.transform.position + quaternion * Vector3.forward * distance;
-            if (Physics.Raycast(vector + Vector3.up * TraceHeight, Vector3.down, out var hitInfo, TraceDistance, ~(1 << base.gameObject.layer)) && ValidateHitForLanding(hitInfo))
+            Vector3 spawnPoint = NPC.Target.transform.position + spread * Vector3.forward * distance;
+            if (Physics.Raycast(spawnPoint + Vector3.up * TraceHeight, Vector3.down, out var hitInfo, TraceDistance, ~(1 << base.gameObject.layer)) && ValidateHitForLanding(hitInfo))
             {
                 if ((bool)NPC.ActiveMotor)
                 {
