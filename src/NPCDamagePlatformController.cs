@@ -56,18 +56,18 @@ public class NPCDamagePlatformController : NPCPatrolElement
     private void Start()
     {
         visual = GetComponent<NPCVisualElement>();
-        AirWaypointMotor component = GetComponent<AirWaypointMotor>();
+        AirWaypointMotor motor = GetComponent<AirWaypointMotor>();
         NPC.ActiveController = this;
-        NPC.ActiveMotor = component;
+        NPC.ActiveMotor = motor;
         NPC.Waypoint = base.transform.position;
         // With no patrol points set, a single point is made at the spawn position so the patrol
         // list is never empty.
         if (PatrolPoints.Length == 0)
         {
-            GameObject obj = new GameObject("_enemyPatrolPoint");
-            obj.transform.position = base.transform.position;
+            GameObject patrolPoint = new GameObject("_enemyPatrolPoint");
+            patrolPoint.transform.position = base.transform.position;
             PatrolPoints = new Transform[1];
-            PatrolPoints[0] = obj.transform;
+            PatrolPoints[0] = patrolPoint.transform;
         }
         // Cached so SwitchToDamage can restore the configured stun setting after a damaging
         // window.
