@@ -46,22 +46,22 @@ public class NPCDoubleTapModifier : NPCModifier
 			return false;
 		}
 		EffectUtil.PlayEffect(Helmet.transform, HelmetBreakEffect);
-		NPCElement component = Helmet.GetComponent<NPCElement>();
-		if (component != null)
+		NPCElement helmetNpc = Helmet.GetComponent<NPCElement>();
+		if (helmetNpc != null)
 		{
-			Vector3 dir = component.transform.position - PlayerController.Instance.transform.position;
+			Vector3 dir = helmetNpc.transform.position - PlayerController.Instance.transform.position;
 			dir.y = 0f;
 			// A helmet closer than about 0.32 units horizontally has no usable direction, so it is
 			// pushed backward from its own facing instead.
 			if (dir.sqrMagnitude < 0.1f)
 			{
-				dir = -component.transform.forward;
+				dir = -helmetNpc.transform.forward;
 			}
 			else
 			{
 				dir.Normalize();
 			}
-			ProjectilePunch.PunchNPC(this, component, dir);
+			ProjectilePunch.PunchNPC(this, helmetNpc, dir);
 			// Detached so the punched helmet moves on its own, away from the NPC.
 			Helmet.transform.parent = null;
 		}
@@ -108,30 +108,30 @@ public class NPCDoubleTapModifier : NPCModifier
 	private void OnSquishAttempt(NPCSquishAttemptEvent e)
 	{
 		e.Disable();
-		// flag marks a failed squish. Causes are a non-stomp on a stomp-only NPC, a helmet
+		// squishFailed marks a failed squish. Causes are a non-stomp on a stomp-only NPC, a helmet
 		// breaking now, or a squish within 0.15s of the break.
-		bool flag = false;
+		bool squishFailed = false;
 		if (!e.Controller.AttackController.IsStomping && OnlyDiesToStomp)
 		{
-			flag = true;
+			squishFailed = true;
 			EffectUtil.PlayEffectAt(this, SquishFailedBecauseNotStompEffect, e.Controller.transform.position);
 		}
 		if (Helmet != null && BreakDefense())
 		{
-			flag = true;
+			squishFailed = true;
 			NPC.StunFor(StunDuration);
 		}
 		// A zero break time means the helmet never broke, so the window does not apply.
 		if (_helmetBreakTime > 0f && Time.time < _helmetBreakTime + _squishInvulnerableTime)
 		{
-			flag = true;
+			squishFailed = true;
 		}
 		// A stomp on a stomp-only NPC clears every failure, even the break that just happened.
-		if (flag && OnlyDiesToStomp && e.Controller.AttackController.IsStomping)
+		if (squishFailed && OnlyDiesToStomp && e.Controller.AttackController.IsStomping)
 		{
-			flag = false;
+			squishFailed = false;
 		}
-		if (flag)
+		if (squishFailed)
 		{
 			if (PlayerKnockbackOffset.sqrMagnitude > 0f)
 			{
