@@ -58,11 +58,11 @@ public class NPCAmbushController : NPCControllerElement
         NPC.Jump(2f);
         NPC.State = NPC.PreviousState;
         NPC.WaitFor(1f);
-        GameObject gameObject = EffectUtil.PlayEffect(NPC, "Enemy/UnburrowDebris");
-        if ((bool)gameObject)
+        GameObject debris = EffectUtil.PlayEffect(NPC, "Enemy/UnburrowDebris");
+        if ((bool)debris)
         {
             // Effect is raised one unit so the debris shows above the ground.
-            gameObject.transform.position += Vector3.up;
+            debris.transform.position += Vector3.up;
         }
     }
 

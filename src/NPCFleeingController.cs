@@ -18,27 +18,27 @@ public class NPCFleeingController : NPCControllerElement
     {
         if ((bool)NPC.Target || _hasFled)
         {
-            Vector3 vector;
+            Vector3 heading;
             if ((bool)NPC.Target)
             {
                 _hasFled = true;
-                vector = base.transform.position - NPC.Target.transform.position;
+                heading = base.transform.position - NPC.Target.transform.position;
             }
             else
             {
-                vector = _initialPosition - base.transform.position;
+                heading = _initialPosition - base.transform.position;
             }
-            vector.y = 0f;
+            heading.y = 0f;
             // The flee ends when back within SafeClosingDistance of the start on the horizontal
             // plane.
-            if (!NPC.Target && vector.sqrMagnitude < SafeClosingDistance * SafeClosingDistance)
+            if (!NPC.Target && heading.sqrMagnitude < SafeClosingDistance * SafeClosingDistance)
             {
                 _hasFled = false;
             }
-            vector.Normalize();
+            heading.Normalize();
             // The waypoint stays 2 units ahead each frame, so the motor keeps moving.
-            vector *= 2f;
-            NPC.Waypoint = base.transform.position + vector;
+            heading *= 2f;
+            NPC.Waypoint = base.transform.position + heading;
             NPC.ApplyMotor(deltaTime);
         }
         else

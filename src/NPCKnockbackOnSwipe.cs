@@ -21,13 +21,13 @@ public class NPCKnockbackOnSwipe : NPCModifier
 				return;
 			}
 			NPC.StunFor(StunDuration);
-			Vector3 vector = base.transform.position - e.Controller.transform.position;
-			vector.y = 0f;
+			Vector3 knockback = base.transform.position - e.Controller.transform.position;
+			knockback.y = 0f;
 			// If the NPC and player share a horizontal position, this normalizes to zero and the
 			// launch stays in place.
-			vector.Normalize();
-			vector *= KnockbackDistance;
-			HelperFunctions.LaunchAt(NPC, base.transform.position + vector, useGravity: true, MinimumKnockbackSpeed);
+			knockback.Normalize();
+			knockback *= KnockbackDistance;
+			HelperFunctions.LaunchAt(NPC, base.transform.position + knockback, useGravity: true, MinimumKnockbackSpeed);
 		}
 	}
 
