@@ -46,8 +46,8 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       }
       // The extra Random.value factor biases points toward the centre rather than spreading them
       // evenly over the disc.
-      Vector2 vector2 = Random.insideUnitCircle * Random.value * this.Radius;
-      Vector3 position = this.transform.position + new Vector3(vector2.x, 0.0f, vector2.y);
+      Vector2 offset = Random.insideUnitCircle * Random.value * this.Radius;
+      Vector3 position = this.transform.position + new Vector3(offset.x, 0.0f, offset.y);
       RaycastHit hitInfo;
       // Drops the point onto the ground within MaxTraceDistance; if nothing is hit the point stays
       // at perch height.

@@ -124,7 +124,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
         Go.removeTween(this._activeTween);
         this._activeTween = (AbstractGoTween) null;
       }
-      Vector3[] vector3Array = new Vector3[3]
+      Vector3[] pathNodes = new Vector3[3]
       {
         position,
         position + Vector3.up * (isHop ? this.HopHeight : this.PathHeight),
@@ -132,18 +132,18 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       };
       // Approximate path length as the sum of straight segments, used to turn speed into tween
       // duration.
-      float num1 = 0.0f;
-      for (int index = 1; index < vector3Array.Length; ++index)
+      float pathLength = 0.0f;
+      for (int index = 1; index < pathNodes.Length; ++index)
       {
-        num1 += (vector3Array[index] - position).magnitude;
-        position = vector3Array[index];
+        pathLength += (pathNodes[index] - position).magnitude;
+        position = pathNodes[index];
       }
-      float num2 = num1 / (isHop ? this.HopSpeed : Random.Range(this.MinSpeed, this.MaxSpeed));
+      float duration = pathLength / (isHop ? this.HopSpeed : Random.Range(this.MinSpeed, this.MaxSpeed));
       if (!isHop)
-        this._nextPath = Time.time + num2 + Random.Range(this.MinTimeBetweenPath, this.MaxTimeBetweenPath);
+        this._nextPath = Time.time + duration + Random.Range(this.MinTimeBetweenPath, this.MaxTimeBetweenPath);
       else
-        this._nextHop = Time.time + num2 + Random.Range(this.MinTimeBetweenHop, this.MaxTimeBetweenHop);
-      GoSpline pathPoints = new GoSpline(vector3Array);
+        this._nextHop = Time.time + duration + Random.Range(this.MinTimeBetweenHop, this.MaxTimeBetweenHop);
+      GoSpline pathPoints = new GoSpline(pathNodes);
       GoTweenConfig goTweenConfig = new GoTweenConfig();
       goTweenConfig.positionPath(pathPoints, false, isHop ? GoLookAtType.None : GoLookAtType.NextPathNode);
       // The intro bird snaps to the perch instead of flying, but still hops with tweens.
@@ -153,33 +153,33 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
         this.transform.rotation = targetRotation;
       }
       else
-        this._activeTween = Go.to(this.transform, num2, goTweenConfig);
+        this._activeTween = Go.to(this.transform, duration, goTweenConfig);
     }
 
     private void Update()
     {
       // A scheduled flight is due; fleeing is only checked when one is not already due.
-      bool flag = (double) Time.time > (double) this._nextPath;
-      if (this.AvoidPlayer && !flag && (double) Time.time > (double) this._lastFlee + (double) this.MinTimeBetweenFlee)
+      bool shouldFly = (double) Time.time > (double) this._nextPath;
+      if (this.AvoidPlayer && !shouldFly && (double) Time.time > (double) this._lastFlee + (double) this.MinTimeBetweenFlee)
       {
-        PlayerController instance = PlayerController.Instance;
+        PlayerController player = PlayerController.Instance;
         // The player reaction effect is rate-limited separately from fleeing.
-        if ((Object) instance != (Object) null && ((this.transform.position - instance.Position).sqrMagnitude < this.PlayerScatterRadius * this.PlayerScatterRadius))
+        if ((Object) player != (Object) null && ((this.transform.position - player.Position).sqrMagnitude < this.PlayerScatterRadius * this.PlayerScatterRadius))
         {
           this._lastFlee = Time.time;
-          flag = true;
+          shouldFly = true;
           if (!string.IsNullOrEmpty(this.PlayerReactionEffect) && (double) Time.time > (double) this._lastPlayerReaction + (double) this.MinTimeBetweenPlayerReactions)
           {
-            EffectUtil.PlayEffect((MonoBehaviour) instance, this.PlayerReactionEffect, true, false);
+            EffectUtil.PlayEffect((MonoBehaviour) player, this.PlayerReactionEffect, true, false);
             this._lastPlayerReaction = Time.time;
           }
         }
       }
-      if (flag)
+      if (shouldFly)
         this.GiveSelfPath();
       // Idle means no tween or one that has finished; idle birds turn toward the camera and hop.
-      bool flag2 = this._activeTween == null || this._activeTween.state != GoTweenState.Running;
-      if (flag2)
+      bool isIdle = this._activeTween == null || this._activeTween.state != GoTweenState.Running;
+      if (isIdle)
       {
         if (this._activeTween != null)
         {
@@ -199,7 +199,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       if (!((Object) this._animator != (Object) null))
         return;
       // Flying animation follows whether a tween is running.
-      this._animator.SetBool(this.IsFlyingAnimBool, !flag2);
+      this._animator.SetBool(this.IsFlyingAnimBool, !isIdle);
     }
 
     private void OnPlayerCollision(PlayerCollisionEvent e)
