@@ -40,12 +40,12 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
         // Picks a random slot, but Remove takes a value, so it removes the first entry equal to
         // the slot number, which may not be the entry chosen.
         int index = Random.Range(0, this._easyIndexes.Count);
-        int num = this._easyIndexes[index];
+        int pattern = this._easyIndexes[index];
         this._easyIndexes.Remove(index);
         // Refills once empty so picking can go on.
         if (this._easyIndexes.Count == 0)
           this.PrepareIndexes(this.EasyPatterns, this._easyIndexes);
-        this.AttackAnimations.SetInteger("EasyAttack", num);
+        this.AttackAnimations.SetInteger("EasyAttack", pattern);
       }
       else
         this.AttackAnimations.SetInteger("EasyAttack", Random.Range(0, this.EasyPatterns));
@@ -58,11 +58,11 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
       if (this.NoRepeats)
       {
         int index = Random.Range(0, this._medIndexes.Count);
-        int num = this._medIndexes[index];
+        int pattern = this._medIndexes[index];
         this._medIndexes.Remove(index);
         if (this._medIndexes.Count == 0)
           this.PrepareIndexes(this.MedPatterns, this._medIndexes);
-        this.AttackAnimations.SetInteger("MedAttack", num);
+        this.AttackAnimations.SetInteger("MedAttack", pattern);
       }
       else
         this.AttackAnimations.SetInteger("MedAttack", Random.Range(0, this.MedPatterns));
@@ -75,11 +75,11 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
       if (this.NoRepeats)
       {
         int index = Random.Range(0, this._hardIndexes.Count);
-        int num = this._hardIndexes[index];
+        int pattern = this._hardIndexes[index];
         this._hardIndexes.Remove(index);
         if (this._hardIndexes.Count == 0)
           this.PrepareIndexes(this.HardPatterns, this._hardIndexes);
-        this.AttackAnimations.SetInteger("HardAttack", num);
+        this.AttackAnimations.SetInteger("HardAttack", pattern);
       }
       else
         this.AttackAnimations.SetInteger("HardAttack", Random.Range(0, this.HardPatterns));

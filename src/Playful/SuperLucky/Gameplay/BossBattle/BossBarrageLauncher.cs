@@ -115,16 +115,16 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
         else
           projectileIndex = 1;
       }
-      GameObject gameObject1 = _projectilePrefabs[projectileIndex];
+      GameObject prefab = _projectilePrefabs[projectileIndex];
       if (_useSmallProjectile && projectileIndex < _smallProjectilePrefabs.Count)
-        gameObject1 = _smallProjectilePrefabs[projectileIndex] ?? gameObject1;
-      if (gameObject1 == null)
+        prefab = _smallProjectilePrefabs[projectileIndex] ?? prefab;
+      if (prefab == null)
         return;
       if (_animator != null && !string.IsNullOrEmpty(_launchTrigger))
         _animator.SetTrigger(_launchTrigger);
       if (_launchEffect != null)
         _launchEffect.DoEffects(_launchOrigin.position, _launchOrigin.rotation, true);
-      GameObject gameObject2 = Instantiate(gameObject1, _launchOrigin.position, _launchOrigin.rotation);
+      GameObject projectile = Instantiate(prefab, _launchOrigin.position, _launchOrigin.rotation);
       Vector3 position = PlayerController.Instance.transform.position;
       if (_targetProvider != null)
       {
@@ -138,18 +138,18 @@ namespace Playful.SuperLucky.Gameplay.BossBattle
       position.y = PlayerController.Instance.LastGroundContactPosition.y;
       position += _fixedTargetOffset;
       position += transform.right * Random.Range(-_horizontalOffsetRadius, _horizontalOffsetRadius);
-      BossProjectileFalling component = gameObject2.GetComponent<BossProjectileFalling>();
-      if (component != null)
+      BossProjectileFalling fallingProjectile = projectile.GetComponent<BossProjectileFalling>();
+      if (fallingProjectile != null)
       {
-        component.SetTargetPosition(position);
-        component.SetSpeedOverride(_speedOverride);
+        fallingProjectile.SetTargetPosition(position);
+        fallingProjectile.SetSpeedOverride(_speedOverride);
         // Uses this launcher when no return target is set.
-        component.SetReturnTarget(_returnTarget != null ? _returnTarget : transform);
+        fallingProjectile.SetReturnTarget(_returnTarget != null ? _returnTarget : transform);
         // Tracked so FizzleProjectiles can cancel them; entries are only cleared there.
-        _activeProjectiles.Add(component);
+        _activeProjectiles.Add(fallingProjectile);
       }
       else
-        HelperFunctions.LaunchAt(gameObject2.transform, position, true, 5f);
+        HelperFunctions.LaunchAt(projectile.transform, position, true, 5f);
     }
 
     public void LaunchBarrage() => StartCoroutine(DoAttackRoutine());
