@@ -33,14 +33,14 @@ namespace Playful.SuperLucky.Gameplay.Spawners
         {
             for (int i = 0; i < _spawnedObjects.Count; i++)
             {
-                GameObject obj = _spawnedObjects[i];
-                if (obj == null)
+                GameObject spawned = _spawnedObjects[i];
+                if (spawned == null)
                 {
                     continue;
                 }
                 
                 // Entries already destroyed elsewhere compare equal to null and are skipped.
-                Destroy(obj);
+                Destroy(spawned);
             }
             
             _spawnedObjects.Clear();

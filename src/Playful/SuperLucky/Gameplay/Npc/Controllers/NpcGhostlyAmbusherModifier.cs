@@ -145,14 +145,14 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
         {
             for (int i = 0; i < _toShowWhileTargetIsActive.Length; i++)
             {
-                GameObject obj = _toShowWhileTargetIsActive[i];
+                GameObject shown = _toShowWhileTargetIsActive[i];
 
-                if (obj == null)
+                if (shown == null)
                 {
                     continue;
                 }
 
-                obj.SetActive(state);
+                shown.SetActive(state);
 
                 // Particles are replayed only on show; hiding just deactivates the objects.
                 if (!state)
@@ -160,14 +160,14 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
                     continue;
                 }
 
-                ParticleSystem particleSyste = obj.GetComponent<ParticleSystem>();
+                ParticleSystem particles = shown.GetComponent<ParticleSystem>();
 
-                if (particleSyste == null)
+                if (particles == null)
                 {
                     continue;
                 }
 
-                particleSyste.Play();
+                particles.Play();
             }
 
             for (int i = 0; i < _collidersToEnableWhileTargetIsActive.Length; i++)
