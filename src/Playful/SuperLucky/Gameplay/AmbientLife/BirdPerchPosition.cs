@@ -51,7 +51,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       RaycastHit hitInfo;
       // Drops the point onto the ground within MaxTraceDistance; if nothing is hit the point stays
       // at perch height.
-      if (UnityEngine.Physics.Raycast(position, Vector3.down, out hitInfo, 4f, _traceLayer))
+      if (UnityEngine.Physics.Raycast(position, Vector3.down, out hitInfo, MaxTraceDistance, _traceLayer))
         position = hitInfo.point;
       pos = position;
       if (this.UseAnyRotation)
