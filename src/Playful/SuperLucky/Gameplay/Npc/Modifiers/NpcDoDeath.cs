@@ -5,16 +5,16 @@ namespace Playful.SuperLucky.Gameplay.Npc.Modifiers
 {
     public class NpcDoDeath : MonoBehaviour
     {
-        private NPCElement _eNpc;
+        private NPCElement _npc;
 
         private void Start()
         {
             // Kills the NPC on its first frame, so placing this component on an NPC makes it spawn
             // already dying.
-            _eNpc = GetComponent<NPCElement>();
-            if (_eNpc != null)
+            _npc = GetComponent<NPCElement>();
+            if (_npc != null)
             {
-                _eNpc.Die(DeathType.Kicked, DamageType.Default);
+                _npc.Die(DeathType.Kicked, DamageType.Default);
             }
         }
     }
