@@ -53,12 +53,12 @@ public class NPCAmbushController : NPCControllerElement
         HelperFunctions.DelayAction(this, delegate
         {
             HelperFunctions.ToggleAllColliders(base.transform, state: true);
-        }, 0.25f);
+        }, ColliderOffDuration);
         NPC.GetComponent<Rigidbody>().isKinematic = false;
-        NPC.Jump(2f);
+        NPC.Jump(AmbushHeight);
         NPC.State = NPC.PreviousState;
         NPC.WaitFor(1f);
-        GameObject debris = EffectUtil.PlayEffect(NPC, "Enemy/UnburrowDebris");
+        GameObject debris = EffectUtil.PlayEffect(NPC, DefaultAmbushEffect);
         if ((bool)debris)
         {
             // Effect is raised one unit so the debris shows above the ground.

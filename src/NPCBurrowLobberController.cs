@@ -332,11 +332,11 @@ public class NPCBurrowLobberController : NPCControllerElement
                 // spot, so 6 traces give 5 distinct directions. EdgeTraces of 1 divides by zero.
                 float f = (float)i / (float)(EdgeTraces - 1);
                 f *= 360f;
-                Vector3 edgePoint = hit.point + Quaternion.AngleAxis(f, Vector3.up) * Vector3.forward * MinimumSurfaceRadius + Vector3.up * 1f;
+                Vector3 edgePoint = hit.point + Quaternion.AngleAxis(f, Vector3.up) * Vector3.forward * MinimumSurfaceRadius + Vector3.up * EdgeTraceHeight;
                 // Every ring point must also be valid ground, so the spot is at least
                 // MinimumSurfaceRadius wide. The inner check skips the radius test to avoid
                 // recursion.
-                if (Physics.Raycast(edgePoint, Vector3.down, out var hitInfo, 2f, ~(1 << base.gameObject.layer)))
+                if (Physics.Raycast(edgePoint, Vector3.down, out var hitInfo, EdgeTraceDistance, ~(1 << base.gameObject.layer)))
                 {
                     if (!ValidateHitForLanding(hitInfo, checkRadius: false))
                     {
