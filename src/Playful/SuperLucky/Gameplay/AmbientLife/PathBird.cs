@@ -122,7 +122,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       if (this._activeTween != null)
       {
         Go.removeTween(this._activeTween);
-        this._activeTween = (AbstractGoTween) null;
+        this._activeTween = null;
       }
       Vector3[] pathNodes = new Vector3[3]
       {
@@ -184,7 +184,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
         if (this._activeTween != null)
         {
           Go.removeTween(this._activeTween);
-          this._activeTween = (AbstractGoTween) null;
+          this._activeTween = null;
         }
         if ((bool) (Object) PathBird._mainCamera && !this._isIntroBird)
           this.transform.rotation = Quaternion.Lerp(this.transform.rotation, Quaternion.LookRotation(PathBird._mainCamera.transform.position - this.transform.position), this.LookLerp * Time.deltaTime);
@@ -257,7 +257,7 @@ namespace Playful.SuperLucky.Gameplay.AmbientLife
       {
         pos = Vector3.zero;
         rotation = Quaternion.identity;
-        perch = (BirdPerchPosition) null;
+        perch = null;
       }
     }
   }
