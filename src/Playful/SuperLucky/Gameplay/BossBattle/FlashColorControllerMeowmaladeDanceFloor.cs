@@ -55,15 +55,15 @@ namespace PLayful.Superlucky.Gameplay.BossBattle
             }
 		
             _trackers = new List<MaterialInstanceController>();
-            Renderer[] componentsInChildren = GetComponentsInChildren<Renderer>();
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            Renderer[] renderers = GetComponentsInChildren<Renderer>();
+            for (int i = 0; i < renderers.Length; i++)
             {
-                Material sharedMaterial = componentsInChildren[i].sharedMaterial;
+                Material sharedMaterial = renderers[i].sharedMaterial;
                 // Filter sees only the renderer's first shared material. Renderers without one are
                 // skipped.
                 if (!(sharedMaterial == null) && Filter(sharedMaterial))
                 {
-                    _trackers.Add(MaterialInstanceController.EnsureController(componentsInChildren[i]));
+                    _trackers.Add(MaterialInstanceController.EnsureController(renderers[i]));
                 }
             }
         }
