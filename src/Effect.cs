@@ -59,13 +59,13 @@ public class Effect : Element
     private void PreLoad(string path)
     {
         var all = ResourceLoader.LoadAll<GameObject>(path);
-        foreach (var obj in all)
+        foreach (var prefab in all)
         {
-            if(obj == null)
+            if(prefab == null)
             {
                 continue;
             }
-            GetEffectSetupInternal(obj.name);
+            GetEffectSetupInternal(prefab.name);
         }
     }
 

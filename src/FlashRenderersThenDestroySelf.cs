@@ -50,10 +50,10 @@ public class FlashRenderersThenDestroySelf : MonoBehaviour
 		yield return new WaitForSeconds(OffDuration);
 		for (int j = 0; j < _renderers.Count; j++)
 		{
-			Renderer renderer2 = _renderers[j];
-			if (renderer2 != null)
+			Renderer renderer = _renderers[j];
+			if (renderer != null)
 			{
-				renderer2.enabled = true;
+				renderer.enabled = true;
 			}
 		}
 	}
@@ -69,8 +69,8 @@ public class FlashRenderersThenDestroySelf : MonoBehaviour
 	{
 		if (!ManualFlash && !(Time.time < _spawnTime + InitialSolidDuration) && Time.time > _nextFlash)
 		{
-			float num = ((Time.time > _spawnTime + TotalDuration - FastDuration) ? FastFlashInterval : SlowFlashInterval);
-			_nextFlash = Time.time + num;
+			float flashInterval = ((Time.time > _spawnTime + TotalDuration - FastDuration) ? FastFlashInterval : SlowFlashInterval);
+			_nextFlash = Time.time + flashInterval;
 			_state = !_state;
 			StartCoroutine(FlashRenderers());
 		}

@@ -23,10 +23,10 @@ public class ForceEverythingAtTheCameraOnDestroy : MonoBehaviour
 		Vector3 eyeCenter = CameraMotor.Instance.CameraTransform.position;
 		for (int i = 0; i < 3; i++)
 		{
-			Collider[] array = Physics.OverlapSphere(origin, Radius);
-			for (int j = 0; j < array.Length; j++)
+			Collider[] colliders = Physics.OverlapSphere(origin, Radius);
+			for (int j = 0; j < colliders.Length; j++)
 			{
-				Rigidbody rigidbody = HelperFunctions.FindComponentUpwards<Rigidbody>(array[j]);
+				Rigidbody rigidbody = HelperFunctions.FindComponentUpwards<Rigidbody>(colliders[j]);
 				if (!(rigidbody != null) || rigidbody.isKinematic)
 				{
 					continue;
@@ -34,13 +34,13 @@ public class ForceEverythingAtTheCameraOnDestroy : MonoBehaviour
 				// The offset is scaled by Radius, with z forced to 1, then rotated onto the
 				// ballistic path. Bodies fan out around it, and speed grows with offset. Example:
 				// 1.5 to the side with Radius 3 gives 0.5.
-				Vector3 vector = (rigidbody.position - origin) / Radius;
-				vector.z = 1f;
-				Vector3 vector2 = Ballistics.CalculateLaunchVelocity(array[j].transform.position, eyeCenter, 0f - Physics.gravity.y, 5f, 1000f);
-				vector2 = Quaternion.LookRotation(vector2) * vector * vector2.magnitude;
+				Vector3 spread = (rigidbody.position - origin) / Radius;
+				spread.z = 1f;
+				Vector3 launchVelocity = Ballistics.CalculateLaunchVelocity(colliders[j].transform.position, eyeCenter, 0f - Physics.gravity.y, 5f, 1000f);
+				launchVelocity = Quaternion.LookRotation(launchVelocity) * spread * launchVelocity.magnitude;
 				if (rigidbody != null)
 				{
-					rigidbody.velocity = vector2;
+					rigidbody.velocity = launchVelocity;
 				}
 			}
 			yield return new WaitForSeconds(0.01f);
@@ -51,12 +51,12 @@ public class ForceEverythingAtTheCameraOnDestroy : MonoBehaviour
 	{
 		if (GameConfiguration.IsGameReallyRunning && Primed)
 		{
-			Vector3 vector = CameraMotor.Instance.CameraTransform.position - base.transform.position;
-			vector.y = 0f;
-			vector.Normalize();
+			Vector3 toCamera = CameraMotor.Instance.CameraTransform.position - base.transform.position;
+			toCamera.y = 0f;
+			toCamera.Normalize();
 			// StaticCoroutine runs the launch because this object is being destroyed and cannot
 			// keep its own coroutine.
-			StaticCoroutine.Do(ForceRoutine(base.transform.position, vector));
+			StaticCoroutine.Do(ForceRoutine(base.transform.position, toCamera));
 		}
 	}
 }

@@ -99,7 +99,7 @@ namespace Playful.SuperLucky.Effects
 
             Vector3 pos = Vector3.Lerp( _flagStartPos, _flagEndPos, travel );
             Vector3 dir = _windZone.transform.forward;           
-            float str = _windZone.windMain;
+            float windStrength = _windZone.windMain;
             float time = _wzsi.WindTime;
             Vector3 menObjPos = transform.position;
 
@@ -123,8 +123,8 @@ namespace Playful.SuperLucky.Effects
             wind2 *= Mathf.Sin( menObjPos.z * 4.346f + frequencyTime*0.7f );
 
             pos.y -= _ropeSag * safeCurTravel;
-            pos += dir * str * wind1 * safeCurTravel * 0.5f;
-            pos.y += str * wind2 * safeCurTravel * 0.5f;
+            pos += dir * windStrength * wind1 * safeCurTravel * 0.5f;
+            pos.y += windStrength * wind2 * safeCurTravel * 0.5f;
             pos.y -= luckyIdle*LuckyStand;
 
             return pos;

@@ -209,24 +209,24 @@ namespace Playful.SuperLucky.Camera {
 				return null;
 			}
 
-			var component = obj.GetComponent<CameraClippingFadeAssociations>();
-			if (component != null && overwrite)
+			var associations = obj.GetComponent<CameraClippingFadeAssociations>();
+			if (associations != null && overwrite)
 			{
-				component.Delete();
-				component = null;
+				associations.Delete();
+				associations = null;
 			}
 
-			if (component == null) {
-				component = obj.AddComponent<CameraClippingFadeAssociations>();
-				component.Renderers.AddRange(renderers);
+			if (associations == null) {
+				associations = obj.AddComponent<CameraClippingFadeAssociations>();
+				associations.Renderers.AddRange(renderers);
 			}
 			else {
-				component.Renderers.AddRange(renderers);
+				associations.Renderers.AddRange(renderers);
 				// Appending can duplicate renderers, so the list is made distinct again.
-				component.Renderers = component.Renderers.Distinct().ToList();
+				associations.Renderers = associations.Renderers.Distinct().ToList();
 			}
 
-			return component;
+			return associations;
 		}
 	}
 }

@@ -41,12 +41,12 @@ namespace Playful.SuperLucky.Effects {
 
 			// Rotate amount counts whole turns: (0, 1, 0) with the curve at 1 gives a 360 degree
 			// spin about Y.
-			Vector3 caruselSpin = _rotateAmount * 360 * _rotateAnim.Evaluate(iPercent);
+			Vector3 carouselSpin = _rotateAmount * 360 * _rotateAnim.Evaluate(iPercent);
 			Vector3 coinMove = _moveVector * _moveAnim.Evaluate(iPercent);
 			Vector3 coinScale = _initialScale * _scaleAmount * _scaleAnim.Evaluate(iPercent);
 
 			if(!_ignoreRotate) {
-				transform.localRotation = Quaternion.Euler(caruselSpin) * _initialRotation;
+				transform.localRotation = Quaternion.Euler(carouselSpin) * _initialRotation;
 			}
 			if(!_ignoreMove) {
 				transform.localPosition = _initialPosition + coinMove;

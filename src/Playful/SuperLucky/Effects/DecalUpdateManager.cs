@@ -24,18 +24,18 @@ namespace Playful.SuperLucky.Effects {
 
 		private List<ReplaceProjectorWithDecal> _decals = new List<ReplaceProjectorWithDecal>();
 
-		public void RegisterDecal(ReplaceProjectorWithDecal component) {
-			if (component == null) {
+		public void RegisterDecal(ReplaceProjectorWithDecal decal) {
+			if (decal == null) {
 				return;
 			}
-			_decals.Add (component);
+			_decals.Add (decal);
 		}
 
-		public void UnregisterDecal(ReplaceProjectorWithDecal component) {
-			if (component == null) {
+		public void UnregisterDecal(ReplaceProjectorWithDecal decal) {
+			if (decal == null) {
 				return;
 			}
-			_decals.Remove (component);
+			_decals.Remove (decal);
 		}
 
 		private void LateUpdate() {

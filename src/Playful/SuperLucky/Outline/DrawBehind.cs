@@ -93,13 +93,13 @@ namespace Playful.SuperLucky.Outline
 
                 // Replaces every submesh slot so that each part of the mesh draws with the
                 // silhouette material.
-                Material[] array = _skinTarget.sharedMaterials;
-                for (int i = 0; i < array.Length; i++)
+                Material[] materials = _skinTarget.sharedMaterials;
+                for (int i = 0; i < materials.Length; i++)
                 {
-                    array[i] = Material;
+                    materials[i] = Material;
                 }
 
-                _skinTarget.sharedMaterials = array;
+                _skinTarget.sharedMaterials = materials;
             }
 
             if (_meshTarget != null)

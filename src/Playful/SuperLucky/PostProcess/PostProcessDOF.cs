@@ -126,13 +126,13 @@ namespace Playful.SuperLucky.PostProcess
             int quarterWidth = source.width / 4;
             int quarterHeight = source.height / 4;
 
-            float onematic = 1.0f;
+            float blurScale = 1.0f;
 
             // The blur radius scales with output height against 1080 lines, halved. For example,
             // 1080 px gives 0.5 and 2160 px gives 1.0, so DOFMaxBlur 4 becomes 2 or 4.
-            onematic = 0.5f * (source.height / 1080.0f);
+            blurScale = 0.5f * (source.height / 1080.0f);
 
-            float maxBlur = DOFMaxBlur * onematic;
+            float maxBlur = DOFMaxBlur * blurScale;
 
             // This needs PlayerController.Instance whenever auto focus runs in play mode; the
             // focus distance is the straight-line camera-to-player distance.

@@ -1038,13 +1038,13 @@ namespace Playful.SuperLucky.Utilities
             }
         }
 
-        public void EnqueueGameObjectsForProcessing(List<GameObject> list, bool state, bool instant)
+        public void EnqueueGameObjectsForProcessing(List<GameObject> gameObjects, bool state, bool instant)
         {
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < gameObjects.Count; i++)
             {
-                if (list[i] != null)
+                if (gameObjects[i] != null)
                 {
-                    var workItem = _workGameObjects.EnqueueWork(list[i], state, instant);
+                    var workItem = _workGameObjects.EnqueueWork(gameObjects[i], state, instant);
                 }
             }
         }
