@@ -31,7 +31,7 @@ public class AudioRTPCFromDistance : MonoBehaviour
     [Tooltip("Draws the max distance as a sphere in the editor")]
     private bool _drawDistanceSphere;
 
-    private float _dRange;
+    private float _distanceRange;
     private float _RTPCRange;
     [SerializeField]
     private bool _useGlobalRTPC;
@@ -44,7 +44,7 @@ public class AudioRTPCFromDistance : MonoBehaviour
         }
 
         // The divisor is clamped to 0.01 so a max distance of zero or less never divides by zero.
-        _dRange = Mathf.Max(_maxDistance, 0.01f);
+        _distanceRange = Mathf.Max(_maxDistance, 0.01f);
         _RTPCRange = _RTPCMax - _RTPCMin;
     }
 
@@ -90,6 +90,6 @@ public class AudioRTPCFromDistance : MonoBehaviour
     /// </summary>
     private float ScaleDistanceValueToRTPC(float valueToScale)
     {
-        return valueToScale * _RTPCRange / _dRange + _RTPCMin;
+        return valueToScale * _RTPCRange / _distanceRange + _RTPCMin;
     }
 }

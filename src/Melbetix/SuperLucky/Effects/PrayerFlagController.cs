@@ -26,7 +26,7 @@ namespace Playful.SuperLucky.Effects
         [SerializeField] private GameObject flagEnd;
         private Vector3 _flagEndPos;
         private WindZone _windZone;
-        private WindZoneShader _wzsi;
+        private WindZoneShader _windZoneShader;
         private Material _flagMaterial;
         private MeshRenderer _flagRenderer;
         private MaterialPropertyBlock _mpb;
@@ -61,9 +61,9 @@ namespace Playful.SuperLucky.Effects
         }
 
         private void FindInstance() {
-            _wzsi = WindZoneShader.Instance;
-            if( _wzsi != null ) {
-                _windZone = _wzsi.gameObject.GetComponent<WindZone>();
+            _windZoneShader = WindZoneShader.Instance;
+            if( _windZoneShader != null ) {
+                _windZone = _windZoneShader.gameObject.GetComponent<WindZone>();
             }
         }
 
@@ -100,7 +100,7 @@ namespace Playful.SuperLucky.Effects
             Vector3 pos = Vector3.Lerp( _flagStartPos, _flagEndPos, travel );
             Vector3 dir = _windZone.transform.forward;           
             float windStrength = _windZone.windMain;
-            float time = _wzsi.WindTime;
+            float time = _windZoneShader.WindTime;
             Vector3 menObjPos = transform.position;
 
             // Peaks at Traversal, tapering to zero at both ends, and is weaker when Traversal is
