@@ -183,7 +183,7 @@ namespace Playful.Unity.Bink
 			if (_currentVideoIndex >= _videosToShowWithSubtitles.Count)
 				return null;
 
-			return _videosToShowWithSubtitles[(int) _currentVideoIndex];
+			return _videosToShowWithSubtitles[_currentVideoIndex];
 		}
 
 		SubtitleEntry GetCurrentSubtitle()

@@ -236,7 +236,7 @@ namespace Playful.Unity.Audio.Wwise {
 
             audioObject.Initialize();
             pao.TrackPlayfulAudioObject(eventName, audioObject);
-            return (uint)audioObject.PlayAndDestroy(eventName);
+            return audioObject.PlayAndDestroy(eventName);
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace Playful.Unity.Audio.Wwise {
                     };
                 }
                 audioObject.Initialize();
-                return (uint)audioObject.PlayAndDestroy(eventName);
+                return audioObject.PlayAndDestroy(eventName);
             }
             return 0;
         }
