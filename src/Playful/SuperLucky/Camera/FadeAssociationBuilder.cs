@@ -19,29 +19,29 @@ namespace Playful.SuperLucky.Camera {
 			// Collects renderers on the collider, its children and its parents, and also under a
 			// child named "Visuals" of the parent or else of the grandparent. Duplicates are not
 			// removed here.
-			var meshes1 = col.GetComponents<Renderer>();
-			var meshes2 = col.GetComponentsInChildren<Renderer>();
-			var meshes3 = col.GetComponentsInParent<Renderer>();
-			Renderer[] meshes4 = null;
+			var ownMeshes = col.GetComponents<Renderer>();
+			var childMeshes = col.GetComponentsInChildren<Renderer>();
+			var parentMeshes = col.GetComponentsInParent<Renderer>();
+			Renderer[] visualsMeshes = null;
 			var parent = col.transform.parent;
 			Transform gparent = null;
 			if (parent != null) {
 				gparent = parent.parent;
 			}
-			Transform child1 = null;
+			Transform visualsChild = null;
 			if (col.transform.parent != null) {
-				child1 = HelperFunctions.FindChildObject(parent, "Visuals");
+				visualsChild = HelperFunctions.FindChildObject(parent, "Visuals");
 			}
 			
-			if (child1 == null && gparent != null) {
-				child1 = HelperFunctions.FindChildObject(gparent, "Visuals");
+			if (visualsChild == null && gparent != null) {
+				visualsChild = HelperFunctions.FindChildObject(gparent, "Visuals");
 			}
-			if (child1 != null)
-				meshes4 = child1.GetComponentsInChildren<Renderer>();
+			if (visualsChild != null)
+				visualsMeshes = visualsChild.GetComponentsInChildren<Renderer>();
 
-			var meshes = meshes1.Concat(meshes3).Concat(meshes2);
-			if (meshes4 != null)
-				meshes = meshes.Concat(meshes4);
+			var meshes = ownMeshes.Concat(parentMeshes).Concat(childMeshes);
+			if (visualsMeshes != null)
+				meshes = meshes.Concat(visualsMeshes);
 
 			return meshes.ToArray();
 		}
