@@ -30,9 +30,9 @@ public class VelocityTween {
         // unit launch gives a control point 5 units up.
         Vector3 targetPosition = Vector3.Lerp(startPosition, endPosition, 0.5f);
             
-        Vector3 dd = endPosition - startPosition;
-        dd.y = 0;//can get NAN otherwise and explode the velocity.
-        targetPosition.y += dd.magnitude * 0.5f;
+        Vector3 horizontalOffset = endPosition - startPosition;
+        horizontalOffset.y = 0;//can get NAN otherwise and explode the velocity.
+        targetPosition.y += horizontalOffset.magnitude * 0.5f;
 
         // At least 3 samples so the curve has a middle point; e.g. a path length of 20 gives 15
         // points.

@@ -59,11 +59,11 @@ namespace Playful.SuperLucky.Effects
                 _particlePosition = _particles[i].position;
                 // The offset grows with fixedTime, so the noise field drifts; each axis drifts at
                 // its own rate to avoid a diagonal pattern.
-                var tim = Time.fixedTime * _turbulence;
+                var drift = Time.fixedTime * _turbulence;
                 var freq = _frequency * 0.3f;
-                _particlePosition.x += tim;
-                _particlePosition.y += tim * 1.3f;
-                _particlePosition.z += tim * 0.7f;
+                _particlePosition.x += drift;
+                _particlePosition.y += drift * 1.3f;
+                _particlePosition.z += drift * 0.7f;
                 // Perlin output in 0..1 maps to -3..3, so the push is centered on zero.
                 _noiseX = Mathf.PerlinNoise(_particlePosition.y * freq, _particlePosition.z * freq) * 6f-3f;
                 _noiseY = Mathf.PerlinNoise(_particlePosition.x * freq, _particlePosition.z * freq) * 6f-3f;
