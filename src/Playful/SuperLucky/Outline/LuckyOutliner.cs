@@ -15,7 +15,7 @@ namespace Playful.SuperLucky.Outline
         private Material _mat;
         private Renderer _renderer;
 
-        private LuckyOutlineRenderer ORI;
+        private LuckyOutlineRenderer _outlineRenderer;
         private OutlineRenderer.OutlineObject _outlineObject;
 
         // Use this for initialization
@@ -34,7 +34,7 @@ namespace Playful.SuperLucky.Outline
 
         private void FindInstance()
         {
-            ORI = LuckyOutlineRenderer.Instance;
+            _outlineRenderer = LuckyOutlineRenderer.Instance;
         }
 
         // Update is called once per frame
@@ -45,15 +45,15 @@ namespace Playful.SuperLucky.Outline
 
             // Looks the renderer up again while it is missing, since it may start after this
             // component does.
-            if (ORI == null)
+            if (_outlineRenderer == null)
             {
                 FindInstance();
-                if (ORI == null) { return; }
+                if (_outlineRenderer == null) { return; }
             }
 
-            if (ORI.isActiveAndEnabled)
+            if (_outlineRenderer.isActiveAndEnabled)
             {
-                ORI.DrawOutline(_outlineObject);
+                _outlineRenderer.DrawOutline(_outlineObject);
             }
         }
     }

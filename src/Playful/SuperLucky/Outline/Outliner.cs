@@ -14,7 +14,7 @@ namespace Playful.SuperLucky.Outline
         private Material _mat;
         private Renderer _renderer;
 
-        private OutlineRenderer ORI;
+        private OutlineRenderer _outlineRenderer;
         private OutlineRenderer.OutlineObject _outlineObject;
 
         // Use this for initialization
@@ -33,7 +33,7 @@ namespace Playful.SuperLucky.Outline
 
         private void FindInstance()
         {
-            ORI = OutlineRenderer.Instance;
+            _outlineRenderer = OutlineRenderer.Instance;
         }
 
         // Update is called once per frame
@@ -41,15 +41,15 @@ namespace Playful.SuperLucky.Outline
         {
             _mat.SetColor("_Color", _color);
 
-            if (ORI == null)
+            if (_outlineRenderer == null)
             {
                 FindInstance();
             }
 
             // Skips the frame until an enabled OutlineRenderer exists.
-            if (ORI == null || !ORI.isActiveAndEnabled) { return; }
+            if (_outlineRenderer == null || !_outlineRenderer.isActiveAndEnabled) { return; }
 
-            ORI.DrawOutline(_outlineObject);
+            _outlineRenderer.DrawOutline(_outlineObject);
         }
     }
 }
