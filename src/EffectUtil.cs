@@ -49,7 +49,7 @@ public static class EffectUtil
         MeshRenderer[] renderers = comp.GetComponentsInChildren<MeshRenderer>();
         if(renderers.Length > 0)
         {
-            Vector3 value = Vector3.zero;
+            Vector3 center = Vector3.zero;
             int count = 0;
             for(int i = 0; i < renderers.Length; i++)
             {
@@ -63,14 +63,14 @@ public static class EffectUtil
                     continue;
                 }
                 count++;
-                value += renderers[i].bounds.center;
+                center += renderers[i].bounds.center;
             }
             if(count == 0)
             {
                 return comp.transform.position;
             }
-            value /= count;
-            return value;
+            center /= count;
+            return center;
         }
 
         return comp.transform.position;
@@ -83,17 +83,17 @@ public static class EffectUtil
     public static Vector3 CalculateFloorPosition(Component comp)
     {
         MeshRenderer[] renderers = comp.GetComponentsInChildren<MeshRenderer>();
-        Vector3 value = comp.transform.position;
+        Vector3 floorPosition = comp.transform.position;
         if (renderers.Length > 0)
         {
             for (int i = 0; i < renderers.Length; i++)
             {
                 Bounds bounds = renderers[i].bounds;
-                value.y = Mathf.Min(value.y, bounds.min.y);
+                floorPosition.y = Mathf.Min(floorPosition.y, bounds.min.y);
             }
         }
 
-        return value;
+        return floorPosition;
     }
 
     /// <summary>
