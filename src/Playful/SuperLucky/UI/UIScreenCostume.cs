@@ -167,7 +167,7 @@ namespace Playful.SuperLucky.Ui
     private void CheckCostumesForNotification()
     {
       PlayerCostume[] availableBodyCostumes = PlayerCostumeManager.Instance.AvailableBodyCostumes;
-      bool flag1 = false;
+      bool foundNewCostume = false;
       this.NewCostumes = new HashSet<PlayerCostumeBody>();
       for (int index = 0; index < availableBodyCostumes.Length; ++index)
       {
@@ -180,7 +180,7 @@ namespace Playful.SuperLucky.Ui
           bool flag2 = playerCostume.GetHasBeenNotified();
           if (!flag2)
           {
-            flag1 = true;
+            foundNewCostume = true;
             playerCostume.SetHasBeenNotified(true, this);
             this.NewCostumes.Add((PlayerCostumeBody) playerCostume);
           }
@@ -188,7 +188,7 @@ namespace Playful.SuperLucky.Ui
       }
       // The shared trigger is sent once per check, and only when at least one new costume was
       // found in this pass.
-      if (!flag1)
+      if (!foundNewCostume)
         return;
       Playful.Unity.Events.SharedTrigger.Send("has_new_costumes", this.gameObject, ClockworkTriggerType.Manual);
     }
@@ -229,14 +229,14 @@ namespace Playful.SuperLucky.Ui
       this._activeTransition = StaticCoroutine.Do(this.ShowRoutine());
       if ((Object) this._textFlavor != (Object) null)
       {
-        RectTransform component = this._textFlavor.GetComponent<RectTransform>();
-        float num = (float) Screen.width / (float) Screen.height;
+        RectTransform flavorRect = this._textFlavor.GetComponent<RectTransform>();
+        float screenAspect = (float) Screen.width / (float) Screen.height;
         // This scales the flavor text width in proportion to the screen aspect relative to the
         // reference aspect of about 2.389. For example, a 16:9 screen (about 1.778) gives a
         // factor of about 0.744, so the width becomes about 729 of the original 980.
-        float num1 = num / UIScreenCostume.ReferenceAspectRatio;
-        float x = UIScreenCostume.OrigWidthFlavorText * num1;
-        component.sizeDelta = new Vector2(x, component.sizeDelta.y);
+        float aspectScale = screenAspect / UIScreenCostume.ReferenceAspectRatio;
+        float x = UIScreenCostume.OrigWidthFlavorText * aspectScale;
+        flavorRect.sizeDelta = new Vector2(x, flavorRect.sizeDelta.y);
       }
       if (!((Object) this._modelAchor != (Object) null))
         return;
@@ -349,7 +349,7 @@ namespace Playful.SuperLucky.Ui
         CinemachineBrain cinemachineBrain = CameraManager.Instance.CinemachineBrain;
         // The brain's default blend is saved so it can be restored after the outro. Until then
         // every camera blend uses the 0.6 second ease.
-        CinemachineBlendDefinition mDefaultBlend = cinemachineBrain.m_DefaultBlend;
+        CinemachineBlendDefinition previousDefaultBlend = cinemachineBrain.m_DefaultBlend;
         cinemachineBrain.m_DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.EaseInOut, UIScreenCostume._outroCamBlendTime);
         // Waiting one frame first gives the brain a chance to start the blend. Without it,
         // IsBlending could still be false and the wait below would end at once.
@@ -361,7 +361,7 @@ namespace Playful.SuperLucky.Ui
         while (!uiScreenCostume._isEquipComplete)
           yield return (object) null;
         yield return (object) new WaitForSeconds(0.4f);
-        cinemachineBrain.m_DefaultBlend = mDefaultBlend;
+        cinemachineBrain.m_DefaultBlend = previousDefaultBlend;
         player.RemoveControlOverride((MonoBehaviour) uiScreenCostume);
         player.RemovePositionLock(uiScreenCostume);
         // The look-at-camera routine started above is stopped through this static flag, not
@@ -518,12 +518,12 @@ namespace Playful.SuperLucky.Ui
           localPosition.x += offset;
           uiScreenCostume._paperDollCamera.transform.localPosition = localPosition;
         }
-        PlayerCostume playerCostume1 = uiScreenCostume._origCostumeHead;
-        PlayerCostume playerCostume2 = uiScreenCostume._origCostumeBody;
+        PlayerCostume headCostume = uiScreenCostume._origCostumeHead;
+        PlayerCostume bodyCostume = uiScreenCostume._origCostumeBody;
         uiScreenCostume._scrollViewTop.UpdateData(PlayerCostumeManager.Instance.AvailableHeadCostumes);
-        uiScreenCostume._scrollViewTop.SelectedCostume = playerCostume1;
+        uiScreenCostume._scrollViewTop.SelectedCostume = headCostume;
         uiScreenCostume._scrollViewBottom.UpdateData(PlayerCostumeManager.Instance.AvailableBodyCostumes);
-        uiScreenCostume._scrollViewBottom.SelectedCostume = playerCostume2;
+        uiScreenCostume._scrollViewBottom.SelectedCostume = bodyCostume;
         // This must run after the bottom view has its data, because the sort uses bottom-view
         // indices.
         uiScreenCostume.CheckCostumesForReveal();
@@ -584,12 +584,12 @@ namespace Playful.SuperLucky.Ui
       if (applyChanges && isForcedSceneChange)
         DebugPlayful.LogError((object) "Applying changes in isForcedSceneChange hide is unsupported, falling back to revert changes");
       PlayerController player = PlayerController.Instance;
-      PlayerCostume playerCostume1 = (PlayerCostume) null;
-      PlayerCostume playerCostume2 = (PlayerCostume) null;
+      PlayerCostume headCostume = (PlayerCostume) null;
+      PlayerCostume bodyCostume = (PlayerCostume) null;
       if ((UnityEngine.Object) player != (UnityEngine.Object) null && !isForcedSceneChange)
       {
-        playerCostume1 = applyChanges ? uiScreenCostume._previewCostumeHead : uiScreenCostume._origCostumeHead;
-        playerCostume2 = applyChanges ? uiScreenCostume._previewCostumeBody : uiScreenCostume._origCostumeBody;
+        headCostume = applyChanges ? uiScreenCostume._previewCostumeHead : uiScreenCostume._origCostumeHead;
+        bodyCostume = applyChanges ? uiScreenCostume._previewCostumeBody : uiScreenCostume._origCostumeBody;
         if (applyChanges)
         {
           uiScreenCostume._selectorTop.ResetTrigger("ShowSelector");
@@ -598,18 +598,18 @@ namespace Playful.SuperLucky.Ui
           uiScreenCostume._selectorBottom.ResetTrigger("ShowSelector");
           uiScreenCostume._selectorBottom.ResetTrigger("HideSelector");
           uiScreenCostume._selectorBottom.SetTrigger("ActivateSelection");
-          CostumeScrollViewCell cellAtIndex = uiScreenCostume._scrollViewTop.GetCellAtDataIndex(uiScreenCostume._scrollViewTop.GetCostumeIndex(playerCostume1)) as CostumeScrollViewCell;
-          if ((UnityEngine.Object) cellAtIndex != (UnityEngine.Object) null)
-            cellAtIndex.PlayEquippedAnimation();
-          CostumeScrollViewCell cellAtDataIndex = uiScreenCostume._scrollViewBottom.GetCellAtDataIndex(uiScreenCostume._scrollViewBottom.GetCostumeIndex(playerCostume2)) as CostumeScrollViewCell;
-          if ((UnityEngine.Object) cellAtDataIndex != (UnityEngine.Object) null)
-            cellAtDataIndex.PlayEquippedAnimation();
+          CostumeScrollViewCell topCell = uiScreenCostume._scrollViewTop.GetCellAtDataIndex(uiScreenCostume._scrollViewTop.GetCostumeIndex(headCostume)) as CostumeScrollViewCell;
+          if ((UnityEngine.Object) topCell != (UnityEngine.Object) null)
+            topCell.PlayEquippedAnimation();
+          CostumeScrollViewCell bottomCell = uiScreenCostume._scrollViewBottom.GetCellAtDataIndex(uiScreenCostume._scrollViewBottom.GetCostumeIndex(bodyCostume)) as CostumeScrollViewCell;
+          if ((UnityEngine.Object) bottomCell != (UnityEngine.Object) null)
+            bottomCell.PlayEquippedAnimation();
           PlayfulAudio.PostEventAt(uiScreenCostume._soundSelectionConfirm, uiScreenCostume._uiSoundPosition);
           string defaultReactionEvent = uiScreenCostume._defaultReactionEvent;
           // A costume-specific reaction plays only when the head and the body request the same
           // non-empty event. Otherwise the default reaction plays.
-          if (!string.IsNullOrEmpty(playerCostume1.DesiredReactionAnimationEvent) && playerCostume1.DesiredReactionAnimationEvent == playerCostume2.DesiredReactionAnimationEvent)
-            defaultReactionEvent = playerCostume1.DesiredReactionAnimationEvent;
+          if (!string.IsNullOrEmpty(headCostume.DesiredReactionAnimationEvent) && headCostume.DesiredReactionAnimationEvent == bodyCostume.DesiredReactionAnimationEvent)
+            defaultReactionEvent = headCostume.DesiredReactionAnimationEvent;
           player.VisualController.SetAnimTrigger(defaultReactionEvent);
           // This waits for the reaction to finish. Pressing Confirm during the hide sets the flag
           // early, which lets the player skip the wait.
@@ -633,15 +633,15 @@ namespace Playful.SuperLucky.Ui
         player.Warp(uiScreenCostume._prevPlayerPosition, false, false);
         // The final costumes are applied only after teardown and the warp. During a forced scene
         // change the costume choice is not applied at all.
-        PlayerCostumeManager.Instance.TryActivateCostume(playerCostume1);
-        PlayerCostumeManager.Instance.TryActivateCostume(playerCostume2);
+        PlayerCostumeManager.Instance.TryActivateCostume(headCostume);
+        PlayerCostumeManager.Instance.TryActivateCostume(bodyCostume);
         // This achievement needs both the head and the body to be non-default costumes.
-        if (!PlayerCostumeManager.Instance.DefaultCostumes.Contains(playerCostume1) && !PlayerCostumeManager.Instance.DefaultCostumes.Contains(playerCostume2))
+        if (!PlayerCostumeManager.Instance.DefaultCostumes.Contains(headCostume) && !PlayerCostumeManager.Instance.DefaultCostumes.Contains(bodyCostume))
           TypeRegistry.Resolve<IAchievementHandler>().UnlockAchievement(89.ToString());
         // This achievement needs two non-default-owned pieces that each have a matching costume,
         // and the pieces must not be matched to each other. In other words, the head and body come
         // from different sets.
-        if (!playerCostume1.OwnedByDefault && !playerCostume2.OwnedByDefault && (UnityEngine.Object) playerCostume1.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) playerCostume2.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) playerCostume1.MatchingCostume != (UnityEngine.Object) playerCostume2 && (UnityEngine.Object) playerCostume2.MatchingCostume != (UnityEngine.Object) playerCostume1)
+        if (!headCostume.OwnedByDefault && !bodyCostume.OwnedByDefault && (UnityEngine.Object) headCostume.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) bodyCostume.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) headCostume.MatchingCostume != (UnityEngine.Object) bodyCostume && (UnityEngine.Object) bodyCostume.MatchingCostume != (UnityEngine.Object) headCostume)
           TypeRegistry.Resolve<IAchievementHandler>().UnlockAchievement(90.ToString());
       }
       uiScreenCostume._screenCanvas.enabled = false;
@@ -652,11 +652,11 @@ namespace Playful.SuperLucky.Ui
       }
       if ((UnityEngine.Object) CameraManager.Instance != (UnityEngine.Object) null)
         CameraManager.Instance.EnableMainCamera(false);
-      GameObject gameObjectWithTag = GameObject.FindGameObjectWithTag("CostumeStall");
+      GameObject costumeStall = GameObject.FindGameObjectWithTag("CostumeStall");
       // If no costume stall is tagged in the scene, the orbit falls back to the world forward
       // direction.
-      Vector3 vector3 = (UnityEngine.Object) gameObjectWithTag == (UnityEngine.Object) null ? Vector3.forward : gameObjectWithTag.transform.forward;
-      CameraManager.Instance.FreeLookCameraModifier.SnapOrbitToHeading(CameraManager.GetLookAtHeading(vector3));
+      Vector3 stallForward = (UnityEngine.Object) costumeStall == (UnityEngine.Object) null ? Vector3.forward : costumeStall.transform.forward;
+      CameraManager.Instance.FreeLookCameraModifier.SnapOrbitToHeading(CameraManager.GetLookAtHeading(stallForward));
       yield return (object) null;
       if (!isForcedSceneChange)
         yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
@@ -730,10 +730,10 @@ namespace Playful.SuperLucky.Ui
 
     private void Update()
     {
-      PlayerController instance = PlayerController.Instance;
+      PlayerController player = PlayerController.Instance;
       // Input is blocked while hidden, unfocused, during the reveal and during initialization.
       // Rotation still works while a transition is running.
-      if (!this._visible || !GlobalInputManager.HasFocus((MonoBehaviour) this) || (UnityEngine.Object) instance == (UnityEngine.Object) null || this._actions == null || this._currentState == UIScreenCostume.State.DoingRevealSequence || this._isInitializing)
+      if (!this._visible || !GlobalInputManager.HasFocus((MonoBehaviour) this) || (UnityEngine.Object) player == (UnityEngine.Object) null || this._actions == null || this._currentState == UIScreenCostume.State.DoingRevealSequence || this._isInitializing)
         return;
       if (this._hiding && this._actions.Confirm.WasPressed)
         this._isReactComplete = true;
@@ -743,8 +743,8 @@ namespace Playful.SuperLucky.Ui
         // player are turned by the same number of degrees so that they stay aligned.
         float degrees = Time.deltaTime * this._modelRotationSpeed * ((double) this._actions.Rotate.Value < 0.0 ? 1f : -1f);
         this._modelAchor.transform.Rotate(Vector3.up, degrees);
-        instance.transform.Rotate(Vector3.up, degrees);
-        instance.VisualController.SetLookForward(instance.transform.forward);
+        player.transform.Rotate(Vector3.up, degrees);
+        player.VisualController.SetLookForward(player.transform.forward);
       }
       if (this._activeTransition != null)
         return;
@@ -800,12 +800,12 @@ namespace Playful.SuperLucky.Ui
         }
         if (this._actions.Select.IsPressed)
         {
-          Vector2 vector2 = this._actions.Select.Value;
+          Vector2 selectInput = this._actions.Select.Value;
           // A fresh vertical press switches rows. Holding the stick keeps scrolling left or right
           // only when it is pressed again after entering the ChangingLeftRightSelect state.
-          if (this._actions.Select.WasPressed && (double) Mathf.Abs(vector2.y) > (double) Mathf.Abs(vector2.x))
+          if (this._actions.Select.WasPressed && (double) Mathf.Abs(selectInput.y) > (double) Mathf.Abs(selectInput.x))
           {
-            if ((double) vector2.y > 0.0 && !this._isSelectingHead || (double) vector2.y < 0.0 && this._isSelectingHead)
+            if ((double) selectInput.y > 0.0 && !this._isSelectingHead || (double) selectInput.y < 0.0 && this._isSelectingHead)
             {
               this.ToggleRowSelector(!this._isSelectingHead);
               PlayfulAudio.PostEventAt(this._soundToggleTopBottomSelection, this._uiSoundPosition);
@@ -816,9 +816,9 @@ namespace Playful.SuperLucky.Ui
             // Once in the ChangingLeftRightSelect state, a held direction does not scroll again.
             // It takes a new press, or a state reset from UpdateCostumeSelected, to move one more
             // step.
-            if (this._currentState == UIScreenCostume.State.ChangingLeftRightSelect && !this._actions.Select.WasPressed || (double) Mathf.Abs(vector2.y) >= (double) Mathf.Abs(vector2.x))
+            if (this._currentState == UIScreenCostume.State.ChangingLeftRightSelect && !this._actions.Select.WasPressed || (double) Mathf.Abs(selectInput.y) >= (double) Mathf.Abs(selectInput.x))
               return;
-            int steps = (double) vector2.x > 0.0 ? 1 : -1;
+            int steps = (double) selectInput.x > 0.0 ? 1 : -1;
             this._currentState = UIScreenCostume.State.ChangingLeftRightSelect;
             this._activeScrollView.MoveSelection(steps);
             PlayfulAudio.PostEventAt(this._soundScrollItem, this._uiSoundPosition);
@@ -884,18 +884,18 @@ namespace Playful.SuperLucky.Ui
     {
       if ((UnityEngine.Object) this._textTitle == (UnityEngine.Object) null || (UnityEngine.Object) this._textFlavor == (UnityEngine.Object) null || (UnityEngine.Object) this._actionBar == (UnityEngine.Object) null)
         return;
-      bool flag = false;
+      bool canPreview = false;
       bool own = PlayerCostumeManager.Instance.DoesPlayerOwnCostume(costume);
-      bool flag1 = costume is PlayerCostumeHead;
+      bool isHead = costume is PlayerCostumeHead;
       // Texts and actions change only for the active row, or when force is set. The other row only
       // updates which costume is applied to the model.
-      if (force || flag1 && this._isSelectingHead || !flag1 && !this._isSelectingHead)
+      if (force || isHead && this._isSelectingHead || !isHead && !this._isSelectingHead)
       {
         this._textTitle.SetTerm(costume.TitleTerm, this._textTitle.mTermSecondary);
         switch (costume.UnlockStatus.Result)
         {
           case UnlockableContentManager.UnlockResultType.Unlocked:
-            flag = own || this._isPreviewPressed;
+            canPreview = own || this._isPreviewPressed;
             this._textFlavor.SetTerm(costume.FlavorTextTerm);
             this._actions.ChangeState(own ? UIScreenCostume.Actions.State.Confirm : UIScreenCostume.Actions.State.Purchase);
             break;
@@ -914,14 +914,14 @@ namespace Playful.SuperLucky.Ui
         }
       }
       else
-        flag = (own || this._isPreviewPressed) && costume.UnlockStatus.Result == UnlockableContentManager.UnlockResultType.Unlocked;
+        canPreview = (own || this._isPreviewPressed) && costume.UnlockStatus.Result == UnlockableContentManager.UnlockResultType.Unlocked;
       // Costumes that cannot be previewed fall back to the costume that was worn when the screen
       // opened. The fallback is also recorded as the preview, so applying changes never equips a
       // locked costume.
-      if (!flag)
-        costume = flag1 ? this._origCostumeHead : this._origCostumeBody;
+      if (!canPreview)
+        costume = isHead ? this._origCostumeHead : this._origCostumeBody;
       this._playerCostumeSwapper.ApplyCostume(costume, true);
-      if (flag1)
+      if (isHead)
         this._previewCostumeHead = costume;
       else
         this._previewCostumeBody = costume;
