@@ -38,17 +38,17 @@ public class UICloseOnButtonPress : MonoBehaviour
 	private void Start()
 	{
 		this._spawnTime = Time.unscaledTime;
-		PlayerController instance = PlayerController.Instance;
-		if (instance != null)
+		PlayerController player = PlayerController.Instance;
+		if (player != null)
 		{
 			// The player is given a control override and all horizontal motion is zeroed, keeping
 			// vertical velocity, so they do not slide under the popup.
 			PlayerController.Instance.AddControlOverride(this);
-			instance.SetXZVelocity(Vector3.zero);
-			instance.SetTargetXZVelocity(Vector3.zero);
-			Vector3 velocity = instance.Velocity;
+			player.SetXZVelocity(Vector3.zero);
+			player.SetTargetXZVelocity(Vector3.zero);
+			Vector3 velocity = player.Velocity;
 			velocity.x = (velocity.z = 0f);
-			instance.Velocity = velocity;
+			player.Velocity = velocity;
 		}
 		if (this.ScaleTarget != null)
 		{

@@ -72,11 +72,11 @@ public class UICoinCount : MonoBehaviour
 		if (this._textMeshes != null)
 		{
 			TextMeshPro[] textMeshes = this._textMeshes;
-			foreach (TextMeshPro obj in textMeshes)
+			foreach (TextMeshPro textMesh in textMeshes)
 			{
-				Color color = obj.color;
+				Color color = textMesh.color;
 				color.a = 1f;
-				obj.color = color;
+				textMesh.color = color;
 			}
 		}
 	}
@@ -123,15 +123,15 @@ public class UICoinCount : MonoBehaviour
 			return;
 		}
 		TextMeshPro[] textMeshes = this._textMeshes;
-		foreach (TextMeshPro obj in textMeshes)
+		foreach (TextMeshPro textMesh in textMeshes)
 		{
-			Color color = obj.color;
-			color.a = 1f;
-			Color color2 = obj.color;
-			color2.a = 0f;
+			Color opaqueColor = textMesh.color;
+			opaqueColor.a = 1f;
+			Color clearColor = textMesh.color;
+			clearColor.a = 0f;
 			// A _beginFadeAt equal to _endFadeAt divides by zero here.
 			float t = (Time.time - this.SpawnTime - this._beginFadeAt) / (this._endFadeAt - this._beginFadeAt);
-			obj.color = Color.Lerp(color, color2, t);
+			textMesh.color = Color.Lerp(opaqueColor, clearColor, t);
 		}
 	}
 

@@ -55,16 +55,16 @@ public class UICreditsSceneController : MonoBehaviour
 
 	private void Update()
 	{
-		float num = this.Duration - (Time.time - this._startTime);
+		float timeRemaining = this.Duration - (Time.time - this._startTime);
 		if (this.TimeRemainingText != null)
 		{
-			this.TimeRemainingText.text = $"{Mathf.Max(num, 0f):0.0}";
+			this.TimeRemainingText.text = $"{Mathf.Max(timeRemaining, 0f):0.0}";
 		}
 		if (this._doingTheThing)
 		{
 			return;
 		}
-		if (num <= 0f)
+		if (timeRemaining <= 0f)
 		{
 			base.StartCoroutine(this.DoTheThing());
 		}

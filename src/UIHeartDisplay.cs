@@ -443,8 +443,8 @@ public class UIHeartDisplay : MonoBehaviour
     
 	private void LateUpdate()
 	{
-		var instance = GameConfiguration.Instance;
-		if (instance == null || !instance.IsSceneActiveAndReady)
+		var gameConfiguration = GameConfiguration.Instance;
+		if (gameConfiguration == null || !gameConfiguration.IsSceneActiveAndReady)
 		return;
 
 		//Pause before turning on in new levels. Keep scene ready check as safety in case this time is too short

@@ -54,15 +54,15 @@ public class UISwapMenuOnClick : UIResumeOnClick
 		// Awake set.
 		if (this.PrefabToSwap != null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this._prefabToSwap, base.transform.position + this.PositionOffset, Quaternion.identity);
-			if (gameObject != null && this.ObjectToDestroy != null)
+			GameObject newMenu = UnityEngine.Object.Instantiate<GameObject>(this._prefabToSwap, base.transform.position + this.PositionOffset, Quaternion.identity);
+			if (newMenu != null && this.ObjectToDestroy != null)
 			{
-				UIPauseScreen component = gameObject.GetComponent<UIPauseScreen>();
-				if (component != null)
+				UIPauseScreen pauseScreen = newMenu.GetComponent<UIPauseScreen>();
+				if (pauseScreen != null)
 				{
 					// The new pause screen's opening effect is turned off only when this button
 					// also removes the old menu.
-					component.EnableOnEffect(false);
+					pauseScreen.EnableOnEffect(false);
 				}
 			}
 		}

@@ -182,8 +182,8 @@ namespace Playful.SuperLucky.DialogueSystemV2
             // between the tags, or a closing tag at that point, stops the nesting.
             if (internalSearchSrcIndex < srcString.Length && srcString[internalSearchSrcIndex] == '<')
             {
-                var temp = internalSearchSrcIndex + 1;
-                if(temp < srcString.Length && srcString[temp] != '/')
+                var nextIndex = internalSearchSrcIndex + 1;
+                if(nextIndex < srcString.Length && srcString[nextIndex] != '/')
                 {
                     RecursiveProcessAndStripMarkup(srcString, ref matchesToStrip, ref tagData, ref internalSearchSrcIndex, ref internalIgnoredCharacters);
                 }

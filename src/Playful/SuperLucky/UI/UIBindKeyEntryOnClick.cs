@@ -46,9 +46,9 @@ namespace Playful.SuperLucky.Ui
         /// Alt keys are refused as bindings. Any binding is accepted only when it belongs to this
         /// entry's action, and accepting it stops the listening.
         /// </summary>
-        public bool OnBindingFound(PlayerAction arg1, BindingSource arg2)
+        public bool OnBindingFound(PlayerAction action, BindingSource binding)
         {
-            if (arg2 is KeyBindingSource keyBinding)
+            if (binding is KeyBindingSource keyBinding)
             {
                 if (keyBinding.Control.Get(0) == Key.Alt || keyBinding.Control.Get(0) == Key.LeftAlt || keyBinding.Control.Get(0) == Key.RightAlt || keyBinding.Control.Get(0) == Key.AltGr)
                 {
@@ -56,24 +56,24 @@ namespace Playful.SuperLucky.Ui
                 }
             }
 
-            if (arg1 == KeyBinding.Action)
+            if (action == KeyBinding.Action)
             {
-                arg1.StopListeningForBinding();
+                action.StopListeningForBinding();
                 return true;
             }
 
             return false;
         }
 
-        public void OnBindingAdded(PlayerAction arg1, BindingSource arg2)
+        public void OnBindingAdded(PlayerAction action, BindingSource binding)
         {
-            if (arg1 == KeyBinding.Action)
+            if (action == KeyBinding.Action)
             {
                 // bindingToReplace is updated so that the next rebind replaces this new binding
                 // rather than the old one.
-                KeyBinding.BindingValue  = arg2.Name;
-                KeyBinding.bindingToReplace = arg2;
-                bindingToReplace = arg2;
+                KeyBinding.BindingValue  = binding.Name;
+                KeyBinding.bindingToReplace = binding;
+                bindingToReplace = binding;
                 KeyBinding.BuildDisplayName();
                 IsListening              = false;
                 BindingList.ListNavigationLock.RemoveLock(this);

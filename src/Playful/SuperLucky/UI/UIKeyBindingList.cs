@@ -159,7 +159,7 @@ namespace Playful.SuperLucky.Ui
                 {
                     continue;
                 }
-                var list = new KeyBindingEntry();
+                var entry = new KeyBindingEntry();
                 BindingSource bindingToReplace = null;
                 string control = string.Empty;
                 // Only the first usable binding is taken. A mouse binding counts only if its
@@ -197,16 +197,16 @@ namespace Playful.SuperLucky.Ui
                 // entirely.
                 if (bindingToReplace != null)
                 {
-                    list.Action = action;
-                    list.bindingToReplace = bindingToReplace;
-                    list.ActionName = list.DisplayName = action.Name;
-                    list.LocTerm = action.LocTerm;
-                    list.BindingValue = bindingToReplace.Name;
-                    list.BindingLocTerm = control;
+                    entry.Action = action;
+                    entry.bindingToReplace = bindingToReplace;
+                    entry.ActionName = entry.DisplayName = action.Name;
+                    entry.LocTerm = action.LocTerm;
+                    entry.BindingValue = bindingToReplace.Name;
+                    entry.BindingLocTerm = control;
 
-                    list.BuildDisplayName();
-                    _allBindings.Add(list);
-                    ListChoices.Add(list.DisplayName);
+                    entry.BuildDisplayName();
+                    _allBindings.Add(entry);
+                    ListChoices.Add(entry.DisplayName);
                 }
             }
         }
