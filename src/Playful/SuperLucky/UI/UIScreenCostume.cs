@@ -263,7 +263,7 @@ namespace Playful.SuperLucky.Ui
         }
         else
         {
-          yield return (object) new WaitForSeconds(0.25f);
+          yield return new WaitForSeconds(0.25f);
           uiScreenCostume._costumeUnlockText.GetComponent<TMP_Text>().font = null;
           uiScreenCostume._costumeUnlockLocalize.SetTerm(UIScreenCostume.NewCostumeLocTerm, (string) null);
           uiScreenCostume._costumeUnlockText.SetVerticesDirty();
@@ -282,7 +282,7 @@ namespace Playful.SuperLucky.Ui
               uiScreenCostume._scrollViewTop.MoveSelection(playerCostume.MatchingCostume);
             PlayfulAudio.PostEvent(uiScreenCostume._soundOnCostumeRevealScrollBegin);
             uiScreenCostume._scrollViewBottom.MoveSelection(playerCostume);
-            yield return (object) new WaitForSeconds(0.7f);
+            yield return new WaitForSeconds(0.7f);
             uiScreenCostume._costumeUnlock.SetBool("Display", true);
             CostumeScrollViewCell bottomCell = uiScreenCostume._scrollViewBottom.GetCellAtDataIndex(uiScreenCostume._scrollViewBottom.GetCostumeIndex(playerCostume)) as CostumeScrollViewCell;
             if ((UnityEngine.Object) bottomCell != (UnityEngine.Object) null)
@@ -291,7 +291,7 @@ namespace Playful.SuperLucky.Ui
             if ((UnityEngine.Object) topCell != (UnityEngine.Object) null)
               topCell.PlayDiscoverAnimation();
             PlayfulAudio.PostEvent(uiScreenCostume._soundOnCostumeRevealDiscover);
-            yield return (object) new WaitForSeconds(0.8f);
+            yield return new WaitForSeconds(0.8f);
             PlayfulAudio.PostEvent(uiScreenCostume._soundOnCostumeRevealCostumeChange);
             visuals.SetAnimTrigger(uiScreenCostume._defaultReactionEvent);
             uiScreenCostume.UpdatePreview(playerCostume, true);
@@ -317,7 +317,7 @@ namespace Playful.SuperLucky.Ui
                 topCell.UpdateContent(data);
                 return data;
               }));
-            yield return (object) new WaitForSeconds(1f);
+            yield return new WaitForSeconds(1f);
           }
           // The banner is hidden and the state is returned to Idle only after the whole queue has
           // drained. Until then Update ignores all input because of the DoingRevealSequence check.
@@ -327,7 +327,7 @@ namespace Playful.SuperLucky.Ui
           // The completion flags are cleared after a further second so that equip or reaction
           // callbacks fired by the reveal previews cannot satisfy the waits in HideRoutine or
           // NewCostumeEquippedRoutine later.
-          yield return (object) new WaitForSeconds(1f);
+          yield return new WaitForSeconds(1f);
           uiScreenCostume._isEquipComplete = uiScreenCostume._isReactComplete = false;
         }
       }
@@ -353,14 +353,14 @@ namespace Playful.SuperLucky.Ui
         cinemachineBrain.m_DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.EaseInOut, UIScreenCostume._outroCamBlendTime);
         // Waiting one frame first gives the brain a chance to start the blend. Without it,
         // IsBlending could still be false and the wait below would end at once.
-        yield return (object) null;
-        yield return (object) new WaitWhile((System.Func<bool>) (() => cinemachineBrain.IsBlending));
+        yield return null;
+        yield return new WaitWhile((System.Func<bool>) (() => cinemachineBrain.IsBlending));
         Effect.Play("TimelineQuestComplete", player.transform, player.transform.position, true, false, false);
         // This loop waits for PlayerCostumeManager to report that the equip finished. The flag is
         // cleared in Show and at the end of the reveal routine.
         while (!uiScreenCostume._isEquipComplete)
-          yield return (object) null;
-        yield return (object) new WaitForSeconds(0.4f);
+          yield return null;
+        yield return new WaitForSeconds(0.4f);
         cinemachineBrain.m_DefaultBlend = previousDefaultBlend;
         player.RemoveControlOverride((MonoBehaviour) uiScreenCostume);
         player.RemovePositionLock(uiScreenCostume);
@@ -441,7 +441,7 @@ namespace Playful.SuperLucky.Ui
         delayRemaining -= Time.deltaTime;
         if (CutsceneSequence.HasActiveCutscene)
           delayRemaining = 1f;
-        yield return (object) null;
+        yield return null;
       }
       this.CheckCostumesForNotification();
     }
@@ -476,7 +476,7 @@ namespace Playful.SuperLucky.Ui
       // and gives up without showing the screen. This allows Show to be tried again later.
       if ((UnityEngine.Object) pc == (UnityEngine.Object) null || (UnityEngine.Object) flatScreenCamera == (UnityEngine.Object) null)
       {
-        uiScreenCostume._activeTransition = (Coroutine) null;
+        uiScreenCostume._activeTransition = null;
         uiScreenCostume._isInitializing = false;
         uiScreenCostume.ReleaseInput();
       }
@@ -543,11 +543,11 @@ namespace Playful.SuperLucky.Ui
         PlayerHeadLookController.AddDisableMainCameraLock(uiScreenCostume);
         pc.Warp(uiScreenCostume._modelAchor.transform, false, false);
         uiScreenCostume._screenCanvas.enabled = true;
-        yield return (object) null;
+        yield return null;
         // The screen becomes visible and accepts input only after the fade has been released.
         yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume);
         uiScreenCostume._visible = true;
-        uiScreenCostume._activeTransition = (Coroutine) null;
+        uiScreenCostume._activeTransition = null;
         if (uiScreenCostume._currentState == UIScreenCostume.State.DoingRevealSequence)
         {
           UnityEngine.Debug.Log((object) "Doing reveal routine.");
@@ -562,18 +562,18 @@ namespace Playful.SuperLucky.Ui
     private void FreeRenderTexture()
     {
       if ((UnityEngine.Object) this._paperDollCamera != (UnityEngine.Object) null)
-        this._paperDollCamera.targetTexture = (RenderTexture) null;
+        this._paperDollCamera.targetTexture = null;
       if ((UnityEngine.Object) this._paperDollRender != (UnityEngine.Object) null)
-        ((Graphic) this._paperDollRender).material.mainTexture = (Texture) null;
+        ((Graphic) this._paperDollRender).material.mainTexture = null;
       if ((UnityEngine.Object) this._paperDollOutline != (UnityEngine.Object) null)
-        ((Graphic) this._paperDollOutline).material.mainTexture = (Texture) null;
+        ((Graphic) this._paperDollOutline).material.mainTexture = null;
       if (!((UnityEngine.Object) this._paperDollRenderTexture != (UnityEngine.Object) null))
         return;
       // The render texture is released and destroyed only after no camera or material still refers
       // to it.
       this._paperDollRenderTexture.Release();
       UnityEngine.Object.Destroy((UnityEngine.Object) this._paperDollRenderTexture);
-      this._paperDollRenderTexture = (RenderTexture) null;
+      this._paperDollRenderTexture = null;
     }
 
     private IEnumerator HideRoutine(bool applyChanges, bool isForcedSceneChange)
@@ -584,8 +584,8 @@ namespace Playful.SuperLucky.Ui
       if (applyChanges && isForcedSceneChange)
         DebugPlayful.LogError((object) "Applying changes in isForcedSceneChange hide is unsupported, falling back to revert changes");
       PlayerController player = PlayerController.Instance;
-      PlayerCostume headCostume = (PlayerCostume) null;
-      PlayerCostume bodyCostume = (PlayerCostume) null;
+      PlayerCostume headCostume = null;
+      PlayerCostume bodyCostume = null;
       if ((UnityEngine.Object) player != (UnityEngine.Object) null && !isForcedSceneChange)
       {
         headCostume = applyChanges ? uiScreenCostume._previewCostumeHead : uiScreenCostume._origCostumeHead;
@@ -614,7 +614,7 @@ namespace Playful.SuperLucky.Ui
           // This waits for the reaction to finish. Pressing Confirm during the hide sets the flag
           // early, which lets the player skip the wait.
           while (!uiScreenCostume._isReactComplete)
-            yield return (object) null;
+            yield return null;
         }
       }
       uiScreenCostume.ReleaseInput();
@@ -648,7 +648,7 @@ namespace Playful.SuperLucky.Ui
       if ((UnityEngine.Object) uiScreenCostume._prevCoinDisplay != (UnityEngine.Object) null)
       {
         UiPlayerCoinDisplay.Instance.SwapInstance(uiScreenCostume._prevCoinDisplay);
-        uiScreenCostume._prevCoinDisplay = (UiPlayerCoinDisplay) null;
+        uiScreenCostume._prevCoinDisplay = null;
       }
       if ((UnityEngine.Object) CameraManager.Instance != (UnityEngine.Object) null)
         CameraManager.Instance.EnableMainCamera(false);
@@ -657,7 +657,7 @@ namespace Playful.SuperLucky.Ui
       // direction.
       Vector3 stallForward = (UnityEngine.Object) costumeStall == (UnityEngine.Object) null ? Vector3.forward : costumeStall.transform.forward;
       CameraManager.Instance.FreeLookCameraModifier.SnapOrbitToHeading(CameraManager.GetLookAtHeading(stallForward));
-      yield return (object) null;
+      yield return null;
       if (!isForcedSceneChange)
         yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
       if ((UnityEngine.Object) FlatscreenHUDCamera.Instance != (UnityEngine.Object) null)
@@ -672,7 +672,7 @@ namespace Playful.SuperLucky.Ui
         StaticCoroutine.Do(uiScreenCostume.NewCostumeEquippedRoutine());
       else
         player.RemovePositionLock(uiScreenCostume);
-      uiScreenCostume._activeTransition = (Coroutine) null;
+      uiScreenCostume._activeTransition = null;
     }
 
     private void ApplyRenderSettingOverrides()
@@ -720,12 +720,12 @@ namespace Playful.SuperLucky.Ui
       if ((UnityEngine.Object) GlobalFogControl.Instance != (UnityEngine.Object) null)
       {
         GlobalFogControl.Instance.SwapInstance(this._prevFogControl);
-        this._prevFogControl = (GlobalFogControl) null;
+        this._prevFogControl = null;
       }
       if (!((UnityEngine.Object) SunLight.Instance != (UnityEngine.Object) null))
         return;
       SunLight.Instance.SwapInstance(this._prevSunLight);
-      this._prevSunLight = (SunLight) null;
+      this._prevSunLight = null;
     }
 
     private void Update()
@@ -935,7 +935,7 @@ namespace Playful.SuperLucky.Ui
       this._actions.OnLastInputTypeChanged -= new System.Action<BindingSourceType>(this.InputTypeChanged);
       UIInputManager.GetActions().OnLastInputTypeChanged -= new System.Action<BindingSourceType>(this.InputTypeChanged);
       this._actions.Destroy();
-      this._actions = (UIScreenCostume.Actions) null;
+      this._actions = null;
     }
 
     private void InputTypeChanged(BindingSourceType type)
