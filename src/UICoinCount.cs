@@ -71,8 +71,7 @@ public class UICoinCount : MonoBehaviour
 		}
 		if (this._textMeshes != null)
 		{
-			TextMeshPro[] textMeshes = this._textMeshes;
-			foreach (TextMeshPro textMesh in textMeshes)
+			foreach (TextMeshPro textMesh in this._textMeshes)
 			{
 				Color color = textMesh.color;
 				color.a = 1f;
@@ -122,8 +121,7 @@ public class UICoinCount : MonoBehaviour
 		{
 			return;
 		}
-		TextMeshPro[] textMeshes = this._textMeshes;
-		foreach (TextMeshPro textMesh in textMeshes)
+		foreach (TextMeshPro textMesh in this._textMeshes)
 		{
 			Color opaqueColor = textMesh.color;
 			opaqueColor.a = 1f;

@@ -31,8 +31,7 @@ public class UICountingText : MonoBehaviour
 	{
 		// Rounds the interpolated value; from 0 to 10 at progress 0.25 this gives 2.5, which
 		// rounds to 2 under Mathf's banker's rounding.
-		int num = Mathf.RoundToInt(Mathf.Lerp((float)this.StartNumber, (float)this.EndNumber, progress));
-		this.SetCount(num);
+		this.SetCount(Mathf.RoundToInt(Mathf.Lerp((float)this.StartNumber, (float)this.EndNumber, progress)));
 	
 	}
 	

@@ -168,8 +168,7 @@ namespace Playful.SuperLucky.Ui
             IAchievementHandler ah = TypeRegistry.Resolve<IAchievementHandler>();
             if (ah != null)
             {
-              string str = AchievementTable.AchievementIdToString(AchievementTable.Achievements.ACH_PROLOGUE);
-              ah.UnlockAchievement(str);
+              ah.UnlockAchievement(AchievementTable.AchievementIdToString(AchievementTable.Achievements.ACH_PROLOGUE));
             }
 
             // Save flag to records that intro opening cine has finished once

@@ -177,8 +177,7 @@ namespace Playful.SuperLucky.Ui
         // notification at most once.
         if (!((Object) playerCostume == (Object) null) && playerCostume.GetShouldNotifyOnUnlock() && playerCostume.UnlockStatus.Result == UnlockableContentManager.UnlockResultType.Unlocked)
         {
-          bool flag2 = playerCostume.GetHasBeenNotified();
-          if (!flag2)
+          if (!playerCostume.GetHasBeenNotified())
           {
             foundNewCostume = true;
             playerCostume.SetHasBeenNotified(true, this);
