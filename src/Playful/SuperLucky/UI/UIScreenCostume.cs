@@ -189,7 +189,7 @@ namespace Playful.SuperLucky.Ui
       // found in this pass.
       if (!foundNewCostume)
         return;
-      Playful.Unity.Events.SharedTrigger.Send("has_new_costumes", this.gameObject, ClockworkTriggerType.Manual);
+      Playful.Unity.Events.SharedTrigger.Send(UIScreenCostume.HasNewCostumeTriggerName, this.gameObject, ClockworkTriggerType.Manual);
     }
 
     private void CheckCostumesForReveal()
@@ -651,7 +651,7 @@ namespace Playful.SuperLucky.Ui
       }
       if ((UnityEngine.Object) CameraManager.Instance != (UnityEngine.Object) null)
         CameraManager.Instance.EnableMainCamera(false);
-      GameObject costumeStall = GameObject.FindGameObjectWithTag("CostumeStall");
+      GameObject costumeStall = GameObject.FindGameObjectWithTag(_costumeStallTag);
       // If no costume stall is tagged in the scene, the orbit falls back to the world forward
       // direction.
       Vector3 stallForward = (UnityEngine.Object) costumeStall == (UnityEngine.Object) null ? Vector3.forward : costumeStall.transform.forward;
@@ -973,7 +973,7 @@ namespace Playful.SuperLucky.Ui
         this.Rotate = this.CreateOneAxisPlayerAction(this._rotateLeft, this._rotateRight, "keybind_UI_rotate");
         this.Preview = this.CreatePlayerAction("Preview", "keybind_UI_preview");
         this.Cancel = this.CreatePlayerAction("Quit", "menu_Quit");
-        this.Confirm = this.CreatePlayerAction("Confirm", "generic_confirm");
+        this.Confirm = this.CreatePlayerAction("Confirm", ConfirmTerm);
       }
 
       public void Initialize()
@@ -1012,7 +1012,7 @@ namespace Playful.SuperLucky.Ui
         switch (newState)
         {
           case UIScreenCostume.Actions.State.Confirm:
-            this.Confirm.LocTerm = "generic_confirm";
+            this.Confirm.LocTerm = ConfirmTerm;
             break;
           case UIScreenCostume.Actions.State.Dlc:
             this.Confirm.LocTerm = "keybind_UI_showdlc";
