@@ -508,10 +508,10 @@ public class UIHeartDisplay : MonoBehaviour
 		
 		for(int i = 0; i < _hearts.Count; i++)
         {
-            Image[] dickbuts = _hearts[i].GetComponentsInChildren<Image>(true);
-            for (int j = 0; j < dickbuts.Length; j++)
+            Image[] heartImages = _hearts[i].GetComponentsInChildren<Image>(true);
+            for (int j = 0; j < heartImages.Length; j++)
             {
-                dickbuts[j].enabled = enable;
+                heartImages[j].enabled = enable;
             }
         }
 	}
