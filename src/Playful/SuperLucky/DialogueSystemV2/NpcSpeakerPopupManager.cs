@@ -254,7 +254,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
                 return;
             }
             
-            // FP-4531 - character's textbox should auto-switch to next line when finished talking
+            // character's textbox should auto-switch to next line when finished talking
             if (_isOpen)
             {
                 // The countdown runs only while the current line is fully shown and resets while
