@@ -142,7 +142,7 @@ namespace Tests.Core
 
         static void Cooldown()
         {
-            EngineLoop.RunFrames((int)(SignalSwitch.TriggerCooldown / 0.02f) + 2);
+            EngineLoop.RunFrames((int)(SignalSwitch.TriggerCooldown / EngineLoop.FrameStep) + 2);
         }
 
         static System.Collections.IList MakeStates(params object[] states)
