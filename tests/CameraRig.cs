@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Tests
 {
     /// <summary>
-    /// The camera rig that a level scene holds, for the parts' tests that load a level: the flat-screen camera
+    /// The camera rig that a level scene holds, for the tests that load a level: the flat-screen camera
     /// with its brain and listener, the motor template the manager copies, the free look with its hint and
     /// look-around controllers, and the tracking target. The caller's own way of making scene objects makes the
     /// rig and the template; the rig's children are made inside it.

@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Tests
 {
     /// <summary>
-    /// The player as a level holds it, for the parts' tests: body, controller with its default motor, tail swipe
+    /// The player as a level holds it, for the tests: body, controller with its default motor, tail swipe
     /// and visual rig, put on the caller's (inactive) scene object, on the Player layer.
     /// </summary>
     public static class LevelPlayer
