@@ -130,13 +130,13 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
             // away.
             if (_trailSpawnPrefab != null && _trailRemainingCoins > 0 && Time.time > _lastCoinSpawntime + _coinSpawnInterval) {
                 
-                var obj = Instantiate(_trailSpawnPrefab, transform.position + Vector3.up * _trailSpawnYOffset, Quaternion.identity);
-                HelperFunctions.ToggleIgnoreCollision(obj.transform, transform, true);
+                var trailCoin = Instantiate(_trailSpawnPrefab, transform.position + Vector3.up * _trailSpawnYOffset, Quaternion.identity);
+                HelperFunctions.ToggleIgnoreCollision(trailCoin.transform, transform, true);
                 if(_parent != null) {
-                    obj.transform.parent = _parent;
+                    trailCoin.transform.parent = _parent;
                 }
                 if(!string.IsNullOrEmpty(_coinSpawnSound)) {
-                    PlayfulAudio.PostEventAt(_coinSpawnSound, obj.transform.position);
+                    PlayfulAudio.PostEventAt(_coinSpawnSound, trailCoin.transform.position);
                 }
                 _lastCoinSpawntime = Time.time;
                 _trailRemainingCoins--;
