@@ -64,7 +64,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables
 		
 		private RespawnController _respawnController;
 		
-		private void OnPickedUp(PickupInteractionEvent obj)
+		private void OnPickedUp(PickupInteractionEvent pickupEvent)
 		{
 			LanternUtility.LanternGrabbed(this);
 			
