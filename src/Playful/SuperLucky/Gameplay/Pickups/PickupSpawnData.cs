@@ -109,9 +109,9 @@ namespace Playful.SuperLucky.Gameplay.Pickups
         {
             for (int i = 0; i < points.Length; i++)
             {
-                var point2 = Random.insideUnitCircle * _deliveryRadius;
+                var circlePoint = Random.insideUnitCircle * _deliveryRadius;
                 // For 3D
-                points[i] = position + rotation * new Vector3(point2.x, 0, point2.y);
+                points[i] = position + rotation * new Vector3(circlePoint.x, 0, circlePoint.y);
             }
         }
 
@@ -130,15 +130,15 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 
         private GameObject CreateObject(Vector3 position, Quaternion rotation)
         {
-            GameObject obj = Instantiate(_prefab, position, rotation);
-            var trinket = obj.GetComponent<Trinket>();
+            GameObject spawned = Instantiate(_prefab, position, rotation);
+            var trinket = spawned.GetComponent<Trinket>();
 
             // Spawned trinkets skip permanence, so each one is not saved separately; the spawner's
             // own record tracks the spawn.
             if (trinket != null)
                 trinket.IgnorePermanence = true;
 
-            return obj;
+            return spawned;
         }
 
         private IEnumerator DoBloopIn(Vector3[] points, Quaternion rotation)
