@@ -57,9 +57,9 @@ public class TrackedPrefabPool
         _topIndex++;
         // New objects appear at the origin; GrabObject calls SetActive(true) on objects it
         // reuses.
-        var obj = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity) as GameObject;
-        _activeObjects.Add(obj);
-        return obj;
+        var pooledObject = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        _activeObjects.Add(pooledObject);
+        return pooledObject;
     }
 
     public void End()
@@ -68,11 +68,11 @@ public class TrackedPrefabPool
         // they are.
         for (int i = _topIndex; i < _activeObjects.Count; i++)
         {
-            var obj = _activeObjects[i];
+            var pooledObject = _activeObjects[i];
 
-            if (obj != null)
+            if (pooledObject != null)
             {
-                obj.SetActive(false);
+                pooledObject.SetActive(false);
             }
         }
     }
