@@ -140,10 +140,10 @@ public class TriggerLoadLevel : MonoBehaviour {
             // direction and kept for later frames.
             if(LaunchAnchor == null) {
                 
-                var obj = new GameObject("_LaunchAnchor");
-                obj.transform.position = transform.position - (transform.forward * 4);
+                var anchor = new GameObject("_LaunchAnchor");
+                anchor.transform.position = transform.position - (transform.forward * 4);
 
-                LaunchAnchor = obj.transform;
+                LaunchAnchor = anchor.transform;
             }
 
             player.SetXZVelocity(Vector3.zero);
