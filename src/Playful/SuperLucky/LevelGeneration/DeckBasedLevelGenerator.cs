@@ -105,17 +105,17 @@ namespace Playful.SuperLucky.LevelGeneration
                 return socket;
             }
 
-            var list = _socketLookup.GetListByCategory(meta.CategoryConstraint);
-            if (list == null
-            ||  list.Count == 0)
+            var sockets = _socketLookup.GetListByCategory(meta.CategoryConstraint);
+            if (sockets == null
+            ||  sockets.Count == 0)
             {
                 return null;
             }
 
             var drawLottery = new Lottery<GenerationSocket>();
-            for (int socketIx = 0; socketIx < list.Count; ++socketIx)
+            for (int socketIx = 0; socketIx < sockets.Count; ++socketIx)
             {
-                var mySocket = list[socketIx];
+                var mySocket = sockets[socketIx];
                 drawLottery.Add(mySocket, mySocket.Tickets);
             }
             
@@ -363,10 +363,10 @@ namespace Playful.SuperLucky.LevelGeneration
             var newMeta = HelperFunctions.EnsureComponent<SpawnedObjectMeta>(newEncounterCopy);
             newMeta.Slot = card.Socket.Slot;
 
-            var wonkifier2 = newEncounterCopy.GetComponent<Wonkifier>();
-            if (wonkifier2 != null)
+            var encounterWonkifier = newEncounterCopy.GetComponent<Wonkifier>();
+            if (encounterWonkifier != null)
             {
-                wonkifier2.Wonkify(Wonkifier.WonkPhase.PrePlacement);
+                encounterWonkifier.Wonkify(Wonkifier.WonkPhase.PrePlacement);
             }
             // The spawn point is claimed only when both the region placement and the overlap check
             // pass. On failure the copy is destroyed and no cells are claimed.
@@ -376,9 +376,9 @@ namespace Playful.SuperLucky.LevelGeneration
                 spawnPoint.Claim();
                 CellClaimer.ClaimObject(newSpawnConstraints.gameObject, cellContainer);
 
-                if (wonkifier2 != null)
+                if (encounterWonkifier != null)
                 {
-                    wonkifier2.Wonkify(Wonkifier.WonkPhase.PostPlacement);
+                    encounterWonkifier.Wonkify(Wonkifier.WonkPhase.PostPlacement);
                 }
                 
                 return true;
