@@ -67,13 +67,13 @@ namespace Playful.SuperLucky.Gameplay.Bog
 
     private GameObject SpawnLog(float lifeRemaining, float offset = 0f)
     {
-      GameObject gameObject = Instantiate(riverLog, _spawnPos + transform.forward * offset, _spawnRot);
-      gameObject.GetComponent<RiverLogMover>().SetupLog(riverLogSpeed, lifeRemaining, useSpikes);
-      DisableOutsideOfLongRange component = gameObject.GetComponent<DisableOutsideOfLongRange>();
+      GameObject log = Instantiate(riverLog, _spawnPos + transform.forward * offset, _spawnRot);
+      log.GetComponent<RiverLogMover>().SetupLog(riverLogSpeed, lifeRemaining, useSpikes);
+      DisableOutsideOfLongRange longRangeCulling = log.GetComponent<DisableOutsideOfLongRange>();
       // Prewarmed and spawned logs start with the long range culling switched off.
-      if (component != null)
-        component.enabled = false;
-      return gameObject;
+      if (longRangeCulling != null)
+        longRangeCulling.enabled = false;
+      return log;
     }
 
     private void FixedUpdate()
@@ -107,10 +107,10 @@ namespace Playful.SuperLucky.Gameplay.Bog
     private void LogSpawned(GameObject currentLog)
     {
       logTimer = 0.0f;
-      Animator componentInChildren = currentLog.GetComponentInChildren<Animator>();
-      if (!(componentInChildren != null))
+      Animator logAnimator = currentLog.GetComponentInChildren<Animator>();
+      if (!(logAnimator != null))
         return;
-      componentInChildren.SetBool("Spawn", true);
+      logAnimator.SetBool("Spawn", true);
     }
   }
 }
