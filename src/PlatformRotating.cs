@@ -39,8 +39,8 @@ public class PlatformRotating : Platform {
         return Radius * Mathf.Deg2Rad * _rotationPerSecond * this.transform.localScale.y;
     }
 
-    public void SetSpeed(float num) {
-        _rotationPerSecond = num;
+    public void SetSpeed(float rotationPerSecond) {
+        _rotationPerSecond = rotationPerSecond;
     }
 
     public float GetSpeed() {
