@@ -9,7 +9,7 @@ public class InstantiateAtStart : MonoBehaviour {
     void Start() {
     	if(ObjectToInstantiate != null) {
 
-    		var go = (GameObject) Instantiate(ObjectToInstantiate);
+    		var go = Instantiate(ObjectToInstantiate);
     		// Parented and reset to local identity, so the spawn follows this transform's
     		// placement and scale.
     		go.transform.parent = transform;

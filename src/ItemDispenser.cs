@@ -94,7 +94,7 @@ public class ItemDispenser : MonoBehaviour {
 
 	private GameObject DispenseItem(Transform spawnParent) {
 		if(_itemPrefab != null) {
-			var go = (GameObject)GameObject.Instantiate(_itemPrefab);
+			var go = GameObject.Instantiate(_itemPrefab);
 			Vector3 spawnPos = spawnParent == null ? this.transform.position : spawnParent.transform.position;
 			go.transform.parent = spawnParent;
 			go.transform.position = spawnPos;

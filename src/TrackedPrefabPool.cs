@@ -57,7 +57,7 @@ public class TrackedPrefabPool
         _topIndex++;
         // New objects appear at the origin; GrabObject calls SetActive(true) on objects it
         // reuses.
-        var pooledObject = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity) as GameObject;
+        var pooledObject = GameObject.Instantiate(Prefab, Vector3.zero, Quaternion.identity);
         _activeObjects.Add(pooledObject);
         return pooledObject;
     }
