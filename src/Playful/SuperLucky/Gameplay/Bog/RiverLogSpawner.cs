@@ -51,18 +51,18 @@ namespace Playful.SuperLucky.Gameplay.Bog
         float offset = riverLogSpeed * i * logSpawnTimer;
         if (useMaxLogs && maxLogs > currLogs)
         {
-          if ((double) lifeRemaining > 0.0)
+          if (lifeRemaining > 0.0)
           {
             SpawnLog(lifeRemaining, offset);
             ++currLogs;
           }
         }
-        else if (!useMaxLogs && (double) lifeRemaining > 0.0)
+        else if (!useMaxLogs && lifeRemaining > 0.0)
           SpawnLog(lifeRemaining, offset);
         lifeRemaining -= logSpawnTimer;
         ++i;
       }
-      yield return (object) null;
+      yield return null;
     }
 
     private GameObject SpawnLog(float lifeRemaining, float offset = 0f)
