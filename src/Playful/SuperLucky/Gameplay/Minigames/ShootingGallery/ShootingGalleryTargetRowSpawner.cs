@@ -123,8 +123,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.ShootingGallery
             {
                 return null;
             }
-            GameObject clone = Instantiate(prefab);
-            return clone;
+            return Instantiate(prefab);
         }
 
         private void OnRoundStartEvent(ShootingGalleryManager.RoundStartEvent e)
