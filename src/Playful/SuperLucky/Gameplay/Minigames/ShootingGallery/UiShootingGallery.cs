@@ -209,8 +209,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.ShootingGallery
         {
             // A zero value is not red, and it reaches here only as a string, since both callers
             // return early on zero.
-            GameObject clone = Score.Show(text, position, penalty ? Color.red : Color.white, 1f, false, "UI/UIScoreFlyoff", false);
-            return clone;
+            return Score.Show(text, position, penalty ? Color.red : Color.white, 1f, false, "UI/UIScoreFlyoff", false);
         }
 
         private Vector3 GetDefaultFlyoffTextPosition(ShootingGalleryTarget target)
