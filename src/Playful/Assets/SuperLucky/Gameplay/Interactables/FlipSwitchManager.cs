@@ -59,9 +59,9 @@ namespace Playful.Assets.SuperLucky.Gameplay.Interactables
             // Runs once when the puzzle becomes solved, so the trigger is sent a single
             // time.
             _solved = true;
-            DoSomething();
+            CompletePuzzle();
         }
-        private void DoSomething()
+        private void CompletePuzzle()
         {
             if (PuzzleReward != null)
                 PuzzleReward.SetActive(true);
