@@ -37,9 +37,9 @@ namespace Playful.SuperLucky.Gameplay
             Destroy(this);
         }
 
-        private static void ApplyToSingleObject(GameObject obj, int newLayer, float duration)
+        private static void ApplyToSingleObject(GameObject target, int newLayer, float duration)
         {
-            TemporaryLayerToggle toggle = obj.AddComponent<TemporaryLayerToggle>();
+            TemporaryLayerToggle toggle = target.AddComponent<TemporaryLayerToggle>();
             toggle.Setup(newLayer, duration);
         }
         
@@ -47,9 +47,9 @@ namespace Playful.SuperLucky.Gameplay
         /// A requiredMask of 0 means every object in the hierarchy is changed. Otherwise only
         /// objects whose layer bit is in the mask are changed. The root object is included.
         /// </summary>
-        public static void ApplyToObject(GameObject obj, int newLayer, float duration, int requiredMask = 0)
+        public static void ApplyToObject(GameObject root, int newLayer, float duration, int requiredMask = 0)
         {
-            Transform[] childTransforms = obj.GetComponentsInChildren<Transform>();
+            Transform[] childTransforms = root.GetComponentsInChildren<Transform>();
             for (int i = 0; i < childTransforms.Length; i++)
             {
                 Transform childTransform = childTransforms[i];
