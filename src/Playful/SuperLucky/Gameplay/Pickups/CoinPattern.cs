@@ -456,15 +456,15 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 			}
 		}
 
-		private void ChangeLayersRecursively(GameObject obj, string name)
+		private void ChangeLayersRecursively(GameObject root, string name)
 		{
-			if (obj == null)
+			if (root == null)
 			{
 				return;
 			}
-			obj.layer = LayerMask.NameToLayer(name);
+			root.layer = LayerMask.NameToLayer(name);
 
-			foreach (Transform child in obj.transform)
+			foreach (Transform child in root.transform)
 			{
 				if (child == null)
 				{
