@@ -38,10 +38,10 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 					HelperFunctions.EnsureComponent<FaceCameraPosition>(_collectible);
 					// AutoRotate is removed so that only FaceCameraPosition sets the reward's
 					// rotation.
-					AutoRotate componentInChildren = _collectible.GetComponentInChildren<AutoRotate>();
-					if (componentInChildren != null)
+					AutoRotate autoRotate = _collectible.GetComponentInChildren<AutoRotate>();
+					if (autoRotate != null)
 					{
-						Object.Destroy(componentInChildren);
+						Object.Destroy(autoRotate);
 					}
 				}
 				// Covers the whole hierarchy so that every child collider is on this layer too.
@@ -51,16 +51,16 @@ namespace Playful.SuperLucky.Gameplay.Pickups
 			}
 		}
 
-		private void ChangeLayersRecursively(GameObject obj, string name)
+		private void ChangeLayersRecursively(GameObject root, string name)
 		{
-			if (!(obj == null))
+			if (!(root == null))
 			{
-				obj.layer = LayerMask.NameToLayer(name);
-				foreach (Transform item in obj.transform)
+				root.layer = LayerMask.NameToLayer(name);
+				foreach (Transform child in root.transform)
 				{
-					if (!(item == null))
+					if (!(child == null))
 					{
-						ChangeLayersRecursively(item.gameObject, name);
+						ChangeLayersRecursively(child.gameObject, name);
 					}
 				}
 			}
