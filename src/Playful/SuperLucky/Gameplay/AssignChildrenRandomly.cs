@@ -18,7 +18,7 @@ namespace Playful.SuperLucky.Gameplay
     {
       for (int index = 0; index < this._parents.Count; ++index)
       {
-        GameObject child = HelperFunctions.RandomSample<GameObject>((IList<GameObject>) this._childrenToAssign);
+        GameObject child = HelperFunctions.RandomSample<GameObject>(this._childrenToAssign);
         this._childrenToAssign.Remove(child);
         child.transform.parent = this._parents[index].transform;
         child.transform.localPosition = Vector3.zero;
