@@ -225,14 +225,14 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
                 spawnedCoins = Mathf.Max(numRewards, _minimumReward);
 
                 if (spawnedCoins > 0) {
-                    var objs = EffectUtil.ExplodePrefabFromArea(_splosionSpawnPrefab, spawnedCoins, transform.position + Vector3.up * _splosionSpawnYOffset, _splosionSpawnRadius, _splosionLaunchRadius, true, _splosionMinLaunchSpeed, 2, gameObject, true);
-                    if (objs != null) {
-                        for (int i = 0; i < objs.Count; i++) {
+                    var burstCoins = EffectUtil.ExplodePrefabFromArea(_splosionSpawnPrefab, spawnedCoins, transform.position + Vector3.up * _splosionSpawnYOffset, _splosionSpawnRadius, _splosionLaunchRadius, true, _splosionMinLaunchSpeed, 2, gameObject, true);
+                    if (burstCoins != null) {
+                        for (int i = 0; i < burstCoins.Count; i++) {
                             if (_parent != null) {
-                                objs[i].transform.parent = _parent;
+                                burstCoins[i].transform.parent = _parent;
                             }
                             if (!string.IsNullOrEmpty(_coinSpawnSound)) {
-                                PlayfulAudio.PostEventAt(_coinSpawnSound, objs[i].transform.position);
+                                PlayfulAudio.PostEventAt(_coinSpawnSound, burstCoins[i].transform.position);
                             }
                         }
                     }
