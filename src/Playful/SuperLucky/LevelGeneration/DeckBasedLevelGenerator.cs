@@ -132,7 +132,7 @@ namespace Playful.SuperLucky.LevelGeneration
             var socketLottery = new Lottery<SetInfo>();
 
             {
-                var sel = StaticData.Get<GenerationSelection>();
+                var selection = StaticData.Get<GenerationSelection>();
 
                 // Build our pseudo-random selection from the cumulative lottery of cards in each category.
                 for (int sourceSocketIx = 0; sourceSocketIx < _maximumTypesToPick; sourceSocketIx++)
@@ -165,7 +165,7 @@ namespace Playful.SuperLucky.LevelGeneration
                     // its own slot state and the source asset is left unchanged.
                     setInfo.Socket = Instantiate(setInfo.Socket);
                     setInfo.Socket.SetSlot($"Slot_{setInfo.Socket.CategoryID}_{setInfo.Socket.TypeID}_{sourceSocketIx}");
-                    setInfo.Socket.RandomizeForSlot(sel);
+                    setInfo.Socket.RandomizeForSlot(selection);
 
                     // Don't bother drawing from a set multiple times.
                     socketLottery.Add(setInfo, Mathf.RoundToInt(WeightMultiplierForGranularity * UnityEngine.Random.Range(_minWeightMultiplier, _maxWeightMultiplier)));
