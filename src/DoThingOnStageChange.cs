@@ -18,13 +18,11 @@ public class StageCounter
     }
     public static int GetStageNumber(string name)
     {
-        var res = GetOrCreate(name);
-        return res.Number;
+        return GetOrCreate(name).Number;
     }
     public static void SetStageNumber(string name, int value)
     {
-        var res = GetOrCreate(name);
-        res.Number = value;
+        GetOrCreate(name).Number = value;
     }
 
     /// <summary>
