@@ -29,6 +29,7 @@ namespace Playful.PlatformLifecycle
 
     /// <summary>
     /// Platform lifecycle events and state of the application.
+    /// Suspend and quit events carry no data; resume and resource changes carry typed arguments.
     /// </summary>
     public interface ILifecycleManager
     {
