@@ -18,14 +18,14 @@ namespace Playful.SuperLucky.Events
         /// </summary>
         private void SelfDestructGameObjectsOnAnimTrigger()
         {
-            foreach (GameObject obj in DestroyTheseObjects)
+            foreach (GameObject target in DestroyTheseObjects)
             {
                 // Every array entry must be non-null. Each call adds another SelfDestruct to each
                 // object.
-                SelfDestruct desTemp = obj.AddComponent<SelfDestruct>();
-                desTemp.Delay = Delay;
-                desTemp.ScaleOut = ScaleOut;
-                desTemp.SelfDestructEffect = DestroyEffect;
+                SelfDestruct selfDestruct = target.AddComponent<SelfDestruct>();
+                selfDestruct.Delay = Delay;
+                selfDestruct.ScaleOut = ScaleOut;
+                selfDestruct.SelfDestructEffect = DestroyEffect;
             }
         }
     }

@@ -105,17 +105,17 @@ namespace Playful.SuperLucky.LevelGeneration
                 return socket;
             }
 
-            var list = _socketLookup.GetListByCategory(meta.CategoryConstraint);
-            if (list == null
-            ||  list.Count == 0)
+            var sockets = _socketLookup.GetListByCategory(meta.CategoryConstraint);
+            if (sockets == null
+            ||  sockets.Count == 0)
             {
                 return null;
             }
 
             var drawLottery = new Lottery<GenerationSocket>();
-            for (int socketIx = 0; socketIx < list.Count; ++socketIx)
+            for (int socketIx = 0; socketIx < sockets.Count; ++socketIx)
             {
-                var mySocket = list[socketIx];
+                var mySocket = sockets[socketIx];
                 drawLottery.Add(mySocket, mySocket.Tickets);
             }
             
@@ -132,7 +132,7 @@ namespace Playful.SuperLucky.LevelGeneration
             var socketLottery = new Lottery<SetInfo>();
 
             {
-                var sel = StaticData.Get<GenerationSelection>();
+                var selection = StaticData.Get<GenerationSelection>();
 
                 // Build our pseudo-random selection from the cumulative lottery of cards in each category.
                 for (int sourceSocketIx = 0; sourceSocketIx < _maximumTypesToPick; sourceSocketIx++)
@@ -165,7 +165,7 @@ namespace Playful.SuperLucky.LevelGeneration
                     // its own slot state and the source asset is left unchanged.
                     setInfo.Socket = Instantiate(setInfo.Socket);
                     setInfo.Socket.SetSlot($"Slot_{setInfo.Socket.CategoryID}_{setInfo.Socket.TypeID}_{sourceSocketIx}");
-                    setInfo.Socket.RandomizeForSlot(sel);
+                    setInfo.Socket.RandomizeForSlot(selection);
 
                     // Don't bother drawing from a set multiple times.
                     socketLottery.Add(setInfo, Mathf.RoundToInt(WeightMultiplierForGranularity * UnityEngine.Random.Range(_minWeightMultiplier, _maxWeightMultiplier)));
@@ -363,10 +363,10 @@ namespace Playful.SuperLucky.LevelGeneration
             var newMeta = HelperFunctions.EnsureComponent<SpawnedObjectMeta>(newEncounterCopy);
             newMeta.Slot = card.Socket.Slot;
 
-            var wonkifier2 = newEncounterCopy.GetComponent<Wonkifier>();
-            if (wonkifier2 != null)
+            var encounterWonkifier = newEncounterCopy.GetComponent<Wonkifier>();
+            if (encounterWonkifier != null)
             {
-                wonkifier2.Wonkify(Wonkifier.WonkPhase.PrePlacement);
+                encounterWonkifier.Wonkify(Wonkifier.WonkPhase.PrePlacement);
             }
             // The spawn point is claimed only when both the region placement and the overlap check
             // pass. On failure the copy is destroyed and no cells are claimed.
@@ -376,9 +376,9 @@ namespace Playful.SuperLucky.LevelGeneration
                 spawnPoint.Claim();
                 CellClaimer.ClaimObject(newSpawnConstraints.gameObject, cellContainer);
 
-                if (wonkifier2 != null)
+                if (encounterWonkifier != null)
                 {
-                    wonkifier2.Wonkify(Wonkifier.WonkPhase.PostPlacement);
+                    encounterWonkifier.Wonkify(Wonkifier.WonkPhase.PostPlacement);
                 }
                 
                 return true;

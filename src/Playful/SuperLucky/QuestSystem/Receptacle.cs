@@ -141,16 +141,16 @@ namespace Playful.SuperLucky.QuestSystem
             // null and restores as empty.
             var activated = _currentState == State.Activated;
 
-            string tempObject = activated ? _activatedId : null;
-            stream.Serialize(ref tempObject);
+            string storedActivatedId = activated ? _activatedId : null;
+            stream.Serialize(ref storedActivatedId);
 
             // For checkpoints, execute function calls and return, to prevent
             // CheckpointResettable from blowing it out.
-            if (!stream.IsWriting && !string.IsNullOrEmpty(tempObject))
+            if (!stream.IsWriting && !string.IsNullOrEmpty(storedActivatedId))
             {
                 // On read the restored id is adopted before SetCurrentState so the +1 quest event
                 // carries it.
-                _activatedId = tempObject;
+                _activatedId = storedActivatedId;
 
                 // Nulling triggerables stops any later activation from re-toggling
                 // SharedTriggerables after a restore.
@@ -159,38 +159,38 @@ namespace Playful.SuperLucky.QuestSystem
 
                 for (int i = 0; i < ObjectsToDisableOnDeserialize.Count; ++i)
                 {
-                    var obj = ObjectsToDisableOnDeserialize[i];
-                    if (obj == null)
+                    var target = ObjectsToDisableOnDeserialize[i];
+                    if (target == null)
                     {
                         continue;
                     }
-                    obj.SetActive(false);
+                    target.SetActive(false);
                 }
 
                 for (int i = 0; i < ObjectsToEnableButNotMessWithOnDeserialize.Count; ++i)
                 {
-                    var obj = ObjectsToEnableButNotMessWithOnDeserialize[i];
-                    if (obj == null)
+                    var target = ObjectsToEnableButNotMessWithOnDeserialize[i];
+                    if (target == null)
                     {
                         continue;
                     }
-                    obj.SetActive(true);
+                    target.SetActive(true);
                 }
 
                 for (int i = 0; i < ObjectsToEnableOnDeserialize.Count; ++i)
                 {
-                    var obj = ObjectsToEnableOnDeserialize[i];
-                    if (obj == null)
+                    var target = ObjectsToEnableOnDeserialize[i];
+                    if (target == null)
                     {
                         continue;
                     }
 
-                    var triggerable = obj.GetComponent<SharedTriggerable>();
+                    var triggerable = target.GetComponent<SharedTriggerable>();
                     if (triggerable != null)
                     {
                         triggerable.enabled = false;
                     }
-                    obj.SetActive(true);
+                    target.SetActive(true);
                 }
 
                 // Disabling stops Update, so a restored receptacle cannot detect removal or accept

@@ -167,7 +167,7 @@ namespace Playful.SuperLucky.Ui
     private void CheckCostumesForNotification()
     {
       PlayerCostume[] availableBodyCostumes = PlayerCostumeManager.Instance.AvailableBodyCostumes;
-      bool flag1 = false;
+      bool foundNewCostume = false;
       this.NewCostumes = new HashSet<PlayerCostumeBody>();
       for (int index = 0; index < availableBodyCostumes.Length; ++index)
       {
@@ -177,10 +177,9 @@ namespace Playful.SuperLucky.Ui
         // notification at most once.
         if (!((Object) playerCostume == (Object) null) && playerCostume.GetShouldNotifyOnUnlock() && playerCostume.UnlockStatus.Result == UnlockableContentManager.UnlockResultType.Unlocked)
         {
-          bool flag2 = playerCostume.GetHasBeenNotified();
-          if (!flag2)
+          if (!playerCostume.GetHasBeenNotified())
           {
-            flag1 = true;
+            foundNewCostume = true;
             playerCostume.SetHasBeenNotified(true, this);
             this.NewCostumes.Add((PlayerCostumeBody) playerCostume);
           }
@@ -188,9 +187,9 @@ namespace Playful.SuperLucky.Ui
       }
       // The shared trigger is sent once per check, and only when at least one new costume was
       // found in this pass.
-      if (!flag1)
+      if (!foundNewCostume)
         return;
-      Playful.Unity.Events.SharedTrigger.Send("has_new_costumes", this.gameObject, ClockworkTriggerType.Manual);
+      Playful.Unity.Events.SharedTrigger.Send(UIScreenCostume.HasNewCostumeTriggerName, this.gameObject, ClockworkTriggerType.Manual);
     }
 
     private void CheckCostumesForReveal()
@@ -229,14 +228,14 @@ namespace Playful.SuperLucky.Ui
       this._activeTransition = StaticCoroutine.Do(this.ShowRoutine());
       if ((Object) this._textFlavor != (Object) null)
       {
-        RectTransform component = this._textFlavor.GetComponent<RectTransform>();
-        float num = (float) Screen.width / (float) Screen.height;
+        RectTransform flavorRect = this._textFlavor.GetComponent<RectTransform>();
+        float screenAspect = (float) Screen.width / (float) Screen.height;
         // This scales the flavor text width in proportion to the screen aspect relative to the
         // reference aspect of about 2.389. For example, a 16:9 screen (about 1.778) gives a
         // factor of about 0.744, so the width becomes about 729 of the original 980.
-        float num1 = num / UIScreenCostume.ReferenceAspectRatio;
-        float x = UIScreenCostume.OrigWidthFlavorText * num1;
-        component.sizeDelta = new Vector2(x, component.sizeDelta.y);
+        float aspectScale = screenAspect / UIScreenCostume.ReferenceAspectRatio;
+        float x = UIScreenCostume.OrigWidthFlavorText * aspectScale;
+        flavorRect.sizeDelta = new Vector2(x, flavorRect.sizeDelta.y);
       }
       if (!((Object) this._modelAchor != (Object) null))
         return;
@@ -263,7 +262,7 @@ namespace Playful.SuperLucky.Ui
         }
         else
         {
-          yield return (object) new WaitForSeconds(0.25f);
+          yield return new WaitForSeconds(0.25f);
           uiScreenCostume._costumeUnlockText.GetComponent<TMP_Text>().font = null;
           uiScreenCostume._costumeUnlockLocalize.SetTerm(UIScreenCostume.NewCostumeLocTerm, (string) null);
           uiScreenCostume._costumeUnlockText.SetVerticesDirty();
@@ -282,7 +281,7 @@ namespace Playful.SuperLucky.Ui
               uiScreenCostume._scrollViewTop.MoveSelection(playerCostume.MatchingCostume);
             PlayfulAudio.PostEvent(uiScreenCostume._soundOnCostumeRevealScrollBegin);
             uiScreenCostume._scrollViewBottom.MoveSelection(playerCostume);
-            yield return (object) new WaitForSeconds(0.7f);
+            yield return new WaitForSeconds(0.7f);
             uiScreenCostume._costumeUnlock.SetBool("Display", true);
             CostumeScrollViewCell bottomCell = uiScreenCostume._scrollViewBottom.GetCellAtDataIndex(uiScreenCostume._scrollViewBottom.GetCostumeIndex(playerCostume)) as CostumeScrollViewCell;
             if ((UnityEngine.Object) bottomCell != (UnityEngine.Object) null)
@@ -291,7 +290,7 @@ namespace Playful.SuperLucky.Ui
             if ((UnityEngine.Object) topCell != (UnityEngine.Object) null)
               topCell.PlayDiscoverAnimation();
             PlayfulAudio.PostEvent(uiScreenCostume._soundOnCostumeRevealDiscover);
-            yield return (object) new WaitForSeconds(0.8f);
+            yield return new WaitForSeconds(0.8f);
             PlayfulAudio.PostEvent(uiScreenCostume._soundOnCostumeRevealCostumeChange);
             visuals.SetAnimTrigger(uiScreenCostume._defaultReactionEvent);
             uiScreenCostume.UpdatePreview(playerCostume, true);
@@ -317,7 +316,7 @@ namespace Playful.SuperLucky.Ui
                 topCell.UpdateContent(data);
                 return data;
               }));
-            yield return (object) new WaitForSeconds(1f);
+            yield return new WaitForSeconds(1f);
           }
           // The banner is hidden and the state is returned to Idle only after the whole queue has
           // drained. Until then Update ignores all input because of the DoingRevealSequence check.
@@ -327,7 +326,7 @@ namespace Playful.SuperLucky.Ui
           // The completion flags are cleared after a further second so that equip or reaction
           // callbacks fired by the reveal previews cannot satisfy the waits in HideRoutine or
           // NewCostumeEquippedRoutine later.
-          yield return (object) new WaitForSeconds(1f);
+          yield return new WaitForSeconds(1f);
           uiScreenCostume._isEquipComplete = uiScreenCostume._isReactComplete = false;
         }
       }
@@ -349,19 +348,19 @@ namespace Playful.SuperLucky.Ui
         CinemachineBrain cinemachineBrain = CameraManager.Instance.CinemachineBrain;
         // The brain's default blend is saved so it can be restored after the outro. Until then
         // every camera blend uses the 0.6 second ease.
-        CinemachineBlendDefinition mDefaultBlend = cinemachineBrain.m_DefaultBlend;
+        CinemachineBlendDefinition previousDefaultBlend = cinemachineBrain.m_DefaultBlend;
         cinemachineBrain.m_DefaultBlend = new CinemachineBlendDefinition(CinemachineBlendDefinition.Style.EaseInOut, UIScreenCostume._outroCamBlendTime);
         // Waiting one frame first gives the brain a chance to start the blend. Without it,
         // IsBlending could still be false and the wait below would end at once.
-        yield return (object) null;
-        yield return (object) new WaitWhile((System.Func<bool>) (() => cinemachineBrain.IsBlending));
+        yield return null;
+        yield return new WaitWhile((System.Func<bool>) (() => cinemachineBrain.IsBlending));
         Effect.Play("TimelineQuestComplete", player.transform, player.transform.position, true, false, false);
         // This loop waits for PlayerCostumeManager to report that the equip finished. The flag is
         // cleared in Show and at the end of the reveal routine.
         while (!uiScreenCostume._isEquipComplete)
-          yield return (object) null;
-        yield return (object) new WaitForSeconds(0.4f);
-        cinemachineBrain.m_DefaultBlend = mDefaultBlend;
+          yield return null;
+        yield return new WaitForSeconds(0.4f);
+        cinemachineBrain.m_DefaultBlend = previousDefaultBlend;
         player.RemoveControlOverride((MonoBehaviour) uiScreenCostume);
         player.RemovePositionLock(uiScreenCostume);
         // The look-at-camera routine started above is stopped through this static flag, not
@@ -441,7 +440,7 @@ namespace Playful.SuperLucky.Ui
         delayRemaining -= Time.deltaTime;
         if (CutsceneSequence.HasActiveCutscene)
           delayRemaining = 1f;
-        yield return (object) null;
+        yield return null;
       }
       this.CheckCostumesForNotification();
     }
@@ -476,7 +475,7 @@ namespace Playful.SuperLucky.Ui
       // and gives up without showing the screen. This allows Show to be tried again later.
       if ((UnityEngine.Object) pc == (UnityEngine.Object) null || (UnityEngine.Object) flatScreenCamera == (UnityEngine.Object) null)
       {
-        uiScreenCostume._activeTransition = (Coroutine) null;
+        uiScreenCostume._activeTransition = null;
         uiScreenCostume._isInitializing = false;
         uiScreenCostume.ReleaseInput();
       }
@@ -518,12 +517,12 @@ namespace Playful.SuperLucky.Ui
           localPosition.x += offset;
           uiScreenCostume._paperDollCamera.transform.localPosition = localPosition;
         }
-        PlayerCostume playerCostume1 = uiScreenCostume._origCostumeHead;
-        PlayerCostume playerCostume2 = uiScreenCostume._origCostumeBody;
+        PlayerCostume headCostume = uiScreenCostume._origCostumeHead;
+        PlayerCostume bodyCostume = uiScreenCostume._origCostumeBody;
         uiScreenCostume._scrollViewTop.UpdateData(PlayerCostumeManager.Instance.AvailableHeadCostumes);
-        uiScreenCostume._scrollViewTop.SelectedCostume = playerCostume1;
+        uiScreenCostume._scrollViewTop.SelectedCostume = headCostume;
         uiScreenCostume._scrollViewBottom.UpdateData(PlayerCostumeManager.Instance.AvailableBodyCostumes);
-        uiScreenCostume._scrollViewBottom.SelectedCostume = playerCostume2;
+        uiScreenCostume._scrollViewBottom.SelectedCostume = bodyCostume;
         // This must run after the bottom view has its data, because the sort uses bottom-view
         // indices.
         uiScreenCostume.CheckCostumesForReveal();
@@ -543,11 +542,11 @@ namespace Playful.SuperLucky.Ui
         PlayerHeadLookController.AddDisableMainCameraLock(uiScreenCostume);
         pc.Warp(uiScreenCostume._modelAchor.transform, false, false);
         uiScreenCostume._screenCanvas.enabled = true;
-        yield return (object) null;
+        yield return null;
         // The screen becomes visible and accepts input only after the fade has been released.
         yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume);
         uiScreenCostume._visible = true;
-        uiScreenCostume._activeTransition = (Coroutine) null;
+        uiScreenCostume._activeTransition = null;
         if (uiScreenCostume._currentState == UIScreenCostume.State.DoingRevealSequence)
         {
           UnityEngine.Debug.Log((object) "Doing reveal routine.");
@@ -562,18 +561,18 @@ namespace Playful.SuperLucky.Ui
     private void FreeRenderTexture()
     {
       if ((UnityEngine.Object) this._paperDollCamera != (UnityEngine.Object) null)
-        this._paperDollCamera.targetTexture = (RenderTexture) null;
+        this._paperDollCamera.targetTexture = null;
       if ((UnityEngine.Object) this._paperDollRender != (UnityEngine.Object) null)
-        ((Graphic) this._paperDollRender).material.mainTexture = (Texture) null;
+        ((Graphic) this._paperDollRender).material.mainTexture = null;
       if ((UnityEngine.Object) this._paperDollOutline != (UnityEngine.Object) null)
-        ((Graphic) this._paperDollOutline).material.mainTexture = (Texture) null;
+        ((Graphic) this._paperDollOutline).material.mainTexture = null;
       if (!((UnityEngine.Object) this._paperDollRenderTexture != (UnityEngine.Object) null))
         return;
       // The render texture is released and destroyed only after no camera or material still refers
       // to it.
       this._paperDollRenderTexture.Release();
       UnityEngine.Object.Destroy((UnityEngine.Object) this._paperDollRenderTexture);
-      this._paperDollRenderTexture = (RenderTexture) null;
+      this._paperDollRenderTexture = null;
     }
 
     private IEnumerator HideRoutine(bool applyChanges, bool isForcedSceneChange)
@@ -584,12 +583,12 @@ namespace Playful.SuperLucky.Ui
       if (applyChanges && isForcedSceneChange)
         DebugPlayful.LogError((object) "Applying changes in isForcedSceneChange hide is unsupported, falling back to revert changes");
       PlayerController player = PlayerController.Instance;
-      PlayerCostume playerCostume1 = (PlayerCostume) null;
-      PlayerCostume playerCostume2 = (PlayerCostume) null;
+      PlayerCostume headCostume = null;
+      PlayerCostume bodyCostume = null;
       if ((UnityEngine.Object) player != (UnityEngine.Object) null && !isForcedSceneChange)
       {
-        playerCostume1 = applyChanges ? uiScreenCostume._previewCostumeHead : uiScreenCostume._origCostumeHead;
-        playerCostume2 = applyChanges ? uiScreenCostume._previewCostumeBody : uiScreenCostume._origCostumeBody;
+        headCostume = applyChanges ? uiScreenCostume._previewCostumeHead : uiScreenCostume._origCostumeHead;
+        bodyCostume = applyChanges ? uiScreenCostume._previewCostumeBody : uiScreenCostume._origCostumeBody;
         if (applyChanges)
         {
           uiScreenCostume._selectorTop.ResetTrigger("ShowSelector");
@@ -598,23 +597,23 @@ namespace Playful.SuperLucky.Ui
           uiScreenCostume._selectorBottom.ResetTrigger("ShowSelector");
           uiScreenCostume._selectorBottom.ResetTrigger("HideSelector");
           uiScreenCostume._selectorBottom.SetTrigger("ActivateSelection");
-          CostumeScrollViewCell cellAtIndex = uiScreenCostume._scrollViewTop.GetCellAtDataIndex(uiScreenCostume._scrollViewTop.GetCostumeIndex(playerCostume1)) as CostumeScrollViewCell;
-          if ((UnityEngine.Object) cellAtIndex != (UnityEngine.Object) null)
-            cellAtIndex.PlayEquippedAnimation();
-          CostumeScrollViewCell cellAtDataIndex = uiScreenCostume._scrollViewBottom.GetCellAtDataIndex(uiScreenCostume._scrollViewBottom.GetCostumeIndex(playerCostume2)) as CostumeScrollViewCell;
-          if ((UnityEngine.Object) cellAtDataIndex != (UnityEngine.Object) null)
-            cellAtDataIndex.PlayEquippedAnimation();
+          CostumeScrollViewCell topCell = uiScreenCostume._scrollViewTop.GetCellAtDataIndex(uiScreenCostume._scrollViewTop.GetCostumeIndex(headCostume)) as CostumeScrollViewCell;
+          if ((UnityEngine.Object) topCell != (UnityEngine.Object) null)
+            topCell.PlayEquippedAnimation();
+          CostumeScrollViewCell bottomCell = uiScreenCostume._scrollViewBottom.GetCellAtDataIndex(uiScreenCostume._scrollViewBottom.GetCostumeIndex(bodyCostume)) as CostumeScrollViewCell;
+          if ((UnityEngine.Object) bottomCell != (UnityEngine.Object) null)
+            bottomCell.PlayEquippedAnimation();
           PlayfulAudio.PostEventAt(uiScreenCostume._soundSelectionConfirm, uiScreenCostume._uiSoundPosition);
           string defaultReactionEvent = uiScreenCostume._defaultReactionEvent;
           // A costume-specific reaction plays only when the head and the body request the same
           // non-empty event. Otherwise the default reaction plays.
-          if (!string.IsNullOrEmpty(playerCostume1.DesiredReactionAnimationEvent) && playerCostume1.DesiredReactionAnimationEvent == playerCostume2.DesiredReactionAnimationEvent)
-            defaultReactionEvent = playerCostume1.DesiredReactionAnimationEvent;
+          if (!string.IsNullOrEmpty(headCostume.DesiredReactionAnimationEvent) && headCostume.DesiredReactionAnimationEvent == bodyCostume.DesiredReactionAnimationEvent)
+            defaultReactionEvent = headCostume.DesiredReactionAnimationEvent;
           player.VisualController.SetAnimTrigger(defaultReactionEvent);
           // This waits for the reaction to finish. Pressing Confirm during the hide sets the flag
           // early, which lets the player skip the wait.
           while (!uiScreenCostume._isReactComplete)
-            yield return (object) null;
+            yield return null;
         }
       }
       uiScreenCostume.ReleaseInput();
@@ -633,31 +632,31 @@ namespace Playful.SuperLucky.Ui
         player.Warp(uiScreenCostume._prevPlayerPosition, false, false);
         // The final costumes are applied only after teardown and the warp. During a forced scene
         // change the costume choice is not applied at all.
-        PlayerCostumeManager.Instance.TryActivateCostume(playerCostume1);
-        PlayerCostumeManager.Instance.TryActivateCostume(playerCostume2);
+        PlayerCostumeManager.Instance.TryActivateCostume(headCostume);
+        PlayerCostumeManager.Instance.TryActivateCostume(bodyCostume);
         // This achievement needs both the head and the body to be non-default costumes.
-        if (!PlayerCostumeManager.Instance.DefaultCostumes.Contains(playerCostume1) && !PlayerCostumeManager.Instance.DefaultCostumes.Contains(playerCostume2))
+        if (!PlayerCostumeManager.Instance.DefaultCostumes.Contains(headCostume) && !PlayerCostumeManager.Instance.DefaultCostumes.Contains(bodyCostume))
           TypeRegistry.Resolve<IAchievementHandler>().UnlockAchievement(89.ToString());
         // This achievement needs two non-default-owned pieces that each have a matching costume,
         // and the pieces must not be matched to each other. In other words, the head and body come
         // from different sets.
-        if (!playerCostume1.OwnedByDefault && !playerCostume2.OwnedByDefault && (UnityEngine.Object) playerCostume1.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) playerCostume2.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) playerCostume1.MatchingCostume != (UnityEngine.Object) playerCostume2 && (UnityEngine.Object) playerCostume2.MatchingCostume != (UnityEngine.Object) playerCostume1)
+        if (!headCostume.OwnedByDefault && !bodyCostume.OwnedByDefault && (UnityEngine.Object) headCostume.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) bodyCostume.MatchingCostume != (UnityEngine.Object) null && (UnityEngine.Object) headCostume.MatchingCostume != (UnityEngine.Object) bodyCostume && (UnityEngine.Object) bodyCostume.MatchingCostume != (UnityEngine.Object) headCostume)
           TypeRegistry.Resolve<IAchievementHandler>().UnlockAchievement(90.ToString());
       }
       uiScreenCostume._screenCanvas.enabled = false;
       if ((UnityEngine.Object) uiScreenCostume._prevCoinDisplay != (UnityEngine.Object) null)
       {
         UiPlayerCoinDisplay.Instance.SwapInstance(uiScreenCostume._prevCoinDisplay);
-        uiScreenCostume._prevCoinDisplay = (UiPlayerCoinDisplay) null;
+        uiScreenCostume._prevCoinDisplay = null;
       }
       if ((UnityEngine.Object) CameraManager.Instance != (UnityEngine.Object) null)
         CameraManager.Instance.EnableMainCamera(false);
-      GameObject gameObjectWithTag = GameObject.FindGameObjectWithTag("CostumeStall");
+      GameObject costumeStall = GameObject.FindGameObjectWithTag(_costumeStallTag);
       // If no costume stall is tagged in the scene, the orbit falls back to the world forward
       // direction.
-      Vector3 vector3 = (UnityEngine.Object) gameObjectWithTag == (UnityEngine.Object) null ? Vector3.forward : gameObjectWithTag.transform.forward;
-      CameraManager.Instance.FreeLookCameraModifier.SnapOrbitToHeading(CameraManager.GetLookAtHeading(vector3));
-      yield return (object) null;
+      Vector3 stallForward = (UnityEngine.Object) costumeStall == (UnityEngine.Object) null ? Vector3.forward : costumeStall.transform.forward;
+      CameraManager.Instance.FreeLookCameraModifier.SnapOrbitToHeading(CameraManager.GetLookAtHeading(stallForward));
+      yield return null;
       if (!isForcedSceneChange)
         yield return GlobalFadeController.ReleaseFadeOut(uiScreenCostume, GlobalFadeController.DesiredFadeType.Normal);
       if ((UnityEngine.Object) FlatscreenHUDCamera.Instance != (UnityEngine.Object) null)
@@ -672,7 +671,7 @@ namespace Playful.SuperLucky.Ui
         StaticCoroutine.Do(uiScreenCostume.NewCostumeEquippedRoutine());
       else
         player.RemovePositionLock(uiScreenCostume);
-      uiScreenCostume._activeTransition = (Coroutine) null;
+      uiScreenCostume._activeTransition = null;
     }
 
     private void ApplyRenderSettingOverrides()
@@ -720,20 +719,20 @@ namespace Playful.SuperLucky.Ui
       if ((UnityEngine.Object) GlobalFogControl.Instance != (UnityEngine.Object) null)
       {
         GlobalFogControl.Instance.SwapInstance(this._prevFogControl);
-        this._prevFogControl = (GlobalFogControl) null;
+        this._prevFogControl = null;
       }
       if (!((UnityEngine.Object) SunLight.Instance != (UnityEngine.Object) null))
         return;
       SunLight.Instance.SwapInstance(this._prevSunLight);
-      this._prevSunLight = (SunLight) null;
+      this._prevSunLight = null;
     }
 
     private void Update()
     {
-      PlayerController instance = PlayerController.Instance;
+      PlayerController player = PlayerController.Instance;
       // Input is blocked while hidden, unfocused, during the reveal and during initialization.
       // Rotation still works while a transition is running.
-      if (!this._visible || !GlobalInputManager.HasFocus((MonoBehaviour) this) || (UnityEngine.Object) instance == (UnityEngine.Object) null || this._actions == null || this._currentState == UIScreenCostume.State.DoingRevealSequence || this._isInitializing)
+      if (!this._visible || !GlobalInputManager.HasFocus((MonoBehaviour) this) || (UnityEngine.Object) player == (UnityEngine.Object) null || this._actions == null || this._currentState == UIScreenCostume.State.DoingRevealSequence || this._isInitializing)
         return;
       if (this._hiding && this._actions.Confirm.WasPressed)
         this._isReactComplete = true;
@@ -743,8 +742,8 @@ namespace Playful.SuperLucky.Ui
         // player are turned by the same number of degrees so that they stay aligned.
         float degrees = Time.deltaTime * this._modelRotationSpeed * ((double) this._actions.Rotate.Value < 0.0 ? 1f : -1f);
         this._modelAchor.transform.Rotate(Vector3.up, degrees);
-        instance.transform.Rotate(Vector3.up, degrees);
-        instance.VisualController.SetLookForward(instance.transform.forward);
+        player.transform.Rotate(Vector3.up, degrees);
+        player.VisualController.SetLookForward(player.transform.forward);
       }
       if (this._activeTransition != null)
         return;
@@ -800,12 +799,12 @@ namespace Playful.SuperLucky.Ui
         }
         if (this._actions.Select.IsPressed)
         {
-          Vector2 vector2 = this._actions.Select.Value;
+          Vector2 selectInput = this._actions.Select.Value;
           // A fresh vertical press switches rows. Holding the stick keeps scrolling left or right
           // only when it is pressed again after entering the ChangingLeftRightSelect state.
-          if (this._actions.Select.WasPressed && (double) Mathf.Abs(vector2.y) > (double) Mathf.Abs(vector2.x))
+          if (this._actions.Select.WasPressed && (double) Mathf.Abs(selectInput.y) > (double) Mathf.Abs(selectInput.x))
           {
-            if ((double) vector2.y > 0.0 && !this._isSelectingHead || (double) vector2.y < 0.0 && this._isSelectingHead)
+            if ((double) selectInput.y > 0.0 && !this._isSelectingHead || (double) selectInput.y < 0.0 && this._isSelectingHead)
             {
               this.ToggleRowSelector(!this._isSelectingHead);
               PlayfulAudio.PostEventAt(this._soundToggleTopBottomSelection, this._uiSoundPosition);
@@ -816,9 +815,9 @@ namespace Playful.SuperLucky.Ui
             // Once in the ChangingLeftRightSelect state, a held direction does not scroll again.
             // It takes a new press, or a state reset from UpdateCostumeSelected, to move one more
             // step.
-            if (this._currentState == UIScreenCostume.State.ChangingLeftRightSelect && !this._actions.Select.WasPressed || (double) Mathf.Abs(vector2.y) >= (double) Mathf.Abs(vector2.x))
+            if (this._currentState == UIScreenCostume.State.ChangingLeftRightSelect && !this._actions.Select.WasPressed || (double) Mathf.Abs(selectInput.y) >= (double) Mathf.Abs(selectInput.x))
               return;
-            int steps = (double) vector2.x > 0.0 ? 1 : -1;
+            int steps = (double) selectInput.x > 0.0 ? 1 : -1;
             this._currentState = UIScreenCostume.State.ChangingLeftRightSelect;
             this._activeScrollView.MoveSelection(steps);
             PlayfulAudio.PostEventAt(this._soundScrollItem, this._uiSoundPosition);
@@ -884,18 +883,18 @@ namespace Playful.SuperLucky.Ui
     {
       if ((UnityEngine.Object) this._textTitle == (UnityEngine.Object) null || (UnityEngine.Object) this._textFlavor == (UnityEngine.Object) null || (UnityEngine.Object) this._actionBar == (UnityEngine.Object) null)
         return;
-      bool flag = false;
+      bool canPreview = false;
       bool own = PlayerCostumeManager.Instance.DoesPlayerOwnCostume(costume);
-      bool flag1 = costume is PlayerCostumeHead;
+      bool isHead = costume is PlayerCostumeHead;
       // Texts and actions change only for the active row, or when force is set. The other row only
       // updates which costume is applied to the model.
-      if (force || flag1 && this._isSelectingHead || !flag1 && !this._isSelectingHead)
+      if (force || isHead && this._isSelectingHead || !isHead && !this._isSelectingHead)
       {
         this._textTitle.SetTerm(costume.TitleTerm, this._textTitle.mTermSecondary);
         switch (costume.UnlockStatus.Result)
         {
           case UnlockableContentManager.UnlockResultType.Unlocked:
-            flag = own || this._isPreviewPressed;
+            canPreview = own || this._isPreviewPressed;
             this._textFlavor.SetTerm(costume.FlavorTextTerm);
             this._actions.ChangeState(own ? UIScreenCostume.Actions.State.Confirm : UIScreenCostume.Actions.State.Purchase);
             break;
@@ -914,14 +913,14 @@ namespace Playful.SuperLucky.Ui
         }
       }
       else
-        flag = (own || this._isPreviewPressed) && costume.UnlockStatus.Result == UnlockableContentManager.UnlockResultType.Unlocked;
+        canPreview = (own || this._isPreviewPressed) && costume.UnlockStatus.Result == UnlockableContentManager.UnlockResultType.Unlocked;
       // Costumes that cannot be previewed fall back to the costume that was worn when the screen
       // opened. The fallback is also recorded as the preview, so applying changes never equips a
       // locked costume.
-      if (!flag)
-        costume = flag1 ? this._origCostumeHead : this._origCostumeBody;
+      if (!canPreview)
+        costume = isHead ? this._origCostumeHead : this._origCostumeBody;
       this._playerCostumeSwapper.ApplyCostume(costume, true);
-      if (flag1)
+      if (isHead)
         this._previewCostumeHead = costume;
       else
         this._previewCostumeBody = costume;
@@ -935,7 +934,7 @@ namespace Playful.SuperLucky.Ui
       this._actions.OnLastInputTypeChanged -= new System.Action<BindingSourceType>(this.InputTypeChanged);
       UIInputManager.GetActions().OnLastInputTypeChanged -= new System.Action<BindingSourceType>(this.InputTypeChanged);
       this._actions.Destroy();
-      this._actions = (UIScreenCostume.Actions) null;
+      this._actions = null;
     }
 
     private void InputTypeChanged(BindingSourceType type)
@@ -974,7 +973,7 @@ namespace Playful.SuperLucky.Ui
         this.Rotate = this.CreateOneAxisPlayerAction(this._rotateLeft, this._rotateRight, "keybind_UI_rotate");
         this.Preview = this.CreatePlayerAction("Preview", "keybind_UI_preview");
         this.Cancel = this.CreatePlayerAction("Quit", "menu_Quit");
-        this.Confirm = this.CreatePlayerAction("Confirm", "generic_confirm");
+        this.Confirm = this.CreatePlayerAction("Confirm", ConfirmTerm);
       }
 
       public void Initialize()
@@ -1013,7 +1012,7 @@ namespace Playful.SuperLucky.Ui
         switch (newState)
         {
           case UIScreenCostume.Actions.State.Confirm:
-            this.Confirm.LocTerm = "generic_confirm";
+            this.Confirm.LocTerm = ConfirmTerm;
             break;
           case UIScreenCostume.Actions.State.Dlc:
             this.Confirm.LocTerm = "keybind_UI_showdlc";

@@ -116,8 +116,7 @@ namespace Playful.Unity.Storage
          {
             get
             {
-               var output = Path.Combine(UnityEngine.AssetBundles.Utility.GetAssetBundlesPath(), BundleName);
-               return output;
+               return Path.Combine(UnityEngine.AssetBundles.Utility.GetAssetBundlesPath(), BundleName);
             }
          }
 
@@ -279,14 +278,12 @@ namespace Playful.Unity.Storage
       public static string GetLevelBaseName(string levelName)
       {
          // For example, "Levels/Forest.unity" becomes "forest", and its bundle is "scenes-forest".
-         var output = Path.GetFileNameWithoutExtension(levelName).ToLowerInvariant();
-         return output;
+         return Path.GetFileNameWithoutExtension(levelName).ToLowerInvariant();
       }
 
       public static string GetLevelBundleName(string levelBaseName)
       {
-         var output = SceneBundlePrefix + levelBaseName;
-         return output;
+         return SceneBundlePrefix + levelBaseName;
       }
 
       ///<summary>
@@ -1101,9 +1098,9 @@ namespace Playful.Unity.Storage
          return result;
       }
 
-      private static void ReturnVfx(GameObject prefab, GameObject obj)
+      private static void ReturnVfx(GameObject prefab, GameObject instance)
       {
-          PrefabPooler.Instance.ReturnPooledPrefab(prefab, obj);
+          PrefabPooler.Instance.ReturnPooledPrefab(prefab, instance);
       }
 
       private static void ResetVfx(GameObject go, bool isChild)
@@ -1161,10 +1158,10 @@ namespace Playful.Unity.Storage
          var selfDestructs = result.GetComponentsInChildren<SelfDestruct>(true);
          for (var i = 0; i < selfDestructs.Length; ++i)
          {
-            var ds = selfDestructs[i];
-            if (ds.IsPooled)
+            var selfDestruct = selfDestructs[i];
+            if (selfDestruct.IsPooled)
             {
-               ds.gameObject.SetActive(true);
+               selfDestruct.gameObject.SetActive(true);
             }
          }
 
