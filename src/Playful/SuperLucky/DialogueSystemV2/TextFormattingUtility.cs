@@ -132,8 +132,9 @@ namespace Playful.SuperLucky.DialogueSystemV2
             while (RecursiveProcessAndStripMarkup(toStrip, ref matchesToStrip, ref tagData, ref srcIndex, ref ignoredCharacters));
 
             Match toStripMatch;
-            // Matches are removed from the last one recorded back to the first. This order only
-            // stays correct if later-recorded matches lie further right in the string.
+            // Inner tags are recorded before the tag around them, so the matches are put in string
+            // order and removed from the rightmost back, which leaves the ones still to go in place.
+            matchesToStrip.Sort((a, b) => a.Index.CompareTo(b.Index));
             for (int index = matchesToStrip.Count - 1; index >= 0; index--)
             {
                 toStripMatch = matchesToStrip[index];
@@ -224,7 +225,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
                 internalIgnoredCharacters += endTagMatch.Length;
                 ignoredCharacters += endTagMatch.Length;
                 // mark and process the matches found
-                matchesToStrip.Add(beginTagMatch);	// inner tags first to skip any offset stuff
+                matchesToStrip.Add(beginTagMatch);	// inner tags come first; the strip puts them in string order
                 matchesToStrip.Add(endTagMatch);
             }
             else if(IsUnityTag(beginTag))
