@@ -177,24 +177,24 @@ namespace Playful.SuperLucky.DialogueSystemV2
             internalIgnoredCharacters += beginTagMatch.Length;
             internalSrcIndex = beginTagMatch.Index + beginTagMatch.Length;
 
-            // there might be a tag inside this, process that first
+            // there might be tags inside this, process those first
             int internalSearchSrcIndex = internalSrcIndex;
-            // A nested tag is only followed when it comes directly after this begin tag. Content
-            // between the tags, or a closing tag at that point, stops the nesting.
-            if (internalSearchSrcIndex < srcString.Length && srcString[internalSearchSrcIndex] == '<')
+            // Each begin tag that comes before the next closing tag is nested, whether it follows
+            // this begin tag directly, some content, or another nested tag.
+            Match nestedTagMatch = _beginTagRegex.Match(srcString, internalSearchSrcIndex);
+            Match nextEndTagMatch = _discardEndTagsRegex.Match(srcString, internalSearchSrcIndex);
+            while (nestedTagMatch.Success && nextEndTagMatch.Success && nestedTagMatch.Index < nextEndTagMatch.Index
+                && RecursiveProcessAndStripMarkup(srcString, ref matchesToStrip, ref tagData, ref internalSearchSrcIndex, ref internalIgnoredCharacters))
             {
-                var nextIndex = internalSearchSrcIndex + 1;
-                if(nextIndex < srcString.Length && srcString[nextIndex] != '/')
-                {
-                    RecursiveProcessAndStripMarkup(srcString, ref matchesToStrip, ref tagData, ref internalSearchSrcIndex, ref internalIgnoredCharacters);
-                }
+                nestedTagMatch = _beginTagRegex.Match(srcString, internalSearchSrcIndex);
+                nextEndTagMatch = _discardEndTagsRegex.Match(srcString, internalSearchSrcIndex);
             }
 
             Match endTagMatch = null;
-            // This finds the first matching close after the begin tag, so the same tag nested
-            // inside itself closes at the inner end tag.
+            // This finds the first matching close after the nested tags, so the same tag nested
+            // inside itself closes at its own end tag.
             var endTagRegex = new Regex(string.Format(_endTagRegexFormat, beginTag));
-            endTagMatch = endTagRegex.Match(srcString, internalSrcIndex);
+            endTagMatch = endTagRegex.Match(srcString, internalSearchSrcIndex);
             if (!endTagMatch.Success)
             {
                 DebugPlayful.LogErrorFormat("TextFormattingUtility:RecursiveProcessAndStripMarkup - UNDEFINED BEHAVIOR AHEAD - no endTagMatch for tag '{0}' in source string:\n'{1}'", beginTag, srcString);
