@@ -42,7 +42,8 @@ namespace Tests.UiStory
                 new[] { "npc_slow", "<speed=0.5>Slow down.</speed>", "<speed=0.5>Lentement.</speed>", "" },
                 new[] { "intro_sub", "Long ago...", "Il y a longtemps...", "" },
                 new[] { "name_fox", "Fox", "Renard", "" },
-                new[] { "npc_wave", "<animation=wave>Hi</animation> you", "<animation=wave>Oh</animation> toi", "" });
+                new[] { "npc_wave", "<animation=wave>Hi</animation> you", "<animation=wave>Oh</animation> toi", "" },
+                new[] { "npc_waves", "<speed=2><animation=wave>Oh</animation> so <animation=wave>hi</animation></speed> <animation=wave>you</animation>", "", "" });
             LocalizationManager.CurrentLanguage = "English";
             SharedTrigger.RegisterOnMessageSentCb(_onSent = (name, context, signal) => _sent.Add(name));
             EngineLoop.RunFrames(2);
@@ -200,6 +201,18 @@ namespace Tests.UiStory
             Assert.Equal(0.5f, Top(0), 3);
             Assert.Equal(0.5f, Top(1), 3);
             Assert.Equal(0f, Top(3), 3);
+            Scene.Press();
+            Assert.False(DialogueManager.Instance.DialogueShown);
+
+            // Tags nested at once, nested after some words, and following another tag.
+            Speaker(NpcSpeaker.PlayMode.TopValid, Line("npc_waves")).DoDialogueStack();
+            EngineLoop.RunFrames(30);
+            Assert.Equal("Oh so hi you", text.text);
+            vertices = text.mesh.vertices;
+            foreach (int character in new[] { 0, 1, 6, 7, 9, 11 })
+                Assert.Equal(0.5f, Top(character), 3);
+            Assert.Equal(0f, Top(3), 3);
+            Assert.Equal(0f, Top(4), 3);
             Scene.Press();
             Assert.False(DialogueManager.Instance.DialogueShown);
         }

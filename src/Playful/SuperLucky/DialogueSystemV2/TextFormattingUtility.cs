@@ -16,7 +16,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
         /// <summary>
         /// This figures out the "correct" value and stores it here.
         /// Encapsulating tags are added based on StartIndex and EndIndex, non-encapsulating based only on StartIndex.
-        /// StartIndex and EndIndex are set based on where the text would be with the unity tags, but without our tags.
+        /// StartIndex and EndIndex are set based on where the text would be without our tags and without the unity tags (the shown characters).
         /// </summary>
         [Serializable]
         public class TagMetadata
@@ -215,15 +215,17 @@ namespace Playful.SuperLucky.DialogueSystemV2
                     tagMetadata.Value = tagValueGroup.Value;
                 }
                 // StartIndex uses only the caller's ignored count and EndIndex the count including
-                // nested tags. For example, in "ab<speed=2>cd</speed>" the start is 2 and the end
-                // is 13-11=2. These numbers keep TextMesh Pro tags, which stay in the text.
+                // this begin tag and nested tags. For example, in "ab<speed=2>cd</speed>" the start
+                // is 2 and the end is 13-9=4. TextMesh Pro tags stay in the text but are counted
+                // out too, so the numbers are positions among the shown characters.
                 tagMetadata.StartIndex = beginTagMatch.Index - ignoredCharacters;
                 tagMetadata.EndIndex = endTagMatch.Index - internalIgnoredCharacters;
 
                 tagData.Add(tagMetadata);
-                // important to process this after getting our two magic numbers above
+                // important to process this after getting our two magic numbers above; the caller
+                // counts the whole tag with its nested tags, as for a unity tag below
                 internalIgnoredCharacters += endTagMatch.Length;
-                ignoredCharacters += endTagMatch.Length;
+                ignoredCharacters = internalIgnoredCharacters;
                 // mark and process the matches found
                 matchesToStrip.Add(beginTagMatch);	// inner tags come first; the strip puts them in string order
                 matchesToStrip.Add(endTagMatch);
