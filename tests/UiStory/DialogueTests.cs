@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using I2.Loc;
 using InControl;
 using Playful.SuperLucky.DialogueSystem;
@@ -168,8 +169,12 @@ namespace Tests.UiStory
             Assert.False(InputLocks.HasLock(locked));
             Assert.Equal(new[] { "npc_done" }, _sent);
 
-            // The line is translated when it is said: in the current language.
+            // The line is translated when it is said: in the current language. The speed reads
+            // the same on a device that writes decimals with a comma.
             LocalizationManager.CurrentLanguage = "French";
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            _restore = () => CultureInfo.CurrentCulture = culture;
             NpcSpeaker speaker = Speaker(NpcSpeaker.PlayMode.TopValid, Line("npc_slow"), Line("npc_bye"));
             speaker.DoDialogueStack();
             Assert.Equal("Lentement.", text.text);

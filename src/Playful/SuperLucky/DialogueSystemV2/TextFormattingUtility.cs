@@ -1,5 +1,6 @@
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System;
 using Playful.Unity.Debug;
@@ -35,7 +36,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
                 get
                 {
                     float value;
-                    if (float.TryParse(this.Value, out value))
+                    if (float.TryParse(this.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                     {
                         return value;
                     }
