@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
 using I2.Loc;
+using Playful.SuperLucky.Gameplay.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Records;
 using Playful.SuperLucky.Ui;
+using Playful.SuperLucky.Utilities;
 using Playful.Unity.Bink;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Video;
 using Xunit;
 
 namespace Tests.CameraAudioFx
@@ -91,6 +94,40 @@ namespace Tests.CameraAudioFx
             finally
             {
                 UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoad;
+            }
+        }
+
+        static ExistenceLock Lock(PlayerController player, string field) { return (ExistenceLock)Scene.Get(player, field); }
+
+        [Fact]
+        public void AVideoCinematicHoldsThePlayerWhileItPlaysAndFreesItAtItsEnd()
+        {
+            var player = LevelPlayer.Build(Scene.Object("Player"));
+            var go = Scene.Object("OutroCinematic");
+            go.AddComponent<VideoPlayer>();
+            var cinematic = go.AddComponent<CinematicVideo>();
+            Scene.Set(cinematic, "_disablePlayer", true);
+            Scene.Set(cinematic, "_videosToShowWithSubtitles", new List<CinematicVideo.VideoClipDefinition> { new CinematicVideo.VideoClipDefinition { VideoToShow = new VideoClip { length = 0.5 } } });
+            player.gameObject.SetActive(true);
+            go.SetActive(true);
+            try
+            {
+                EngineLoop.RunFrames(2);
+                cinematic.Play();
+                EngineLoop.RunFrames(2);
+                Assert.True(Lock(player, "_inputLockManager").HasLock(cinematic));
+                Assert.True(Lock(player, "_positionLockManager").HasLock(cinematic));
+                // Half a second of video at 50 engine frames a second; no level follows it.
+                EngineLoop.RunFrames(40);
+                Assert.False(cinematic.IsPlaying);
+                Assert.False(Lock(player, "_inputLockManager").HasLock(cinematic));
+                Assert.False(Lock(player, "_positionLockManager").HasLock(cinematic));
+            }
+            finally
+            {
+                Object.Destroy(go);
+                Object.Destroy(player.gameObject);
+                EngineLoop.RunFrames(1);
             }
         }
 

@@ -273,6 +273,12 @@ namespace Playful.SuperLucky.Ui
                 IsPlaying = false;
                 _cancelVideo = false;
 
+                if (_disablePlayer)
+                {
+                    PlayerController.Instance.RemovePositionLock(this);
+                    PlayerController.Instance.RemoveInputLock(this);
+                }
+
                 if (_loadNextLevelAfterSequence)
                 {
                     // The achievement and the Intro_Finished flag are set only for Intro, and only
