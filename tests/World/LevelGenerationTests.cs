@@ -16,7 +16,7 @@ namespace Tests.World
 
         // The level scene: a start platform whose exit edge the generator builds from, and the generator with
         // the card categories of the shipped Meadow socket.
-        static DeckBasedLevelGenerator Level(int seed, int cards, float maxOpenSpace = 0f)
+        static DeckBasedLevelGenerator Level(int seed, int cards, float maxOpenSpace = 0f, GameObject endPiece = null)
         {
             var start = Scene.Object("Start");
             var exit = Scene.Object("StartExit", start.transform).AddComponent<SnapEdge>();
@@ -31,7 +31,7 @@ namespace Tests.World
             Scene.Set(generator, "_maxEncounterSpaceRatio", maxOpenSpace);
             Scene.Set(generator, "_seed", seed);
             Scene.Set(generator, "_startingEdge", exit);
-            Scene.Set(generator, "_endLevelPiece", Resources.Load<GameObject>("LevelGeneration/Pieces/GoalIsland"));
+            Scene.Set(generator, "_endLevelPiece", endPiece ?? Resources.Load<GameObject>("LevelGeneration/Pieces/GoalIsland"));
             start.SetActive(true);
             generator.gameObject.SetActive(true);
             return generator;
@@ -65,6 +65,30 @@ namespace Tests.World
             var crates = Object.FindObjectsOfType<SpawnConstraints>();
             Assert.True(crates.Length >= platforms.Count - 1);
             Assert.All(crates, c => Assert.InRange(c.transform.position.x, -2.5f, 2.5f));
+        }
+
+        [Fact]
+        public void AnEndPieceWithNoWayOnIsPlacedOnceAndTheLevelIsFinished()
+        {
+            // A goal that the path only enters: its one other edge is no exit.
+            var goal = Scene.Object("GoalRock");
+            var entry = Scene.Object("Entry", goal.transform).AddComponent<SnapEdge>();
+            entry.transform.localRotation = Quaternion.Euler(0, 180, 0);
+            entry.CanBeExit = false;
+            var lookout = Scene.Object("Lookout", goal.transform, new Vector3(0, 0, 4)).AddComponent<SnapEdge>();
+            lookout.CanBeEntrance = lookout.CanBeExit = false;
+            entry.gameObject.SetActive(true);
+            lookout.gameObject.SetActive(true);
+            goal.SetActive(true);
+
+            var generator = Level(1234, 4, 0f, goal);
+            EngineLoop.RunFrames(1);
+
+            var platforms = generator.PlacedPlatforms.ToList();
+            Assert.Equal(5, platforms.Count);
+            Assert.StartsWith("GoalRock", platforms.Last().name);
+            Assert.Null(platforms.Last().GetComponent<SpawnedObjectMeta>().EndConnector);
+            Assert.NotEmpty(Object.FindObjectsOfType<SpawnConstraints>()); // the encounters went on after the goal
         }
 
         [Fact]

@@ -229,11 +229,11 @@ namespace Playful.SuperLucky.LevelGeneration
             {
                 if (SnapPlatform(currentPlatform, desiredAttachment, currentEdge))
                 {
-                    if (!ignoreHardDirectionConstraint)
+                    if (!ignoreHardDirectionConstraint && nextEdge != null)
                     {
                         // This checks the vector from the entry edge to the exit edge, not the way
                         // the exit edge faces. Going below _hardDotConstraint throws the platform
-                        // away.
+                        // away. A platform with no exit, such as an end piece, has no such vector.
                         if (Vector3.Dot(
                                 (nextEdge.transform.position - desiredAttachment.transform.position).normalized,
                                 _forwardDirection) < _hardDotConstraint)
@@ -249,7 +249,7 @@ namespace Playful.SuperLucky.LevelGeneration
 
                     SpawnedObjectMeta spawnedPlatformMeta = HelperFunctions.EnsureComponent<SpawnedObjectMeta>(currentPlatform);
                     spawnedPlatformMeta.StartConnector = desiredAttachment.transform;
-                    spawnedPlatformMeta.EndConnector = nextEdge.transform;
+                    spawnedPlatformMeta.EndConnector = nextEdge != null ? nextEdge.transform : null;
 
                     try
                     {
@@ -521,6 +521,7 @@ namespace Playful.SuperLucky.LevelGeneration
                 }
 
                 SnapEdge nextEdge = null;
+                bool placed = false;
                 // Try to place our card several times
                 for (int attemptIx = 0; attemptIx < _maxPlaceAttempts; ++attemptIx)
                 {
@@ -528,10 +529,12 @@ namespace Playful.SuperLucky.LevelGeneration
                     // Every attempt uses a fresh instance because PlaceSingle may destroy or move
                     // the one it is given. A failed attempt destroys its instance here, and
                     // nextEdge is reset, so a non-null nextEdge after the loop means the platform
-                    // was placed.
+                    // was placed with an exit to build on. A piece with no exit, such as an end
+                    // piece, is placed with a null one.
                     if (PlaceSingle(newPlatform, currentEdge, false, out nextEdge))
                     {
                         _placedPlatforms.Add(newPlatform);
+                        placed = true;
                         break;
                     }
 
@@ -562,7 +565,7 @@ namespace Playful.SuperLucky.LevelGeneration
                     }
                 }
                 
-                else if (card.WasPlaceAttemptMade == false)
+                else if (!placed && card.WasPlaceAttemptMade == false)
                 {
                     card.WasPlaceAttemptMade = true;
                     
