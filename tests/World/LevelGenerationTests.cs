@@ -52,6 +52,9 @@ namespace Tests.World
             Assert.Equal(5, generator.PlacedPlatformCount);
             Assert.Equal(4, platforms.Count(p => p.name.StartsWith("Walkway")));
             Assert.StartsWith("GoalIsland", platforms.Last().name);
+            // The one Meadow set is drawn for each type picked; every pick weights its own copy of the set's
+            // single ticket afresh (at most 3 times, at a granularity of 10).
+            Assert.All(Object.FindObjectsOfType<ObjectSet>().SelectMany(s => s.Items), i => Assert.InRange(i.Tickets, 1, 30));
             // Every platform enters where the piece before it (a platform or a jump) left off, straight ahead.
             var ends = Object.FindObjectsOfType<SpawnedObjectMeta>().Where(m => m.EndConnector != null).Select(m => m.EndConnector.position).ToList();
             ends.Add(Vector3.zero);

@@ -147,7 +147,10 @@ namespace Playful.SuperLucky.LevelGeneration
                     }
 
                     // Randomize weight multipliers on each card, on a copy of the set so the
-                    // source asset keeps its tickets from one generation to the next.
+                    // source asset keeps its tickets from one generation to the next. The pick
+                    // gets its own SetInfo, so a set drawn again is copied from the source and
+                    // not from an earlier pick's copy.
+                    setInfo = new SetInfo { Socket = setInfo.Socket, Set = setInfo.Set };
                     setInfo.Set = Instantiate(setInfo.Set);
                     for (int ticketIx = 0; ticketIx < setInfo.Set.Items.Count; ++ticketIx)
                     {
