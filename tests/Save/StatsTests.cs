@@ -34,6 +34,7 @@ namespace Tests.Save
             _tracker.PostStatEvent(new EnemyDefeatedStatEvent("Gopher", Level, Region, 1));
             _tracker.PostStatEvent(new ScoreStatEvent(300, Level, Region));
             _tracker.PostStatEvent(new ScoreStatEvent(200, Level, Region));
+            _tracker.PostStatEvent(UnityEngine.Resources.Load<ScoreStatEventAsset>("StatTracking/ScoreBonus").GetCopyOfStatEvent()); // 250, set on the asset
             _tracker.PostStatEvent(new LevelCompleteStatEvent(95f, Level, Region));
             _tracker.PostStatEvent(new LevelCompleteStatEvent(80f, Level, Region));
             _tracker.PostStatEvent(new DistanceBurrowedStatEvent(8000, Level, Region));
@@ -49,7 +50,7 @@ namespace Tests.Save
             Assert.Equal(coinsBefore + 12f, _tracker.GetStatValue("CollectiblePickedUp.Coin"));
             Assert.Equal(12, _records.ProfileStats.LifetimeCoins.GetIntValue());
             Assert.Equal(2f, _tracker.GetStatValue("EnemyDefeated." + Level + ".Gopher"));
-            Assert.Equal(500f, _tracker.GetStatValueAnywhere("Score." + Level + ".HighScore"));
+            Assert.Equal(750f, _tracker.GetStatValueAnywhere("Score." + Level + ".HighScore"));
             Assert.Equal(80f, _tracker.GetStatValueAnywhere("LevelComplete." + Level + ".BestTime"));
             Assert.Equal(8000, _records.ProfileStats.DistanceBurrowed.GetIntValue());
             Assert.Equal(1f, _tracker.GetStatValue("CollectiblePickedUp." + Level + ".Shamrock.1", true));

@@ -1,12 +1,14 @@
 using Playful.SuperLucky.WorldMap;
+using System;
 using Playful.Unity.Config;
 using UnityEngine;
 
 namespace Playful.SuperLucky.StatTracking
 {
+    [Serializable]
     public class ScoreStatEvent : BaseGameStat
     {
-        public float Score { get; private set; }
+        public float Score;
 
         public override string RootStatKey
         {
