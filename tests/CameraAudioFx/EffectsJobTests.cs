@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Playful.SuperLucky.Effects;
 using Playful.SuperLucky.Global;
 using Playful.Unity.Audio;
@@ -77,6 +78,65 @@ namespace Tests.CameraAudioFx
             EngineLoop.RunFrames(60);
             Assert.True(dive == null);
             Object.Destroy(player);
+        }
+
+        // Swooshes spawned over time by a spawner as a level holds it: three prefabs to bring, three sources and three
+        // destinations; the swoosh prefab and the brought prefabs wait under an inactive holder, as assets do.
+        static Swoosh[] SwooshOverTime(GameObject level, bool swooshTargetsPlayer, out GameObject[] gems, out Transform[] sources, out Transform[] destinations)
+        {
+            var assets = new GameObject("Assets");
+            assets.SetActive(false);
+            assets.transform.SetParent(level.transform, false);
+            var swoosh = new GameObject("SwooshFx");
+            swoosh.transform.SetParent(assets.transform, false);
+            new GameObject("Streak").transform.SetParent(swoosh.transform, false);
+            var fx = swoosh.AddComponent<Swoosh>();
+            Scene.Set(fx, "_swoosh", swoosh.transform.GetChild(0).gameObject);
+            fx.TargetLucky = swooshTargetsPlayer;
+            gems = new GameObject[3];
+            sources = new Transform[3];
+            destinations = new Transform[3];
+            for (int i = 0; i < 3; i++)
+            {
+                gems[i] = new GameObject("Gem" + i);
+                gems[i].transform.SetParent(assets.transform, false);
+                sources[i] = new GameObject("Source" + i).transform;
+                sources[i].SetParent(level.transform, false);
+                sources[i].position = new Vector3(10f * (i + 1), 0f, 0f);
+                destinations[i] = new GameObject("Destination" + i).transform;
+                destinations[i].SetParent(level.transform, false);
+                destinations[i].position = new Vector3(10f * (i + 1), 0f, 5f);
+            }
+            var go = Scene.Object("SwooshSpawner", level.transform);
+            var spawner = go.AddComponent<SwooshMultipleOverTime>();
+            spawner.SwooshType = swoosh;
+            spawner.SpawnPrefabs.AddRange(gems);
+            spawner.NumberOfSwooshesToSpawn = 3;
+            spawner.ParentTransform = level.transform;
+            Scene.Set(spawner, "_sourceTransforms", new List<Transform>(sources));
+            Scene.Set(spawner, "_destinationTransforms", new List<Transform>(destinations));
+            Scene.Set(spawner, "_initialDelay", 0.02f);
+            Scene.Set(spawner, "_baseDelayAfterSwooshingBegins", 0.1f);
+            Scene.Set(spawner, "_swooshOnStart", true);
+            go.SetActive(true);
+            EngineLoop.RunFrames(15); // all three are out, none yet at the end of its life
+            var spawned = System.Array.FindAll(Object.FindObjectsOfType<Swoosh>(), s => s.name == "SwooshFx(Clone)");
+            Assert.Equal(3, spawned.Length);
+            return spawned;
+        }
+
+        [Fact]
+        public void SwooshesOverTimeFlyEachSourceToItsOwnDestinationBringingTheirPrefabsInTurn()
+        {
+            var level = new GameObject("Level");
+            var swooshes = SwooshOverTime(level, false, out var gems, out var sources, out var destinations);
+            foreach (var s in swooshes)
+                Assert.Same(destinations[System.Array.FindIndex(sources, t => t.position == s.transform.position)], s.Target);
+            EngineLoop.RunFrames(50); // each swoosh has brought its gem to its own destination
+            for (int i = 0; i < 3; i++)
+                Assert.Equal(destinations[i].position, level.transform.Find(gems[i].name + "(Clone)").position);
+            Object.Destroy(level);
+            EngineLoop.RunFrames(1);
         }
 
         [Fact]

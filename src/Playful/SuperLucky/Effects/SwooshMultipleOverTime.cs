@@ -38,7 +38,8 @@ namespace Playful.SuperLucky.Effects
         [SerializeField]
         protected bool _SpawnNPCDisablePickupSpawnData = false;
 
-        private int _destinationIndex;
+        // Starts before the first entry, as it advances before use, so source i flies to destination i.
+        private int _destinationIndex = -1;
         private int _sourceIndex;
         [Header("Swoosh Destination Override Option")]
         [Tooltip("Swoosh destinations that will cycle in order.")]
@@ -166,8 +167,8 @@ namespace Playful.SuperLucky.Effects
             // others are given a destination.
             if (!swooshComponent.TargetLucky && !swooshComponent.TargetUICoin)
             {
-                // Indices advance before use, so the first destination used is index 1 (when there
-                // is more than one), not 0. Each index wraps to 0 after its last entry.
+                // The destination advances before its use below, the prefab and source after theirs
+                // above. Each index wraps to 0 after its last entry.
                 _destinationIndex = _destinationIndex < _destinationTransforms.Count - 1 ? _destinationIndex + 1 : 0;
                 _swooshIndex = _swooshIndex < SpawnPrefabs.Count - 1 ? _swooshIndex + 1 : 0;
                 _sourceIndex = _sourceIndex < _sourceTransforms.Count - 1 ? _sourceIndex + 1 : 0;
