@@ -75,7 +75,7 @@ namespace Tests.CameraAudioFx
             var dive = player.transform.PlayEffectAt("DiveEffect", new Vector3(0f, 0.5f, 0f), true, false);
             Assert.Same(player.transform, dive.transform.parent);
             Assert.True(dive.GetComponent<ParticleSystem>().isPlaying);
-            EngineLoop.RunFrames(60);
+            EngineLoop.RunFrames(60); // the swooshes run out their life
             Assert.True(dive == null);
             Object.Destroy(player);
         }
@@ -126,7 +126,7 @@ namespace Tests.CameraAudioFx
         }
 
         [Fact]
-        public void SwooshesOverTimeFlyEachSourceToItsOwnDestinationBringingTheirPrefabsInTurn()
+        public void SwooshesOverTimeLeaveEachSourceInTurnWithItsOwnPrefabAndFlyToTheDestinationOfTheSameIndex()
         {
             var level = new GameObject("Level");
             var swooshes = SwooshOverTime(level, false, out var gems, out var sources, out var destinations);
@@ -137,6 +137,19 @@ namespace Tests.CameraAudioFx
                 Assert.Equal(destinations[i].position, level.transform.Find(gems[i].name + "(Clone)").position);
             Object.Destroy(level);
             EngineLoop.RunFrames(1);
+
+            // Swooshes that fly to the player still leave each source in turn, each with its own prefab.
+            level = new GameObject("Level");
+            swooshes = SwooshOverTime(level, true, out gems, out sources, out destinations);
+            var left = new HashSet<int>();
+            foreach (var s in swooshes)
+            {
+                int i = System.Array.FindIndex(sources, t => t.position == s.transform.position);
+                Assert.True(left.Add(i));
+                Assert.Same(gems[i], s.ObjectToSpawn);
+            }
+            Object.Destroy(level);
+            EngineLoop.RunFrames(60); // the swooshes run out their life
         }
 
         [Fact]

@@ -124,8 +124,6 @@ namespace Playful.SuperLucky.Effects
 
         void SpawnSwoosh()
         {
-            // _sourceIndex only advances in the non-player branch below, so swooshes aimed at the
-            // player all leave from the same source.
             Transform spawnTransform = _sourceTransforms.Count > 0 ? _sourceTransforms[_sourceIndex] : this.transform;
 
             GameObject newSwoosh = Instantiate(SwooshType, spawnTransform.position, this.transform.rotation);
@@ -163,15 +161,16 @@ namespace Playful.SuperLucky.Effects
             swooshComponent.SetSpawnObjectWithRandomRotation(_SpawnObjectWithRandomRotation);
             swooshComponent.SetSpawnObjectWithTargetRotation(_SpawnObjectWithTargetRotation);
 
+            // The prefab and source advance after their use above, for every swoosh, and the
+            // destination before its use below. Each index wraps to 0 after its last entry.
+            _swooshIndex = _swooshIndex < SpawnPrefabs.Count - 1 ? _swooshIndex + 1 : 0;
+            _sourceIndex = _sourceIndex < _sourceTransforms.Count - 1 ? _sourceIndex + 1 : 0;
+
             // Swooshes that target the player or the coin UI keep their own target. Only the
             // others are given a destination.
             if (!swooshComponent.TargetLucky && !swooshComponent.TargetUICoin)
             {
-                // The destination advances before its use below, the prefab and source after theirs
-                // above. Each index wraps to 0 after its last entry.
                 _destinationIndex = _destinationIndex < _destinationTransforms.Count - 1 ? _destinationIndex + 1 : 0;
-                _swooshIndex = _swooshIndex < SpawnPrefabs.Count - 1 ? _swooshIndex + 1 : 0;
-                _sourceIndex = _sourceIndex < _sourceTransforms.Count - 1 ? _sourceIndex + 1 : 0;
                 if (_destinationTransforms == null || _destinationTransforms.Count <= 0)
                 {
                     DebugPlayful.LogError("No swoosh destination transforms specified in SpawnTargetTransforms");
