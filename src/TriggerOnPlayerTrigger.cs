@@ -91,10 +91,10 @@ public class TriggerOnPlayerTrigger : Element {
             return;
         }
 
-        if(CheckTrigger()) {
-            // A null Other is treated as targeting every listener; otherwise only hits on this
-            // object or its descendants count.
-            if(e.Other == null || e.Other.transform == this.transform || HelperFunctions.IsDeepChildOf(e.Other.transform, this.transform)) {
+        // A null Other is treated as targeting every listener; otherwise only hits on this
+        // object or its descendants count, and only these use up the frame's enter.
+        if(e.Other == null || e.Other.transform == this.transform || HelperFunctions.IsDeepChildOf(e.Other.transform, this.transform)) {
+            if(CheckTrigger()) {
                 CurrentTriggerIsTailSwipe = e.IsTailSwipe;
 
                 OnPlayerEnter(e.Controller);

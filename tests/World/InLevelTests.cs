@@ -306,6 +306,37 @@ namespace Tests.World
         }
 
         [Fact]
+        public void AVolumeInsideAnotherStillSwitchesOnWhenThePlayerEntersBothInOneFrame()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player();
+            var cave = Scene.Object("Cave");
+            cave.AddComponent<LocalEvents>(); // one event node for the cave and what it holds, as its prefab has
+            var lantern = Scene.Object("LanternVolume", cave.transform);
+            var volumes = new[] { cave, lantern };
+            foreach (var go in volumes)
+            {
+                go.AddComponent<BoxCollider>().isTrigger = true;
+                go.AddComponent<ToggleOnPlayerPresence>().ToActivate = Scene.Object(go.name + "Light", cave.transform);
+            }
+            lantern.SetActive(true);
+            Scene.Activate(cave);
+            EngineLoop.RunFrames(2);
+
+            // The player drops into the cave right by the lantern: the engine reports both contacts, each to both sides.
+            foreach (var go in volumes)
+            {
+                player.SendMessage("OnTriggerEnter", go.GetComponent<Collider>());
+                go.SendMessage("OnTriggerEnter", player.BodyCollider);
+            }
+            foreach (var go in volumes)
+                Assert.True(go.GetComponent<ToggleOnPlayerPresence>().ToActivate.activeSelf);
+            Object.Destroy(cave);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
         public void APlayerFallingOffTheLevelComesBackAtTheWaypointNearestWhereItLastStood()
         {
             Scene.Enter(Scene.Level);
