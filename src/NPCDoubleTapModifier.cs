@@ -107,7 +107,6 @@ public class NPCDoubleTapModifier : NPCModifier
 
 	private void OnSquishAttempt(NPCSquishAttemptEvent e)
 	{
-		e.Disable();
 		// squishFailed marks a failed squish. Causes are a non-stomp on a stomp-only NPC, a helmet
 		// breaking now, or a squish within 0.15s of the break.
 		bool squishFailed = false;
@@ -133,6 +132,7 @@ public class NPCDoubleTapModifier : NPCModifier
 		}
 		if (squishFailed)
 		{
+			e.Disable();
 			if (PlayerKnockbackOffset.sqrMagnitude > 0f)
 			{
 				Vector3 position = PlayerController.Instance.transform.position;

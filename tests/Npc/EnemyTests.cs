@@ -167,6 +167,30 @@ namespace Tests.Npc
             Assert.Equal(2, bots[1].Health.CurrentHealth);
         }
 
+        // A helmet takes the first landing on the enemy's head: it comes off and the enemy lives. Past the short window after
+        // the break, the next landing squishes it.
+        [Fact]
+        public void AHelmetTakesTheFirstLandingOnTheHeadAndTheNextSquishesTheEnemy()
+        {
+            var npc = Scene.Enemy("Helmeted", new Vector3(0, 0, 3), 1);
+            var helmet = Scene.Object("Helmet", npc.transform);
+            npc.gameObject.AddComponent<NPCDoubleTapModifier>().Helmet = helmet;
+            npc.gameObject.AddComponent<ResponseDiesBySquishingElement>().CanDamagePlayer = false;
+            Scene.Activate(npc.gameObject);
+            EngineLoop.RunFrames(2);
+
+            _player.transform.position = npc.transform.position + Vector3.up;
+            npc.SendMessage("OnCollisionEnter", Scene.Contact(_player.Collider, npc.transform.position));
+            EngineLoop.RunFrames(1);
+            Assert.True(helmet == null);
+            Assert.Equal(1, npc.Health.CurrentHealth);
+
+            EngineLoop.RunFrames(20);
+            _player.transform.position = npc.transform.position + Vector3.up;
+            npc.SendMessage("OnCollisionEnter", Scene.Contact(_player.Collider, npc.transform.position));
+            Assert.Equal(0, npc.Health.CurrentHealth);
+        }
+
         // Only a hit type its damage responses take changes its health: a swipe does nothing, a kick hurts and stuns.
         [Fact]
         public void EnemyShrugsOffHitsItsResponsesDoNotTake()
