@@ -84,6 +84,33 @@ namespace Tests.Npc
             return npc;
         }
 
+        // A clone on a track round its origin (a loop of radius 4): after its wait it telegraphs, and the animation's Move
+        // key frame sends it a quarter of the way round, where it stops for the next wait.
+        [Fact]
+        public void ACloneOnATrackMovesAQuarterOfTheWayRoundAfterEachTelegraph()
+        {
+            var track = Scene.Object("CloneTrack");
+            var spline = track.AddComponent<Spline>();
+            foreach (var p in new[] { new Vector3(4, 0, 0), new Vector3(0, 0, 4), new Vector3(-4, 0, 0), new Vector3(0, 0, -4), new Vector3(4, 0, 0) })
+                spline.AddSplineNode(Scene.Object("Node", track.transform, p));
+            track.SetActive(true);
+            var npc = Clone();
+            npc.transform.position = new Vector3(4, 0, 0);
+            var clone = npc.GetComponent<NpcNinjaCatCloneController>();
+            clone.Init(Scene.Activate(Scene.Object("MarkerOrigin")).transform, spline, null);
+            var keyFrames = npc.GetComponent<AnimationEffects>();
+            for (int turn = 1; turn <= 2; turn++)
+            {
+                EngineLoop.RunFrames(110); // past its wait of 2 s
+                keyFrames.KeyFrameEvent("Move");
+                EngineLoop.RunFrames(40);
+                var stop = clone.Position;
+                Assert.True(Vector3.Distance(stop, spline.GetPositionOnSpline(turn * 0.25f)) < 0.5f, turn + ": " + stop);
+                EngineLoop.RunFrames(20);
+                Assert.Equal(stop, clone.Position);
+            }
+        }
+
         [Fact]
         public void NinjaCatAttacksThenHidesBehindClonesAndFallsAfterThem()
         {

@@ -146,8 +146,10 @@ namespace Playful.SuperLucky.Gameplay.Npc.Controllers
 					if (_splineToFollow != null)
 					{
 						transform.position = _splineToFollow.GetPositionOnSpline(_splineSampleTime);
-						_splineSampleTime += Time.deltaTime * _rotationSpeed;
-						_unclampedSplineSampleTime += Time.deltaTime * _rotationSpeed;
+						// _rotationSpeed is in degrees per second; a full turn (360) is the whole
+						// spline, so 270 covers three quarters of it each second.
+						_splineSampleTime += Time.deltaTime * _rotationSpeed / 360f;
+						_unclampedSplineSampleTime += Time.deltaTime * _rotationSpeed / 360f;
 						// Wraps to exactly 0 rather than carrying the overshoot, which drops any
 						// fraction beyond 1.
 						_splineSampleTime = (_splineSampleTime > 1.0f) ? 0f : _splineSampleTime;
