@@ -170,6 +170,39 @@ namespace Tests.Player
         }
 
         [Fact]
+        public void EachUseOfACarriedItemRunsItsActionWhenItsUsesAreLeftUnlimited()
+        {
+            using (var s = Scene())
+            {
+                var lamp = PlayerScene.Object("Lamp", s.P.position + new Vector3(0f, 5f, 0f));
+                var torch = PlayerScene.Object("Torch", s.P.position + new Vector3(2f, 0.5f, 0f));
+                torch.AddComponent<BoxCollider>();
+                torch.AddComponent<Rigidbody>();
+                torch.AddComponent<Carryable>();
+                var action = torch.AddComponent<CarryableAction>(); // UseCount left at its default
+                action.Action = CarryableAction.ActionType.SetObjectActive;
+                action.SetActiveType = CarryableAction.ObjectActiveType.Toggle;
+                action.ObjectToSetActive = lamp;
+                action.ObjectsToEnableOnUse = new GameObject[0];
+                torch.SetActive(true);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
+                GameBoot.RunUntil(() => s.Player.PickedUpObject != null, 60);
+                s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(0f);
+                EngineLoop.RunFrames(30);
+
+                foreach (var lit in new[] { true, false, true })
+                {
+                    s.Pad.Action4.SetValue(1f);
+                    EngineLoop.RunFrames(2);
+                    s.Pad.Action4.SetValue(0f);
+                    EngineLoop.RunFrames(30);
+                    Assert.Equal(lit, lamp.activeSelf);
+                }
+                Assert.Same(torch.transform, s.Player.PickedUpObject);
+            }
+        }
+
+        [Fact]
         public void ACarriedGliderGlidesTheFallingPlayerUntilItLands()
         {
             using (var s = Scene())

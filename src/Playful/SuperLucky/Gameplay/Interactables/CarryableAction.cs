@@ -25,8 +25,8 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
         public bool UseWhenPickedUp;
 
         /// <summary>
-        /// A negative count means no uses are allowed through the cooldown path, since DoUseAction
-        /// returns when _usesLeft is zero or below; only forced uses run then.
+        /// A negative count means the uses never run out, since DoUseAction only returns once
+        /// _usesLeft has counted down to zero.
         /// </summary>
         public int UseCount = -1;
 
@@ -168,7 +168,7 @@ namespace Playful.SuperLucky.Gameplay.Interactables {
 
         private void DoUseAction(bool force = false) {
             // Blocked while cooling down or when no uses are left, unless forced.
-            if(!force && (Time.time < _lastTimeUsed + UseCooldown || _usesLeft <= 0) ) {
+            if(!force && (Time.time < _lastTimeUsed + UseCooldown || _usesLeft == 0) ) {
                 return;
             }
 
