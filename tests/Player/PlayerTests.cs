@@ -5,6 +5,7 @@ using Playful.SuperLucky.Gameplay;
 using Playful.SuperLucky.Gameplay.Motors.Player;
 using Playful.SuperLucky.Global;
 using Playful.SuperLucky.Gameplay.Player;
+using Playful.SuperLucky.Gameplay.Trinkets;
 using Playful.SuperLucky.Interactions;
 using Playful.SuperLucky.Records;
 using UnityEngine;
@@ -231,7 +232,7 @@ namespace Tests.Player
         }
 
         // A level with a checkpoint flag at x = 3 that the player walks through.
-        static PlayerScene CheckpointLevel()
+        static PlayerScene CheckpointLevel(System.Action<PlayerScene> extra = null)
         {
             CheckpointTrigger checkpoint = null;
             var s = new PlayerScene(scene =>
@@ -242,6 +243,7 @@ namespace Tests.Player
                 box.size = new Vector3(1f, 100f, 1f);
                 checkpoint = flag.AddComponent<CheckpointTrigger>();
                 flag.SetActive(true);
+                extra?.Invoke(scene);
             });
             s.Pad.GetControl(InputControlType.LeftStickRight).SetValue(1f);
             GameBoot.RunUntil(() => checkpoint.Triggered, 100);
@@ -316,7 +318,8 @@ namespace Tests.Player
         [Fact]
         public void FallingBelowTheLevelCostsAHeartAndWarpsBackToTheCheckpointButKillsOnTheLastHeart()
         {
-            using (var s = CheckpointLevel())
+            using (var s = CheckpointLevel(scene => PlayerScene.Set(scene.Player.gameObject.AddComponent<PlayerBurrowMotor>(), "StatesForMotor",
+                new List<PlayerControllerState> { PlayerControllerState.Burrowing })))
             {
                 var settings = GameConfiguration.Instance.ActiveLevelSettings;
                 settings.DeathY = s.P.position.y - 3f;
@@ -332,8 +335,13 @@ namespace Tests.Player
                 Assert.Equal(1, s.Player.Health.CurrentHealth);
                 settings.DeathY = s.P.position.y - 3f;
                 s.Floor.SetActive(false);
+                GameBoot.RunUntil(() => s.Player.MoveState == PlayerMoveState.InAir, 100);
+                var calls = new List<string>(); // a celebration that waits for the falling player to land
+                TrinketRewardManager.DoCelebration(() => calls.Add("begin"), () => calls.Add("complete"));
                 GameBoot.RunUntil(() => s.Player.IsDead, 200);
                 Assert.False(s.Player.IsDoingFallRespawnSequence);
+                Frames(1);
+                Assert.Equal(new[] { "begin", "complete" }, calls); // the death still releases its callers
                 ReloadedAtTheCheckpoint(s);
 
                 // After a fall respawn, a death from hits is no fall: once the screen is back, the dying player hops up.

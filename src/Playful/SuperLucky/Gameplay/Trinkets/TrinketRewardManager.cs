@@ -199,14 +199,14 @@ namespace Playful.SuperLucky.Gameplay.Trinkets
 				yield return null;
 			}
 			
-			if (player == null || player.Health == null || player.Health.CurrentHealth <= 0)
+			if (player == null || player.Health == null)
 			{
 				yield break;
 			}
 
 			// A dead player still gets both callbacks, so callers waiting on completion are
 			// released without the locks being taken.
-			if (player.IsDead)
+			if (player.IsDead || player.Health.CurrentHealth <= 0)
 			{
 				celebrationBeginCallback?.Invoke();
 				celebrationCompleteCallback?.Invoke();
