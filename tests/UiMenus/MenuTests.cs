@@ -187,6 +187,12 @@ namespace Tests.UiMenus
             EngineLoop.RunFrames(1);
             Tests.World.Scene.Swipe(clover);
             Assert.Contains(2, ShamrockCollectionManager.Instance.GetNewShamrockCollections()); // new, as the map shows it
+            var regionCounter = Ui.Object("RegionClovers", null, typeof(TextMeshProUGUI), typeof(UiRegionShamrockCounter));
+            var regionCount = Ui.Set(regionCounter.GetComponent<UiRegionShamrockCounter>(), "_regionShamrockCount", regionCounter.GetComponent<TextMeshProUGUI>());
+            regionCounter.SetActive(true);
+            regionCount.UpdateCounter("chapter_a"); // the chapter's clovers, this one among them
+            Assert.Equal(earned + " / 4 Clovers", regionCounter.GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal(earned, ShamrockCollectionManager.Instance._currentRegionShamrockCount);
             Tests.World.Scene.Enter("SC_GatheringGolems_01", GameHook.LoadType.Start, () =>
             {
                 var unlock = Ui.Object("UnlockChapter", null, typeof(UnlockNextRegion)).GetComponent<UnlockNextRegion>();

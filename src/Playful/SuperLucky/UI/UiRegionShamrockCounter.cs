@@ -34,6 +34,7 @@ namespace Playful.SuperLucky.Ui
         public void UpdateCounter(string regionID)
         {
             _totalShamrocksToCollect = _worldMapManager.GetRegionTotalShamrockCount(regionID);
+            _numCollectedShamrocks = _worldMapManager.GetRegionCollectedShamrockCount(regionID);
             // Collected count is held as a float and rounded only for display, e.g. 4.6 shows as
             // 5.
             _regionShamrockCount.text =  (Mathf.RoundToInt(_numCollectedShamrocks) + " / " + _totalShamrocksToCollect + " Clovers");
