@@ -201,7 +201,7 @@ namespace Tests.World
         public void BalloonDashTakesThePlayerAboardAndAHitInTheLastTenSecondsStillWins()
         {
             Scene.Enter(Scene.Level);
-            var player = Scene.Player();
+            var player = Scene.Player(new Vector3(6f, 0f, 4f));
             var minigame = Scene.Object("Minigame").AddComponent<MinigameManager>();
             Scene.Set(minigame, "_minigameDuration", 10.5f);
             Scene.Set(minigame, "_endMinigameTriggerToSend", "");
@@ -217,6 +217,7 @@ namespace Tests.World
             balloon.SetActive(true);
             EngineLoop.RunFrames(5);
             Assert.Same(basket.transform, player.transform.parent); // the player rides in the basket
+            Assert.Equal(new Vector3(6f, 20f, 4f), balloon.transform.position); // the balloon takes off where the player spawned
 
             EngineLoop.RunFrames(50); // 9.4 s left
             dash.SendEvent(new DamageInteractionEvent(minigame));

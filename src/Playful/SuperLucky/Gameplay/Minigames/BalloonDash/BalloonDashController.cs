@@ -152,9 +152,8 @@ namespace Playful.SuperLucky.Gameplay.Minigames.BalloonDash
                 }
             }
 
-            // Zeroes local position before the balloon is moved under the player, so the balloon's
-            // XZ follows the player's world position while keeping its own height.
-            player.transform.localPosition = Vector3.zero;
+            // The balloon is moved under the player, so its XZ follows the player's world position
+            // (the spawn or the checkpoint warp) while keeping its own height.
             transform.position = new Vector3(player.transform.position.x, transform.position.y, player.transform.position.z);
 
             // The position lock is added after snapping to the basket so the lock holds the basket
@@ -177,6 +176,7 @@ namespace Playful.SuperLucky.Gameplay.Minigames.BalloonDash
             player.transform.rotation = _basketLuckyTransform.rotation;
 
             player.transform.parent = _basketLuckyTransform;
+            player.transform.localPosition = Vector3.zero;
             player.VisualController.SetLookDirection(player.transform.forward);
             player.MovementEnabled = false;
         }
