@@ -316,6 +316,7 @@ namespace Playful.SuperLucky.Records
 				if (meta == null)
 				{
 					meta = new ElementMeta(minPermanence, maxPermanence);
+					result.Meta = meta;
 				}
 				else
 				{
