@@ -201,7 +201,7 @@ namespace Tests.World
         public void BalloonDashTakesThePlayerAboardAndAHitInTheLastTenSecondsStillWins()
         {
             Scene.Enter(Scene.Level);
-            var player = Scene.Player();
+            var player = Scene.Player(new Vector3(6f, 0f, 4f));
             var minigame = Scene.Object("Minigame").AddComponent<MinigameManager>();
             Scene.Set(minigame, "_minigameDuration", 10.5f);
             Scene.Set(minigame, "_endMinigameTriggerToSend", "");
@@ -217,6 +217,7 @@ namespace Tests.World
             balloon.SetActive(true);
             EngineLoop.RunFrames(5);
             Assert.Same(basket.transform, player.transform.parent); // the player rides in the basket
+            Assert.Equal(new Vector3(6f, 20f, 4f), balloon.transform.position); // the balloon takes off where the player spawned
 
             EngineLoop.RunFrames(50); // 9.4 s left
             dash.SendEvent(new DamageInteractionEvent(minigame));
@@ -301,6 +302,37 @@ namespace Tests.World
             Assert.True(global::Game.Teleporting);
             EngineLoop.RunFrames(150);
             Assert.False(global::Game.Teleporting || GlobalFadeController.IsPartiallyFadedOut);
+            Object.Destroy(player.gameObject);
+            EngineLoop.RunFrames(1);
+        }
+
+        [Fact]
+        public void AVolumeInsideAnotherStillSwitchesOnWhenThePlayerEntersBothInOneFrame()
+        {
+            Scene.Enter(Scene.Level);
+            var player = Scene.Player();
+            var cave = Scene.Object("Cave");
+            cave.AddComponent<LocalEvents>(); // one event node for the cave and what it holds, as its prefab has
+            var lantern = Scene.Object("LanternVolume", cave.transform);
+            var volumes = new[] { cave, lantern };
+            foreach (var go in volumes)
+            {
+                go.AddComponent<BoxCollider>().isTrigger = true;
+                go.AddComponent<ToggleOnPlayerPresence>().ToActivate = Scene.Object(go.name + "Light", cave.transform);
+            }
+            lantern.SetActive(true);
+            Scene.Activate(cave);
+            EngineLoop.RunFrames(2);
+
+            // The player drops into the cave right by the lantern: the engine reports both contacts, each to both sides.
+            foreach (var go in volumes)
+            {
+                player.SendMessage("OnTriggerEnter", go.GetComponent<Collider>());
+                go.SendMessage("OnTriggerEnter", player.BodyCollider);
+            }
+            foreach (var go in volumes)
+                Assert.True(go.GetComponent<ToggleOnPlayerPresence>().ToActivate.activeSelf);
+            Object.Destroy(cave);
             Object.Destroy(player.gameObject);
             EngineLoop.RunFrames(1);
         }

@@ -1,5 +1,6 @@
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System;
 using Playful.Unity.Debug;
@@ -16,7 +17,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
         /// <summary>
         /// This figures out the "correct" value and stores it here.
         /// Encapsulating tags are added based on StartIndex and EndIndex, non-encapsulating based only on StartIndex.
-        /// StartIndex and EndIndex are set based on where the text would be with the unity tags, but without our tags.
+        /// StartIndex and EndIndex are set based on where the text would be without our tags and without the unity tags (the shown characters).
         /// </summary>
         [Serializable]
         public class TagMetadata
@@ -35,7 +36,7 @@ namespace Playful.SuperLucky.DialogueSystemV2
                 get
                 {
                     float value;
-                    if (float.TryParse(this.Value, out value))
+                    if (float.TryParse(this.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                     {
                         return value;
                     }
@@ -132,8 +133,9 @@ namespace Playful.SuperLucky.DialogueSystemV2
             while (RecursiveProcessAndStripMarkup(toStrip, ref matchesToStrip, ref tagData, ref srcIndex, ref ignoredCharacters));
 
             Match toStripMatch;
-            // Matches are removed from the last one recorded back to the first. This order only
-            // stays correct if later-recorded matches lie further right in the string.
+            // Inner tags are recorded before the tag around them, so the matches are put in string
+            // order and removed from the rightmost back, which leaves the ones still to go in place.
+            matchesToStrip.Sort((a, b) => a.Index.CompareTo(b.Index));
             for (int index = matchesToStrip.Count - 1; index >= 0; index--)
             {
                 toStripMatch = matchesToStrip[index];
@@ -176,24 +178,24 @@ namespace Playful.SuperLucky.DialogueSystemV2
             internalIgnoredCharacters += beginTagMatch.Length;
             internalSrcIndex = beginTagMatch.Index + beginTagMatch.Length;
 
-            // there might be a tag inside this, process that first
+            // there might be tags inside this, process those first
             int internalSearchSrcIndex = internalSrcIndex;
-            // A nested tag is only followed when it comes directly after this begin tag. Content
-            // between the tags, or a closing tag at that point, stops the nesting.
-            if (internalSearchSrcIndex < srcString.Length && srcString[internalSearchSrcIndex] == '<')
+            // Each begin tag that comes before the next closing tag is nested, whether it follows
+            // this begin tag directly, some content, or another nested tag.
+            Match nestedTagMatch = _beginTagRegex.Match(srcString, internalSearchSrcIndex);
+            Match nextEndTagMatch = _discardEndTagsRegex.Match(srcString, internalSearchSrcIndex);
+            while (nestedTagMatch.Success && nextEndTagMatch.Success && nestedTagMatch.Index < nextEndTagMatch.Index
+                && RecursiveProcessAndStripMarkup(srcString, ref matchesToStrip, ref tagData, ref internalSearchSrcIndex, ref internalIgnoredCharacters))
             {
-                var nextIndex = internalSearchSrcIndex + 1;
-                if(nextIndex < srcString.Length && srcString[nextIndex] != '/')
-                {
-                    RecursiveProcessAndStripMarkup(srcString, ref matchesToStrip, ref tagData, ref internalSearchSrcIndex, ref internalIgnoredCharacters);
-                }
+                nestedTagMatch = _beginTagRegex.Match(srcString, internalSearchSrcIndex);
+                nextEndTagMatch = _discardEndTagsRegex.Match(srcString, internalSearchSrcIndex);
             }
 
             Match endTagMatch = null;
-            // This finds the first matching close after the begin tag, so the same tag nested
-            // inside itself closes at the inner end tag.
+            // This finds the first matching close after the nested tags, so the same tag nested
+            // inside itself closes at its own end tag.
             var endTagRegex = new Regex(string.Format(_endTagRegexFormat, beginTag));
-            endTagMatch = endTagRegex.Match(srcString, internalSrcIndex);
+            endTagMatch = endTagRegex.Match(srcString, internalSearchSrcIndex);
             if (!endTagMatch.Success)
             {
                 DebugPlayful.LogErrorFormat("TextFormattingUtility:RecursiveProcessAndStripMarkup - UNDEFINED BEHAVIOR AHEAD - no endTagMatch for tag '{0}' in source string:\n'{1}'", beginTag, srcString);
@@ -214,17 +216,19 @@ namespace Playful.SuperLucky.DialogueSystemV2
                     tagMetadata.Value = tagValueGroup.Value;
                 }
                 // StartIndex uses only the caller's ignored count and EndIndex the count including
-                // nested tags. For example, in "ab<speed=2>cd</speed>" the start is 2 and the end
-                // is 13-11=2. These numbers keep TextMesh Pro tags, which stay in the text.
+                // this begin tag and nested tags. For example, in "ab<speed=2>cd</speed>" the start
+                // is 2 and the end is 13-9=4. TextMesh Pro tags stay in the text but are counted
+                // out too, so the numbers are positions among the shown characters.
                 tagMetadata.StartIndex = beginTagMatch.Index - ignoredCharacters;
                 tagMetadata.EndIndex = endTagMatch.Index - internalIgnoredCharacters;
 
                 tagData.Add(tagMetadata);
-                // important to process this after getting our two magic numbers above
+                // important to process this after getting our two magic numbers above; the caller
+                // counts the whole tag with its nested tags, as for a unity tag below
                 internalIgnoredCharacters += endTagMatch.Length;
-                ignoredCharacters += endTagMatch.Length;
+                ignoredCharacters = internalIgnoredCharacters;
                 // mark and process the matches found
-                matchesToStrip.Add(beginTagMatch);	// inner tags first to skip any offset stuff
+                matchesToStrip.Add(beginTagMatch);	// inner tags come first; the strip puts them in string order
                 matchesToStrip.Add(endTagMatch);
             }
             else if(IsUnityTag(beginTag))

@@ -38,7 +38,8 @@ namespace Playful.SuperLucky.Effects
         [SerializeField]
         protected bool _SpawnNPCDisablePickupSpawnData = false;
 
-        private int _destinationIndex;
+        // Starts before the first entry, as it advances before use, so source i flies to destination i.
+        private int _destinationIndex = -1;
         private int _sourceIndex;
         [Header("Swoosh Destination Override Option")]
         [Tooltip("Swoosh destinations that will cycle in order.")]
@@ -123,8 +124,6 @@ namespace Playful.SuperLucky.Effects
 
         void SpawnSwoosh()
         {
-            // _sourceIndex only advances in the non-player branch below, so swooshes aimed at the
-            // player all leave from the same source.
             Transform spawnTransform = _sourceTransforms.Count > 0 ? _sourceTransforms[_sourceIndex] : this.transform;
 
             GameObject newSwoosh = Instantiate(SwooshType, spawnTransform.position, this.transform.rotation);
@@ -162,15 +161,16 @@ namespace Playful.SuperLucky.Effects
             swooshComponent.SetSpawnObjectWithRandomRotation(_SpawnObjectWithRandomRotation);
             swooshComponent.SetSpawnObjectWithTargetRotation(_SpawnObjectWithTargetRotation);
 
+            // The prefab and source advance after their use above, for every swoosh, and the
+            // destination before its use below. Each index wraps to 0 after its last entry.
+            _swooshIndex = _swooshIndex < SpawnPrefabs.Count - 1 ? _swooshIndex + 1 : 0;
+            _sourceIndex = _sourceIndex < _sourceTransforms.Count - 1 ? _sourceIndex + 1 : 0;
+
             // Swooshes that target the player or the coin UI keep their own target. Only the
             // others are given a destination.
             if (!swooshComponent.TargetLucky && !swooshComponent.TargetUICoin)
             {
-                // Indices advance before use, so the first destination used is index 1 (when there
-                // is more than one), not 0. Each index wraps to 0 after its last entry.
                 _destinationIndex = _destinationIndex < _destinationTransforms.Count - 1 ? _destinationIndex + 1 : 0;
-                _swooshIndex = _swooshIndex < SpawnPrefabs.Count - 1 ? _swooshIndex + 1 : 0;
-                _sourceIndex = _sourceIndex < _sourceTransforms.Count - 1 ? _sourceIndex + 1 : 0;
                 if (_destinationTransforms == null || _destinationTransforms.Count <= 0)
                 {
                     DebugPlayful.LogError("No swoosh destination transforms specified in SpawnTargetTransforms");

@@ -147,7 +147,10 @@ namespace Playful.SuperLucky.LevelGeneration
                     }
 
                     // Randomize weight multipliers on each card, on a copy of the set so the
-                    // source asset keeps its tickets from one generation to the next.
+                    // source asset keeps its tickets from one generation to the next. The pick
+                    // gets its own SetInfo, so a set drawn again is copied from the source and
+                    // not from an earlier pick's copy.
+                    setInfo = new SetInfo { Socket = setInfo.Socket, Set = setInfo.Set };
                     setInfo.Set = Instantiate(setInfo.Set);
                     for (int ticketIx = 0; ticketIx < setInfo.Set.Items.Count; ++ticketIx)
                     {
@@ -229,11 +232,11 @@ namespace Playful.SuperLucky.LevelGeneration
             {
                 if (SnapPlatform(currentPlatform, desiredAttachment, currentEdge))
                 {
-                    if (!ignoreHardDirectionConstraint)
+                    if (!ignoreHardDirectionConstraint && nextEdge != null)
                     {
                         // This checks the vector from the entry edge to the exit edge, not the way
                         // the exit edge faces. Going below _hardDotConstraint throws the platform
-                        // away.
+                        // away. A platform with no exit, such as an end piece, has no such vector.
                         if (Vector3.Dot(
                                 (nextEdge.transform.position - desiredAttachment.transform.position).normalized,
                                 _forwardDirection) < _hardDotConstraint)
@@ -249,7 +252,7 @@ namespace Playful.SuperLucky.LevelGeneration
 
                     SpawnedObjectMeta spawnedPlatformMeta = HelperFunctions.EnsureComponent<SpawnedObjectMeta>(currentPlatform);
                     spawnedPlatformMeta.StartConnector = desiredAttachment.transform;
-                    spawnedPlatformMeta.EndConnector = nextEdge.transform;
+                    spawnedPlatformMeta.EndConnector = nextEdge != null ? nextEdge.transform : null;
 
                     try
                     {
@@ -521,6 +524,7 @@ namespace Playful.SuperLucky.LevelGeneration
                 }
 
                 SnapEdge nextEdge = null;
+                bool placed = false;
                 // Try to place our card several times
                 for (int attemptIx = 0; attemptIx < _maxPlaceAttempts; ++attemptIx)
                 {
@@ -528,10 +532,12 @@ namespace Playful.SuperLucky.LevelGeneration
                     // Every attempt uses a fresh instance because PlaceSingle may destroy or move
                     // the one it is given. A failed attempt destroys its instance here, and
                     // nextEdge is reset, so a non-null nextEdge after the loop means the platform
-                    // was placed.
+                    // was placed with an exit to build on. A piece with no exit, such as an end
+                    // piece, is placed with a null one.
                     if (PlaceSingle(newPlatform, currentEdge, false, out nextEdge))
                     {
                         _placedPlatforms.Add(newPlatform);
+                        placed = true;
                         break;
                     }
 
@@ -562,7 +568,7 @@ namespace Playful.SuperLucky.LevelGeneration
                     }
                 }
                 
-                else if (card.WasPlaceAttemptMade == false)
+                else if (!placed && card.WasPlaceAttemptMade == false)
                 {
                     card.WasPlaceAttemptMade = true;
                     
