@@ -75,7 +75,7 @@ namespace Tests.CameraAudioFx
             var dive = player.transform.PlayEffectAt("DiveEffect", new Vector3(0f, 0.5f, 0f), true, false);
             Assert.Same(player.transform, dive.transform.parent);
             Assert.True(dive.GetComponent<ParticleSystem>().isPlaying);
-            EngineLoop.RunFrames(60); // the swooshes run out their life
+            EngineLoop.RunFrames(60);
             Assert.True(dive == null);
             Object.Destroy(player);
         }
