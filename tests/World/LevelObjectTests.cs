@@ -3,6 +3,7 @@ using Playful.Assets.SuperLucky.Gameplay.Interactables;
 using Playful.Events;
 using Playful.SuperLucky.Gameplay;
 using Playful.SuperLucky.Gameplay.Interactables;
+using Playful.SuperLucky.Gameplay.Physics;
 using Playful.SuperLucky.Interactions;
 using Playful.Unity.Events;
 using UnityEngine;
@@ -132,6 +133,24 @@ namespace Tests.World
             cube.SendMessage("AnimEvent"); // and stops
             Assert.Equal(RigidbodyConstraints.None, crate.constraints);
             Assert.True(ladder.enabled);
+        }
+
+        // A body that only reacts to its trigger stays still at start; with FireOnEnable it is pushed forward.
+        [Fact]
+        public void PhysicsImpulsePushesForwardAtStartOnlyWhenToldAndUpOnItsTrigger()
+        {
+            var still = Scene.Object("Debris").AddComponent<Rigidbody>();
+            Scene.Set(still.gameObject.AddComponent<PhysicsImpulse>(), "ImpulseTrigger", "burst");
+            var thrown = Scene.Object("Thrown").AddComponent<Rigidbody>();
+            Scene.Set(Scene.Set(thrown.gameObject.AddComponent<PhysicsImpulse>(), "ImpulseTrigger", ""), "FireOnEnable", true);
+            still.gameObject.SetActive(true);
+            thrown.gameObject.SetActive(true);
+            EngineLoop.RunFrames(1);
+            Assert.Equal(Vector3.zero, still.velocity);
+            Assert.Equal(new Vector3(0, 0, 7), thrown.velocity);
+
+            SharedTrigger.Send("burst", still.gameObject);
+            Assert.Equal(new Vector3(0, 7, 0), still.velocity);
         }
     }
 

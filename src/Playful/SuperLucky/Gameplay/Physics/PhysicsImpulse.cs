@@ -7,8 +7,8 @@ namespace Playful.SuperLucky.Gameplay.Physics
 {
 
     /// <summary>
-    /// Pushes a rigidbody, this object's own or ObjectToImpulse's, forward once at start and upward
-    /// with spin whenever the shared trigger fires.
+    /// Pushes a rigidbody, this object's own or ObjectToImpulse's, forward once at start when
+    /// FireOnEnable is set, and upward with spin whenever the shared trigger fires.
     /// </summary>
     public class PhysicsImpulse : MonoBehaviour
     {
@@ -28,8 +28,6 @@ namespace Playful.SuperLucky.Gameplay.Physics
         {
             SharedTrigger.Listen(this, FireImpulse, ImpulseTrigger);
 
-            // The forward push at start happens whatever FireOnEnable is set to; the flag only
-            // decides whether the body is woken first.
             Rigidbody rb = ObjectToImpulse == null ? GetComponent<Rigidbody>() : ObjectToImpulse.GetComponent<Rigidbody>(); //We pick up the RigidBody.
             if (rb == null)
             {
@@ -39,8 +37,8 @@ namespace Playful.SuperLucky.Gameplay.Physics
             if (FireOnEnable)
             {
                 rb.WakeUp();
+                rb.AddForce(transform.forward * ImpulseStrength, ForceMode.Impulse); //And add a force to make it move.
             }
-            rb.AddForce(transform.forward * ImpulseStrength, ForceMode.Impulse); //And add a force to make it move.
         }
 
         void FireImpulse()
